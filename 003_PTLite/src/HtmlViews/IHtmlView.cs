@@ -1,0 +1,10 @@
+using PTLite;
+using PTLite.jsonInterops;
+
+namespace PTLite.HtmlViews
+{
+	interface IHtmlView
+	{
+		string GetHtml();
+	}
+}

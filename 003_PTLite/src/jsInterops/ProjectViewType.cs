@@ -1,0 +1,9 @@
+namespace PTLite.jsInterops
+{
+	public enum ProjectViewType
+	{
+		Basic,
+		Formatted,
+		Unformatted,
+	}
+}
