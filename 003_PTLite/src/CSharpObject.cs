@@ -4,6 +4,7 @@ using PTLite.jsInterops;
 using PTLite.jsonInterops;
 using PTLite.jsonInterops.biblicalTerms;
 using PTLite.jsonInterops.Interlinearizer;
+using SharedNonPortable;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -1710,7 +1711,7 @@ namespace PTLite
 				_resources.ParseVerseRef(request.project, request.verseRef, out request.book, out request.chapter, out string _);
 
 			_resources.ApplyConsultantNotesProjectsStateForProject(request.project); // Apply any temporary changes to consultant notes state for this project.
-			var chapter = _resources.GetProjectHtml(request.pane, request.project, request.book, request.chapter, out var cssResult, includeAnnotations: request.includeAnnotations ?? false, includeSpellingAnnotations: request.includeSpellingAnnotations ?? false, forceReadonly: request.forceReadonly ?? true, viewType: viewType, showFootnoteCallers: !(request.showFootnoteCallers ?? true), showDerivedStatus: !(request.showDerivedStatus ?? true));
+			var chapter = _resources.GetProjectHtml(request.pane, request.project, request.book, request.chapter, out var cssResult, includeAnnotations: request.includeAnnotations ?? false, includeSpellingAnnotations: request.includeSpellingAnnotations ?? false, forceReadonly: request.forceReadonly ?? true, view: viewType, hidefootnoteCallers: !(request.showFootnoteCallers ?? true), hideDerivedStatus: !(request.showDerivedStatus ?? true));
 			chapter = SharedJavascriptUtils.UnescapeNBSPAndQuoteChar(chapter);
 
 			return JObject.FromObject(new HtmlChapter { html = chapter, css = cssResult }).ToString();
@@ -1941,12 +1942,12 @@ namespace PTLite
 				project: request.project,
 				steps: request.steps,
 				repeatable: request.repeatable,
-				result: request.result,
-				expectedResult: request.expectedResult,
-				screenshotPath: null, // unused
-				sendScreenshot: request.sendScreenshot,
+				results: request.result,
+				expectedResults: request.expectedResult,
+				organization: request.organization,
+				sendScreenShot: request.sendScreenshot,
 				html: request.html,
-				screenshotDataUrl: request.screenshotDataUrl
+				screenshotdataurl: request.screenshotDataUrl
 			); ;
 		}
 
@@ -3147,7 +3148,7 @@ namespace PTLite
 			if (request == null)
 				return null;
 			var entries = _resources.FindMarbleDomainEntries(request.book, request.domainId, request.languageCode);
-			return entries == null ? null : JArray.FromObject(entries).ToString(Formatting.None);
+			return entries == null ? null : JArray.FromObject(entries).ToString(Newtonsoft.Json.Formatting.None);
 		}
 		#endregion
 

@@ -71,7 +71,7 @@ namespace PTLite
 
 		string GetProjectUsx(string project, string book, string chapter, string verse, bool exact);
 
-		string GetProjectUsfm(string project, string book, string chapter, string verse, bool exact);
+		string GetProjectUsfm(string project, string book, string chapter, string verse, bool exact = false);
 
 		jsonInterops.ScrTextSettings GetProjectSettings(string project, string book);
 

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using Xamarin.Forms.Internals;
 using PTLite.jsonInterops;
-using PTLite.State;
+using static PTLite.State;
 using PTLite.jsonInterops.Interlinearizer;
 
 namespace PTLite.jsInterops {

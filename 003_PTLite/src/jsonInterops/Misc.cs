@@ -21,11 +21,4 @@ namespace PTLite.jsonInterops
 		{
 		}
 	}
-
-	[Preserve(AllMembers = true)]
-	public class JSException
-	{
-		public string message;
-		public string stack;
-	}
 }

@@ -6,10 +6,14 @@ namespace SharedNonPortable
 	{
 		public override string StackTrace { get; }
 
-		public JSException(string message, string stackTrace)
+		public JSException(string message, string stack)
 			: base(message)
 		{
-			StackTrace = stackTrace;
+			StackTrace = stack;
 		}
+
+		public string message => Message;
+
+		public string stack => StackTrace;
 	}
 }
