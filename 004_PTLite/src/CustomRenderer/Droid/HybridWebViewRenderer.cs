@@ -10,6 +10,7 @@ using Android.Webkit;
 using Java.Interop;
 using PTLite;
 using PTLite.Droid;
+using CustomRenderer.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using File = System.IO.File;

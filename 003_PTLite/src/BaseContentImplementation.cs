@@ -1,0 +1,598 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
+using Paratext.Data;
+using PTLite.jsonInterops;
+using PtxUtils;
+using Xamarin.Forms;
+
+namespace PTLite
+{
+	/// <summary>
+	/// The platform-neutral part of IContent: what PTLite does over Paratext's libraries.
+	/// A platform (AndroidContentImplementation) supplies the device's part.
+	/// </summary>
+	public abstract class BaseContentImplementation : IContent
+	{
+		const string GlobalOptionsFileName = "GlobalOptions.json";
+
+		protected CSharpObject _cSharpObject;
+		protected LogTraceListener _logTraceListener;
+		protected string _ptliteLogFilePath;
+		protected PeerToPeerSendReceivePortEncapsulator _peerToPeerSendReceivePortEncapsulator;
+		protected List<InstallableResource> _installableLocalResources;
+		protected readonly Lazy<SerializableStringDictionary> lazyMemento = new Lazy<SerializableStringDictionary>(() => new SerializableStringDictionary());
+
+		/// <summary>The app's private files folder.</summary>
+		public abstract string Files { get; }
+
+		public IInitializationManager InitializationManager { get; protected set; }
+
+		public abstract void InstallBundle();
+
+		public abstract string GetHtmlTemplate();
+
+		public abstract string GetHtmlPath();
+
+		public abstract void InstallParatextFiles();
+
+		public abstract void PreSetupParatext();
+
+		public abstract void InitializeScrTextCollection();
+
+		public abstract bool InstallAssets();
+
+		public abstract string GetLocalizationJSON();
+
+		public abstract string ParatextProjectsDirectory { get; }
+
+		public abstract string CurrentLocalization { get; set; }
+
+		protected abstract string GetPublicDownloadFolder();
+
+		protected abstract void RequestUSBWritePermissions();
+
+		protected abstract void RequestSDCardWritePermissions();
+
+		protected abstract string GetSDCardMountPoint();
+
+		protected abstract string GetUSBMountPoint();
+
+		protected abstract void InitializeRegistryServer();
+
+		protected abstract void OnSendReceived();
+
+		protected abstract string GetFeedbackScreenShot();
+
+		protected abstract string GetFeedbackHtml();
+
+		public virtual void SetCallback(CSharpObject cSharpObject)
+		{
+			_cSharpObject = cSharpObject;
+		}
+
+		public virtual void SetupParatext()
+		{
+			TraceInformation("SetupParatext: {0} projects and resources for {1}", GetProjectMeta().numberOfProjectsAndResources,
+				string.IsNullOrEmpty(RegistrationInfo.DefaultUser.Name) ? "an unregistered user" : RegistrationInfo.DefaultUser.Name);
+		}
+
+		public virtual void BeginInvokeOnMainThread(Action a)
+		{
+			Device.BeginInvokeOnMainThread(a);
+		}
+
+		public virtual bool IsAppClosing() => false;
+
+		public virtual void CloseConnection()
+		{
+		}
+
+		public virtual void ClearCaches()
+		{
+			TraceFlush();
+		}
+
+		#region options and state
+		string GlobalOptionsPath => Path.Combine(Files, "settings", GlobalOptionsFileName);
+
+		static GlobalOption Option(string key, string currentValue, GlobalOptionType type, params string[] values)
+		{
+			return new GlobalOption
+			{
+				key = key,
+				label = key,
+				category = type == GlobalOptionType.Normal ? GlobalOptionCategory.General : GlobalOptionCategory.Advanced,
+				context = GlobalOptionContext.All,
+				type = type,
+				currentValue = currentValue,
+				values = values.Select(v => new GlobalOptionValue { label = v, value = v }).ToList(),
+			};
+		}
+
+		public virtual List<GlobalOption> GetGlobalOptions()
+		{
+			var options = new List<GlobalOption>
+			{
+				Option(SettingsAdapter.InterfaceLanguage, CurrentLocalization ?? "en", GlobalOptionType.Normal),
+				Option(SettingsAdapter.DarkMode, "Light", GlobalOptionType.Normal, "Light", "Dark"),
+				Option(SettingsAdapter.FontScale, PlatformDefaults.DefaultFontScale, GlobalOptionType.Normal),
+				Option(SettingsAdapter.AutoHideToolbars, "false", GlobalOptionType.Normal, "true", "false"),
+				Option(SettingsAdapter.AllowInternetKey, "true", GlobalOptionType.Advanced, "true", "false"),
+				Option(SettingsAdapter.AutoCorrect, "true", GlobalOptionType.Advanced, "true", "false"),
+				Option(SettingsAdapter.DisableSynchronizeVersesKey, "false", GlobalOptionType.Advanced, "true", "false"),
+				Option(SettingsAdapter.IndependantWorkspaceNavigation, "false", GlobalOptionType.Advanced, "true", "false"),
+				Option(SettingsAdapter.AllProjectsReadOnly, "false", GlobalOptionType.Advanced, "true", "false"),
+			};
+			for (int i = 0; i < options.Count; i++)
+				options[i].priority = i;
+			if (File.Exists(GlobalOptionsPath))
+			{
+				var saved = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(GlobalOptionsPath));
+				foreach (var option in options.Where(o => saved.ContainsKey(o.key)))
+					option.currentValue = saved[option.key];
+			}
+			return options;
+		}
+
+		public virtual void SetGlobalOptions(List<GlobalOption> jsonOptions)
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(GlobalOptionsPath));
+			File.WriteAllText(GlobalOptionsPath, JsonConvert.SerializeObject(jsonOptions.ToDictionary(o => o.key, o => o.currentValue)));
+		}
+
+		public virtual void ApplyGlobalOptions()
+		{
+			var settings = new SettingsAdapter(GetGlobalOptions());
+			string language = settings.Value[SettingsAdapter.InterfaceLanguage];
+			if (!string.IsNullOrEmpty(language) && language != CurrentLocalization)
+				CurrentLocalization = language;
+			App.DarkMode = settings.Value[SettingsAdapter.DarkMode] == "Dark";
+			InternetAccess.Status = settings.Bool[SettingsAdapter.AllowInternetKey] ? InternetAccessStatus.Available : InternetAccessStatus.Disabled;
+		}
+
+		public virtual GlobalState GlobalState { get; set; } = new GlobalState();
+
+		public virtual WorkspaceState WorkspaceState => GlobalState.CurrentActiveWorkspace;
+
+		public virtual PlatformDefaults PlatformDefaults { get; } = new PlatformDefaults { DefaultFontScale = "1" };
+
+		public virtual string DirectionString =>
+			new CultureInfo(CurrentLocalization ?? "en").TextInfo.IsRightToLeft ? "rtl" : "ltr";
+
+		public virtual AppInfo GetAppInfo()
+		{
+			return new AppInfo
+			{
+				packageName = Platform.PackageName,
+				packageVersion = Platform.PackageVersion,
+				webViewWidth = App.ScreenWidth,
+				webViewHeight = App.ScreenHeight,
+			};
+		}
+
+		public virtual RegistrationDetails GetRegisteredUser()
+		{
+			var user = RegistrationInfo.DefaultUser;
+			return new RegistrationDetails { name = user.Name, code = user.RegistrationCode, email = user.EmailAddress };
+		}
+
+		public virtual ProjectMeta GetProjectMeta()
+		{
+			return new ProjectMeta
+			{
+				numberOfProjects = ScrTextCollection.ScrTexts(IncludeProjects.ScriptureOnly).Count(),
+				numberOfProjectsAndResources = ScrTextCollection.ScrTexts(IncludeProjects.AllAccessible).Count(),
+				readOnlyLockEnabled = GlobalState.ReadOnlyLockState.enabled,
+				readOnlyLockPassword = GlobalState.ReadOnlyLockState.password,
+			};
+		}
+		#endregion
+
+		#region tracing
+		public virtual void TraceFlush() => Trace.Flush();
+
+		public virtual void TraceInformation(string traceinfo) => Trace.TraceInformation(traceinfo);
+
+		public virtual void TraceInformation(string traceinfo, params object[] args) => Trace.TraceInformation(traceinfo, args);
+
+		public virtual void TraceWarning(string traceinfo) => Trace.TraceWarning(traceinfo);
+
+		public virtual void TraceWarning(string traceinfo, params object[] args) => Trace.TraceWarning(traceinfo, args);
+
+		public virtual void TraceError(string traceinfo) => Trace.TraceError(traceinfo);
+
+		public virtual void TraceError(string traceinfo, params object[] args) => Trace.TraceError(traceinfo, args);
+		#endregion
+
+		#region peer to peer
+		protected bool? PeerToPeerSendReceivePortEncapsulator_RequestPermission(string address, string deviceLabel) =>
+			_cSharpObject.WifiDirectPermissions.IsPermissionGranted(address, deviceLabel);
+
+		protected void PeerToPeerSendReceivePortEncapsulatorOnReleasePermission(string address) =>
+			_cSharpObject.WifiDirectPermissions.EndGrantPermission(address);
+
+		protected void PeerToPeerSendReceivePortEncapsulatorOnNumberOfProjectsChanged() =>
+			_cSharpObject.UpdateNumberOfProjectsMeta();
+
+		protected void PeerToPeerSendReceivePortEncapsulatorOnReloadProject(string project) =>
+			_cSharpObject.EmitProjectChanged(project);
+		#endregion
+
+		#region later jobs
+		protected void GetDBLResourcesInternal(Action<List<ResourceInfo>> resourcesCallback) => throw new NotImplementedException("J39");
+
+		protected IEnumerable<ResourceInfo> InstallResourcesCollectionToResourceInfoCollection(IEnumerable<InstallableResource> resources) =>
+			throw new NotImplementedException("J39");
+
+		protected static LocLanguageInfo LocFileToLocLanguageInfo(string xlfFile, Func<string, IEnumerable<string>> readLines) =>
+			throw new NotImplementedException("J48");
+
+		protected string CreateProblemReportAttachment(string[] files) => throw new NotImplementedException("J50");
+
+		public virtual List<RepoInfo> GetInternetRepos() => throw new NotImplementedException("J33");
+
+		public virtual List<RepoInfo> GetUSBRepos() => throw new NotImplementedException("J33");
+
+		public virtual List<RepoInfo> GetSDCardRepos() => throw new NotImplementedException("J33");
+
+		public virtual List<RepoInfo> GetWiFiRepos(string serverAddress, System.Func<bool> isCanceled, System.Action handleRejectedConnection) => throw new NotImplementedException("J33");
+
+		public virtual void GetDBLResources(System.Action<List<ResourceInfo>> resourcesCallback) => throw new NotImplementedException("J39");
+
+		public virtual void GetLocalResources(System.Action<List<ResourceInfo>> resourcesCallback) => throw new NotImplementedException("J39");
+
+		public virtual IEnumerable<Project> GetProjects(bool includeResources, bool includeConsultantNotes, bool includeMarbleProjects, bool joined = true) => throw new NotImplementedException("J02");
+
+		public virtual bool GetRepo(string project, string source) => throw new NotImplementedException("J33");
+
+		public virtual void EndGetRepos() => throw new NotImplementedException("J33");
+
+		public virtual bool IsPresent(string project) => throw new NotImplementedException("J33");
+
+		public virtual void ClearBookCache(string project) => throw new NotImplementedException("J03");
+
+		public virtual bool InstallResource(string project) => throw new NotImplementedException("J39");
+
+		public virtual bool InstallLocalResource(string project) => throw new NotImplementedException("J39");
+
+		public virtual void DeleteProject(string repo) => throw new NotImplementedException("J02");
+
+		public virtual List<BookInfo> GetBooks(string project, ReadOnlyLockStateJSON readOnlyLockState) => throw new NotImplementedException("J03");
+
+		public virtual bool IsBookInCompletedStage(string project, string book, ReadOnlyLockStateJSON readonlyLockState) => throw new NotImplementedException("J29");
+
+		public virtual int GetChaptersInBook(string project, string bookId) => throw new NotImplementedException();
+
+		public virtual int GetVersesInChapter(string project, string bookId, int chapter) => throw new NotImplementedException("J03");
+
+		public virtual string GetVersionedProjectUsfm(string project, string book, string chapter, int rev) => throw new NotImplementedException("J38");
+
+		public virtual string ConvertUsfmDiffToUsx(string project, string book, string chapter, string usfmBase, string usfmNew, bool addIsDominant) => throw new NotImplementedException("J38");
+
+		public virtual string GetChaptersDiff(string jsonUsxDiffRequest) => throw new NotImplementedException("J38");
+
+		public virtual void DeleteResourceCache() => throw new NotImplementedException("J05");
+
+		public virtual string GetProjectHtml(string pane, string project, string book, string chapter, out string css, bool includeAnnotations, bool includeSpellingAnnotations, bool forceReadonly, string view, bool hidefootnoteCallers = false, bool hideDerivedStatus = false) => throw new NotImplementedException("J05");
+
+		public virtual string GetProjectUsx(string project, string book, string chapter, string verse, bool exact) => throw new NotImplementedException("J06");
+
+		public virtual string GetProjectUsfm(string project, string book, string chapter, string verse, bool exact = false) => throw new NotImplementedException("J06");
+
+		public virtual jsonInterops.ScrTextSettings GetProjectSettings(string project, string book) => throw new NotImplementedException("J40");
+
+		public virtual void SetProjectSettings(jsonInterops.ScrTextSettings scrTextSettings) => throw new NotImplementedException("J40");
+
+		public virtual void CreateNewProject(NewProjectSettings newProjectSettings) => throw new NotImplementedException("J40");
+
+		public virtual JSONProjectLicense GetProjectLicense(string guid) => throw new NotImplementedException("J42");
+
+		public virtual void RefreshLicense(string guid) => throw new NotImplementedException("J42");
+
+		public virtual void OpenUrl(string url) => throw new NotImplementedException("J52");
+
+		public virtual IEnumerable<string> GetFilesForFont(string fontFamily) => throw new NotImplementedException("J49");
+
+		public virtual IEnumerable<ProjectAndEnabled> GetConsultantNotesProjectsStateForProject(string project) => throw new NotImplementedException("J15");
+
+		public virtual void ApplyConsultantNotesProjectsStateForProject(string project) => throw new NotImplementedException("J05");
+
+		public virtual void SetConsultantNotesProjectsStateForProject(string project, IEnumerable<ProjectAndEnabled> consultantNotesProjectsState) => throw new NotImplementedException("J15");
+
+		public virtual void SetProjectHtml(string project, string book, string chapter, string html, string view) => throw new NotImplementedException("J07");
+
+		public virtual void SetProjectUsfm(string project, string book, string chapter, string verse, string usfm) => throw new NotImplementedException("J07");
+
+		public virtual string GetProjectCopyrightNotice(string project) => throw new NotImplementedException("J02");
+
+		public virtual void UpdateSelection(ref int start, ref int length, string before, string after) => throw new NotImplementedException();
+
+		public virtual string ConvertHtmlToUsfm(string project, string html) => throw new NotImplementedException();
+
+		public virtual string ConvertUsfmToHtml(string project, string usfm, string view = "Basic") => throw new NotImplementedException("J05");
+
+		public virtual string ConvertUsfmToUsx(string project, string usfm, string view = "Basic", string book = null, bool includeAnnotations = false) => throw new NotImplementedException("J06");
+
+		public virtual string GetFootnote(string project, string book, string chapter, string verse, string id, string jsonHtmlFootNote, bool includeAnnotations) => throw new NotImplementedException("J08");
+
+		public virtual void ClickOnAnnotation(string project, string id) => throw new NotImplementedException("J16");
+
+		public virtual TranslationStatusJS GetTranslationStatusFromAnnotationId(string project, string annotationId) => throw new NotImplementedException("J16");
+
+		public virtual string StartCreateNewComment(string project, HtmlSelection htmlSelection) => throw new NotImplementedException("J13");
+
+		public virtual string GetCommentFromAnnotationId(string project, string annotationId) => throw new NotImplementedException("J12");
+
+		public virtual string GetComment(string project, string id) => throw new NotImplementedException("J12");
+
+		public virtual string GetComments(string[] projects, string currentBook, string currentChapter, string currentVerse, string filter, string locationFilter, string tagFilter, string textFilter) => throw new NotImplementedException("J12");
+
+		public virtual CommentsJS GetCommentForWord(ProjectAndWord projectAndWord) => throw new NotImplementedException("J23");
+
+		public virtual IEnumerable<TagInfoJS> GetProjectTags(string[] project, bool includeConflict = false, bool includeSpelling = false, bool includeBiblicalTerm = false) => throw new NotImplementedException("J14");
+
+		public virtual void SetProjectTags(string project, List<TagInfoJS> tags) => throw new NotImplementedException("J14");
+
+		public virtual IEnumerable<string> GetAllNoteTagIcons(string project) => throw new NotImplementedException("J14");
+
+		public virtual bool HasConflictNoteVerseChanged(string project, string threadId) => throw new NotImplementedException("J12");
+
+		public virtual void InitializeBiblicalTermsCache(string project, System.Action<string, string> changeListener) => throw new NotImplementedException("J17");
+
+		public virtual string GetBiblicalTerms(jsonInterops.biblicalTerms.BiblicalTermsDataRequest dataRequest, string currentBook, string currentChapter, string currentVerse) => throw new NotImplementedException("J17");
+
+		public virtual void UpdateBiblicalTerm(jsonInterops.biblicalTerms.UpdateTerm updateTerm) => throw new NotImplementedException("J18");
+
+		public virtual void UpdateBiblicalTermOccurrence(jsonInterops.biblicalTerms.UpdateTermOccurrence updateTermOccurrence) => throw new NotImplementedException("J18");
+
+		public virtual string GetBiblicalTermOccurrences(jsonInterops.biblicalTerms.TermOccurrence dataRequest, string currentBook, string currentChapter, string currentVerse) => throw new NotImplementedException("J17");
+
+		public virtual IEnumerable<Language> GetLanguages(string project) => throw new NotImplementedException("J41");
+
+		public virtual IEnumerable<Language> GetLanguages() => throw new NotImplementedException("J41");
+
+		public virtual IEnumerable<Language> SuggestLanguages(string text) => throw new NotImplementedException("J41");
+
+		public virtual string GetProjectLanguagesCSS(string project) => throw new NotImplementedException("J05");
+
+		public virtual string GetProjectsUSFMCSS(string project, string nestId) => throw new NotImplementedException("J05");
+
+		public virtual string GetBiblicalTermNotes(jsonInterops.biblicalTerms.TermOccurrence dataRequest) => throw new NotImplementedException("J17");
+
+		public virtual string GetBiblicalTermDescription(jsonInterops.biblicalTerms.TermOccurrence dataRequest) => throw new NotImplementedException("J17");
+
+		public virtual jsonInterops.Interlinearizer.InterlinearVerseData GetInterlinearVerseWords(string project, string book, string chapter, string verse, string glossLanguage) => throw new NotImplementedException("J19");
+
+		public virtual void SetInterlinearVerseWords(string project, string book, string chapter, string verse, string glossLanguage, jsonInterops.Interlinearizer.InterlinearVerseData interlinearVerseData) => throw new NotImplementedException("J19");
+
+		public virtual string ComputeHash(string project, string book, string chapter, string verse) => throw new NotImplementedException("J19");
+
+		public virtual string ValidateAnalysis(string project, string text) => throw new NotImplementedException("J21");
+
+		public virtual IEnumerable<jsonInterops.Interlinearizer.Lexeme> ParseAnalysis(string project, string text) => throw new NotImplementedException("J21");
+
+		public virtual string GetWordAnalyses(string project, string word, IEnumerable<jsonInterops.Interlinearizer.Lexeme> existingAnalysis, bool allowGuess) => throw new NotImplementedException("J21");
+
+		public virtual IEnumerable<string> GetAllWordAnalyses(string project, string word) => throw new NotImplementedException("J21");
+
+		public virtual void DeleteWordAnalysis(string project, string word, string analysis) => throw new NotImplementedException("J21");
+
+		public virtual void AddWordAnalysis(string project, string word, string analysis) => throw new NotImplementedException("J21");
+
+		public virtual ProjectBookChapterVerse FindNextUnapprovedVerse(string project, string book, string chapter, string verse, string glossLanguage) => throw new NotImplementedException("J19");
+
+		public virtual IEnumerable<jsonInterops.Interlinearizer.GlossaryEntry> GetGlossaryEntries(string project, string glossLanguage) => throw new NotImplementedException("J20");
+
+		public virtual void UpdateGlossaryEntry(string project, string glossLanguage, string form, string oldGloss, string type, string newGloss) => throw new NotImplementedException("J20");
+
+		public virtual IEnumerable<string> GetLexiconEntries(string project, string glossLanguage, string word, string type) => throw new NotImplementedException("J20");
+
+		public virtual void RemoveLexiconEntry(string project, string glossLanguage, string word, string type, string gloss) => throw new NotImplementedException("J20");
+
+		public virtual bool UpdateComment(string project, CommentsJS comment, string reviewersName) => throw new NotImplementedException("J13");
+
+		public virtual bool IsRegistered { get; } bool UpdateRegistration(string jsonRegistrationDetails) => throw new NotImplementedException("J43");
+
+		public virtual bool IsValidRegistration(string name, string code) => throw new NotImplementedException("J43");
+
+		public virtual bool CanSaveChapter(string projectName, string bookName, string chapterName) => throw new NotImplementedException("J07");
+
+		public virtual bool HasRenderingsPermission(string projectName) => throw new NotImplementedException("J10");
+
+		public virtual bool CanEdit(PermissionCheck check) => throw new NotImplementedException("J10");
+
+		public virtual void MarkPointInHistory(string projectName, string jsonCommitMessage) => throw new NotImplementedException("J37");
+
+		public virtual int GetNumberOfRevs(string projectName) => throw new NotImplementedException("J37");
+
+		public virtual bool IsUpper(string project, string str) => throw new NotImplementedException("J24");
+
+		public virtual string ToUpper(string project, string str) => throw new NotImplementedException("J24");
+
+		public virtual HistoryEntry GetHistoryEntry(string projectName, string[] bookFilter, string[] chapterFilter, int distanceFromTip) => throw new NotImplementedException("J37");
+
+		public virtual IEnumerable<HistoryEntry> GetHistoryEntries(string projectName, string[] bookFilter, string[] chapterFilter, int distanceFromTip = 0, int maxNumberOfEntries = -1) => throw new NotImplementedException("J37");
+
+		public virtual string ReportFeedback(string title, string severity, string project, string steps, string repeatable, string results, string expectedResults, string organization, bool sendScreenShot, string html, string screenshotdataurl) => throw new NotImplementedException("J50");
+
+		public virtual void ReportException(string message, string stack) => throw new NotImplementedException("J50");
+
+		public virtual void ReportException(System.Exception e) => throw new NotImplementedException("J50");
+
+		public virtual void SaveWorkspaces(string layoutName, GlobalState gs) => throw new NotImplementedException("J47");
+
+		public virtual void DeleteWorkspaceLayout(string layoutName) => throw new NotImplementedException("J47");
+
+		public virtual string GetUserWorkspaceLayoutNames() => throw new NotImplementedException("J47");
+
+		public virtual bool IsResource(string project) => throw new NotImplementedException();
+
+		public virtual bool IsNoteOnlyProject(string project) => throw new NotImplementedException("J12");
+
+		public virtual bool IsEnhancedResource(string project) => throw new NotImplementedException("J32");
+
+		public virtual string GetFullName(string project) => throw new NotImplementedException("J02");
+
+		public virtual IEnumerable<SearchResult> Search(string searchProject, string searchText, SearchFilter filter, SearchRestriction restriction, string book, string chapter, bool matchCase, bool onlyVerseText, string[] bookList, int limit = 1000) => throw new NotImplementedException("J26");
+
+		public virtual IEnumerable<CheckResult> RunBasicChecks(string project, string[] checks, string[] books, int firstChapter = -1, int lastChapter = -1) => throw new NotImplementedException("J27");
+
+		public virtual IEnumerable<CheckDefinition> GetAvailableChecksNames() => throw new NotImplementedException("J27");
+
+		public virtual bool ParseVerseRef(string scrTextName, string verseRef, out string book, out string chapter, out string verse) => throw new NotImplementedException("J05");
+
+		public virtual void RequestInstallFont() => throw new NotImplementedException("J49");
+
+		public virtual string AutoCorrect(string project, string context) => throw new NotImplementedException("J25");
+
+		public virtual int DetermineAutoCorrectContextNeeded(string project) => throw new NotImplementedException("J25");
+
+		public virtual void MarkThreadRead(string project, string commentId) => throw new NotImplementedException("J12");
+
+		public virtual void ImportProjectFromURL(string url) => throw new NotImplementedException("J36");
+
+		public virtual string TakeScreenshot(string htmlDump) => throw new NotImplementedException("J50");
+
+		public virtual DeviceOnlyPersistedScrTextState GetDeviceOnlyPersistedScrTextState(string project, ViewType viewType) => throw new NotImplementedException("J19");
+
+		public virtual void SetDeviceOnlyPersistedScrTextState(string project, ViewType viewType, DeviceOnlyPersistedScrTextState state) => throw new NotImplementedException("J19");
+
+		public virtual void SaveDeviceOnlyPersistedScrTextState() => throw new NotImplementedException();
+
+		public virtual string GetLogPageReverse(int pageNum) => throw new NotImplementedException("J50");
+
+		public virtual void ResetSettings() => throw new NotImplementedException("J44");
+
+		public virtual bool CanInsertNote(string project) => throw new NotImplementedException("J13");
+
+		public virtual string QueryOtherDevices() => throw new NotImplementedException("J35");
+
+		public virtual bool Commit(string projectName, string message) => throw new NotImplementedException("J37");
+
+		public virtual void OpenWiFiSettings() => throw new NotImplementedException("J35");
+
+		public virtual string BookIdToName(string id) => throw new NotImplementedException("J03");
+
+		public virtual int BookNameToNumber(string bookName) => throw new NotImplementedException("J03");
+
+		public virtual string BookNumberToId(int number) => throw new NotImplementedException("J03");
+
+		public virtual string BookNumberToName(int number) => throw new NotImplementedException("J03");
+
+		public virtual Book GetBook(int number) => throw new NotImplementedException("J03");
+
+		public virtual string GreekTrans(string word) => throw new NotImplementedException("J30");
+
+		public virtual string HebrewTrans(string word) => throw new NotImplementedException("J30");
+
+		public virtual void HideSRProject(string project, bool hide) => throw new NotImplementedException("J33");
+
+		public virtual string GetVersificationFile(string name) => throw new NotImplementedException("J04");
+
+		public virtual string GetCustomVersificationFile(string project) => throw new NotImplementedException("J04");
+
+		public virtual Folder GetFilesAndFolders(string relativePath) => throw new NotImplementedException("J51");
+
+		public virtual void DeleteFile(string relativePath) => throw new NotImplementedException("J51");
+
+		public virtual string ReadFile(string relativePath) => throw new NotImplementedException("J51");
+
+		public virtual WordListEntry[] GetWordList(WordListRequest wordListRequest) => throw new NotImplementedException("J22");
+
+		public virtual WordListVerseEntry[] GetWordOccurrence(WordOccurrenceRequest wordOccurrenceRequest) => throw new NotImplementedException("J22");
+
+		public virtual WordListEntry GetWordListSingleWord(WordOccurrenceRequest singleWordRequest) => throw new NotImplementedException("J22");
+
+		public virtual string GetWordSpellingStatus(WordSpellingStatus WordSpellingStatus) => throw new NotImplementedException("J23");
+
+		public virtual void UpdateWordSpellingStatus(WordSpellingStatus updateWordSpellingStatus) => throw new NotImplementedException("J23");
+
+		public virtual IEnumerable<WordSpellingStatus> WordListCheckPhraseSpelling(string project, string phrase) => throw new NotImplementedException("J23");
+
+		public virtual IEnumerable<SpellingSuggestionResult> GetSpellingSuggestions(string project, string word, int limit) => throw new NotImplementedException("J23");
+
+		public virtual IEnumerable<System.Tuple<string, string>> GetProjectStages(string project) => throw new NotImplementedException("J29");
+
+		public virtual IEnumerable<MyTaskRowBase> GetMyTasksAndChecks(string project, string book) => throw new NotImplementedException("J29");
+
+		public virtual string GetNextBookWithMyTasks(string project, string book, bool forward) => throw new NotImplementedException("J29");
+
+		public virtual MyTaskRowBase UpdateTask(string project, string book, string taskId, string action, int[] chapters) => throw new NotImplementedException("J29");
+
+		public virtual void RefreshTasksAndChecksCaches(string project, string book, string taskId) => throw new NotImplementedException("J29");
+
+		public virtual IEnumerable<ParallelPassage> GetParallelPassages(ParallelPassagesRequest request, System.Action<string, string> changeListener) => throw new NotImplementedException("J28");
+
+		public virtual string GetParallelPassage(ParallelPassageRequest request, System.Action<string, string> changeListener) => throw new NotImplementedException("J28");
+
+		public virtual string GetParallelPassageStatus(SingleParallelPassage passage) => throw new NotImplementedException("J28");
+
+		public virtual string GetOutdatedPassageDiff(SingleParallelPassage statusRequest) => throw new NotImplementedException("J28");
+
+		public virtual string ToggleParallelPassageStatus(SingleParallelPassage passage) => throw new NotImplementedException("J28");
+
+		public virtual void SaveTasks(string project) => throw new NotImplementedException("J29");
+
+		public virtual string GetProjectImageUrl(string project, string image) => throw new NotImplementedException("J09");
+
+		public virtual string GetProjectFileContent(string project, string image) => throw new NotImplementedException("J09");
+
+		public virtual IEnumerable<string> GetProjectFigures(string project) => throw new NotImplementedException("J09");
+
+		public virtual void AddFigureToProject(string project, string imagePath) => throw new NotImplementedException("J09");
+
+		public virtual string LookupFigureFullPath(string uri) => throw new NotImplementedException("J09");
+
+		public virtual SLTData GetSLTData(SLTRequest request) => throw new NotImplementedException("J30");
+
+		public virtual IEnumerable<UserPermissions> GetUserPermissions(string project) => throw new NotImplementedException("J11");
+
+		public virtual IEnumerable<string> GetAllOtherPermissions() => throw new NotImplementedException("J11");
+
+		public virtual void SetUserPermissions(string project, IEnumerable<UserPermissions> permissions) => throw new NotImplementedException("J11");
+
+		public virtual string AddUserToProject(string project, string user) => throw new NotImplementedException("J11");
+
+		public virtual void RemoveUserFromProject(string project, string user) => throw new NotImplementedException("J11");
+
+		public virtual void ChangeUserRole(string project, string user, string role) => throw new NotImplementedException("J11");
+
+		public virtual IEnumerable<string> ReadAutoCorrect(string project) => throw new NotImplementedException("J25");
+
+		public virtual void UpdateAutoCorrect(string project, IEnumerable<string> entries) => throw new NotImplementedException("J25");
+
+		public virtual IEnumerable<Project> GetSLTDictionaries() => throw new NotImplementedException("J31");
+
+		public virtual SLTDictionaryData GetSLTDictionaryData(string name) => throw new NotImplementedException("J31");
+
+		public virtual string GetSLTDictionaryFigure(string dictionary, string figure) => throw new NotImplementedException("J31");
+
+		public virtual IEnumerable<Project> GetEnhancedResourceProjects() => throw new NotImplementedException("J32");
+
+		public virtual IEnumerable<MarbleTokenJS> GetMarbleTokens(string project, string book, string chapter, string verse) => throw new NotImplementedException("J32");
+
+		public virtual MarbleLexicalEntryJS GetMarbleLexicalEntry(string dbkey) => throw new NotImplementedException("J32");
+
+		public virtual MarbleSourceWord FindMarbleSourceWord(string verseRefString) => throw new NotImplementedException("J32");
+
+		public virtual MarbleTokenJS FindMarbleToken(string project, string wordRef) => throw new NotImplementedException("J32");
+
+		public virtual MarbleSemanticLexicalDomainJS GetMarbleSemanticDomain(string book, string domainId) => throw new NotImplementedException("J32");
+
+		public virtual IEnumerable<MarbleSelectedSenseJS> FindMarbleDomainEntries(string book, string domainId, string languageCode) => throw new NotImplementedException("J32");
+
+		public virtual object GetProgressToken() => throw new NotImplementedException("J33");
+
+		public virtual void CancelProgress(object progressToken) => throw new NotImplementedException("J33");
+
+		public virtual void ResetProgress(object progressToken) => throw new NotImplementedException("J33");
+
+		public virtual VerseRefJS GetUnfinishedVerse(VerseRefJS verseRefJS, bool previous) => throw new NotImplementedException("J16");
+		#endregion
+	}
+}
