@@ -51,7 +51,7 @@ namespace PTLite
 			// Otherwise it goes full screen whenever soft keyboard shows (esp. in landscape)
 			MainPage = _contentPage;
 
-			Xamarin.Forms.Application.Current.On<Android> ().UseWindowSoftInputModeAdjust (WindowSoftInputModeAdjust.Resize);
+			Xamarin.Forms.Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android> ().UseWindowSoftInputModeAdjust (WindowSoftInputModeAdjust.Resize);
 		}
 
 		public bool IsModalDialogShown { get; private set; }

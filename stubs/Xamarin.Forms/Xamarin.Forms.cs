@@ -170,8 +170,8 @@ namespace Xamarin.Forms.PlatformConfiguration.AndroidSpecific
 	{
 		public static WindowSoftInputModeAdjust SoftInputModeAdjust { get; private set; }
 
-		public static IPlatformElementConfiguration<PlatformConfiguration.Android, Forms.Application> UseWindowSoftInputModeAdjust(
-			this IPlatformElementConfiguration<PlatformConfiguration.Android, Forms.Application> config, WindowSoftInputModeAdjust value)
+		public static IPlatformElementConfiguration<PlatformConfiguration.Android, global::Xamarin.Forms.Application> UseWindowSoftInputModeAdjust(
+			this IPlatformElementConfiguration<PlatformConfiguration.Android, global::Xamarin.Forms.Application> config, WindowSoftInputModeAdjust value)
 		{
 			SoftInputModeAdjust = value;
 			return config;

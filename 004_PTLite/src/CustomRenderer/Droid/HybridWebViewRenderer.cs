@@ -7,6 +7,7 @@ using Android.Content;
 using Android.Util;
 using Android.Views;
 using Android.Webkit;
+using CustomRenderer.Droid;
 using Java.Interop;
 using PTLite;
 using PTLite.Droid;
