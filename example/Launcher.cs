@@ -1,0 +1,56 @@
+using System;
+using System.Threading;
+using Android.Webkit;
+using PTLite.Droid;
+using Xamarin.Forms;
+
+namespace PTLite.Launcher
+{
+	/// <summary>
+	/// The start: does the Android device's part (a device folder, the main thread, launching MainActivity)
+	/// and the web page's (its opening calls, and calls through the bridge exactly as window.invokeCSharpAction makes them).
+	/// </summary>
+	public sealed class Launcher : IDisposable
+	{
+		readonly CancellationTokenSource _mainThread = new CancellationTokenSource();
+		readonly Action<string> _pageOutput;
+		JSBridge _bridge;
+		int _lastCallbackId;
+
+		Launcher(Action<string> pageOutput)
+		{
+			_pageOutput = pageOutput;
+		}
+
+		/// <summary>Starts the program on a device folder; every script C# sends to the page goes to pageOutput.</summary>
+		public static Launcher Start(string deviceDir, Action<string> pageOutput)
+		{
+			var launcher = new Launcher(pageOutput);
+			Android.App.Application.Create(deviceDir);
+			WebView.ScriptEvaluated += launcher.OnScriptEvaluated;
+			new Thread(() => Device.PumpMainThread(launcher._mainThread.Token)) { IsBackground = true, Name = "main" }.Start();
+			Device.BeginInvokeOnMainThread(() => Android.App.Activity.Launch(typeof(MainActivity), null));
+			while ((launcher._bridge = WebView.Current?.GetJavascriptInterface("jsBridge") as JSBridge) == null)
+				Thread.Sleep(20);
+			launcher.Call("beforeRender");
+			launcher.Call("ready");
+			return launcher;
+		}
+
+		void OnScriptEvaluated(object sender, string script) => _pageOutput(script);
+
+		/// <summary>Calls an action as the page does (a missing argument is '', a null one null), with a fresh callback id, and returns that id.</summary>
+		public string Call(string action, string simpleData = "", string json = "", string paneName = "")
+		{
+			string callbackId = "launcher" + Interlocked.Increment(ref _lastCallbackId);
+			_bridge.InvokeAction(paneName, action, simpleData, json, null, callbackId);
+			return callbackId;
+		}
+
+		public void Dispose()
+		{
+			WebView.ScriptEvaluated -= OnScriptEvaluated;
+			_mainThread.Cancel();
+		}
+	}
+}

@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using Newtonsoft.Json.Linq;
+
+namespace PTLite.Launcher
+{
+	/// <summary>
+	/// dotnet run --project example -- DEVICE_DIR
+	/// Reads calls from standard input, one a line, as a JSON array [action, simpleData, json], and prints every script sent to the page.
+	/// </summary>
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			if (args.Length != 1)
+			{
+				Console.Error.WriteLine("usage: dotnet run --project example -- DEVICE_DIR");
+				return 2;
+			}
+			Directory.CreateDirectory(args[0]);
+			using (Launcher launcher = Launcher.Start(Path.GetFullPath(args[0]), Console.WriteLine))
+			{
+				string line;
+				while ((line = Console.ReadLine()) != null)
+				{
+					if (string.IsNullOrWhiteSpace(line))
+						continue;
+					try
+					{
+						JArray call = JArray.Parse(line);
+						launcher.Call((string)call[0], Text(call, 1), Text(call, 2));
+					}
+					catch (Exception e) when (e is Newtonsoft.Json.JsonException || e is InvalidCastException)
+					{
+						Console.Error.WriteLine($"not a call [action, simpleData, json]: {e.Message}");
+					}
+				}
+			}
+			return 0;
+		}
+
+		static string Text(JArray call, int index)
+		{
+			if (call.Count <= index)
+				return "";
+			if (call[index].Type == JTokenType.Null)
+				return null;
+			return call[index].Type == JTokenType.String ? (string)call[index] : call[index].ToString(Newtonsoft.Json.Formatting.None);
+		}
+	}
+}
