@@ -1,0 +1,27 @@
+using System.IO;
+using System.Text;
+using System.Xml;
+using System.Xml.Serialization;
+using PtxUtils.Files;
+
+namespace PtxUtils
+{
+	/// <summary>Saves objects as XML.</summary>
+	public static class Memento
+	{
+		/// <summary>Serializes <paramref name="obj"/> to an XML file at <paramref name="path"/>, creating its folder.</summary>
+		public static void SetXml(object obj, string path)
+		{
+			string folder = Path.GetDirectoryName(path);
+			if (!string.IsNullOrEmpty(folder))
+				Directory.CreateDirectory(folder);
+			var serializer = new XmlSerializer(obj.GetType());
+			var settings = new XmlWriterSettings { Indent = true, Encoding = new UTF8Encoding(false) };
+			BackupFileUtils.WriteFileCreatingBackup(path, file =>
+			{
+				using (XmlWriter writer = XmlWriter.Create(file, settings))
+					serializer.Serialize(writer, obj);
+			});
+		}
+	}
+}
