@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+
+namespace NetLoc
+{
+	/// <summary>
+	/// Translates the user-interface strings. Strings are looked up by their English source text; a string with no
+	/// translation stays in English. Subclasses load a localization file and hand its table to <see cref="SetStrings"/>.
+	/// </summary>
+	public class Localizer
+	{
+		private static Localizer _default = new Localizer();
+		private Dictionary<string, string> _strings = new Dictionary<string, string>();
+
+		/// <summary>The localizer in use; setting null returns to English.</summary>
+		public static Localizer Default
+		{
+			get => _default;
+			set => _default = value ?? new Localizer();
+		}
+
+		/// <summary>The localized form of <paramref name="source"/>, or <paramref name="source"/> itself when there is none.</summary>
+		public static string Str(string source)
+		{
+			return Default.Localize(source);
+		}
+
+		public string Localize(string source)
+		{
+			if (source != null && _strings.TryGetValue(source, out string localized) && !string.IsNullOrEmpty(localized))
+				return localized;
+			return source;
+		}
+
+		/// <summary>Sets the lookup table from English source strings to their localized forms.</summary>
+		protected void SetStrings(IDictionary<string, string> strings)
+		{
+			_strings = new Dictionary<string, string>(strings);
+		}
+	}
+}
