@@ -1,0 +1,40 @@
+using System;
+
+namespace Paratext.Data
+{
+	public enum InternetAccessStatus
+	{
+		Available,
+		Disabled
+	}
+
+	/// <summary>Whether the internet may be used, and the servers to use.</summary>
+	public static class InternetAccess
+	{
+		/// <summary>The environment variable that points the program at another registry server, e.g. http://127.0.0.1:8080.</summary>
+		public const string RegistryServerVariable = "PTLITE_REGISTRY_SERVER";
+
+		private const string DefaultRegistryServer = "https://registry.paratext.org";
+		private static string _registryServer;
+
+		/// <summary>
+		/// Base URL of the registry server (no trailing slash): the value set here, else the
+		/// PTLITE_REGISTRY_SERVER environment variable, else the public registry.
+		/// </summary>
+		public static string RegistryServer
+		{
+			get
+			{
+				string server = _registryServer;
+				if (string.IsNullOrEmpty(server))
+					server = Environment.GetEnvironmentVariable(RegistryServerVariable);
+				if (string.IsNullOrEmpty(server))
+					server = DefaultRegistryServer;
+				return server.TrimEnd('/');
+			}
+			set => _registryServer = value;
+		}
+
+		public static InternetAccessStatus Status { get; set; } = InternetAccessStatus.Available;
+	}
+}
