@@ -36,14 +36,14 @@ namespace SharedNonPortable
                 return;
             }
 
-            var type = CSharpObject.AlertSeverity.Normal;
+            var type = CSharpObject.AlertSeverity.Info;
             switch (alertLevel)
             {
                 case AlertLevel.VeryImportant:
                     type = CSharpObject.AlertSeverity.Error;
                     break;
                 case AlertLevel.Warning:
-                    type = CSharpObject.AlertSeverity.Normal;
+                    type = CSharpObject.AlertSeverity.Info;
                     break;
                 case AlertLevel.Important:
                     type = CSharpObject.AlertSeverity.Warning;
