@@ -6,6 +6,8 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using Paratext.Data;
+using Paratext.Data.Archiving;
+using Paratext.Data.Users;
 using PTLite.jsonInterops;
 using PtxUtils;
 using Xamarin.Forms;
@@ -178,7 +180,7 @@ namespace PTLite
 		public virtual RegistrationDetails GetRegisteredUser()
 		{
 			var user = RegistrationInfo.DefaultUser;
-			return new RegistrationDetails { name = user.Name, code = user.RegistrationCode, email = user.EmailAddress };
+			return new RegistrationDetails { name = user.Name, code = user.RegistrationCode };
 		}
 
 		public virtual ProjectMeta GetProjectMeta()
@@ -396,7 +398,9 @@ namespace PTLite
 
 		public virtual bool UpdateComment(string project, CommentsJS comment, string reviewersName) => throw new NotImplementedException("J13");
 
-		public virtual bool IsRegistered { get; } bool UpdateRegistration(string jsonRegistrationDetails) => throw new NotImplementedException("J43");
+		public virtual bool IsRegistered => throw new NotImplementedException("J43");
+
+		public virtual bool UpdateRegistration(string jsonRegistrationDetails) => throw new NotImplementedException("J43");
 
 		public virtual bool IsValidRegistration(string name, string code) => throw new NotImplementedException("J43");
 
@@ -593,6 +597,10 @@ namespace PTLite
 		public virtual void ResetProgress(object progressToken) => throw new NotImplementedException("J33");
 
 		public virtual VerseRefJS GetUnfinishedVerse(VerseRefJS verseRefJS, bool previous) => throw new NotImplementedException("J16");
+
+		public virtual IEnumerable<LocLanguageInfo> GetLocalizationLanguages() => throw new NotImplementedException("J48");
+
+		public virtual GlobalState GetWorkspaces(string layoutName = "") => throw new NotImplementedException("J47");
 		#endregion
 	}
 }

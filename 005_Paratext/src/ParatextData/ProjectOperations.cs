@@ -1,0 +1,12 @@
+namespace Paratext.Data
+{
+	/// <summary>Removes a project from the device.</summary>
+	public interface IProjectDeleter
+	{
+	}
+
+	/// <summary>Brings a project or resource of an older format up to date.</summary>
+	public interface IMigrationOperations
+	{
+	}
+}
