@@ -30,6 +30,24 @@ namespace Android.Content
 
 		internal static void InstallApp(string dataDir)
 		{
+			// Installing an app makes its private files folder.
+			Directory.CreateDirectory(Path.Combine(dataDir, "files"));
+			// The system tools that the app runs by their Android paths are this machine's.
+			foreach (string tool in new[] { "chmod", "ln" })
+			{
+				try
+				{
+					if (!File.Exists("/system/bin/" + tool))
+					{
+						Directory.CreateDirectory("/system/bin");
+						File.CreateSymbolicLink("/system/bin/" + tool, "/bin/" + tool);
+					}
+				}
+				catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+				{
+					Console.Error.WriteLine($"The device has no /system/bin/{tool}: {e.Message}");
+				}
+			}
 			_packageManager = new PackageManager(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"), dataDir);
 		}
 

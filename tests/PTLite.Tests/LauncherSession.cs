@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace PTLite.Tests
+{
+	/// <summary>
+	/// The program started by the launcher's own start code on a temporary device folder, with what it sends to the page.
+	/// </summary>
+	public sealed class LauncherSession : IDisposable
+	{
+		readonly BlockingCollection<string> _scripts = new BlockingCollection<string>();
+		readonly List<string> _seen = new List<string>();
+		readonly Launcher.Launcher _launcher;
+
+		public LauncherSession(Action<string> prepareDevice = null)
+		{
+			DeviceDir = Path.Combine(Path.GetTempPath(), "ptlite-test-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(DeviceDir);
+			prepareDevice?.Invoke(DeviceDir);
+			_launcher = Launcher.Launcher.Start(DeviceDir, _scripts.Add);
+			WaitFor("window.readyDone();");
+		}
+
+		public string DeviceDir { get; }
+
+		public string ProjectsDir => Path.Combine(DeviceDir, "files", "Paratext8Projects");
+
+		/// <summary>Waits for a script that contains the text, and returns it.</summary>
+		public string WaitFor(string text, int seconds = 30)
+		{
+			lock (_seen)
+			{
+				string found = _seen.FirstOrDefault(s => s.Contains(text));
+				if (found != null)
+					return found;
+				while (_scripts.TryTake(out string script, TimeSpan.FromSeconds(seconds)))
+				{
+					_seen.Add(script);
+					if (script.Contains(text))
+						return script;
+				}
+			}
+			throw new TimeoutException($"the page got no script with {text}");
+		}
+
+		/// <summary>Calls an action and returns what its success callback carries (null for null); a fail callback throws.</summary>
+		public string Call(string action, string simpleData = "", string json = "")
+		{
+			string id = _launcher.Call(action, simpleData, json);
+			string script = WaitFor($"window.csharp.callbacks['{id}");
+			Assert.True(script.StartsWith($"window.csharp.callbacks['{id}success']"), script);
+			Match match = Regex.Match(script, @"^[^(]*\((null|true) && '((?:[^'\\]|\\.)*)'\);");
+			return match.Groups[1].Value == "null" ? null : Regex.Unescape(match.Groups[2].Value.Replace("\\'", "'"));
+		}
+
+		/// <summary>Calls an action that must fail, and returns its fail callback.</summary>
+		public string CallFailing(string action, string simpleData = "", string json = "")
+		{
+			string id = _launcher.Call(action, simpleData, json);
+			string script = WaitFor($"window.csharp.callbacks['{id}");
+			Assert.StartsWith($"window.csharp.callbacks['{id}fail']", script);
+			return script;
+		}
+
+		public void Dispose()
+		{
+			_launcher.Dispose();
+			try
+			{
+				Directory.Delete(DeviceDir, true);
+			}
+			catch (IOException)
+			{
+			}
+		}
+	}
+
+	[CollectionDefinition("Launcher", DisableParallelization = true)]
+	public class LauncherCollection
+	{
+	}
+}
