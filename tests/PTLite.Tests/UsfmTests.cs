@@ -3,7 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml;
+using System.Xml.XPath;
 using Paratext.Data;
+using Paratext.Data.ScriptureTextTreatment;
 using Xunit;
 
 namespace PTLite.Tests
@@ -51,6 +53,20 @@ namespace PTLite.Tests
 				"<char style=\"fq\">law</char>.</note><verse eid=\"PSA 1:2\" /></para><para style=\"s1\">Next</para>" +
 				"<para style=\"p\"><verse number=\"3\" style=\"v\" sid=\"PSA 1:3\" /><figure style=\"fig\" file=\"tree.jpg\" size=\"col\">Tree</figure>" +
 				"<verse eid=\"PSA 1:3\" /></para><chapter eid=\"PSA 1\" /></usx>", usx);
+		}
+
+		[Fact]
+		public void UsxFragmenter_GivesBackAVersesUsfmWithItsTextNodesAtTheirOffsets()
+		{
+			var usx = new XmlDocument();
+			usx.LoadXml(Usx("\\id MAT\n\\c 1\n\\p\n\\v 1 One\n\\v 2 The \\w Lord|lemma=\"kurios\"\\w* said\\f + \\fr 1.2 \\ft Or\\f*\n\\q1 go \\nd x \\+add y\\+add*\\nd*\n\\v 3 Three"));
+			XPathNavigator verse2 = usx.CreateNavigator().SelectSingleNode("//verse[@number='2']");
+
+			var fragments = UsxFragmenter.FindFragments(_stylesheet, verse2, XPathExpression.Compile("verse | chapter | book"), out string usfm);
+
+			Assert.Equal("\\v 2 The \\w Lord|lemma=\"kurios\"\\w* said\\f + \\fr 1.2 \\ft Or\\f*\n\\q1 go \\nd x \\+add y\\+add*\\nd*", usfm.TrimEnd());
+			Assert.All(fragments, f => Assert.Equal(f.Text, usfm.Substring(f.Offset, f.Text.Length)));
+			Assert.Equal(new[] { "The ", "Lord", " said", "1.2 ", "Or", "go ", "x ", "y" }, fragments.Select(f => f.Text));
 		}
 
 		[Fact]
