@@ -70,6 +70,19 @@ namespace PTLite.Tests
 		}
 
 		[Fact]
+		public void TagValidator_ChecksParagraphsAgainstTheMarkersTheyOccurUnder()
+		{
+			var stack = new System.Collections.Generic.List<ScrTag>();
+			bool Valid(string marker) => TagValidator.IsParagraphTagValid(stack, _stylesheet.GetTag(marker), true);
+
+			Assert.False(Valid("p"));
+			Assert.True(Valid("id") && Valid("ip"));
+			Assert.False(Valid("q1"));
+			Assert.True(Valid("c") && Valid("rem") && Valid("p") && Valid("s1") && Valid("q1"));
+			Assert.Equal(new[] { "id", "c", "q1" }, stack.Select(t => t.Marker));
+		}
+
+		[Fact]
 		public void Stylesheet_ReadsAMarkersPropertiesFromTheStyFile()
 		{
 			ScrTag tag = _stylesheet.GetTag("q2");

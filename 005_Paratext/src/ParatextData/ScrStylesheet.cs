@@ -262,15 +262,15 @@ namespace Paratext.Data
 	{
 		/// <summary>
 		/// Whether <paramref name="tag"/> may come here: a tag with occurs-under markers must find one of them among
-		/// the paragraph-level markers in <paramref name="stack"/> (the markers it is under, outermost first); one
-		/// without them (\id) starts a new stack; an unknown marker is not checked. When
-		/// <paramref name="updateStack"/>, a valid tag then ends the stack, above the marker it was found under.
+		/// the paragraph-level markers in <paramref name="stack"/> (the markers it is under, outermost first); a tag
+		/// without them, or an unknown one, may come anywhere. When <paramref name="updateStack"/>, a valid tag with
+		/// occurs-under markers then ends the stack, above the marker it was found under, and \id starts it anew.
 		/// </summary>
 		public static bool IsParagraphTagValid(List<ScrTag> stack, ScrTag tag, bool updateStack)
 		{
-			if (tag.StyleType == ScrStyleType.Unknown)
+			if (tag.StyleType == ScrStyleType.Unknown || tag.OccursUnderList.Count == 0 && tag.Marker != "id")
 				return true;
-			int under = tag.OccursUnderList.Count == 0 ? -1 : stack.FindLastIndex(t => tag.OccursUnderList.Contains(t.Marker));
+			int under = stack.FindLastIndex(t => tag.OccursUnderList.Contains(t.Marker));
 			if (tag.OccursUnderList.Count > 0 && under < 0)
 				return false;
 			if (updateStack)
