@@ -7,9 +7,11 @@ using System.Linq;
 using Newtonsoft.Json;
 using Paratext.Data;
 using Paratext.Data.Archiving;
+using Paratext.Data.ProjectSettingsAccess;
 using Paratext.Data.Users;
 using PTLite.jsonInterops;
 using PtxUtils;
+using SIL.Scripture;
 using Xamarin.Forms;
 
 namespace PTLite
@@ -195,6 +197,115 @@ namespace PTLite
 		}
 		#endregion
 
+		#region projects, books and versifications
+		public virtual IEnumerable<Project> GetProjects(bool includeResources, bool includeConsultantNotes, bool includeMarbleProjects, bool joined = true)
+		{
+			return ScrTextCollection.ScrTexts(includeResources ? IncludeProjects.AllAccessible : IncludeProjects.ScriptureOnly)
+				.Select(s => new Project(s.Name, s.Settings.FullName, s.Name, s.Settings.FullName, s.IsResourceProject, s.Settings.LanguageName))
+				.ToList();
+		}
+
+		public virtual string GetFullName(string project) => ScrTextCollection.Find(project)?.Settings.FullName;
+
+		public virtual string GetProjectCopyrightNotice(string project)
+		{
+			ScrText scrText = ScrTextCollection.Find(project);
+			return scrText == null ? null : scrText.Settings.Copyright ?? "";
+		}
+
+		public virtual void DeleteProject(string repo)
+		{
+			ScrText scrText = ScrTextCollection.Find(repo);
+			if (scrText != null)
+				new PTLiteProjectDeleter().DeleteProject(scrText);
+		}
+
+		/// <summary>The books of the project (none for an unknown project); in review mode, those its restricted stages allow.</summary>
+		public virtual List<BookInfo> GetBooks(string project, ReadOnlyLockStateJSON readOnlyLockState)
+		{
+			ScrText scrText = ScrTextCollection.Find(project);
+			if (scrText == null)
+				return new List<BookInfo>();
+			bool restricted = readOnlyLockState != null && readOnlyLockState.enabled &&
+				(readOnlyLockState.restrictedStages?.Any(s => s.name == project) ?? false);
+			return scrText.BooksPresentSet.SelectedBookNumbers
+				.Select(bookNum => new BookInfo(Canon.BookNumberToId(bookNum), EnglishBookNames.Name(bookNum), bookNum, ChaptersInBook(scrText, bookNum)))
+				.Where(book => !restricted || IsBookInCompletedStage(project, book.bookCode, readOnlyLockState))
+				.ToList();
+		}
+
+		/// <summary>Looks for the project's book files again (after books were added).</summary>
+		public virtual void ClearBookCache(string project) => ScrTextCollection.Find(project)?.Settings.ClearBooksPresent();
+
+		/// <summary>The chapters of a book the project has (0 when it doesn't): as many as its versification gives the book, or
+		/// for a book the versification has none of (front matter, glossary...) as many as the text has.</summary>
+		static int ChaptersInBook(ScrText scrText, int bookNum)
+		{
+			if (!scrText.BooksPresentSet.IsSelected(bookNum))
+				return 0;
+			int chapters = scrText.Settings.Versification.GetLastChapter(bookNum);
+			return chapters > 0 ? chapters : ScrText.SplitIntoChapters(scrText.Name, bookNum, scrText.GetText(bookNum)).Count;
+		}
+
+		public virtual int GetChaptersInBook(string project, string bookId)
+		{
+			ScrText scrText = ScrTextCollection.Find(project);
+			return scrText == null ? 0 : ChaptersInBook(scrText, Canon.BookIdToNumber(bookId));
+		}
+
+		/// <summary>The verses of a chapter in the project's versification; 0 for an unknown project, a book it doesn't have, or a chapter past the end.</summary>
+		public virtual int GetVersesInChapter(string project, string bookId, int chapter)
+		{
+			ScrText scrText = ScrTextCollection.Find(project);
+			int bookNum = Canon.BookIdToNumber(bookId);
+			if (scrText == null || !scrText.BooksPresentSet.IsSelected(bookNum))
+				return 0;
+			return scrText.Settings.Versification.GetLastVerse(bookNum, chapter);
+		}
+
+		public virtual string BookIdToName(string id) => EnglishBookNames.Name(Canon.BookIdToNumber(id));
+
+		public virtual int BookNameToNumber(string bookName) => EnglishBookNames.Number(bookName);
+
+		public virtual string BookNumberToId(int number)
+		{
+			string id = Canon.BookNumberToId(number);
+			return id == "" ? null : id;
+		}
+
+		public virtual string BookNumberToName(int number) => EnglishBookNames.Name(number);
+
+		public virtual Book GetBook(int number)
+		{
+			return new Book
+			{
+				bookNum = number,
+				bookId = BookNumberToId(number),
+				bookName = EnglishBookNames.Name(number),
+				oldTestament = Canon.IsBookOT(number),
+				newTestament = Canon.IsBookNT(number),
+			};
+		}
+
+		/// <summary>The text of a versification file of the app's Paratext files (name without ".vrs"), or null when there is none.</summary>
+		public virtual string GetVersificationFile(string name)
+		{
+			if (string.IsNullOrEmpty(name) || Path.GetFileName(name) != name)
+				return null;
+			string path = Path.Combine(Files, "paratext", name + ".vrs");
+			return File.Exists(path) ? File.ReadAllText(path) : null;
+		}
+
+		/// <summary>The text of the project's custom.vrs, or null when the project has none (or is unknown).</summary>
+		public virtual string GetCustomVersificationFile(string project)
+		{
+			ScrText scrText = ScrTextCollection.Find(project);
+			if (scrText == null || !scrText.FileManager.Exists(ProjectSettings.CustomVersificationFileName))
+				return null;
+			return scrText.FileManager.ReadAllText(ProjectSettings.CustomVersificationFileName);
+		}
+		#endregion
+
 		#region tracing
 		public virtual void TraceFlush() => Trace.Flush();
 
@@ -248,29 +359,17 @@ namespace PTLite
 
 		public virtual void GetLocalResources(System.Action<List<ResourceInfo>> resourcesCallback) => throw new NotImplementedException("J39");
 
-		public virtual IEnumerable<Project> GetProjects(bool includeResources, bool includeConsultantNotes, bool includeMarbleProjects, bool joined = true) => throw new NotImplementedException("J02");
-
 		public virtual bool GetRepo(string project, string source) => throw new NotImplementedException("J33");
 
 		public virtual void EndGetRepos() => throw new NotImplementedException("J33");
 
 		public virtual bool IsPresent(string project) => throw new NotImplementedException("J33");
 
-		public virtual void ClearBookCache(string project) => throw new NotImplementedException("J03");
-
 		public virtual bool InstallResource(string project) => throw new NotImplementedException("J39");
 
 		public virtual bool InstallLocalResource(string project) => throw new NotImplementedException("J39");
 
-		public virtual void DeleteProject(string repo) => throw new NotImplementedException("J02");
-
-		public virtual List<BookInfo> GetBooks(string project, ReadOnlyLockStateJSON readOnlyLockState) => throw new NotImplementedException("J03");
-
 		public virtual bool IsBookInCompletedStage(string project, string book, ReadOnlyLockStateJSON readonlyLockState) => throw new NotImplementedException("J29");
-
-		public virtual int GetChaptersInBook(string project, string bookId) => throw new NotImplementedException();
-
-		public virtual int GetVersesInChapter(string project, string bookId, int chapter) => throw new NotImplementedException("J03");
 
 		public virtual string GetVersionedProjectUsfm(string project, string book, string chapter, int rev) => throw new NotImplementedException("J38");
 
@@ -309,8 +408,6 @@ namespace PTLite
 		public virtual void SetProjectHtml(string project, string book, string chapter, string html, string view) => throw new NotImplementedException("J07");
 
 		public virtual void SetProjectUsfm(string project, string book, string chapter, string verse, string usfm) => throw new NotImplementedException("J07");
-
-		public virtual string GetProjectCopyrightNotice(string project) => throw new NotImplementedException("J02");
 
 		public virtual void UpdateSelection(ref int start, ref int length, string before, string after) => throw new NotImplementedException();
 
@@ -440,8 +537,6 @@ namespace PTLite
 
 		public virtual bool IsEnhancedResource(string project) => throw new NotImplementedException("J32");
 
-		public virtual string GetFullName(string project) => throw new NotImplementedException("J02");
-
 		public virtual IEnumerable<SearchResult> Search(string searchProject, string searchText, SearchFilter filter, SearchRestriction restriction, string book, string chapter, bool matchCase, bool onlyVerseText, string[] bookList, int limit = 1000) => throw new NotImplementedException("J26");
 
 		public virtual IEnumerable<CheckResult> RunBasicChecks(string project, string[] checks, string[] books, int firstChapter = -1, int lastChapter = -1) => throw new NotImplementedException("J27");
@@ -480,25 +575,11 @@ namespace PTLite
 
 		public virtual void OpenWiFiSettings() => throw new NotImplementedException("J35");
 
-		public virtual string BookIdToName(string id) => throw new NotImplementedException("J03");
-
-		public virtual int BookNameToNumber(string bookName) => throw new NotImplementedException("J03");
-
-		public virtual string BookNumberToId(int number) => throw new NotImplementedException("J03");
-
-		public virtual string BookNumberToName(int number) => throw new NotImplementedException("J03");
-
-		public virtual Book GetBook(int number) => throw new NotImplementedException("J03");
-
 		public virtual string GreekTrans(string word) => throw new NotImplementedException("J30");
 
 		public virtual string HebrewTrans(string word) => throw new NotImplementedException("J30");
 
 		public virtual void HideSRProject(string project, bool hide) => throw new NotImplementedException("J33");
-
-		public virtual string GetVersificationFile(string name) => throw new NotImplementedException("J04");
-
-		public virtual string GetCustomVersificationFile(string project) => throw new NotImplementedException("J04");
 
 		public virtual Folder GetFilesAndFolders(string relativePath) => throw new NotImplementedException("J51");
 

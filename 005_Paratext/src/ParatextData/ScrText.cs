@@ -1,13 +1,21 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using Paratext.Data.ProjectFileAccess;
+using Paratext.Data.ProjectSettingsAccess;
+using SIL.Scripture;
 
 namespace Paratext.Data
 {
 	/// <summary>
-	/// A Scripture project (or resource) on this device: its folder and its settings.
+	/// A Scripture project (or resource) on this device: its folder, its settings and its books' USFM.
 	/// </summary>
 	public class ScrText
 	{
+		static readonly Regex _chapterMarker = new Regex(@"\\c\s+(\d+)");
+		static readonly Regex _verseMarker = new Regex(@"\\v\s+(\d+)\w*(?:-(\d+))?");
+
 		public ScrText(string directory)
 		{
 			Directory = directory;
@@ -28,6 +36,111 @@ namespace Paratext.Data
 		/// <summary>A resource is a zipped, read-only project.</summary>
 		public bool IsResourceProject => FileManager is ZippedProjectFileManagerBase;
 
+		/// <summary>The books whose files are in the project's folder.</summary>
+		public BookSet BooksPresentSet => Settings.BooksPresentSet;
+
+		/// <summary>A book's USFM, or "" when the project doesn't have the book.</summary>
+		public string GetText(int bookNum)
+		{
+			string fileName = Settings.BookFileName(bookNum);
+			return FileManager.Exists(fileName) ? FileManager.ReadAllText(fileName) : "";
+		}
+
+		/// <summary>
+		/// The USFM of the reference's book, or with singleChapter of its chapter (see SplitIntoChapters); "" when the project
+		/// doesn't have it. The reference is read in the project's versification; no text is mapped (doMapIn changes nothing here).
+		/// </summary>
+		public virtual string GetText(VerseRef vref, bool singleChapter, bool doMapIn)
+		{
+			string usfm = GetText(vref.BookNum);
+			if (!singleChapter)
+				return usfm;
+			List<string> chapters = SplitIntoChapters(Name, vref.BookNum, usfm);
+			return vref.ChapterNum >= 1 && vref.ChapterNum <= chapters.Count ? chapters[vref.ChapterNum - 1] : "";
+		}
+
+		/// <summary>
+		/// The USFM of the reference's verse: from the \v marker whose verse (or bridge) holds it up to the next \v or \c; for
+		/// verse 0 what comes before the chapter's first verse. "" when the chapter has no such verse.
+		/// </summary>
+		public string GetVerseText(VerseRef vref)
+		{
+			string chapter = GetText(vref, true, false);
+			MatchCollection verses = _verseMarker.Matches(chapter);
+			if (vref.VerseNum == 0)
+				return chapter.Substring(0, verses.Count > 0 ? verses[0].Index : chapter.Length);
+			for (int i = 0; i < verses.Count; i++)
+			{
+				int first = int.Parse(verses[i].Groups[1].Value);
+				int last = verses[i].Groups[2].Success ? int.Parse(verses[i].Groups[2].Value) : first;
+				if (vref.VerseNum >= first && vref.VerseNum <= last)
+				{
+					int end = i + 1 < verses.Count ? verses[i + 1].Index : chapter.Length;
+					return chapter.Substring(verses[i].Index, end - verses[i].Index);
+				}
+			}
+			return "";
+		}
+
+		/// <summary>
+		/// Writes a book's USFM (chapterNum 0) or one chapter's (the chapter's text as GetText gives it, its \c marker included),
+		/// holding a write lock that covers the book.
+		/// </summary>
+		public void PutText(int bookNum, int chapterNum, string text, WriteLock writeLock)
+		{
+			if (writeLock == null || writeLock.IsReleased || !writeLock.Scope.Covers(this, bookNum))
+				throw new ArgumentException($"Writing {Canon.BookNumberToId(bookNum)} of {Name} needs a write lock that covers it");
+			string usfm = text;
+			if (chapterNum > 0)
+			{
+				List<string> chapters = SplitIntoChapters(Name, bookNum, GetText(bookNum));
+				while (chapters.Count < chapterNum)
+					chapters.Add("");
+				if (chapterNum < chapters.Count && text.Length > 0 && !char.IsWhiteSpace(text[text.Length - 1]))
+					text += Environment.NewLine;
+				chapters[chapterNum - 1] = text;
+				usfm = string.Concat(chapters);
+			}
+			FileManager.WriteAllText(Settings.BookFileName(bookNum), usfm);
+			Settings.ClearBooksPresent();
+		}
+
+		/// <summary>
+		/// A book's USFM cut at its \c markers: item N-1 is chapter N, from its \c marker up to the next one; chapter 1 also has
+		/// what comes before the first \c (the \id line, headings); a chapter that the book skips is "". The items joined give
+		/// the book back. Throws ChapterizationException when a chapter number doesn't go up.
+		/// </summary>
+		public static List<string> SplitIntoChapters(string scrTextName, int bookNum, string usfm)
+		{
+			var chapters = new List<string> { "" };
+			int lastChapter = 0;
+			int start = 0;
+			foreach (Match match in _chapterMarker.Matches(usfm))
+			{
+				if (!int.TryParse(match.Groups[1].Value, out int chapter) || chapter <= lastChapter)
+				{
+					throw new ChapterizationException(
+						$"{scrTextName} {Canon.BookNumberToId(bookNum)}: chapter {match.Groups[1].Value} comes after chapter {lastChapter}");
+				}
+				chapters[chapters.Count - 1] += usfm.Substring(start, match.Index - start);
+				while (chapters.Count < chapter)
+					chapters.Add("");
+				lastChapter = chapter;
+				start = match.Index;
+			}
+			chapters[chapters.Count - 1] += usfm.Substring(start);
+			return chapters;
+		}
+
 		public override string ToString() => Name;
+	}
+
+	/// <summary>A book's chapters are out of order, so it can't be cut into chapters.</summary>
+	public class ChapterizationException : Exception
+	{
+		public ChapterizationException(string message)
+			: base(message)
+		{
+		}
 	}
 }

@@ -69,6 +69,13 @@ namespace Paratext.Data
 
 		public static bool IsPresent(string name) => Find(name) != null;
 
+		/// <summary>Takes a project out of the list (when it has been deleted).</summary>
+		public static void Remove(ScrText scrText)
+		{
+			lock (Implementation._scrTexts)
+				Implementation._scrTexts.Remove(scrText.Name);
+		}
+
 		/// <summary>The projects found in a folder, each with its settings loaded.</summary>
 		protected abstract IEnumerable<ScrText> LoadScrTexts(string settingsDirectory);
 	}

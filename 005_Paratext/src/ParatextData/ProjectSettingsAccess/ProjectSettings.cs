@@ -1,0 +1,154 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Paratext.Data.Languages;
+using Paratext.Data.ProjectFileAccess;
+using SIL.Scripture;
+
+namespace Paratext.Data.ProjectSettingsAccess
+{
+	/// <summary>
+	/// A project's settings: the elements of the Settings.xml file in its folder, each one a named setting.
+	/// </summary>
+	public class ProjectSettings
+	{
+		const string RootElement = "ScriptureText";
+		/// <summary>A project's own versification, read on top of its standard one.</summary>
+		public const string CustomVersificationFileName = "custom.vrs";
+		readonly ProjectFileManager _fileManager;
+		readonly XDocument _settings;
+		ScrVers _versification;
+		BookSet _booksPresent;
+
+		public ProjectSettings(ProjectFileManager fileManager)
+		{
+			_fileManager = fileManager;
+			_settings = fileManager.Exists(ProjectFileManager.SettingsFileName)
+				? XDocument.Parse(fileManager.ReadAllText(ProjectFileManager.SettingsFileName))
+				: new XDocument(new XElement(RootElement));
+		}
+
+		public string GetSetting(string name) => _settings.Root.Element(name)?.Value;
+
+		public void SetSetting(string name, string value)
+		{
+			XElement element = _settings.Root.Element(name);
+			if (element == null)
+				_settings.Root.Add(element = new XElement(name));
+			element.Value = value ?? "";
+		}
+
+		/// <summary>Writes the settings back to Settings.xml.</summary>
+		public void Save()
+		{
+			_fileManager.WriteAllText(ProjectFileManager.SettingsFileName, _settings.ToString());
+		}
+
+		public string Name => GetSetting("Name");
+
+		public string FullName
+		{
+			get => GetSetting("FullName");
+			set => SetSetting("FullName", value);
+		}
+
+		public string Copyright
+		{
+			get => GetSetting("Copyright");
+			set => SetSetting("Copyright", value);
+		}
+
+		/// <summary>The project's id; a project without one gets a new id when it is first read.</summary>
+		public HexId Guid
+		{
+			get
+			{
+				if (string.IsNullOrEmpty(GetSetting("Guid")))
+					SetSetting("Guid", HexId.CreateNew().Id);
+				return new HexId(GetSetting("Guid"));
+			}
+		}
+
+		/// <summary>Resources from the Digital Bible Library have their licence checked.</summary>
+		public bool RequiresDBLCheck => GetSetting("ResourceProjectDBL") == "T";
+
+		/// <summary>The name of the project's language.</summary>
+		public string LanguageName => GetSetting("Language");
+
+		/// <summary>The language's tag, from the LanguageIsoCode setting ("code:script:region:variant", empty parts left out).</summary>
+		public LanguageId LanguageID =>
+			new LanguageId(string.Join("-", (GetSetting("LanguageIsoCode") ?? "").Split(':').Where(part => part.Length > 0)));
+
+		/// <summary>False when the Editable setting is "F".</summary>
+		public bool Editable => GetSetting("Editable") != "F";
+
+		/// <summary>What kind of project this is: the first part of the TranslationInfo setting ("Type:BaseName:BaseGuid").</summary>
+		public TranslationInformation TranslationInfo =>
+			new TranslationInformation(Enum.TryParse((GetSetting("TranslationInfo") ?? "").Split(':')[0], out ProjectType type) ? type : ProjectType.Standard);
+
+		/// <summary>
+		/// The standard versification whose ScrVersType number the Versification setting stores (English when there is none,
+		/// or when its file isn't there), with the project's custom.vrs on top when it has one.
+		/// </summary>
+		public ScrVers Versification => _versification ?? (_versification = LoadVersification());
+
+		ScrVers LoadVersification()
+		{
+			var table = SIL.Scripture.Versification.Table.Implementation;
+			var type = int.TryParse(GetSetting("Versification"), out int number) && Enum.IsDefined(typeof(ScrVersType), number)
+				? (ScrVersType)number : ScrVersType.English;
+			if (type == ScrVersType.Unknown || !table.Exists(type.ToString()))
+				type = ScrVersType.English;
+			var versification = new ScrVers(type);
+			if (!_fileManager.Exists(CustomVersificationFileName))
+				return versification;
+			return new ScrVers(table.Load(Path.Combine(_fileManager.Directory, CustomVersificationFileName), versification.VersInfo,
+				versification.Name + "-" + Guid.Id));
+		}
+
+		/// <summary>
+		/// The name of a book's file: the Naming element's PrePart, then its BookNameForm with "41" made the book's file number
+		/// and "MAT" its id, then its PostPart. Without a Naming element: "41MAT" and the project's name with ".SFM".
+		/// </summary>
+		public string BookFileName(int bookNum)
+		{
+			XElement naming = _settings.Root.Element("Naming");
+			string form = (string)naming?.Attribute("BookNameForm") ?? "41MAT";
+			string postPart = naming != null ? (string)naming.Attribute("PostPart") : Name + ".SFM";
+			return (string)naming?.Attribute("PrePart") + form.Replace("41", BookFileNameDigits(bookNum)).Replace("MAT", Canon.BookNumberToId(bookNum)) +
+				postPart;
+		}
+
+		/// <summary>
+		/// A book's two-character file number: 01-39 for the Old Testament, the book number + 1 from Matthew on (41-67 for the
+		/// New Testament, 68 on for the books after it); from 100 on the tens are a letter (A0 is 100, B0 110).
+		/// </summary>
+		public static string BookFileNameDigits(int bookNum)
+		{
+			int number = bookNum < 40 ? bookNum : bookNum + 1;
+			return number < 100 ? number.ToString("00") : (char)('A' + number / 10 - 10) + (number % 10).ToString();
+		}
+
+		/// <summary>The books whose files are in the project's folder (looked for once, until ClearBooksPresent).</summary>
+		public BookSet BooksPresentSet =>
+			_booksPresent ?? (_booksPresent = new BookSet(Enumerable.Range(1, Canon.LastBook).Where(bookNum => _fileManager.Exists(BookFileName(bookNum)))));
+
+		/// <summary>Forgets the books present, so that they are looked for again (after a book is added or removed).</summary>
+		public void ClearBooksPresent()
+		{
+			_booksPresent = null;
+		}
+	}
+
+	/// <summary>What kind of project a project is.</summary>
+	public class TranslationInformation
+	{
+		public TranslationInformation(ProjectType type)
+		{
+			Type = type;
+		}
+
+		public ProjectType Type { get; }
+	}
+}

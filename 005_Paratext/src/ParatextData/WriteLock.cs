@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using SIL.Scripture;
+
+namespace Paratext.Data
+{
+	/// <summary>What a write lock lets its holder write: one book of a project, or the whole project (book 0).</summary>
+	public sealed class WriteScope
+	{
+		WriteScope(ScrText project, int bookNum)
+		{
+			Project = project;
+			BookNum = bookNum;
+		}
+
+		public static WriteScope ProjectText(ScrText project, int bookNum = 0) => new WriteScope(project, bookNum);
+
+		public ScrText Project { get; }
+
+		public int BookNum { get; }
+
+		public bool Covers(ScrText project, int bookNum) => Project == project && (BookNum == 0 || BookNum == bookNum);
+
+		public override string ToString() => BookNum == 0 ? Project.Name : Project.Name + " " + Canon.BookNumberToId(BookNum);
+	}
+
+	/// <summary>Held while a project is written (one holder at a time for each project); disposing it releases it.</summary>
+	public sealed class WriteLock : IDisposable
+	{
+		readonly WriteLockManager _manager;
+
+		internal WriteLock(WriteLockManager manager, WriteScope scope)
+		{
+			_manager = manager;
+			Scope = scope;
+		}
+
+		public WriteScope Scope { get; }
+
+		public bool IsReleased { get; internal set; }
+
+		public void Dispose() => _manager.Release(this);
+	}
+
+	/// <summary>Gives out the projects' write locks.</summary>
+	public sealed class WriteLockManager
+	{
+		readonly HashSet<ScrText> _lockedProjects = new HashSet<ScrText>();
+
+		public static WriteLockManager Default { get; } = new WriteLockManager();
+
+		/// <summary>The write lock of the scope's project, once no one else holds it (it is not re-entrant).</summary>
+		public WriteLock ObtainLock(WriteScope scope)
+		{
+			lock (_lockedProjects)
+			{
+				while (!_lockedProjects.Add(scope.Project))
+					Monitor.Wait(_lockedProjects);
+			}
+			return new WriteLock(this, scope);
+		}
+
+		internal void Release(WriteLock writeLock)
+		{
+			lock (_lockedProjects)
+			{
+				if (writeLock.IsReleased)
+					return;
+				writeLock.IsReleased = true;
+				_lockedProjects.Remove(writeLock.Scope.Project);
+				Monitor.PulseAll(_lockedProjects);
+			}
+		}
+	}
+}
