@@ -26,11 +26,13 @@ namespace PTLite.Launcher
 		public static Launcher Start(string deviceDir, Action<string> pageOutput)
 		{
 			var launcher = new Launcher(pageOutput);
+			WebView earlierWebView = WebView.Current; // an earlier start's page, in the same process
 			Android.App.Application.Create(deviceDir);
 			WebView.ScriptEvaluated += launcher.OnScriptEvaluated;
 			new Thread(() => Device.PumpMainThread(launcher._mainThread.Token)) { IsBackground = true, Name = "main" }.Start();
 			Device.BeginInvokeOnMainThread(() => Android.App.Activity.Launch(typeof(MainActivity), null));
-			while ((launcher._bridge = WebView.Current?.GetJavascriptInterface("jsBridge") as JSBridge) == null)
+			while (WebView.Current == earlierWebView ||
+				(launcher._bridge = WebView.Current?.GetJavascriptInterface("jsBridge") as JSBridge) == null)
 				Thread.Sleep(20);
 			launcher.Call("beforeRender");
 			launcher.Call("ready");
