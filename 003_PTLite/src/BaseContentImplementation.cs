@@ -238,13 +238,20 @@ namespace PTLite
 		public virtual void ClearBookCache(string project) => ScrTextCollection.Find(project)?.Settings.ClearBooksPresent();
 
 		/// <summary>The chapters of a book the project has (0 when it doesn't): as many as its versification gives the book, or
-		/// for a book the versification has none of (front matter, glossary...) as many as the text has.</summary>
+		/// for a book the versification has none of (front matter, glossary...) as many as the text has (0 when they are out of order).</summary>
 		static int ChaptersInBook(ScrText scrText, int bookNum)
 		{
 			if (!scrText.BooksPresentSet.IsSelected(bookNum))
 				return 0;
 			int chapters = scrText.Settings.Versification.GetLastChapter(bookNum);
-			return chapters > 0 ? chapters : ScrText.SplitIntoChapters(scrText.Name, bookNum, scrText.GetText(bookNum)).Count;
+			try
+			{
+				return chapters > 0 ? chapters : ScrText.SplitIntoChapters(scrText.Name, bookNum, scrText.GetText(bookNum)).Count;
+			}
+			catch (ChapterizationException)
+			{
+				return 0;
+			}
 		}
 
 		public virtual int GetChaptersInBook(string project, string bookId)
