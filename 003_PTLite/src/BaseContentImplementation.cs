@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Xml;
 using Newtonsoft.Json;
 using Paratext.Data;
 using Paratext.Data.Archiving;
@@ -81,6 +83,7 @@ namespace PTLite
 
 		public virtual void SetupParatext()
 		{
+			ScrStylesheet.DefaultStylesheetDirectory = Path.Combine(Files, "paratext");
 			TraceInformation("SetupParatext: {0} projects and resources for {1}", GetProjectMeta().numberOfProjectsAndResources,
 				string.IsNullOrEmpty(RegistrationInfo.DefaultUser.Name) ? "an unregistered user" : RegistrationInfo.DefaultUser.Name);
 		}
@@ -313,6 +316,81 @@ namespace PTLite
 		}
 		#endregion
 
+		#region USFM and USX
+		/// <summary>
+		/// The USFM of a book (no chapter), a chapter (verse "-1" or none) or a verse (see ScrText.GetVerseText); null for an
+		/// unknown project or book.
+		/// </summary>
+		public virtual string GetProjectUsfm(string project, string book, string chapter, string verse, bool exact = false)
+		{
+			ScrText scrText = ScrTextCollection.Find(project);
+			int bookNum = Canon.BookIdToNumber(book);
+			if (scrText == null || bookNum == 0)
+				return null;
+			if (string.IsNullOrEmpty(chapter))
+				return scrText.GetText(bookNum);
+			var vref = new VerseRef(book, chapter, string.IsNullOrEmpty(verse) || verse == "-1" ? "0" : verse, scrText.Settings.Versification);
+			return vref.VerseNum == 0 && (string.IsNullOrEmpty(verse) || verse == "-1")
+				? scrText.GetText(vref, true, false)
+				: scrText.GetVerseText(vref, exact);
+		}
+
+		public virtual string GetProjectUsx(string project, string book, string chapter, string verse, bool exact)
+		{
+			string usfm = GetProjectUsfm(project, book, chapter, verse, exact);
+			return usfm == null ? null : ConvertUsfmToUsx(project, usfm, book: book);
+		}
+
+		/// <summary>USFM as USX (version 3.0), read with the stylesheet; book names the book when the USFM has no \id.</summary>
+		public virtual string ConvertUsfmToUsx(string project, string usfm, string view = "Basic", string book = null, bool includeAnnotations = false)
+		{
+			if (ScrTextCollection.Find(project) == null)
+				return null;
+			ScrStylesheet stylesheet = ScrStylesheet.Default;
+			var usx = new StringBuilder();
+			using (XmlWriter writer = XmlWriter.Create(usx, new XmlWriterSettings { OmitXmlDeclaration = true }))
+				UsfmToUsx.ConvertToXmlWriter(stylesheet, UsfmToken.Tokenize(stylesheet, usfm ?? "", false), writer, false, book);
+			return usx.ToString();
+		}
+
+		/// <summary>Writes a book (no chapter), a chapter (no verse) or a verse of USFM, and tells the page the project changed.</summary>
+		public virtual void SetProjectUsfm(string project, string book, string chapter, string verse, string usfm)
+		{
+			ScrText scrText = ScrTextCollection.Get(project);
+			int bookNum = Canon.BookIdToNumber(book);
+			using (WriteLock writeLock = WriteLockManager.Default.ObtainLock(WriteScope.ProjectText(scrText, bookNum)))
+			{
+				if (string.IsNullOrEmpty(chapter))
+					scrText.PutText(bookNum, 0, usfm, writeLock);
+				else if (string.IsNullOrEmpty(verse))
+					scrText.PutText(bookNum, int.Parse(chapter), usfm, writeLock);
+				else
+					scrText.PutVerseText(new VerseRef(book, chapter, verse, scrText.Settings.Versification), usfm, writeLock);
+			}
+			_cSharpObject?.EmitProjectChanged(project, string.IsNullOrEmpty(chapter) ? book : book + " " + chapter);
+		}
+
+		/// <summary>Reads a reference such as "GEN 1:1" in the project's versification.</summary>
+		public virtual bool ParseVerseRef(string scrTextName, string verseRef, out string book, out string chapter, out string verse)
+		{
+			book = chapter = verse = null;
+			ScrText scrText = ScrTextCollection.Find(scrTextName);
+			VerseRef vref;
+			try
+			{
+				vref = new VerseRef(verseRef, scrText?.Settings.Versification ?? ScrVers.English);
+			}
+			catch (ArgumentException)
+			{
+				return false;
+			}
+			book = vref.Book;
+			chapter = vref.Chapter;
+			verse = vref.Verse;
+			return true;
+		}
+		#endregion
+
 		#region tracing
 		public virtual void TraceFlush() => Trace.Flush();
 
@@ -388,10 +466,6 @@ namespace PTLite
 
 		public virtual string GetProjectHtml(string pane, string project, string book, string chapter, out string css, bool includeAnnotations, bool includeSpellingAnnotations, bool forceReadonly, string view, bool hidefootnoteCallers = false, bool hideDerivedStatus = false) => throw new NotImplementedException("J05");
 
-		public virtual string GetProjectUsx(string project, string book, string chapter, string verse, bool exact) => throw new NotImplementedException("J06");
-
-		public virtual string GetProjectUsfm(string project, string book, string chapter, string verse, bool exact = false) => throw new NotImplementedException("J06");
-
 		public virtual jsonInterops.ScrTextSettings GetProjectSettings(string project, string book) => throw new NotImplementedException("J40");
 
 		public virtual void SetProjectSettings(jsonInterops.ScrTextSettings scrTextSettings) => throw new NotImplementedException("J40");
@@ -414,15 +488,11 @@ namespace PTLite
 
 		public virtual void SetProjectHtml(string project, string book, string chapter, string html, string view) => throw new NotImplementedException("J07");
 
-		public virtual void SetProjectUsfm(string project, string book, string chapter, string verse, string usfm) => throw new NotImplementedException("J07");
-
 		public virtual void UpdateSelection(ref int start, ref int length, string before, string after) => throw new NotImplementedException();
 
 		public virtual string ConvertHtmlToUsfm(string project, string html) => throw new NotImplementedException();
 
 		public virtual string ConvertUsfmToHtml(string project, string usfm, string view = "Basic") => throw new NotImplementedException("J05");
-
-		public virtual string ConvertUsfmToUsx(string project, string usfm, string view = "Basic", string book = null, bool includeAnnotations = false) => throw new NotImplementedException("J06");
 
 		public virtual string GetFootnote(string project, string book, string chapter, string verse, string id, string jsonHtmlFootNote, bool includeAnnotations) => throw new NotImplementedException("J08");
 
@@ -549,8 +619,6 @@ namespace PTLite
 		public virtual IEnumerable<CheckResult> RunBasicChecks(string project, string[] checks, string[] books, int firstChapter = -1, int lastChapter = -1) => throw new NotImplementedException("J27");
 
 		public virtual IEnumerable<CheckDefinition> GetAvailableChecksNames() => throw new NotImplementedException("J27");
-
-		public virtual bool ParseVerseRef(string scrTextName, string verseRef, out string book, out string chapter, out string verse) => throw new NotImplementedException("J05");
 
 		public virtual void RequestInstallFont() => throw new NotImplementedException("J49");
 

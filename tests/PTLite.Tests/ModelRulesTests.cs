@@ -91,6 +91,8 @@ namespace PTLite.Tests
 			ScrText scrText = Project("TXT", "<Name>TXT</Name>", ("01GENTXT.SFM", book));
 			Assert.Equal(new[] { "\\id GEN\n\\c 1\n\\v 1 a\n\\v 2-3 b\n", "", "\\c 3\n\\v 1 c\n" }, ScrText.SplitIntoChapters("TXT", 1, book));
 			Assert.Equal("\\v 2-3 b\n", scrText.GetVerseText(new VerseRef(1, 1, 3)));
+			Assert.Equal("", scrText.GetVerseText(new VerseRef(1, 1, 3), exact: true));
+			Assert.Equal("\\v 2-3 b\n", scrText.GetVerseText(new VerseRef("GEN", "1", "2-3", ScrVers.English), exact: true));
 			Assert.Equal("\\id GEN\n\\c 1\n", scrText.GetVerseText(new VerseRef(1, 1, 0)));
 			Assert.Equal("", scrText.GetVerseText(new VerseRef(1, 2, 1)));
 			Assert.Throws<ChapterizationException>(() => ScrText.SplitIntoChapters("TXT", 1, "\\c 2\n\\c 1\n"));
@@ -99,6 +101,13 @@ namespace PTLite.Tests
 			using (WriteLock writeLock = WriteLockManager.Default.ObtainLock(WriteScope.ProjectText(scrText, 1)))
 				scrText.PutText(1, 2, "\\c 2\n\\v 1 x", writeLock);
 			Assert.Equal(book.Replace("\\c 3", "\\c 2\n\\v 1 x" + Environment.NewLine + "\\c 3"), scrText.GetText(1));
+
+			using (WriteLock writeLock = WriteLockManager.Default.ObtainLock(WriteScope.ProjectText(scrText, 1)))
+			{
+				scrText.PutVerseText(new VerseRef(1, 1, 1), "\\v 1 A", writeLock);
+				Assert.Throws<ArgumentException>(() => scrText.PutVerseText(new VerseRef(1, 1, 9), "\\v 9 z", writeLock));
+			}
+			Assert.StartsWith("\\id GEN\n\\c 1\n\\v 1 A\n\\v 2-3 b\n", scrText.GetText(1));
 		}
 	}
 }

@@ -14,7 +14,7 @@ namespace Paratext.Data
 	public class ScrText
 	{
 		static readonly Regex _chapterMarker = new Regex(@"\\c\s+(\d+)");
-		static readonly Regex _verseMarker = new Regex(@"\\v\s+(\d+)\w*(?:-(\d+))?");
+		static readonly Regex _verseMarker = new Regex(@"\\v\s+((\d+)\w*(?:-(\d+)\w*)?)");
 
 		public ScrText(string directory)
 		{
@@ -61,25 +61,47 @@ namespace Paratext.Data
 
 		/// <summary>
 		/// The USFM of the reference's verse: from the \v marker whose verse (or bridge) holds it up to the next \v or \c; for
-		/// verse 0 what comes before the chapter's first verse. "" when the chapter has no such verse.
+		/// verse 0 what comes before the chapter's first verse. "" when the chapter has no such verse. With exact, a bridge or
+		/// segment is found only by its own number ("3-4", "5a").
 		/// </summary>
-		public string GetVerseText(VerseRef vref)
+		public string GetVerseText(VerseRef vref, bool exact = false)
 		{
 			string chapter = GetText(vref, true, false);
+			return FindVerse(chapter, vref, exact, out int start, out int length) ? chapter.Substring(start, length) : "";
+		}
+
+		/// <summary>Replaces the reference's verse, as GetVerseText gives it, keeping what separated it from the next verse.</summary>
+		public void PutVerseText(VerseRef vref, string text, WriteLock writeLock)
+		{
+			string chapter = GetText(vref, true, false);
+			if (!FindVerse(chapter, vref, false, out int start, out int length))
+				throw new ArgumentException($"{Name} has no {vref}");
+			string old = chapter.Substring(start, length);
+			string separator = old.Substring(old.TrimEnd().Length);
+			if (text.TrimEnd().Length == text.Length && start + length < chapter.Length)
+				text += separator;
+			PutText(vref.BookNum, vref.ChapterNum, chapter.Substring(0, start) + text + chapter.Substring(start + length), writeLock);
+		}
+
+		static bool FindVerse(string chapter, VerseRef vref, bool exact, out int start, out int length)
+		{
 			MatchCollection verses = _verseMarker.Matches(chapter);
+			start = 0;
+			length = verses.Count > 0 ? verses[0].Index : chapter.Length;
 			if (vref.VerseNum == 0)
-				return chapter.Substring(0, verses.Count > 0 ? verses[0].Index : chapter.Length);
+				return true;
 			for (int i = 0; i < verses.Count; i++)
 			{
-				int first = int.Parse(verses[i].Groups[1].Value);
-				int last = verses[i].Groups[2].Success ? int.Parse(verses[i].Groups[2].Value) : first;
-				if (vref.VerseNum >= first && vref.VerseNum <= last)
+				int first = int.Parse(verses[i].Groups[2].Value);
+				int last = verses[i].Groups[3].Success ? int.Parse(verses[i].Groups[3].Value) : first;
+				if (exact ? verses[i].Groups[1].Value == vref.Verse : vref.VerseNum >= first && vref.VerseNum <= last)
 				{
-					int end = i + 1 < verses.Count ? verses[i + 1].Index : chapter.Length;
-					return chapter.Substring(verses[i].Index, end - verses[i].Index);
+					start = verses[i].Index;
+					length = (i + 1 < verses.Count ? verses[i + 1].Index : chapter.Length) - start;
+					return true;
 				}
 			}
-			return "";
+			return false;
 		}
 
 		/// <summary>
