@@ -4,13 +4,17 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Paratext.Data;
 using Paratext.Data.Archiving;
 using Paratext.Data.ProjectSettingsAccess;
 using Paratext.Data.Users;
+using Paratext.InternalShared.ScriptureEditor;
 using PTLite.jsonInterops;
 using PtxUtils;
+using PtxUtils.Fonts;
+using SharedNonPortable;
 using SIL.Scripture;
 using Xamarin.Forms;
 
@@ -81,6 +85,7 @@ namespace PTLite
 
 		public virtual void SetupParatext()
 		{
+			ScrStylesheet.DefaultStylesheetDirectory = Path.Combine(Files, "paratext");
 			TraceInformation("SetupParatext: {0} projects and resources for {1}", GetProjectMeta().numberOfProjectsAndResources,
 				string.IsNullOrEmpty(RegistrationInfo.DefaultUser.Name) ? "an unregistered user" : RegistrationInfo.DefaultUser.Name);
 		}
@@ -313,6 +318,103 @@ namespace PTLite
 		}
 		#endregion
 
+		#region chapters as HTML
+		const ShowNotes AllNotes = ShowNotes.Footnotes | ShowNotes.CrossReferences | ShowNotes.ExtendedFootnotes | ShowNotes.ExtendedCrossReferences;
+
+		/// <summary>The fonts installed on the device, for the CSS's @font-face rules.</summary>
+		static IEnumerable<string> FontFamilies =>
+			(FontFileFinder.Default as CrossPlatformFontFileFinder)?.GetFontFamilies().ToList() ?? new List<string>();
+
+		/// <summary>
+		/// A chapter of a project in a view (BasicPlus, FormattedPlus...) as HTML, with the CSS that shows it; a resource's
+		/// chapters are cached. The chapter's annotations (notes, spelling, derived status) come with their jobs: until
+		/// then it has none. The view's transform gets the pane, whether the text is read-only and whether footnote
+		/// callers are hidden as the parameters "pane", "readonly" and "hideFootnoteCallers".
+		/// </summary>
+		public virtual string GetProjectHtml(string pane, string project, string book, string chapter, out string css, bool includeAnnotations,
+			bool includeSpellingAnnotations, bool forceReadonly, string view, bool hidefootnoteCallers = false, bool hideDerivedStatus = false)
+		{
+			ScrText scrText = ScrTextCollection.Get(project);
+			var verseRef = new VerseRef(book, chapter, "1", scrText.Settings.Versification);
+			if (verseRef.BookNum == 0 || verseRef.ChapterNum < 1)
+				throw new ArgumentException($"Not a book and chapter: {book} {chapter}");
+			string html = ResourceTransformCacher.Get(scrText, verseRef, out css, view);
+			if (html != null)
+				return html;
+			var extraParams = new[]
+			{
+				Tuple.Create("pane", (object)(pane ?? "")),
+				Tuple.Create("readonly", (object)(forceReadonly || !scrText.Settings.Editable)),
+				Tuple.Create("hideFootnoteCallers", (object)hidefootnoteCallers),
+			};
+			var converter = new ViewUsfmXhtmlConverterWithFallbackFont(ScriptureViewSource.Instance.GetViewByName(view), scrText,
+				verseRef.BookNum, new List<AnnotationSource>(), AllNotes, extraParams);
+			html = converter.UsfmToXhtml(scrText.GetText(verseRef, true, true));
+			css = converter.GetCss(1.0, FontFamilies);
+			ResourceTransformCacher.Set(scrText, verseRef, html, css, view);
+			return html;
+		}
+
+		/// <summary>USFM of a project (its book from its \id line, if it has one) as a view's HTML, without annotations.</summary>
+		public virtual string ConvertUsfmToHtml(string project, string usfm, string view = "Basic")
+		{
+			ScrText scrText = ScrTextCollection.Get(project);
+			Match id = Regex.Match(usfm ?? "", @"\\id\s+(\w+)");
+			int bookNum = id.Success ? Canon.BookIdToNumber(id.Groups[1].Value) : 0;
+			var converter = new ViewUsfmXhtmlConverterWithFallbackFont(ScriptureViewSource.Instance.GetViewByName(view), scrText, bookNum,
+				new List<AnnotationSource>(), AllNotes);
+			return converter.UsfmToXhtml(usfm ?? "");
+		}
+
+		/// <summary>The CSS of the fonts of the project's language and of the other languages of the projects on the device.</summary>
+		public virtual string GetProjectLanguagesCSS(string project)
+		{
+			return CSSCreator.CreateLanguagesCss(FontFamilies, new List<ScrText> { ScrTextCollection.Get(project) });
+		}
+
+		/// <summary>The CSS of the project's USFM markers; with <paramref name="nestId"/> each rule applies only inside the element of that id.</summary>
+		public virtual string GetProjectsUSFMCSS(string project, string nestId)
+		{
+			string css = CSSCreator.CreateUsfmCss(ScrTextCollection.Get(project), 1.0, false, FontFamilies);
+			if (string.IsNullOrEmpty(nestId))
+				return css;
+			return Regex.Replace(css, @"(?<=^|\})([^{}]+)\{", rule => rule.Groups[1].Value.Trim().StartsWith("@") ? rule.Value :
+				"\n" + string.Join(", ", rule.Groups[1].Value.Split(',').Select(selector => "#" + nestId + " " + selector.Trim())) + " {");
+		}
+
+		/// <summary>Removes the cached HTML of resources' chapters.</summary>
+		public virtual void DeleteResourceCache() => ResourceTransformCacher.Delete();
+
+		/// <summary>
+		/// Reads a reference such as "GEN 1:1" in the project's versification (English for an unknown project); false, with
+		/// nulls, when it isn't one.
+		/// </summary>
+		public virtual bool ParseVerseRef(string scrTextName, string verseRef, out string book, out string chapter, out string verse)
+		{
+			book = chapter = verse = null;
+			try
+			{
+				var parsed = new VerseRef(verseRef, ScrTextCollection.Find(scrTextName)?.Settings.Versification ?? ScrVers.English);
+				book = parsed.Book;
+				chapter = parsed.Chapter;
+				verse = parsed.Verse;
+				return true;
+			}
+			catch (ArgumentException)
+			{
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// Applies the consultant-notes projects chosen for a project to the notes shown with it. Choosing them is job J15,
+		/// and until it lands no project has a choice to apply.
+		/// </summary>
+		public virtual void ApplyConsultantNotesProjectsStateForProject(string project)
+		{
+		}
+		#endregion
+
 		#region tracing
 		public virtual void TraceFlush() => Trace.Flush();
 
@@ -384,10 +486,6 @@ namespace PTLite
 
 		public virtual string GetChaptersDiff(string jsonUsxDiffRequest) => throw new NotImplementedException("J38");
 
-		public virtual void DeleteResourceCache() => throw new NotImplementedException("J05");
-
-		public virtual string GetProjectHtml(string pane, string project, string book, string chapter, out string css, bool includeAnnotations, bool includeSpellingAnnotations, bool forceReadonly, string view, bool hidefootnoteCallers = false, bool hideDerivedStatus = false) => throw new NotImplementedException("J05");
-
 		public virtual string GetProjectUsx(string project, string book, string chapter, string verse, bool exact) => throw new NotImplementedException("J06");
 
 		public virtual string GetProjectUsfm(string project, string book, string chapter, string verse, bool exact = false) => throw new NotImplementedException("J06");
@@ -408,8 +506,6 @@ namespace PTLite
 
 		public virtual IEnumerable<ProjectAndEnabled> GetConsultantNotesProjectsStateForProject(string project) => throw new NotImplementedException("J15");
 
-		public virtual void ApplyConsultantNotesProjectsStateForProject(string project) => throw new NotImplementedException("J05");
-
 		public virtual void SetConsultantNotesProjectsStateForProject(string project, IEnumerable<ProjectAndEnabled> consultantNotesProjectsState) => throw new NotImplementedException("J15");
 
 		public virtual void SetProjectHtml(string project, string book, string chapter, string html, string view) => throw new NotImplementedException("J07");
@@ -419,8 +515,6 @@ namespace PTLite
 		public virtual void UpdateSelection(ref int start, ref int length, string before, string after) => throw new NotImplementedException();
 
 		public virtual string ConvertHtmlToUsfm(string project, string html) => throw new NotImplementedException();
-
-		public virtual string ConvertUsfmToHtml(string project, string usfm, string view = "Basic") => throw new NotImplementedException("J05");
 
 		public virtual string ConvertUsfmToUsx(string project, string usfm, string view = "Basic", string book = null, bool includeAnnotations = false) => throw new NotImplementedException("J06");
 
@@ -463,10 +557,6 @@ namespace PTLite
 		public virtual IEnumerable<Language> GetLanguages() => throw new NotImplementedException("J41");
 
 		public virtual IEnumerable<Language> SuggestLanguages(string text) => throw new NotImplementedException("J41");
-
-		public virtual string GetProjectLanguagesCSS(string project) => throw new NotImplementedException("J05");
-
-		public virtual string GetProjectsUSFMCSS(string project, string nestId) => throw new NotImplementedException("J05");
 
 		public virtual string GetBiblicalTermNotes(jsonInterops.biblicalTerms.TermOccurrence dataRequest) => throw new NotImplementedException("J17");
 
@@ -549,8 +639,6 @@ namespace PTLite
 		public virtual IEnumerable<CheckResult> RunBasicChecks(string project, string[] checks, string[] books, int firstChapter = -1, int lastChapter = -1) => throw new NotImplementedException("J27");
 
 		public virtual IEnumerable<CheckDefinition> GetAvailableChecksNames() => throw new NotImplementedException("J27");
-
-		public virtual bool ParseVerseRef(string scrTextName, string verseRef, out string book, out string chapter, out string verse) => throw new NotImplementedException("J05");
 
 		public virtual void RequestInstallFont() => throw new NotImplementedException("J49");
 

@@ -7,5 +7,7 @@ namespace Paratext.Data
 		Resource,
 		BackTranslation,
 		TransliterationWithEncoder,
+		StudyBible,
+		StudyBibleAdditions,
 	}
 }

@@ -248,7 +248,7 @@ namespace Paratext.Data
 
 		private static T ParseEnum<T>(string value, T otherwise) where T : struct
 		{
-			return Enum.TryParse(value, true, out T result) ? result : otherwise;
+			return System.Enum.TryParse(value, true, out T result) ? result : otherwise;
 		}
 
 		private static double ParseNumber(string value)

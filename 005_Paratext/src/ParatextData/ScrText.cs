@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
+using Paratext.Data.Languages;
 using Paratext.Data.ProjectFileAccess;
 using Paratext.Data.ProjectSettingsAccess;
+using Paratext.Data.Ruby;
+using Paratext.Data.StudyBible;
 using SIL.Scripture;
 
 namespace Paratext.Data
@@ -15,6 +19,10 @@ namespace Paratext.Data
 	{
 		static readonly Regex _chapterMarker = new Regex(@"\\c\s+(\d+)");
 		static readonly Regex _verseMarker = new Regex(@"\\v\s+(\d+)\w*(?:-(\d+))?");
+
+		const string CustomStylesheetFileName = "custom.sty";
+		ScrLanguage _language;
+		ScrStylesheet _stylesheet;
 
 		public ScrText(string directory)
 		{
@@ -32,6 +40,45 @@ namespace Paratext.Data
 		public ProjectSettings Settings { get; }
 
 		public ProjectFileManager FileManager { get; }
+
+		/// <summary>The folder that holds the project's folder.</summary>
+		public string SettingsDirectory => Path.GetDirectoryName(Directory);
+
+		/// <summary>How the project's language is written and shown.</summary>
+		public ScrLanguage Language => _language ?? (_language = new ScrLanguage(Settings, Directory));
+
+		public bool RightToLeft => Language.RightToLeft;
+
+		/// <summary>
+		/// The project's stylesheet: the one its StyleSheet setting names (in its folder, or else the shipped one of that
+		/// name) or the shipped usfm.sty, with the markers of its custom.sty over it when it has one.
+		/// </summary>
+		public Paratext.Data.ScrStylesheet DefaultStylesheet
+		{
+			get
+			{
+				string name = Settings.GetSetting("StyleSheet");
+				string path = string.IsNullOrEmpty(name) ? null : new[] { Path.Combine(Directory, name),
+					Path.Combine(Paratext.Data.ScrStylesheet.DefaultStylesheetDirectory ?? "", name) }.FirstOrDefault(File.Exists);
+				string customPath = Path.Combine(Directory, CustomStylesheetFileName);
+				if (path == null && !File.Exists(customPath))
+					return Paratext.Data.ScrStylesheet.Default;
+				path = path ?? Paratext.Data.ScrStylesheet.Default.Path;
+				if (_stylesheet == null || _stylesheet.Path != path)
+					_stylesheet = new Paratext.Data.ScrStylesheet(path, customPath);
+				return _stylesheet;
+			}
+		}
+
+		/// <summary>The stylesheet of a book (every book of a project has the project's stylesheet).</summary>
+		public Paratext.Data.ScrStylesheet ScrStylesheet(int bookNum) => DefaultStylesheet;
+
+		/// <summary>PTLite projects have no ruby glosses.</summary>
+		public bool SupportsRubyGlossing => false;
+
+		public RubyGlossing RubyGlossing { get; } = new RubyGlossing();
+
+		public StudyBibleOperations StudyBibleOperations { get; } = new StudyBibleOperations();
 
 		/// <summary>A resource is a zipped, read-only project.</summary>
 		public bool IsResourceProject => FileManager is ZippedProjectFileManagerBase;

@@ -57,6 +57,13 @@ namespace Paratext.Data
 					.OrderBy(s => s.Name, StringComparer.OrdinalIgnoreCase).ToList();
 		}
 
+		/// <summary>One project of each language (the first by name), of projects only or of projects and resources.</summary>
+		public static IEnumerable<ScrText> ScrTextsWithUniqueLanguages(bool includeResources)
+		{
+			return ScrTexts(includeResources ? IncludeProjects.AllAccessible : IncludeProjects.ScriptureOnly)
+				.GroupBy(s => s.Settings.LanguageID.Id).Select(language => language.First()).ToList();
+		}
+
 		/// <summary>The project with this name, or null.</summary>
 		public static ScrText Find(string name)
 		{

@@ -9,6 +9,15 @@ namespace PtxUtils
 	/// <summary>Saves objects as XML.</summary>
 	public static class Memento
 	{
+		/// <summary>The object that an XML text (as SetXml writes it) describes; a new one with its defaults for no text.</summary>
+		public static T FromXmlString<T>(string xml) where T : new()
+		{
+			if (string.IsNullOrWhiteSpace(xml))
+				return new T();
+			using (var reader = new StringReader(xml))
+				return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+		}
+
 		/// <summary>Serializes <paramref name="obj"/> to an XML file at <paramref name="path"/>, creating its folder.</summary>
 		public static void SetXml(object obj, string path)
 		{

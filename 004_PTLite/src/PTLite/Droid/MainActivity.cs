@@ -18,6 +18,7 @@ namespace PTLite.Droid
 		protected override void OnCreate(Bundle savedInstanceState)
 		{
 			base.OnCreate(savedInstanceState);
+			PtxUtils.Platform.IsAndroid = true;
 			Forms.Init(this, savedInstanceState);
 			DependencyService.Register<IContent, AndroidContentImplementation>();
 

@@ -31,6 +31,9 @@ namespace Paratext.Data.ProjectSettingsAccess
 
 		public string GetSetting(string name) => _settings.Root.Element(name)?.Value;
 
+		/// <summary>A setting, or <paramref name="defaultValue"/> when the project has none.</summary>
+		public string GetSetting(string name, string defaultValue) => GetSetting(name) ?? defaultValue;
+
 		public void SetSetting(string name, string value)
 		{
 			XElement element = _settings.Root.Element(name);
@@ -79,6 +82,22 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// <summary>The language's tag, from the LanguageIsoCode setting ("code:script:region:variant", empty parts left out).</summary>
 		public LanguageId LanguageID =>
 			new LanguageId(string.Join("-", (GetSetting("LanguageIsoCode") ?? "").Split(':').Where(part => part.Length > 0)));
+
+		/// <summary>The font the project's text is shown in (the DefaultFont setting; Arial without one).</summary>
+		public string DefaultFont => string.IsNullOrEmpty(GetSetting("DefaultFont")) ? "Arial" : GetSetting("DefaultFont");
+
+		/// <summary>The size in points of the project's font (the DefaultFontSize setting; 12 without one).</summary>
+		public int DefaultFontSize => int.TryParse(GetSetting("DefaultFontSize"), out int size) && size > 0 ? size : 12;
+
+		/// <summary>True when the Vertical setting is "T": the text is written top to bottom.</summary>
+		public bool Vertical => GetSetting("Vertical") == "T";
+
+		public bool IsStudyBible => TranslationInfo.Type == ProjectType.StudyBible;
+
+		public bool IsStudyBibleAdditions => TranslationInfo.Type == ProjectType.StudyBibleAdditions;
+
+		/// <summary>The Bible modules that books of the project are associated with (PTLite has none).</summary>
+		public BibleModuleAssociations BibleModuleAssociations { get; } = new BibleModuleAssociations();
 
 		/// <summary>False when the Editable setting is "F".</summary>
 		public bool Editable => GetSetting("Editable") != "F";
@@ -139,6 +158,13 @@ namespace Paratext.Data.ProjectSettingsAccess
 		{
 			_booksPresent = null;
 		}
+	}
+
+	/// <summary>Which books are made from Bible modules. Modules are made with Paratext's desktop tools; PTLite projects have none.</summary>
+	public class BibleModuleAssociations
+	{
+		/// <summary>The module a book is made from, or null.</summary>
+		public string GetAssociatedModule(int bookNum) => null;
 	}
 
 	/// <summary>What kind of project a project is.</summary>

@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Paratext.Data.ProjectSettingsAccess;
+
+namespace Paratext.Data.Languages
+{
+	/// <summary>
+	/// How a project's language is written and shown: its font and size (the DefaultFont and DefaultFontSize settings),
+	/// its direction (the language's LDML file in the project folder, named by its tag), and the callers of its notes.
+	/// What the platform decides (the font a device uses, the HTML lang) comes through the platform's extensions.
+	/// </summary>
+	public class ScrLanguage
+	{
+		readonly ProjectSettings _settings;
+		readonly string _ldmlPath;
+
+		public ScrLanguage(ProjectSettings settings, string projectDirectory)
+		{
+			_settings = settings;
+			_ldmlPath = Path.Combine(projectDirectory, settings.LanguageID.Id + ".ldml");
+		}
+
+		public LanguageId LanguageId => _settings.LanguageID;
+
+		internal string FontNameInternal => _settings.DefaultFont;
+
+		internal int FontSizeInternal => _settings.DefaultFontSize;
+
+		public string FontName => this.GetFontName();
+
+		public int FontSize => this.GetFontSize();
+
+		/// <summary>The OpenType features of the font, as CSS font-feature-settings gives them ("" for none).</summary>
+		public string FontFeatures => this.GetFontFeatures();
+
+		/// <summary>The lang attribute for the text's HTML ("" for none).</summary>
+		public string HtmlLang => this.GetHtmlLang();
+
+		/// <summary>The callers of footnotes, separated by spaces; "" for the views' own (a, b, c...).</summary>
+		public string FootnoteCallers => "";
+
+		/// <summary>The callers of cross references, separated by spaces; "" for the views' own.</summary>
+		public string CrossReferenceCallers => "";
+
+		/// <summary>True when the LDML file's layout orders characters right to left.</summary>
+		public bool RightToLeft
+		{
+			get
+			{
+				if (!File.Exists(_ldmlPath))
+					return false;
+				XElement order = XDocument.Load(_ldmlPath).Descendants("characterOrder").FirstOrDefault();
+				return order != null && order.Value.Trim() == "right-to-left";
+			}
+		}
+
+		/// <summary>The characters shown in place of word-break characters (none here).</summary>
+		public Dictionary<char, char> WordBreakCharMapping { get; } = new Dictionary<char, char>();
+	}
+}
