@@ -9,6 +9,7 @@ using Newtonsoft.Json;
 using Paratext.Data;
 using Paratext.Data.Archiving;
 using Paratext.Data.ProjectSettingsAccess;
+using Paratext.Data.Themes;
 using Paratext.Data.Users;
 using Paratext.InternalShared.ScriptureEditor;
 using PTLite.jsonInterops;
@@ -161,6 +162,7 @@ namespace PTLite
 			if (!string.IsNullOrEmpty(language) && language != CurrentLocalization)
 				CurrentLocalization = language;
 			App.DarkMode = settings.Value[SettingsAdapter.DarkMode] == "Dark";
+			ColorTheme.Current = App.DarkMode ? ColorTheme.Dark : ColorTheme.Light;
 			InternetAccess.Status = settings.Bool[SettingsAdapter.AllowInternetKey] ? InternetAccessStatus.Available : InternetAccessStatus.Disabled;
 		}
 
