@@ -58,12 +58,12 @@ namespace Paratext.Data
 			get
 			{
 				string name = Settings.GetSetting("StyleSheet");
-				string path = string.IsNullOrEmpty(name) ? null : new[] { Path.Combine(Directory, name),
-					Path.Combine(Paratext.Data.ScrStylesheet.DefaultStylesheetDirectory ?? "", name) }.FirstOrDefault(File.Exists);
+				string path = (string.IsNullOrEmpty(name) ? null : new[] { Path.Combine(Directory, name),
+					Path.Combine(Paratext.Data.ScrStylesheet.DefaultStylesheetDirectory ?? "", name) }.FirstOrDefault(File.Exists)) ??
+					Paratext.Data.ScrStylesheet.Default.Path;
 				string customPath = Path.Combine(Directory, CustomStylesheetFileName);
-				if (path == null && !File.Exists(customPath))
+				if (path == Paratext.Data.ScrStylesheet.Default.Path && !File.Exists(customPath))
 					return Paratext.Data.ScrStylesheet.Default;
-				path = path ?? Paratext.Data.ScrStylesheet.Default.Path;
 				if (_stylesheet == null || _stylesheet.Path != path)
 					_stylesheet = new Paratext.Data.ScrStylesheet(path, customPath);
 				return _stylesheet;
