@@ -5,14 +5,19 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 using Newtonsoft.Json;
 using Paratext.Data;
 using Paratext.Data.Archiving;
 using Paratext.Data.ProjectSettingsAccess;
+using Paratext.Data.Themes;
 using Paratext.Data.Users;
+using Paratext.InternalShared.ScriptureEditor;
 using PTLite.jsonInterops;
 using PtxUtils;
+using PtxUtils.Fonts;
+using SharedNonPortable;
 using SIL.Scripture;
 using Xamarin.Forms;
 
@@ -159,6 +164,7 @@ namespace PTLite
 			if (!string.IsNullOrEmpty(language) && language != CurrentLocalization)
 				CurrentLocalization = language;
 			App.DarkMode = settings.Value[SettingsAdapter.DarkMode] == "Dark";
+			ColorTheme.Current = App.DarkMode ? ColorTheme.Dark : ColorTheme.Light;
 			InternetAccess.Status = settings.Bool[SettingsAdapter.AllowInternetKey] ? InternetAccessStatus.Available : InternetAccessStatus.Disabled;
 		}
 
@@ -344,9 +350,10 @@ namespace PTLite
 		/// <summary>USFM as USX (version 3.0), read with the stylesheet; book names the book when the USFM has no \id.</summary>
 		public virtual string ConvertUsfmToUsx(string project, string usfm, string view = "Basic", string book = null, bool includeAnnotations = false)
 		{
-			if (ScrTextCollection.Find(project) == null)
+			ScrText scrText = ScrTextCollection.Find(project);
+			if (scrText == null)
 				return null;
-			ScrStylesheet stylesheet = ScrStylesheet.Default;
+			ScrStylesheet stylesheet = scrText.DefaultStylesheet;
 			var usx = new StringBuilder();
 			using (XmlWriter writer = XmlWriter.Create(usx, new XmlWriterSettings { OmitXmlDeclaration = true }))
 				UsfmToUsx.ConvertToXmlWriter(stylesheet, UsfmToken.Tokenize(stylesheet, usfm ?? "", false), writer, false, book);
@@ -369,25 +376,102 @@ namespace PTLite
 			}
 			_cSharpObject?.EmitProjectChanged(project, string.IsNullOrEmpty(chapter) ? book : book + " " + chapter);
 		}
+		#endregion
 
-		/// <summary>Reads a reference such as "GEN 1:1" in the project's versification.</summary>
+		#region chapters as HTML
+		const ShowNotes AllNotes = ShowNotes.Footnotes | ShowNotes.CrossReferences | ShowNotes.ExtendedFootnotes | ShowNotes.ExtendedCrossReferences;
+
+		/// <summary>The fonts installed on the device, for the CSS's @font-face rules.</summary>
+		static IEnumerable<string> FontFamilies =>
+			(FontFileFinder.Default as CrossPlatformFontFileFinder)?.GetFontFamilies().ToList() ?? new List<string>();
+
+		/// <summary>
+		/// A chapter of a project in a view (BasicPlus, FormattedPlus...) as HTML, with the CSS that shows it; a resource's
+		/// chapters are cached. The chapter's annotations (notes, spelling, derived status) come with their jobs: until
+		/// then it has none. The view's transform gets the pane, whether the text is read-only and whether footnote
+		/// callers are hidden as the parameters "pane", "readonly" and "hideFootnoteCallers".
+		/// </summary>
+		public virtual string GetProjectHtml(string pane, string project, string book, string chapter, out string css, bool includeAnnotations,
+			bool includeSpellingAnnotations, bool forceReadonly, string view, bool hidefootnoteCallers = false, bool hideDerivedStatus = false)
+		{
+			ScrText scrText = ScrTextCollection.Get(project);
+			var verseRef = new VerseRef(book, chapter, "1", scrText.Settings.Versification);
+			if (verseRef.BookNum == 0 || verseRef.ChapterNum < 1)
+				throw new ArgumentException($"Not a book and chapter: {book} {chapter}");
+			string html = ResourceTransformCacher.Get(scrText, verseRef, out css, view);
+			if (html != null)
+				return html;
+			var extraParams = new[]
+			{
+				Tuple.Create("pane", (object)(pane ?? "")),
+				Tuple.Create("readonly", (object)(forceReadonly || !scrText.Settings.Editable)),
+				Tuple.Create("hideFootnoteCallers", (object)hidefootnoteCallers),
+			};
+			var converter = new ViewUsfmXhtmlConverterWithFallbackFont(ScriptureViewSource.Instance.GetViewByName(view), scrText,
+				verseRef.BookNum, new List<AnnotationSource>(), AllNotes, extraParams);
+			html = converter.UsfmToXhtml(scrText.GetText(verseRef, true, true));
+			css = converter.GetCss(1.0, FontFamilies);
+			ResourceTransformCacher.Set(scrText, verseRef, html, css, view);
+			return html;
+		}
+
+		/// <summary>USFM of a project (its book from its \id line, if it has one) as a view's HTML, without annotations.</summary>
+		public virtual string ConvertUsfmToHtml(string project, string usfm, string view = "Basic")
+		{
+			ScrText scrText = ScrTextCollection.Get(project);
+			Match id = Regex.Match(usfm ?? "", @"\\id\s+(\w+)");
+			int bookNum = id.Success ? Canon.BookIdToNumber(id.Groups[1].Value) : 0;
+			var converter = new ViewUsfmXhtmlConverterWithFallbackFont(ScriptureViewSource.Instance.GetViewByName(view), scrText, bookNum,
+				new List<AnnotationSource>(), AllNotes);
+			return converter.UsfmToXhtml(usfm ?? "");
+		}
+
+		/// <summary>The CSS of the fonts of the project's language and of the other languages of the projects on the device.</summary>
+		public virtual string GetProjectLanguagesCSS(string project)
+		{
+			return CSSCreator.CreateLanguagesCss(FontFamilies, new List<ScrText> { ScrTextCollection.Get(project) });
+		}
+
+		/// <summary>The CSS of the project's USFM markers; with <paramref name="nestId"/> each rule applies only inside the element of that id.</summary>
+		public virtual string GetProjectsUSFMCSS(string project, string nestId)
+		{
+			string css = CSSCreator.CreateUsfmCss(ScrTextCollection.Get(project), 1.0, false, FontFamilies);
+			if (string.IsNullOrEmpty(nestId))
+				return css;
+			return Regex.Replace(css, @"(?<=^|\})([^{}]+)\{", rule => rule.Groups[1].Value.Trim().StartsWith("@") ? rule.Value :
+				"\n" + string.Join(", ", rule.Groups[1].Value.Split(',').Select(selector => "#" + nestId + " " + selector.Trim())) + " {");
+		}
+
+		/// <summary>Removes the cached HTML of resources' chapters.</summary>
+		public virtual void DeleteResourceCache() => ResourceTransformCacher.Delete();
+
+		/// <summary>
+		/// Reads a reference such as "GEN 1:1" in the project's versification (English for an unknown project); false, with
+		/// nulls, when it isn't one.
+		/// </summary>
 		public virtual bool ParseVerseRef(string scrTextName, string verseRef, out string book, out string chapter, out string verse)
 		{
 			book = chapter = verse = null;
-			ScrText scrText = ScrTextCollection.Find(scrTextName);
-			VerseRef vref;
 			try
 			{
-				vref = new VerseRef(verseRef, scrText?.Settings.Versification ?? ScrVers.English);
+				var parsed = new VerseRef(verseRef, ScrTextCollection.Find(scrTextName)?.Settings.Versification ?? ScrVers.English);
+				book = parsed.Book;
+				chapter = parsed.Chapter;
+				verse = parsed.Verse;
+				return true;
 			}
 			catch (ArgumentException)
 			{
 				return false;
 			}
-			book = vref.Book;
-			chapter = vref.Chapter;
-			verse = vref.Verse;
-			return true;
+		}
+
+		/// <summary>
+		/// Applies the consultant-notes projects chosen for a project to the notes shown with it. Choosing them is job J15,
+		/// and until it lands no project has a choice to apply.
+		/// </summary>
+		public virtual void ApplyConsultantNotesProjectsStateForProject(string project)
+		{
 		}
 		#endregion
 
@@ -462,10 +546,6 @@ namespace PTLite
 
 		public virtual string GetChaptersDiff(string jsonUsxDiffRequest) => throw new NotImplementedException("J38");
 
-		public virtual void DeleteResourceCache() => throw new NotImplementedException("J05");
-
-		public virtual string GetProjectHtml(string pane, string project, string book, string chapter, out string css, bool includeAnnotations, bool includeSpellingAnnotations, bool forceReadonly, string view, bool hidefootnoteCallers = false, bool hideDerivedStatus = false) => throw new NotImplementedException("J05");
-
 		public virtual jsonInterops.ScrTextSettings GetProjectSettings(string project, string book) => throw new NotImplementedException("J40");
 
 		public virtual void SetProjectSettings(jsonInterops.ScrTextSettings scrTextSettings) => throw new NotImplementedException("J40");
@@ -482,8 +562,6 @@ namespace PTLite
 
 		public virtual IEnumerable<ProjectAndEnabled> GetConsultantNotesProjectsStateForProject(string project) => throw new NotImplementedException("J15");
 
-		public virtual void ApplyConsultantNotesProjectsStateForProject(string project) => throw new NotImplementedException("J05");
-
 		public virtual void SetConsultantNotesProjectsStateForProject(string project, IEnumerable<ProjectAndEnabled> consultantNotesProjectsState) => throw new NotImplementedException("J15");
 
 		public virtual void SetProjectHtml(string project, string book, string chapter, string html, string view) => throw new NotImplementedException("J07");
@@ -491,8 +569,6 @@ namespace PTLite
 		public virtual void UpdateSelection(ref int start, ref int length, string before, string after) => throw new NotImplementedException();
 
 		public virtual string ConvertHtmlToUsfm(string project, string html) => throw new NotImplementedException();
-
-		public virtual string ConvertUsfmToHtml(string project, string usfm, string view = "Basic") => throw new NotImplementedException("J05");
 
 		public virtual string GetFootnote(string project, string book, string chapter, string verse, string id, string jsonHtmlFootNote, bool includeAnnotations) => throw new NotImplementedException("J08");
 
@@ -533,10 +609,6 @@ namespace PTLite
 		public virtual IEnumerable<Language> GetLanguages() => throw new NotImplementedException("J41");
 
 		public virtual IEnumerable<Language> SuggestLanguages(string text) => throw new NotImplementedException("J41");
-
-		public virtual string GetProjectLanguagesCSS(string project) => throw new NotImplementedException("J05");
-
-		public virtual string GetProjectsUSFMCSS(string project, string nestId) => throw new NotImplementedException("J05");
 
 		public virtual string GetBiblicalTermNotes(jsonInterops.biblicalTerms.TermOccurrence dataRequest) => throw new NotImplementedException("J17");
 
