@@ -64,8 +64,11 @@ namespace PTLite
 				case StateType.Orientation:
 					value = Orientation.Stringify();
 					break;
-				default:
+				case StateType.DarkMode:
 					value = App.DarkMode;
+					break;
+				default:
+					value = null;
 					break;
 			}
 			UpdateWebState(type, value);
