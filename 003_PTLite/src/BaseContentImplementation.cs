@@ -378,6 +378,43 @@ namespace PTLite
 		}
 		#endregion
 
+		#region editing
+		/// <summary>
+		/// True when the project's text may be written: it is editable and not a resource. (Whether the user may edit the
+		/// chapter is the permissions' part.)
+		/// </summary>
+		public virtual bool CanSaveChapter(string projectName, string bookName, string chapterName)
+		{
+			ScrText scrText = ScrTextCollection.Find(projectName);
+			return scrText != null && scrText.Settings.Editable && !scrText.IsResourceProject;
+		}
+
+		/// <summary>
+		/// Writes a chapter from a view's HTML: the view's reverse transform gives its USFM (an unknown view is the default
+		/// view), and the verses whose USFM is unchanged keep the book file's own text, whitespace and line breaks included.
+		/// </summary>
+		public virtual void SetProjectHtml(string project, string book, string chapter, string html, string view)
+		{
+			ScrText scrText = ScrTextCollection.Get(project);
+			var verseRef = new VerseRef(book, chapter, "1", scrText.Settings.Versification);
+			var converter = new ViewUsfmXhtmlConverter(ScriptureViewSource.Instance.GetViewByName(view), scrText, verseRef.BookNum,
+				new List<AnnotationSource>(), AllNotes);
+			string usfm = converter.XhtmlToUsfm(html, null) as string ?? throw new ArgumentException($"The {view} view can't be saved");
+			Dictionary<string, string> oldVerses = SplitIntoVerses(scrText.GetText(verseRef, true, false))
+				.GroupBy(VerseLabel).ToDictionary(verses => verses.Key, verses => verses.First());
+			string Normalize(string text) => UsfmToken.NormalizeUsfm(converter.ScrStylesheet, text, false, scrText.RightToLeft, scrText);
+			usfm = string.Concat(SplitIntoVerses(usfm).Select(verse =>
+				oldVerses.TryGetValue(VerseLabel(verse), out string old) && Normalize(old) == Normalize(verse) ? old : verse));
+			SetProjectUsfm(project, book, chapter, null, usfm);
+		}
+
+		/// <summary>USFM cut before each \v marker: what comes before the first verse, then each verse with what follows it.</summary>
+		static IEnumerable<string> SplitIntoVerses(string usfm) => Regex.Split(usfm, @"(?=\\v\s)");
+
+		/// <summary>The "\v 3" that a verse of <see cref="SplitIntoVerses"/> starts with ("" before the first verse).</summary>
+		static string VerseLabel(string verse) => Regex.Match(verse, @"^\\v\s+\S+").Value;
+		#endregion
+
 		#region chapters as HTML
 		const ShowNotes AllNotes = ShowNotes.Footnotes | ShowNotes.CrossReferences | ShowNotes.ExtendedFootnotes | ShowNotes.ExtendedCrossReferences;
 
@@ -564,8 +601,6 @@ namespace PTLite
 
 		public virtual void SetConsultantNotesProjectsStateForProject(string project, IEnumerable<ProjectAndEnabled> consultantNotesProjectsState) => throw new NotImplementedException("J15");
 
-		public virtual void SetProjectHtml(string project, string book, string chapter, string html, string view) => throw new NotImplementedException("J07");
-
 		public virtual void UpdateSelection(ref int start, ref int length, string before, string after) => throw new NotImplementedException();
 
 		public virtual string ConvertHtmlToUsfm(string project, string html) => throw new NotImplementedException();
@@ -649,8 +684,6 @@ namespace PTLite
 		public virtual bool UpdateRegistration(string jsonRegistrationDetails) => throw new NotImplementedException("J43");
 
 		public virtual bool IsValidRegistration(string name, string code) => throw new NotImplementedException("J43");
-
-		public virtual bool CanSaveChapter(string projectName, string bookName, string chapterName) => throw new NotImplementedException("J07");
 
 		public virtual bool HasRenderingsPermission(string projectName) => throw new NotImplementedException("J10");
 
