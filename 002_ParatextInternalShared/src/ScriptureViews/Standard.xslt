@@ -24,6 +24,8 @@
 	<xsl:variable name="showMarkers" select="false()"/>
 	<xsl:variable name="showFigures" select="true()"/>
 	<xsl:variable name="showMilestones" select="true()"/>
+	<!-- Notes with no elements inside: the caller, then comments and text (the footnote editor reads them so) -->
+	<xsl:variable name="flatNotes" select="false()"/>
 
 	<xsl:template match="usx">
 		<div class="usfm" data-book="{$book}">
@@ -75,33 +77,58 @@
 		</span>
 	</xsl:template>
 
+	<!-- In a flat note: a character style's markers as comments and its text, with no element -->
+	<xsl:template match="char" mode="flat">
+		<xsl:variable name="marker" select="concat('\', substring('+', 1 div boolean(parent::char)), @style)"/>
+		<xsl:call-template name="marker"><xsl:with-param name="usfm" select="concat($marker, ' ')"/></xsl:call-template>
+		<xsl:apply-templates mode="flat"/>
+		<xsl:call-template name="end"><xsl:with-param name="marker" select="$marker"/></xsl:call-template>
+	</xsl:template>
+
+	<xsl:template match="node()" mode="flat">
+		<xsl:apply-templates select="."/>
+	</xsl:template>
+
 	<xsl:template match="note">
 		<xsl:variable name="crossReference" select="@style = 'x' or @style = 'ex'"/>
 		<xsl:variable name="shown" select="(@style = 'x' and $showCrossReferences) or (@style = 'ex' and $showExtendedCrossReferences) or
 			(@style = 'ef' and $showExtendedFootnotes) or (not($crossReference or @style = 'ef') and $showFootnotes)"/>
+		<xsl:variable name="caller">
+			<xsl:if test="@caller != '-' and not($showMarkers or $hideFootnoteCallers)">
+				<xsl:choose>
+					<xsl:when test="@caller != '+'"><xsl:value-of select="@caller"/></xsl:when>
+					<xsl:otherwise>
+						<!-- The callers go in turn through the chapter's footnotes, and through its cross references -->
+						<xsl:variable name="alike" select="preceding::note[@caller = '+'][(@style = 'x' or @style = 'ex') = $crossReference]"/>
+						<xsl:variable name="before" select="preceding::chapter[@number][1]/preceding::note[@caller = '+'][(@style = 'x' or @style = 'ex') = $crossReference]"/>
+						<xsl:value-of select="usfm:GetNthCaller(concat(substring($crossReferenceCallers, 1 div $crossReference),
+							substring($footnoteCallers, 1 div not($crossReference))), count($alike) - count($before) + 1)"/>
+					</xsl:otherwise>
+				</xsl:choose>
+			</xsl:if>
+		</xsl:variable>
 		<span data-caller="{@caller}">
 			<xsl:call-template name="class">
 				<xsl:with-param name="kind" select="concat('note', substring(' hidden', 1 div not($shown)))"/>
 			</xsl:call-template>
-			<xsl:call-template name="marker"><xsl:with-param name="usfm" select="concat('\', @style, ' ', @caller, ' ')"/></xsl:call-template>
-			<xsl:if test="@caller != '-' and not($showMarkers or $hideFootnoteCallers)">
-				<span class="caller" contenteditable="false">
-					<xsl:choose>
-						<xsl:when test="@caller != '+'"><xsl:value-of select="@caller"/></xsl:when>
-						<xsl:otherwise>
-							<!-- The callers go in turn through the chapter's footnotes, and through its cross references -->
-							<xsl:variable name="alike" select="preceding::note[@caller = '+'][(@style = 'x' or @style = 'ex') = $crossReference]"/>
-							<xsl:variable name="before" select="preceding::chapter[@number][1]/preceding::note[@caller = '+'][(@style = 'x' or @style = 'ex') = $crossReference]"/>
-							<xsl:value-of select="usfm:GetNthCaller(concat(substring($crossReferenceCallers, 1 div $crossReference),
-								substring($footnoteCallers, 1 div not($crossReference))), count($alike) - count($before) + 1)"/>
-						</xsl:otherwise>
-					</xsl:choose>
-				</span>
-			</xsl:if>
-			<span class="notebody">
-				<xsl:apply-templates/>
-				<xsl:if test="not(node())">&#xFEFF;</xsl:if>
-			</span>
+			<xsl:choose>
+				<!-- Flat: the caller, then the note's markers as comments and its text, with no elements inside -->
+				<xsl:when test="$flatNotes">
+					<xsl:value-of select="$caller"/>
+					<xsl:call-template name="marker"><xsl:with-param name="usfm" select="concat('\', @style, ' ', @caller, ' ')"/></xsl:call-template>
+					<xsl:apply-templates mode="flat"/>
+				</xsl:when>
+				<xsl:otherwise>
+					<xsl:call-template name="marker"><xsl:with-param name="usfm" select="concat('\', @style, ' ', @caller, ' ')"/></xsl:call-template>
+					<xsl:if test="string($caller)">
+						<span class="caller" contenteditable="false"><xsl:value-of select="$caller"/></span>
+					</xsl:if>
+					<span class="notebody">
+						<xsl:apply-templates/>
+						<xsl:if test="not(node())">&#xFEFF;</xsl:if>
+					</span>
+				</xsl:otherwise>
+			</xsl:choose>
 			<xsl:call-template name="end"><xsl:with-param name="marker" select="concat('\', @style)"/></xsl:call-template>
 		</span>
 	</xsl:template>
