@@ -408,6 +408,29 @@ namespace PTLite
 			SetProjectUsfm(project, book, chapter, null, usfm);
 		}
 
+		/// <summary>
+		/// A footnote the page shows, from its HTML (<paramref name="jsonHtmlFootNote"/>): its USFM through the reverse
+		/// transform, its USX, and whether the project may be edited.
+		/// </summary>
+		public virtual string GetFootnote(string project, string book, string chapter, string verse, string id, string jsonHtmlFootNote, bool includeAnnotations)
+		{
+			ScrText scrText = ScrTextCollection.Get(project);
+			var converter = new ViewUsfmUsxConverter(ScriptureViewSource.Instance.GetViewByName("BasicPlus"), scrText, Canon.BookIdToNumber(book),
+				new List<AnnotationSource>(), AllNotes);
+			string usfm = (string)converter.XhtmlToUsfm(jsonHtmlFootNote, null);
+			return JsonConvert.SerializeObject(new FootnoteJS
+			{
+				project = project,
+				footnoteId = id,
+				usfm = usfm,
+				usx = converter.UsfmToUsx(usfm, includeAnnotations),
+				editable = CanSaveChapter(project, book, chapter),
+				book = book,
+				chapter = chapter,
+				verse = verse,
+			});
+		}
+
 		/// <summary>USFM cut before each \v marker: what comes before the first verse, then each verse with what follows it.</summary>
 		static IEnumerable<string> SplitIntoVerses(string usfm) => Regex.Split(usfm, @"(?=\\v\s)");
 
@@ -604,8 +627,6 @@ namespace PTLite
 		public virtual void UpdateSelection(ref int start, ref int length, string before, string after) => throw new NotImplementedException();
 
 		public virtual string ConvertHtmlToUsfm(string project, string html) => throw new NotImplementedException();
-
-		public virtual string GetFootnote(string project, string book, string chapter, string verse, string id, string jsonHtmlFootNote, bool includeAnnotations) => throw new NotImplementedException("J08");
 
 		public virtual void ClickOnAnnotation(string project, string id) => throw new NotImplementedException("J16");
 

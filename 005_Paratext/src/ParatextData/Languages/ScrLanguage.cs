@@ -38,8 +38,8 @@ namespace Paratext.Data.Languages
 		/// <summary>The lang attribute for the text's HTML ("" for none).</summary>
 		public string HtmlLang => this.GetHtmlLang();
 
-		/// <summary>The callers of footnotes, separated by spaces; "" for the views' own (a, b, c...).</summary>
-		public string FootnoteCallers => "";
+		/// <summary>The callers of footnotes, separated by spaces, from the FootnoteCallers setting; "" for the views' own (a, b, c...).</summary>
+		public string FootnoteCallers => _settings.GetSetting("FootnoteCallers", "");
 
 		/// <summary>The callers of cross references, separated by spaces; "" for the views' own.</summary>
 		public string CrossReferenceCallers => "";
