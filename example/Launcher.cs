@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Threading;
+using Android.Content;
 using Android.Webkit;
 using PTLite.Droid;
 using Xamarin.Forms;
@@ -47,6 +49,31 @@ namespace PTLite.Launcher
 			string callbackId = "launcher" + Interlocked.Increment(ref _lastCallbackId);
 			_bridge.InvokeAction(paneName, action, simpleData, json, null, callbackId);
 			return callbackId;
+		}
+
+		/// <summary>
+		/// The user taps the page's image input, and the device's file picker hands back the file at <paramref name="path"/>;
+		/// true once the page's input has it.
+		/// </summary>
+		public bool PickFile(string path)
+		{
+			var picked = new PickedFiles();
+			Android.App.Activity.ResultProvider = (intent, requestCode) =>
+				new Intent(Intent.ActionGetContent, Android.Net.Uri.Parse(new Uri(Path.GetFullPath(path)).AbsoluteUri));
+			Device.BeginInvokeOnMainThread(() => WebView.Current.WebChromeClient.OnShowFileChooser(WebView.Current, picked, null));
+			return picked.Received.Wait(TimeSpan.FromSeconds(10));
+		}
+
+		/// <summary>The page's input that gets the picked files.</summary>
+		sealed class PickedFiles : Java.Lang.Object, IValueCallback
+		{
+			public ManualResetEventSlim Received { get; } = new ManualResetEventSlim();
+
+			public void OnReceiveValue(Java.Lang.Object value)
+			{
+				Console.Error.WriteLine("picked: " + string.Join<Java.Lang.Object>(", ", (Java.Lang.Object[])value));
+				Received.Set();
+			}
 		}
 
 		public void Dispose()

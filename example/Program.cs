@@ -7,6 +7,7 @@ namespace PTLite.Launcher
 	/// <summary>
 	/// dotnet run --project example -- DEVICE_DIR
 	/// Reads calls from standard input, one a line, as a JSON array [action, simpleData, json], and prints every script sent to the page.
+	/// A line "pick PATH" taps the page's image input and picks the file at PATH in the device's file picker.
 	/// </summary>
 	public static class Program
 	{
@@ -25,6 +26,12 @@ namespace PTLite.Launcher
 				{
 					if (string.IsNullOrWhiteSpace(line))
 						continue;
+					if (line.StartsWith("pick "))
+					{
+						if (!launcher.PickFile(line.Substring(5).Trim()))
+							Console.Error.WriteLine("the picker handed back no file");
+						continue;
+					}
 					try
 					{
 						JArray call = JArray.Parse(line);

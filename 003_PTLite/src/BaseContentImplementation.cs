@@ -14,6 +14,7 @@ using Paratext.Data.ProjectSettingsAccess;
 using Paratext.Data.Themes;
 using Paratext.Data.Users;
 using Paratext.InternalShared.ScriptureEditor;
+using Paratext.InternalShared.Utils;
 using PTLite.jsonInterops;
 using PtxUtils;
 using PtxUtils.Fonts;
@@ -438,6 +439,57 @@ namespace PTLite
 		static string VerseLabel(string verse) => Regex.Match(verse, @"^\\v\s+\S+").Value;
 		#endregion
 
+		#region figures
+		/// <summary>The path of a figure (a file name) in the project's figures folder, its name's case aside; null for an unknown project.</summary>
+		static string FigurePath(string project, string image)
+		{
+			ScrText scrText = ScrTextCollection.Find(project);
+			return scrText == null || string.IsNullOrEmpty(image) ? null
+				: FileUtilsEx.FixCase(scrText.FileManager.MakeSureFigureIsAccessible(Path.GetFileName(image)));
+		}
+
+		/// <summary>The names of the files in the project's figures folder (none for an unknown project).</summary>
+		public virtual IEnumerable<string> GetProjectFigures(string project)
+		{
+			ScrText scrText = ScrTextCollection.Find(project);
+			string folder = scrText == null ? null : Path.Combine(scrText.Directory, "figures");
+			return folder != null && Directory.Exists(folder)
+				? Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal).ToList()
+				: new List<string>();
+		}
+
+		/// <summary>A file: URL of a figure of the project, or null when it has no such figure.</summary>
+		public virtual string GetProjectImageUrl(string project, string image)
+		{
+			string path = FigurePath(project, image);
+			return path != null && File.Exists(path) ? UriHelper.CreateUri(path).AbsoluteUri : null;
+		}
+
+		/// <summary>A figure of the project as a data URL ("data:image/png;base64,..."), or null when it has no such figure.</summary>
+		public virtual string GetProjectFileContent(string project, string image)
+		{
+			string path = FigurePath(project, image);
+			if (path == null || !File.Exists(path))
+				return null;
+			string type = Path.GetExtension(path).TrimStart('.').ToLowerInvariant();
+			return $"data:image/{(type == "jpg" ? "jpeg" : type)};base64,{Convert.ToBase64String(File.ReadAllBytes(path))}";
+		}
+
+		/// <summary>Copies an image (a path, or a name <see cref="LookupFigureFullPath"/> knows) into the project's figures folder.</summary>
+		public virtual void AddFigureToProject(string project, string imagePath)
+		{
+			ScrText scrText = ScrTextCollection.Get(project);
+			string source = File.Exists(imagePath) ? imagePath
+				: LookupFigureFullPath(imagePath) ?? throw new FileNotFoundException($"No image {imagePath}", imagePath);
+			string target = scrText.FileManager.MakeSureFigureIsAccessible(Path.GetFileName(source));
+			Directory.CreateDirectory(Path.GetDirectoryName(target));
+			File.Copy(source, target, true);
+		}
+
+		/// <summary>The full path of a file the user picked; here, where nothing is picked, of a file at that path (null when there is none).</summary>
+		public virtual string LookupFigureFullPath(string uri) => File.Exists(uri) ? Path.GetFullPath(uri) : null;
+		#endregion
+
 		#region chapters as HTML
 		const ShowNotes AllNotes = ShowNotes.Footnotes | ShowNotes.CrossReferences | ShowNotes.ExtendedFootnotes | ShowNotes.ExtendedCrossReferences;
 
@@ -823,16 +875,6 @@ namespace PTLite
 		public virtual string ToggleParallelPassageStatus(SingleParallelPassage passage) => throw new NotImplementedException("J28");
 
 		public virtual void SaveTasks(string project) => throw new NotImplementedException("J29");
-
-		public virtual string GetProjectImageUrl(string project, string image) => throw new NotImplementedException("J09");
-
-		public virtual string GetProjectFileContent(string project, string image) => throw new NotImplementedException("J09");
-
-		public virtual IEnumerable<string> GetProjectFigures(string project) => throw new NotImplementedException("J09");
-
-		public virtual void AddFigureToProject(string project, string imagePath) => throw new NotImplementedException("J09");
-
-		public virtual string LookupFigureFullPath(string uri) => throw new NotImplementedException("J09");
 
 		public virtual SLTData GetSLTData(SLTRequest request) => throw new NotImplementedException("J30");
 
