@@ -392,7 +392,8 @@ namespace PTLite
 
 		/// <summary>
 		/// Writes a chapter from a view's HTML: the view's reverse transform gives its USFM (an unknown view is the default
-		/// view), and the verses whose USFM is unchanged keep the book file's own text, whitespace and line breaks included.
+		/// view), and the verses whose USFM is unchanged keep the book file's own text, whitespace and line breaks included
+		/// (a changed verse keeps the line break or space that ended it).
 		/// </summary>
 		public virtual void SetProjectHtml(string project, string book, string chapter, string html, string view)
 		{
@@ -404,8 +405,8 @@ namespace PTLite
 			Dictionary<string, string> oldVerses = SplitIntoVerses(scrText.GetText(verseRef, true, false))
 				.GroupBy(VerseLabel).ToDictionary(verses => verses.Key, verses => verses.First());
 			string Normalize(string text) => UsfmToken.NormalizeUsfm(converter.ScrStylesheet, text, false, scrText.RightToLeft, scrText);
-			usfm = string.Concat(SplitIntoVerses(usfm).Select(verse =>
-				oldVerses.TryGetValue(VerseLabel(verse), out string old) && Normalize(old) == Normalize(verse) ? old : verse));
+			usfm = string.Concat(SplitIntoVerses(usfm).Select(verse => !oldVerses.TryGetValue(VerseLabel(verse), out string old) ? verse
+				: Normalize(old) == Normalize(verse) ? old : verse.TrimEnd() + old.Substring(old.TrimEnd().Length)));
 			SetProjectUsfm(project, book, chapter, null, usfm);
 		}
 

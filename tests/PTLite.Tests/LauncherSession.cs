@@ -67,6 +67,9 @@ namespace PTLite.Tests
 			return script;
 		}
 
+		/// <summary>Picks a file for the page's image input in the device's file picker; true once the page has it.</summary>
+		public bool PickFile(string path) => _launcher.PickFile(path);
+
 		public void Dispose()
 		{
 			_launcher.Dispose();
