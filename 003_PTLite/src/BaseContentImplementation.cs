@@ -14,6 +14,7 @@ using Paratext.Data.ProjectSettingsAccess;
 using Paratext.Data.Themes;
 using Paratext.Data.Users;
 using Paratext.InternalShared.ScriptureEditor;
+using Paratext.InternalShared.Utils;
 using PTLite.jsonInterops;
 using PtxUtils;
 using PtxUtils.Fonts;
@@ -378,6 +379,118 @@ namespace PTLite
 		}
 		#endregion
 
+		#region editing
+		/// <summary>
+		/// True when the project's text may be written: it is editable and not a resource. (Whether the user may edit the
+		/// chapter is the permissions' part.)
+		/// </summary>
+		public virtual bool CanSaveChapter(string projectName, string bookName, string chapterName)
+		{
+			ScrText scrText = ScrTextCollection.Find(projectName);
+			return scrText != null && scrText.Settings.Editable && !scrText.IsResourceProject;
+		}
+
+		/// <summary>
+		/// Writes a chapter from a view's HTML: the view's reverse transform gives its USFM (an unknown view is the default
+		/// view), and the verses whose USFM is unchanged keep the book file's own text, whitespace and line breaks included
+		/// (a changed verse keeps the line break or space that ended it).
+		/// </summary>
+		public virtual void SetProjectHtml(string project, string book, string chapter, string html, string view)
+		{
+			ScrText scrText = ScrTextCollection.Get(project);
+			var verseRef = new VerseRef(book, chapter, "1", scrText.Settings.Versification);
+			var converter = new ViewUsfmXhtmlConverter(ScriptureViewSource.Instance.GetViewByName(view), scrText, verseRef.BookNum,
+				new List<AnnotationSource>(), AllNotes);
+			string usfm = converter.XhtmlToUsfm(html, null) as string ?? throw new ArgumentException($"The {view} view can't be saved");
+			Dictionary<string, string> oldVerses = SplitIntoVerses(scrText.GetText(verseRef, true, false))
+				.GroupBy(VerseLabel).ToDictionary(verses => verses.Key, verses => verses.First());
+			string Normalize(string text) => UsfmToken.NormalizeUsfm(converter.ScrStylesheet, text, false, scrText.RightToLeft, scrText);
+			usfm = string.Concat(SplitIntoVerses(usfm).Select(verse => !oldVerses.TryGetValue(VerseLabel(verse), out string old) ? verse
+				: Normalize(old) == Normalize(verse) ? old : verse.TrimEnd() + old.Substring(old.TrimEnd().Length)));
+			SetProjectUsfm(project, book, chapter, null, usfm);
+		}
+
+		/// <summary>
+		/// A footnote the page shows, from its HTML (<paramref name="jsonHtmlFootNote"/>): its USFM through the reverse
+		/// transform, its USX, and whether the project may be edited.
+		/// </summary>
+		public virtual string GetFootnote(string project, string book, string chapter, string verse, string id, string jsonHtmlFootNote, bool includeAnnotations)
+		{
+			ScrText scrText = ScrTextCollection.Get(project);
+			var converter = new ViewUsfmUsxConverter(ScriptureViewSource.Instance.GetViewByName("BasicPlus"), scrText, Canon.BookIdToNumber(book),
+				new List<AnnotationSource>(), AllNotes);
+			string usfm = (string)converter.XhtmlToUsfm(jsonHtmlFootNote, null);
+			return JsonConvert.SerializeObject(new FootnoteJS
+			{
+				project = project,
+				footnoteId = id,
+				usfm = usfm,
+				usx = converter.UsfmToUsx(usfm, includeAnnotations),
+				editable = CanSaveChapter(project, book, chapter),
+				book = book,
+				chapter = chapter,
+				verse = verse,
+			});
+		}
+
+		/// <summary>USFM cut before each \v marker: what comes before the first verse, then each verse with what follows it.</summary>
+		static IEnumerable<string> SplitIntoVerses(string usfm) => Regex.Split(usfm, @"(?=\\v\s)");
+
+		/// <summary>The "\v 3" that a verse of <see cref="SplitIntoVerses"/> starts with ("" before the first verse).</summary>
+		static string VerseLabel(string verse) => Regex.Match(verse, @"^\\v\s+\S+").Value;
+		#endregion
+
+		#region figures
+		/// <summary>The path of a figure (a file name) in the project's figures folder, its name's case aside; null for an unknown project.</summary>
+		static string FigurePath(string project, string image)
+		{
+			ScrText scrText = ScrTextCollection.Find(project);
+			return scrText == null || string.IsNullOrEmpty(image) ? null
+				: FileUtilsEx.FixCase(scrText.FileManager.MakeSureFigureIsAccessible(Path.GetFileName(image)));
+		}
+
+		/// <summary>The names of the files in the project's figures folder (none for an unknown project).</summary>
+		public virtual IEnumerable<string> GetProjectFigures(string project)
+		{
+			ScrText scrText = ScrTextCollection.Find(project);
+			string folder = scrText == null ? null : Path.Combine(scrText.Directory, "figures");
+			return folder != null && Directory.Exists(folder)
+				? Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal).ToList()
+				: new List<string>();
+		}
+
+		/// <summary>A file: URL of a figure of the project, or null when it has no such figure.</summary>
+		public virtual string GetProjectImageUrl(string project, string image)
+		{
+			string path = FigurePath(project, image);
+			return path != null && File.Exists(path) ? UriHelper.CreateUri(path).AbsoluteUri : null;
+		}
+
+		/// <summary>A figure of the project as a data URL ("data:image/png;base64,..."), or null when it has no such figure.</summary>
+		public virtual string GetProjectFileContent(string project, string image)
+		{
+			string path = FigurePath(project, image);
+			if (path == null || !File.Exists(path))
+				return null;
+			string type = Path.GetExtension(path).TrimStart('.').ToLowerInvariant();
+			return $"data:image/{(type == "jpg" ? "jpeg" : type)};base64,{Convert.ToBase64String(File.ReadAllBytes(path))}";
+		}
+
+		/// <summary>Copies an image (a path, or a name <see cref="LookupFigureFullPath"/> knows) into the project's figures folder.</summary>
+		public virtual void AddFigureToProject(string project, string imagePath)
+		{
+			ScrText scrText = ScrTextCollection.Get(project);
+			string source = File.Exists(imagePath) ? imagePath
+				: LookupFigureFullPath(imagePath) ?? throw new FileNotFoundException($"No image {imagePath}", imagePath);
+			string target = scrText.FileManager.MakeSureFigureIsAccessible(Path.GetFileName(source));
+			Directory.CreateDirectory(Path.GetDirectoryName(target));
+			File.Copy(source, target, true);
+		}
+
+		/// <summary>The full path of a file the user picked; here, where nothing is picked, of a file at that path (null when there is none).</summary>
+		public virtual string LookupFigureFullPath(string uri) => File.Exists(uri) ? Path.GetFullPath(uri) : null;
+		#endregion
+
 		#region chapters as HTML
 		const ShowNotes AllNotes = ShowNotes.Footnotes | ShowNotes.CrossReferences | ShowNotes.ExtendedFootnotes | ShowNotes.ExtendedCrossReferences;
 
@@ -564,13 +677,9 @@ namespace PTLite
 
 		public virtual void SetConsultantNotesProjectsStateForProject(string project, IEnumerable<ProjectAndEnabled> consultantNotesProjectsState) => throw new NotImplementedException("J15");
 
-		public virtual void SetProjectHtml(string project, string book, string chapter, string html, string view) => throw new NotImplementedException("J07");
-
 		public virtual void UpdateSelection(ref int start, ref int length, string before, string after) => throw new NotImplementedException();
 
 		public virtual string ConvertHtmlToUsfm(string project, string html) => throw new NotImplementedException();
-
-		public virtual string GetFootnote(string project, string book, string chapter, string verse, string id, string jsonHtmlFootNote, bool includeAnnotations) => throw new NotImplementedException("J08");
 
 		public virtual void ClickOnAnnotation(string project, string id) => throw new NotImplementedException("J16");
 
@@ -649,8 +758,6 @@ namespace PTLite
 		public virtual bool UpdateRegistration(string jsonRegistrationDetails) => throw new NotImplementedException("J43");
 
 		public virtual bool IsValidRegistration(string name, string code) => throw new NotImplementedException("J43");
-
-		public virtual bool CanSaveChapter(string projectName, string bookName, string chapterName) => throw new NotImplementedException("J07");
 
 		public virtual bool HasRenderingsPermission(string projectName) => throw new NotImplementedException("J10");
 
@@ -769,16 +876,6 @@ namespace PTLite
 		public virtual string ToggleParallelPassageStatus(SingleParallelPassage passage) => throw new NotImplementedException("J28");
 
 		public virtual void SaveTasks(string project) => throw new NotImplementedException("J29");
-
-		public virtual string GetProjectImageUrl(string project, string image) => throw new NotImplementedException("J09");
-
-		public virtual string GetProjectFileContent(string project, string image) => throw new NotImplementedException("J09");
-
-		public virtual IEnumerable<string> GetProjectFigures(string project) => throw new NotImplementedException("J09");
-
-		public virtual void AddFigureToProject(string project, string imagePath) => throw new NotImplementedException("J09");
-
-		public virtual string LookupFigureFullPath(string uri) => throw new NotImplementedException("J09");
 
 		public virtual SLTData GetSLTData(SLTRequest request) => throw new NotImplementedException("J30");
 
