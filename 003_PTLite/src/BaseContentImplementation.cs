@@ -90,7 +90,7 @@ namespace PTLite
 		public virtual void SetupParatext()
 		{
 			ScrStylesheet.DefaultStylesheetDirectory = Path.Combine(Files, "paratext");
-			TraceInformation("SetupParatext: {0} projects and resources for {1}", GetProjectMeta().numberOfProjectsAndResources,
+			TraceInformation("SetupParatext for {0}",
 				string.IsNullOrEmpty(RegistrationInfo.DefaultUser.Name) ? "an unregistered user" : RegistrationInfo.DefaultUser.Name);
 		}
 
@@ -336,10 +336,9 @@ namespace PTLite
 				return null;
 			if (string.IsNullOrEmpty(chapter))
 				return scrText.GetText(bookNum);
-			var vref = new VerseRef(book, chapter, string.IsNullOrEmpty(verse) || verse == "-1" ? "0" : verse, scrText.Settings.Versification);
-			return vref.VerseNum == 0 && (string.IsNullOrEmpty(verse) || verse == "-1")
-				? scrText.GetText(vref, true, false)
-				: scrText.GetVerseText(vref, exact);
+			if (string.IsNullOrEmpty(verse) || verse == "-1")
+				return scrText.GetText(new VerseRef(book, chapter, "0", scrText.Settings.Versification), true, false);
+			return scrText.GetVerseText(new VerseRef(book, chapter, verse, scrText.Settings.Versification), exact);
 		}
 
 		public virtual string GetProjectUsx(string project, string book, string chapter, string verse, bool exact)
@@ -402,10 +401,10 @@ namespace PTLite
 			var converter = new ViewUsfmXhtmlConverter(ScriptureViewSource.Instance.GetViewByName(view), scrText, verseRef.BookNum,
 				new List<AnnotationSource>(), AllNotes);
 			string usfm = converter.XhtmlToUsfm(html, null) as string ?? throw new ArgumentException($"The {view} view can't be saved");
-			Dictionary<string, string> oldVerses = SplitIntoVerses(scrText.GetText(verseRef, true, false))
+			Dictionary<string, string> oldVerses = ScrText.SplitIntoVerses(scrText.GetText(verseRef, true, false))
 				.GroupBy(VerseLabel).ToDictionary(verses => verses.Key, verses => verses.First());
 			string Normalize(string text) => UsfmToken.NormalizeUsfm(converter.ScrStylesheet, text, false, scrText.RightToLeft, scrText);
-			usfm = string.Concat(SplitIntoVerses(usfm).Select(verse => !oldVerses.TryGetValue(VerseLabel(verse), out string old) ? verse
+			usfm = string.Concat(ScrText.SplitIntoVerses(usfm).Select(verse => !oldVerses.TryGetValue(VerseLabel(verse), out string old) ? verse
 				: Normalize(old) == Normalize(verse) ? old : verse.TrimEnd() + old.Substring(old.TrimEnd().Length)));
 			SetProjectUsfm(project, book, chapter, null, usfm);
 		}
@@ -433,10 +432,7 @@ namespace PTLite
 			});
 		}
 
-		/// <summary>USFM cut before each \v marker: what comes before the first verse, then each verse with what follows it.</summary>
-		static IEnumerable<string> SplitIntoVerses(string usfm) => Regex.Split(usfm, @"(?=\\v\s)");
-
-		/// <summary>The "\v 3" that a verse of <see cref="SplitIntoVerses"/> starts with ("" before the first verse).</summary>
+		/// <summary>The "\v 3" that a verse of <see cref="ScrText.SplitIntoVerses"/> starts with ("" before the first verse).</summary>
 		static string VerseLabel(string verse) => Regex.Match(verse, @"^\\v\s+\S+").Value;
 		#endregion
 
@@ -452,8 +448,7 @@ namespace PTLite
 		/// <summary>The names of the files in the project's figures folder (none for an unknown project).</summary>
 		public virtual IEnumerable<string> GetProjectFigures(string project)
 		{
-			ScrText scrText = ScrTextCollection.Find(project);
-			string folder = scrText == null ? null : Path.Combine(scrText.Directory, "figures");
+			string folder = ScrTextCollection.Find(project)?.FileManager.FiguresDirectory;
 			return folder != null && Directory.Exists(folder)
 				? Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal).ToList()
 				: new List<string>();

@@ -19,6 +19,7 @@ namespace Paratext.Data
 	{
 		static readonly Regex _chapterMarker = new Regex(@"\\c\s+(\d+)");
 		static readonly Regex _verseMarker = new Regex(@"\\v\s+((\d+)\w*(?:-(\d+)\w*)?)");
+		static readonly Regex _verseStart = new Regex(@"(?=\\v\s+\d)");
 
 		const string CustomStylesheetFileName = "custom.sty";
 		ScrLanguage _language;
@@ -132,24 +133,29 @@ namespace Paratext.Data
 
 		static bool FindVerse(string chapter, VerseRef vref, bool exact, out int start, out int length)
 		{
-			MatchCollection verses = _verseMarker.Matches(chapter);
+			string[] verses = SplitIntoVerses(chapter);
 			start = 0;
-			length = verses.Count > 0 ? verses[0].Index : chapter.Length;
+			length = verses[0].Length;
 			if (vref.VerseNum == 0)
 				return true;
-			for (int i = 0; i < verses.Count; i++)
+			foreach (string verse in verses.Skip(1))
 			{
-				int first = int.Parse(verses[i].Groups[2].Value);
-				int last = verses[i].Groups[3].Success ? int.Parse(verses[i].Groups[3].Value) : first;
-				if (exact ? verses[i].Groups[1].Value == vref.Verse : vref.VerseNum >= first && vref.VerseNum <= last)
-				{
-					start = verses[i].Index;
-					length = (i + 1 < verses.Count ? verses[i + 1].Index : chapter.Length) - start;
+				start += length;
+				length = verse.Length;
+				Match number = _verseMarker.Match(verse);
+				int first = int.Parse(number.Groups[2].Value);
+				int last = number.Groups[3].Success ? int.Parse(number.Groups[3].Value) : first;
+				if (exact ? number.Groups[1].Value == vref.Verse : vref.VerseNum >= first && vref.VerseNum <= last)
 					return true;
-				}
 			}
 			return false;
 		}
+
+		/// <summary>
+		/// A chapter's USFM cut before each \v marker: what comes before the first verse, then each verse with what follows it
+		/// up to the next. The pieces joined give the chapter back.
+		/// </summary>
+		public static string[] SplitIntoVerses(string usfm) => _verseStart.Split(usfm);
 
 		/// <summary>
 		/// Writes a book's USFM (chapterNum 0) or one chapter's (the chapter's text as GetText gives it, its \c marker included),

@@ -21,8 +21,11 @@ namespace Paratext.Data.ProjectFileAccess
 
 		public virtual void WriteAllText(string fileName, string text) => File.WriteAllText(Path.Combine(Directory, fileName), text);
 
+		/// <summary>The folder that holds the project's figures.</summary>
+		public string FiguresDirectory => Path.Combine(Directory, "figures");
+
 		/// <summary>The full path of a figure of the project (its figures folder holds them).</summary>
-		public virtual string MakeSureFigureIsAccessible(string figName) => Path.Combine(Directory, "figures", figName);
+		public virtual string MakeSureFigureIsAccessible(string figName) => Path.Combine(FiguresDirectory, figName);
 
 		public virtual DateTime GetLastWriteTime(string fileName) => File.GetLastWriteTimeUtc(Path.Combine(Directory, fileName));
 	}
