@@ -14,14 +14,9 @@ namespace PTLite.Tests
 		const string Genesis = "\\id GEN\n\\c 1\n\\p\n\\v 1 In the  beginning\n   God created.\\f + \\fr 1:1 \\ft Or: when.\\f*\n" +
 			"\\v 2 The earth was formless.\n\\q1\n\\v 3 God said,\n\\q2 “Let there be light.”\n\\p \\v 4 God saw.\n\\c 2\n\\p\n\\v 1 Finished.\n";
 
-		static void MakeProject(string deviceDir, string name, string settings, string usfm)
-		{
-			string folder = Path.Combine(deviceDir, "files", "Paratext8Projects", name);
-			Directory.CreateDirectory(folder);
-			File.WriteAllText(Path.Combine(folder, "Settings.xml"), $"<ScriptureText><Name>{name}</Name>{settings}" +
-				"<Naming PrePart=\"\" PostPart=\".SFM\" BookNameForm=\"41MAT\" /></ScriptureText>");
-			File.WriteAllText(Path.Combine(folder, "01GEN.SFM"), usfm);
-		}
+		static void MakeProject(string deviceDir, string name, string settings, string usfm) =>
+			LauncherSession.MakeProject(deviceDir, name, $"<ScriptureText><Name>{name}</Name>{settings}" +
+				"<Naming PrePart=\"\" PostPart=\".SFM\" BookNameForm=\"41MAT\" /></ScriptureText>", ("01GEN.SFM", usfm));
 
 		static void MakeProjects(string deviceDir)
 		{

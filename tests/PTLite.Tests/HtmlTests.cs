@@ -15,12 +15,9 @@ namespace PTLite.Tests
 
 		static void MakeProject(string deviceDir)
 		{
-			string folder = Path.Combine(deviceDir, "files", "Paratext8Projects", "P");
-			Directory.CreateDirectory(Path.Combine(folder, "figures"));
-			File.WriteAllText(Path.Combine(folder, "Settings.xml"), "<ScriptureText><Name>P</Name><LanguageIsoCode>en:::</LanguageIsoCode>" +
-				"<DefaultFont>Charis SIL</DefaultFont><DefaultFontSize>14</DefaultFontSize><Naming PrePart=\"\" PostPart=\"P.SFM\" BookNameForm=\"41MAT\" /></ScriptureText>");
-			File.WriteAllText(Path.Combine(folder, "01GENP.SFM"), Genesis);
-			File.WriteAllBytes(Path.Combine(folder, "figures", "light.jpg"), new byte[0]);
+			LauncherSession.MakeProject(deviceDir, "P", "<ScriptureText><Name>P</Name><LanguageIsoCode>en:::</LanguageIsoCode>" +
+				"<DefaultFont>Charis SIL</DefaultFont><DefaultFontSize>14</DefaultFontSize><Naming PrePart=\"\" PostPart=\"P.SFM\" BookNameForm=\"41MAT\" /></ScriptureText>",
+				("01GENP.SFM", Genesis), (Path.Combine("figures", "light.jpg"), ""));
 		}
 
 		[Fact]

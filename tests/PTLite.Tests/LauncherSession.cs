@@ -30,6 +30,19 @@ namespace PTLite.Tests
 
 		public string ProjectsDir => Path.Combine(DeviceDir, "files", "Paratext8Projects");
 
+		/// <summary>Makes a project folder with its Settings.xml and files under a device's projects folder.</summary>
+		public static void MakeProject(string deviceDir, string name, string settings, params (string file, string text)[] files)
+		{
+			string folder = Path.Combine(deviceDir, "files", "Paratext8Projects", name);
+			Directory.CreateDirectory(folder);
+			File.WriteAllText(Path.Combine(folder, "Settings.xml"), settings);
+			foreach (var (file, text) in files)
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, file)));
+				File.WriteAllText(Path.Combine(folder, file), text);
+			}
+		}
+
 		/// <summary>Waits for a script that contains the text, and returns it.</summary>
 		public string WaitFor(string text, int seconds = 30)
 		{

@@ -11,17 +11,7 @@ namespace PTLite.Tests
 		const string WebSettings = "<ScriptureText><Name>WEB</Name><FullName>World English Bible</FullName><Copyright>Public domain</Copyright>" +
 			"<Language>English</Language><Versification>4</Versification><Naming PrePart=\"\" PostPart=\"WEB.SFM\" BookNameForm=\"41MAT\" /></ScriptureText>";
 
-		/// <summary>Makes a project folder with its settings and files under the device's projects folder.</summary>
-		static void MakeProject(string deviceDir, string name, string settings, params (string file, string text)[] files)
-		{
-			string folder = Path.Combine(deviceDir, "files", "Paratext8Projects", name);
-			Directory.CreateDirectory(folder);
-			File.WriteAllText(Path.Combine(folder, "Settings.xml"), settings);
-			foreach (var (file, text) in files)
-				File.WriteAllText(Path.Combine(folder, file), text);
-		}
-
-		static void MakeWeb(string deviceDir) => MakeProject(deviceDir, "WEB", WebSettings,
+		static void MakeWeb(string deviceDir) => LauncherSession.MakeProject(deviceDir, "WEB", WebSettings,
 			("01GENWEB.SFM", "\\id GEN\n\\c 1\n\\p\n\\v 1 In the beginning...\n\\c 2\n\\p\n\\v 1 The heavens...\n"),
 			("41MATWEB.SFM", "\\id MAT\n\\c 1\n\\p\n\\v 1 The book...\n"));
 
@@ -31,7 +21,7 @@ namespace PTLite.Tests
 			using (var session = new LauncherSession(dir =>
 			{
 				MakeWeb(dir);
-				MakeProject(dir, "ABC", "<ScriptureText><Name>ABC</Name><FullName>Abc Translation</FullName></ScriptureText>");
+				LauncherSession.MakeProject(dir, "ABC", "<ScriptureText><Name>ABC</Name><FullName>Abc Translation</FullName></ScriptureText>");
 			}))
 			{
 				var projects = JArray.Parse(session.Call("getProjects", "", "{\"includeResources\": false, \"activeProject\": \"WEB\"}"));
@@ -77,7 +67,7 @@ namespace PTLite.Tests
 			using (var session = new LauncherSession(dir =>
 			{
 				MakeWeb(dir);
-				MakeProject(dir, "ABC", "<ScriptureText><Name>ABC</Name><Versification>1</Versification></ScriptureText>",
+				LauncherSession.MakeProject(dir, "ABC", "<ScriptureText><Name>ABC</Name><Versification>1</Versification></ScriptureText>",
 					("custom.vrs", "GEN 1:40 2:25\n"), ("01GENABC.SFM", "\\id GEN\n\\c 1\n\\v 1 Abc.\n"));
 			}))
 			{

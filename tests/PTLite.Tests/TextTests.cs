@@ -8,14 +8,9 @@ namespace PTLite.Tests
 	{
 		const string Genesis = "\\id GEN\n\\c 1\n\\s1 The Creation\n\\p\n\\v 1 In the beginning.\n\\v 2 The earth was empty.\\f + \\fr 1:2 \\ft Or, void.\\f*\n\\c 2\n\\p\n\\v 1 Finished.\n";
 
-		static void MakeProject(string deviceDir)
-		{
-			string folder = Path.Combine(deviceDir, "files", "Paratext8Projects", "WEB");
-			Directory.CreateDirectory(folder);
-			File.WriteAllText(Path.Combine(folder, "Settings.xml"), "<ScriptureText><Name>WEB</Name><Versification>4</Versification>" +
-				"<Naming PrePart=\"\" PostPart=\"WEB.SFM\" BookNameForm=\"41MAT\" /></ScriptureText>");
-			File.WriteAllText(Path.Combine(folder, "01GENWEB.SFM"), Genesis);
-		}
+		static void MakeProject(string deviceDir) => LauncherSession.MakeProject(deviceDir, "WEB", "<ScriptureText><Name>WEB</Name>" +
+			"<Versification>4</Versification><Naming PrePart=\"\" PostPart=\"WEB.SFM\" BookNameForm=\"41MAT\" /></ScriptureText>",
+			("01GENWEB.SFM", Genesis));
 
 		[Fact]
 		public void J06_UsfmAndUsxOfAVerseAndAChapter()
