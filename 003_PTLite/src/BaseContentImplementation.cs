@@ -28,7 +28,7 @@ namespace PTLite
 	/// The platform-neutral part of IContent: what PTLite does over Paratext's libraries.
 	/// A platform (AndroidContentImplementation) supplies the device's part.
 	/// </summary>
-	public abstract class BaseContentImplementation : IContent
+	public abstract partial class BaseContentImplementation : IContent
 	{
 		const string GlobalOptionsFileName = "GlobalOptions.json";
 
