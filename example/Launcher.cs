@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Android.Content;
 using Android.Webkit;
@@ -16,6 +18,7 @@ namespace PTLite.Launcher
 	{
 		readonly CancellationTokenSource _mainThread = new CancellationTokenSource();
 		readonly Action<string> _pageOutput;
+		readonly HashSet<string> _callsUnderWay = new HashSet<string>();
 		JSBridge _bridge;
 		int _lastCallbackId;
 
@@ -41,12 +44,33 @@ namespace PTLite.Launcher
 			return launcher;
 		}
 
-		void OnScriptEvaluated(object sender, string script) => _pageOutput(script);
+		void OnScriptEvaluated(object sender, string script)
+		{
+			_pageOutput(script);
+			Match callback = Regex.Match(script, @"^window\.csharp\.callbacks\['(.*?)(success|fail)'\]");
+			lock (_callsUnderWay)
+			{
+				if (callback.Success && _callsUnderWay.Remove(callback.Groups[1].Value))
+					Monitor.PulseAll(_callsUnderWay);
+			}
+		}
+
+		/// <summary>Waits until every call made through <see cref="Call"/> has had its callback.</summary>
+		public void WaitForCalls()
+		{
+			lock (_callsUnderWay)
+			{
+				while (_callsUnderWay.Count > 0)
+					Monitor.Wait(_callsUnderWay);
+			}
+		}
 
 		/// <summary>Calls an action as the page does (a missing argument is '', a null one null), with a fresh callback id, and returns that id.</summary>
 		public string Call(string action, string simpleData = "", string json = "", string paneName = "")
 		{
 			string callbackId = "launcher" + Interlocked.Increment(ref _lastCallbackId);
+			lock (_callsUnderWay)
+				_callsUnderWay.Add(callbackId);
 			_bridge.InvokeAction(paneName, action, simpleData, json, null, callbackId);
 			return callbackId;
 		}

@@ -6,7 +6,8 @@ namespace PTLite.Launcher
 {
 	/// <summary>
 	/// dotnet run --project example -- DEVICE_DIR
-	/// Reads calls from standard input, one a line, as a JSON array [action, simpleData, json], and prints every script sent to the page.
+	/// Reads calls from standard input, one a line, as a JSON array [action, simpleData, json], and prints every script sent to the page;
+	/// at the end of the input it waits for the answers of the calls still under way.
 	/// A line "pick PATH" taps the page's image input and picks the file at PATH in the device's file picker.
 	/// </summary>
 	public static class Program
@@ -42,6 +43,7 @@ namespace PTLite.Launcher
 						Console.Error.WriteLine($"not a call [action, simpleData, json]: {e.Message}");
 					}
 				}
+				launcher.WaitForCalls();
 			}
 			return 0;
 		}

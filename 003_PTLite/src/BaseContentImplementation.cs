@@ -380,13 +380,14 @@ namespace PTLite
 
 		#region editing
 		/// <summary>
-		/// True when the project's text may be written: it is editable and not a resource. (Whether the user may edit the
-		/// chapter is the permissions' part.)
+		/// True when the project's text may be written (it is editable and not a resource) and the current user may edit the
+		/// chapter (without a chapter, the whole book).
 		/// </summary>
 		public virtual bool CanSaveChapter(string projectName, string bookName, string chapterName)
 		{
 			ScrText scrText = ScrTextCollection.Find(projectName);
-			return scrText != null && scrText.Settings.Editable && !scrText.IsResourceProject;
+			return scrText != null && scrText.Settings.Editable && !scrText.IsResourceProject && scrText.Permissions.CanEdit(
+				Canon.BookIdToNumber(bookName ?? ""), int.TryParse(chapterName, out int chapter) ? chapter : 0, null, Paratext.Data.Users.PermissionSet.Paratext);
 		}
 
 		/// <summary>
@@ -754,10 +755,6 @@ namespace PTLite
 
 		public virtual bool IsValidRegistration(string name, string code) => throw new NotImplementedException("J43");
 
-		public virtual bool HasRenderingsPermission(string projectName) => throw new NotImplementedException("J10");
-
-		public virtual bool CanEdit(PermissionCheck check) => throw new NotImplementedException("J10");
-
 		public virtual void MarkPointInHistory(string projectName, string jsonCommitMessage) => throw new NotImplementedException("J37");
 
 		public virtual int GetNumberOfRevs(string projectName) => throw new NotImplementedException("J37");
@@ -873,18 +870,6 @@ namespace PTLite
 		public virtual void SaveTasks(string project) => throw new NotImplementedException("J29");
 
 		public virtual SLTData GetSLTData(SLTRequest request) => throw new NotImplementedException("J30");
-
-		public virtual IEnumerable<UserPermissions> GetUserPermissions(string project) => throw new NotImplementedException("J11");
-
-		public virtual IEnumerable<string> GetAllOtherPermissions() => throw new NotImplementedException("J11");
-
-		public virtual void SetUserPermissions(string project, IEnumerable<UserPermissions> permissions) => throw new NotImplementedException("J11");
-
-		public virtual string AddUserToProject(string project, string user) => throw new NotImplementedException("J11");
-
-		public virtual void RemoveUserFromProject(string project, string user) => throw new NotImplementedException("J11");
-
-		public virtual void ChangeUserRole(string project, string user, string role) => throw new NotImplementedException("J11");
 
 		public virtual IEnumerable<string> ReadAutoCorrect(string project) => throw new NotImplementedException("J25");
 

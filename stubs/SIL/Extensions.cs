@@ -15,7 +15,7 @@ namespace SIL.Extensions
 				collection.Add(item);
 		}
 
-		/// <summary>The numbers as ranges, e.g. 1,2,3,5,7,8 gives "1-3,5,7-8" (no spaces).</summary>
+		/// <summary>The numbers as ranges, e.g. 1,2,3,5,7,8 gives "1-3, 5, 7-8".</summary>
 		public static string CreateRangeString(this IEnumerable<int> numbers, Func<int, string> toString)
 		{
 			var result = new StringBuilder();
@@ -26,7 +26,7 @@ namespace SIL.Extensions
 				while (i + 1 < sorted.Length && sorted[i + 1] == sorted[i] + 1)
 					i++;
 				if (result.Length > 0)
-					result.Append(',');
+					result.Append(", ");
 				result.Append(toString(sorted[start]));
 				if (i > start)
 					result.Append('-').Append(toString(sorted[i]));

@@ -9,5 +9,6 @@ namespace Paratext.Data
 		TransliterationWithEncoder,
 		StudyBible,
 		StudyBibleAdditions,
+		ConsultantNotes,
 	}
 }

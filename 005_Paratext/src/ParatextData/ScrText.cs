@@ -8,6 +8,7 @@ using Paratext.Data.ProjectFileAccess;
 using Paratext.Data.ProjectSettingsAccess;
 using Paratext.Data.Ruby;
 using Paratext.Data.StudyBible;
+using Paratext.Data.Users;
 using SIL.Scripture;
 
 namespace Paratext.Data
@@ -24,6 +25,7 @@ namespace Paratext.Data
 		const string CustomStylesheetFileName = "custom.sty";
 		ScrLanguage _language;
 		ScrStylesheet _stylesheet;
+		PermissionManager _permissions;
 
 		public ScrText(string directory)
 		{
@@ -86,6 +88,12 @@ namespace Paratext.Data
 
 		/// <summary>The books whose files are in the project's folder.</summary>
 		public BookSet BooksPresentSet => Settings.BooksPresentSet;
+
+		/// <summary>Who may edit what in the project (its users file).</summary>
+		public PermissionManager Permissions => _permissions ?? (_permissions = new ProjectPermissionManager(this));
+
+		/// <summary>The project's text cut into verses.</summary>
+		public ScrParser Parser => new ScrParser(this);
 
 		/// <summary>A book's USFM, or "" when the project doesn't have the book.</summary>
 		public string GetText(int bookNum)

@@ -129,6 +129,9 @@ namespace Paratext.Data
 			return sb.ToString();
 		}
 
+		/// <summary>Splits USFM of a book of a project into tokens with the book's stylesheet.</summary>
+		public static List<UsfmToken> Tokenize(ScrText scrText, int bookNum, string usfm) => Tokenize(scrText.ScrStylesheet(bookNum), usfm);
+
 		public static List<UsfmToken> Tokenize(ScrStylesheet stylesheet, string usfm)
 		{
 			return Tokenize(stylesheet, usfm, false);

@@ -104,7 +104,8 @@ namespace Paratext.Data.ProjectSettingsAccess
 
 		/// <summary>What kind of project this is: the first part of the TranslationInfo setting ("Type:BaseName:BaseGuid").</summary>
 		public TranslationInformation TranslationInfo =>
-			new TranslationInformation(Enum.TryParse((GetSetting("TranslationInfo") ?? "").Split(':')[0], out ProjectType type) ? type : ProjectType.Standard);
+			new TranslationInformation(Enum.TryParse((GetSetting("TranslationInfo") ?? "").Split(':')[0], out ProjectType type) ? type : ProjectType.Standard,
+				(GetSetting("TranslationInfo") ?? "").Split(':').ElementAtOrDefault(1) ?? "");
 
 		/// <summary>
 		/// The standard versification whose ScrVersType number the Versification setting stores (English when there is none,
@@ -170,11 +171,18 @@ namespace Paratext.Data.ProjectSettingsAccess
 	/// <summary>What kind of project a project is.</summary>
 	public class TranslationInformation
 	{
-		public TranslationInformation(ProjectType type)
+		public TranslationInformation(ProjectType type, string baseProjectName = "")
 		{
 			Type = type;
+			BaseProjectName = baseProjectName;
 		}
 
 		public ProjectType Type { get; }
+
+		/// <summary>The short name of the project this one is made from (a back translation's, a consultant-notes project's...), or "".</summary>
+		public string BaseProjectName { get; }
+
+		/// <summary>The project this one is made from, when it is on the device.</summary>
+		public ScrText BaseScrText => ScrTextCollection.Find(BaseProjectName);
 	}
 }
