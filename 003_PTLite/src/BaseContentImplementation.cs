@@ -211,6 +211,7 @@ namespace PTLite
 		public virtual IEnumerable<Project> GetProjects(bool includeResources, bool includeConsultantNotes, bool includeMarbleProjects, bool joined = true)
 		{
 			return ScrTextCollection.ScrTexts(includeResources ? IncludeProjects.AllAccessible : IncludeProjects.ScriptureOnly)
+				.Where(s => includeConsultantNotes || !IsNoteOnly(s))
 				.Select(s => new Project(s.Name, s.Settings.FullName, s.Name, s.Settings.FullName, s.IsResourceProject, s.Settings.LanguageName))
 				.ToList();
 		}
@@ -496,8 +497,8 @@ namespace PTLite
 
 		/// <summary>
 		/// A chapter of a project in a view (BasicPlus, FormattedPlus...) as HTML, with the CSS that shows it; a resource's
-		/// chapters are cached. The chapter's annotations (notes, spelling, derived status) come with their jobs: until
-		/// then it has none. The view's transform gets the pane, whether the text is read-only and whether footnote
+		/// chapters are cached. The chapter's annotations are its notes and derived status (see ChapterAnnotationSources);
+		/// spelling annotations come with their job. The view's transform gets the pane, whether the text is read-only and whether footnote
 		/// callers are hidden as the parameters "pane", "readonly" and "hideFootnoteCallers".
 		/// </summary>
 		public virtual string GetProjectHtml(string pane, string project, string book, string chapter, out string css, bool includeAnnotations,
@@ -517,7 +518,7 @@ namespace PTLite
 				Tuple.Create("hideFootnoteCallers", (object)hidefootnoteCallers),
 			};
 			var converter = new ViewUsfmXhtmlConverterWithFallbackFont(ScriptureViewSource.Instance.GetViewByName(view), scrText,
-				verseRef.BookNum, new List<AnnotationSource>(), AllNotes, extraParams);
+				verseRef.BookNum, ChapterAnnotationSources(scrText, includeAnnotations, hideDerivedStatus), AllNotes, extraParams);
 			html = converter.UsfmToXhtml(scrText.GetText(verseRef, true, true));
 			css = converter.GetCss(1.0, FontFamilies);
 			ResourceTransformCacher.Set(scrText, verseRef, html, css, view);
@@ -573,14 +574,6 @@ namespace PTLite
 			{
 				return false;
 			}
-		}
-
-		/// <summary>
-		/// Applies the consultant-notes projects chosen for a project to the notes shown with it. Choosing them is job J15,
-		/// and until it lands no project has a choice to apply.
-		/// </summary>
-		public virtual void ApplyConsultantNotesProjectsStateForProject(string project)
-		{
 		}
 		#endregion
 
@@ -669,35 +662,11 @@ namespace PTLite
 
 		public virtual IEnumerable<string> GetFilesForFont(string fontFamily) => throw new NotImplementedException("J49");
 
-		public virtual IEnumerable<ProjectAndEnabled> GetConsultantNotesProjectsStateForProject(string project) => throw new NotImplementedException("J15");
-
-		public virtual void SetConsultantNotesProjectsStateForProject(string project, IEnumerable<ProjectAndEnabled> consultantNotesProjectsState) => throw new NotImplementedException("J15");
-
 		public virtual void UpdateSelection(ref int start, ref int length, string before, string after) => throw new NotImplementedException();
 
 		public virtual string ConvertHtmlToUsfm(string project, string html) => throw new NotImplementedException();
 
-		public virtual void ClickOnAnnotation(string project, string id) => throw new NotImplementedException("J16");
-
-		public virtual TranslationStatusJS GetTranslationStatusFromAnnotationId(string project, string annotationId) => throw new NotImplementedException("J16");
-
-		public virtual string StartCreateNewComment(string project, HtmlSelection htmlSelection) => throw new NotImplementedException("J13");
-
-		public virtual string GetCommentFromAnnotationId(string project, string annotationId) => throw new NotImplementedException("J12");
-
-		public virtual string GetComment(string project, string id) => throw new NotImplementedException("J12");
-
-		public virtual string GetComments(string[] projects, string currentBook, string currentChapter, string currentVerse, string filter, string locationFilter, string tagFilter, string textFilter) => throw new NotImplementedException("J12");
-
 		public virtual CommentsJS GetCommentForWord(ProjectAndWord projectAndWord) => throw new NotImplementedException("J23");
-
-		public virtual IEnumerable<TagInfoJS> GetProjectTags(string[] project, bool includeConflict = false, bool includeSpelling = false, bool includeBiblicalTerm = false) => throw new NotImplementedException("J14");
-
-		public virtual void SetProjectTags(string project, List<TagInfoJS> tags) => throw new NotImplementedException("J14");
-
-		public virtual IEnumerable<string> GetAllNoteTagIcons(string project) => throw new NotImplementedException("J14");
-
-		public virtual bool HasConflictNoteVerseChanged(string project, string threadId) => throw new NotImplementedException("J12");
 
 		public virtual void InitializeBiblicalTermsCache(string project, System.Action<string, string> changeListener) => throw new NotImplementedException("J17");
 
@@ -747,8 +716,6 @@ namespace PTLite
 
 		public virtual void RemoveLexiconEntry(string project, string glossLanguage, string word, string type, string gloss) => throw new NotImplementedException("J20");
 
-		public virtual bool UpdateComment(string project, CommentsJS comment, string reviewersName) => throw new NotImplementedException("J13");
-
 		public virtual bool IsRegistered => throw new NotImplementedException("J43");
 
 		public virtual bool UpdateRegistration(string jsonRegistrationDetails) => throw new NotImplementedException("J43");
@@ -781,8 +748,6 @@ namespace PTLite
 
 		public virtual bool IsResource(string project) => throw new NotImplementedException();
 
-		public virtual bool IsNoteOnlyProject(string project) => throw new NotImplementedException("J12");
-
 		public virtual bool IsEnhancedResource(string project) => throw new NotImplementedException("J32");
 
 		public virtual IEnumerable<SearchResult> Search(string searchProject, string searchText, SearchFilter filter, SearchRestriction restriction, string book, string chapter, bool matchCase, bool onlyVerseText, string[] bookList, int limit = 1000) => throw new NotImplementedException("J26");
@@ -797,8 +762,6 @@ namespace PTLite
 
 		public virtual int DetermineAutoCorrectContextNeeded(string project) => throw new NotImplementedException("J25");
 
-		public virtual void MarkThreadRead(string project, string commentId) => throw new NotImplementedException("J12");
-
 		public virtual void ImportProjectFromURL(string url) => throw new NotImplementedException("J36");
 
 		public virtual string TakeScreenshot(string htmlDump) => throw new NotImplementedException("J50");
@@ -812,8 +775,6 @@ namespace PTLite
 		public virtual string GetLogPageReverse(int pageNum) => throw new NotImplementedException("J50");
 
 		public virtual void ResetSettings() => throw new NotImplementedException("J44");
-
-		public virtual bool CanInsertNote(string project) => throw new NotImplementedException("J13");
 
 		public virtual string QueryOtherDevices() => throw new NotImplementedException("J35");
 
@@ -900,8 +861,6 @@ namespace PTLite
 		public virtual void CancelProgress(object progressToken) => throw new NotImplementedException("J33");
 
 		public virtual void ResetProgress(object progressToken) => throw new NotImplementedException("J33");
-
-		public virtual VerseRefJS GetUnfinishedVerse(VerseRefJS verseRefJS, bool previous) => throw new NotImplementedException("J16");
 
 		public virtual IEnumerable<LocLanguageInfo> GetLocalizationLanguages() => throw new NotImplementedException("J48");
 

@@ -40,9 +40,51 @@ namespace PtxUtils
 			return text.Substring(start, length);
 		}
 
-		/// <summary>Finds a selection again in a verse's changed text by its context (for annotations of notes, job J12).</summary>
+		/// <summary>
+		/// Finds a selection again in a verse's (changed) text: of the places where <paramref name="selectedText"/> stands, starting
+		/// and ending on selectable characters (and on word boundaries with <paramref name="maintainWordBoundaries"/>), the one whose
+		/// text before and after shares most with the contexts, the nearest to <paramref name="startPosition"/> among equals.
+		/// <paramref name="offset"/> is where it starts (0 when it is nowhere) and <paramref name="length"/> where it ends; the new
+		/// contexts are the text around it, as long as the old ones. True when it moved or its contexts changed.
+		/// </summary>
 		public static bool MatchAndReviseContexts(string text, string contextBefore, string selectedText, string contextAfter,
 			int startPosition, bool[] selectableText, bool maintainWordBoundaries, ref string newContextBefore, ref string newSelectedText,
-			ref string newContextAfter, ref int offset, out int length) => throw new NotImplementedException("J12");
+			ref string newContextAfter, ref int offset, out int length)
+		{
+			int best = -1;
+			int bestScore = -1;
+			for (int start = text.IndexOf(selectedText, StringComparison.Ordinal); start >= 0;
+				start = start < text.Length ? text.IndexOf(selectedText, start + 1, StringComparison.Ordinal) : -1)
+			{
+				int end = start + selectedText.Length;
+				if (!selectableText[start] || !selectableText[end] || maintainWordBoundaries &&
+					(start > 0 && char.IsLetterOrDigit(text[start - 1]) || end < text.Length && char.IsLetterOrDigit(text[end])))
+					continue;
+				int score = 0;
+				while (score < contextBefore.Length && score < start && contextBefore[contextBefore.Length - 1 - score] == text[start - 1 - score])
+					score++;
+				for (int i = 0; i < contextAfter.Length && end + i < text.Length && contextAfter[i] == text[end + i]; i++)
+					score++;
+				if (score > bestScore || score == bestScore && Math.Abs(start - startPosition) < Math.Abs(best - startPosition))
+				{
+					best = start;
+					bestScore = score;
+				}
+			}
+			if (best < 0)
+			{
+				offset = length = 0;
+				return false;
+			}
+			string before = text.Substring(Math.Max(0, best - contextBefore.Length), Math.Min(best, contextBefore.Length));
+			string after = text.Substring(best + selectedText.Length, Math.Min(contextAfter.Length, text.Length - best - selectedText.Length));
+			bool revised = best != startPosition || before != contextBefore || after != contextAfter;
+			offset = best;
+			length = best + selectedText.Length;
+			newContextBefore = before;
+			newSelectedText = selectedText;
+			newContextAfter = after;
+			return revised;
+		}
 	}
 }
