@@ -255,11 +255,10 @@ namespace PTLite
 			return status == null ? resolved : status == "resolved";
 		}
 
-		/// <summary>The names of the icons that note tags can have.</summary>
+		/// <summary>The names of the icons that note tags can have (looked for again: setup may have looked before the assets were copied).</summary>
 		public virtual IEnumerable<string> GetAllNoteTagIcons(string project)
 		{
-			if (TagIconManager.Icons.Count == 0)
-				TagIconManager.Initialize();
+			TagIconManager.Initialize();
 			return TagIconManager.Icons.Select(icon => icon.Name).ToList();
 		}
 

@@ -58,18 +58,20 @@ namespace Paratext.Data
 			var verse = new List<UsfmToken>();
 			foreach (UsfmToken token in tokens)
 			{
-				if ((token.Type == UsfmTokenType.Chapter || token.Type == UsfmTokenType.Verse) && verse.Count > 0)
+				VerseRef next = verseRef;
+				if (token.Type == UsfmTokenType.Chapter)
+				{
+					next.Chapter = token.Data;
+					next.VerseNum = 0;
+				}
+				else if (token.Type == UsfmTokenType.Verse)
+					next.Verse = token.Data;
+				if ((token.Type == UsfmTokenType.Verse || !next.Equals(verseRef)) && verse.Count > 0)
 				{
 					yield return new VerseTokens(verseRef, verse);
 					verse = new List<UsfmToken>();
 				}
-				if (token.Type == UsfmTokenType.Chapter)
-				{
-					verseRef.Chapter = token.Data;
-					verseRef.VerseNum = 0;
-				}
-				else if (token.Type == UsfmTokenType.Verse)
-					verseRef.Verse = token.Data;
+				verseRef = next;
 				verse.Add(token);
 			}
 			if (verse.Count > 0)
