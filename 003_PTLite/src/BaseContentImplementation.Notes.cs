@@ -181,11 +181,11 @@ namespace PTLite
 				CommentManager.Get(thread.ScrText).MarkRead(thread, CurrentUser);
 		}
 
-		/// <summary>True when the USFM of a note's verse has changed since the note was made.</summary>
+		/// <summary>True when the USFM of a note's verse has changed since the note was made (the notes file keeps its line ends as \n).</summary>
 		public virtual bool HasConflictNoteVerseChanged(string project, string threadId)
 		{
 			CommentThread thread = FindThread(project, threadId);
-			return thread?.VerseText != null && thread.VerseText != thread.ScrText.GetVerseText(thread.VerseRef);
+			return thread?.VerseText != null && thread.VerseText != thread.ScrText.GetVerseText(thread.VerseRef).Replace("\r\n", "\n");
 		}
 
 		/// <summary>True for a consultant-notes project (one that holds only notes on another project's text).</summary>

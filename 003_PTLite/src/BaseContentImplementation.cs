@@ -388,7 +388,7 @@ namespace PTLite
 		{
 			ScrText scrText = ScrTextCollection.Find(projectName);
 			return scrText != null && scrText.Settings.Editable && !scrText.IsResourceProject && scrText.Permissions.CanEdit(
-				Canon.BookIdToNumber(bookName ?? ""), int.TryParse(chapterName, out int chapter) ? chapter : 0, null, Paratext.Data.Users.PermissionSet.Paratext);
+				Canon.BookIdToNumber(bookName ?? ""), int.TryParse(chapterName, out int chapter) ? chapter : 0, null, PermissionSet.Paratext);
 		}
 
 		/// <summary>
@@ -498,8 +498,8 @@ namespace PTLite
 		/// <summary>
 		/// A chapter of a project in a view (BasicPlus, FormattedPlus...) as HTML, with the CSS that shows it; a resource's
 		/// chapters are cached. The chapter's annotations are its notes and derived status (see ChapterAnnotationSources);
-		/// spelling annotations come with their job. The view's transform gets the pane, whether the text is read-only and whether footnote
-		/// callers are hidden as the parameters "pane", "readonly" and "hideFootnoteCallers".
+		/// spelling annotations come with their job. The view's transform gets the pane, whether the text is read-only and
+		/// whether footnote callers are hidden as the parameters "pane", "readonly" and "hideFootnoteCallers".
 		/// </summary>
 		public virtual string GetProjectHtml(string pane, string project, string book, string chapter, out string css, bool includeAnnotations,
 			bool includeSpellingAnnotations, bool forceReadonly, string view, bool hidefootnoteCallers = false, bool hideDerivedStatus = false)

@@ -145,6 +145,7 @@ namespace PTLite.Tests
 				session.Call("updateComment", "", note.ToString());
 				File.WriteAllText(Path.Combine(session.ProjectsDir, "ENG", "01GEN.SFM"), Genesis.Replace("was formless", "was then empty, formless"));
 				Assert.Contains($"empty, formless and <span class=\"annot note\" data-annot-id=\"{note["threadId"]}\"", Chapter(session, "ENG", "1"));
+				Assert.Equal("True", session.Call("hasConflictNoteVerseChanged", "", $"{{\"project\":\"ENG\",\"threadId\":\"{note["threadId"]}\"}}"));
 			}
 		}
 
@@ -195,6 +196,8 @@ namespace PTLite.Tests
 				Assert.Null(Unfinished("Prev", "1", "2"));
 				Assert.Null(Unfinished("Next", "2", "2"));
 				Assert.Null(session.Call("getNextUnfinishedVerse", "", "{\"project\":\"ENG\",\"book\":\"GEN\",\"chapter\":\"1\",\"verse\":\"1\"}"));
+				session.Call("saveContentHtml", Chapter(session, "WBT", "1"), "{\"project\":\"WBT\",\"book\":\"GEN\",\"chapter\":\"1\",\"view\":\"Formatted\"}");
+				Assert.Equal(Genesis.Replace("formless and empty.", "").Replace("God rested.", ""), File.ReadAllText(Path.Combine(session.ProjectsDir, "WBT", "01GEN.SFM")));
 			}
 		}
 	}
