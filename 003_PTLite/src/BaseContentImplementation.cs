@@ -211,6 +211,7 @@ namespace PTLite
 		public virtual IEnumerable<Project> GetProjects(bool includeResources, bool includeConsultantNotes, bool includeMarbleProjects, bool joined = true)
 		{
 			return ScrTextCollection.ScrTexts(includeResources ? IncludeProjects.AllAccessible : IncludeProjects.ScriptureOnly)
+				.Where(s => includeConsultantNotes || !IsNoteOnly(s))
 				.Select(s => new Project(s.Name, s.Settings.FullName, s.Name, s.Settings.FullName, s.IsResourceProject, s.Settings.LanguageName))
 				.ToList();
 		}
@@ -380,13 +381,14 @@ namespace PTLite
 
 		#region editing
 		/// <summary>
-		/// True when the project's text may be written: it is editable and not a resource. (Whether the user may edit the
-		/// chapter is the permissions' part.)
+		/// True when the project's text may be written (it is editable and not a resource) and the current user may edit the
+		/// chapter (without a chapter, the whole book).
 		/// </summary>
 		public virtual bool CanSaveChapter(string projectName, string bookName, string chapterName)
 		{
 			ScrText scrText = ScrTextCollection.Find(projectName);
-			return scrText != null && scrText.Settings.Editable && !scrText.IsResourceProject;
+			return scrText != null && scrText.Settings.Editable && !scrText.IsResourceProject && scrText.Permissions.CanEdit(
+				Canon.BookIdToNumber(bookName ?? ""), int.TryParse(chapterName, out int chapter) ? chapter : 0, null, PermissionSet.Paratext);
 		}
 
 		/// <summary>
@@ -495,9 +497,9 @@ namespace PTLite
 
 		/// <summary>
 		/// A chapter of a project in a view (BasicPlus, FormattedPlus...) as HTML, with the CSS that shows it; a resource's
-		/// chapters are cached. The chapter's annotations (notes, spelling, derived status) come with their jobs: until
-		/// then it has none. The view's transform gets the pane, whether the text is read-only and whether footnote
-		/// callers are hidden as the parameters "pane", "readonly" and "hideFootnoteCallers".
+		/// chapters are cached. The chapter's annotations are its notes and derived status (see ChapterAnnotationSources);
+		/// spelling annotations come with their job. The view's transform gets the pane, whether the text is read-only and
+		/// whether footnote callers are hidden as the parameters "pane", "readonly" and "hideFootnoteCallers".
 		/// </summary>
 		public virtual string GetProjectHtml(string pane, string project, string book, string chapter, out string css, bool includeAnnotations,
 			bool includeSpellingAnnotations, bool forceReadonly, string view, bool hidefootnoteCallers = false, bool hideDerivedStatus = false)
@@ -516,7 +518,7 @@ namespace PTLite
 				Tuple.Create("hideFootnoteCallers", (object)hidefootnoteCallers),
 			};
 			var converter = new ViewUsfmXhtmlConverterWithFallbackFont(ScriptureViewSource.Instance.GetViewByName(view), scrText,
-				verseRef.BookNum, new List<AnnotationSource>(), AllNotes, extraParams);
+				verseRef.BookNum, ChapterAnnotationSources(scrText, includeAnnotations, hideDerivedStatus), AllNotes, extraParams);
 			html = converter.UsfmToXhtml(scrText.GetText(verseRef, true, true));
 			css = converter.GetCss(1.0, FontFamilies);
 			ResourceTransformCacher.Set(scrText, verseRef, html, css, view);
@@ -572,14 +574,6 @@ namespace PTLite
 			{
 				return false;
 			}
-		}
-
-		/// <summary>
-		/// Applies the consultant-notes projects chosen for a project to the notes shown with it. Choosing them is job J15,
-		/// and until it lands no project has a choice to apply.
-		/// </summary>
-		public virtual void ApplyConsultantNotesProjectsStateForProject(string project)
-		{
 		}
 		#endregion
 
@@ -668,35 +662,11 @@ namespace PTLite
 
 		public virtual IEnumerable<string> GetFilesForFont(string fontFamily) => throw new NotImplementedException("J49");
 
-		public virtual IEnumerable<ProjectAndEnabled> GetConsultantNotesProjectsStateForProject(string project) => throw new NotImplementedException("J15");
-
-		public virtual void SetConsultantNotesProjectsStateForProject(string project, IEnumerable<ProjectAndEnabled> consultantNotesProjectsState) => throw new NotImplementedException("J15");
-
 		public virtual void UpdateSelection(ref int start, ref int length, string before, string after) => throw new NotImplementedException();
 
 		public virtual string ConvertHtmlToUsfm(string project, string html) => throw new NotImplementedException();
 
-		public virtual void ClickOnAnnotation(string project, string id) => throw new NotImplementedException("J16");
-
-		public virtual TranslationStatusJS GetTranslationStatusFromAnnotationId(string project, string annotationId) => throw new NotImplementedException("J16");
-
-		public virtual string StartCreateNewComment(string project, HtmlSelection htmlSelection) => throw new NotImplementedException("J13");
-
-		public virtual string GetCommentFromAnnotationId(string project, string annotationId) => throw new NotImplementedException("J12");
-
-		public virtual string GetComment(string project, string id) => throw new NotImplementedException("J12");
-
-		public virtual string GetComments(string[] projects, string currentBook, string currentChapter, string currentVerse, string filter, string locationFilter, string tagFilter, string textFilter) => throw new NotImplementedException("J12");
-
 		public virtual CommentsJS GetCommentForWord(ProjectAndWord projectAndWord) => throw new NotImplementedException("J23");
-
-		public virtual IEnumerable<TagInfoJS> GetProjectTags(string[] project, bool includeConflict = false, bool includeSpelling = false, bool includeBiblicalTerm = false) => throw new NotImplementedException("J14");
-
-		public virtual void SetProjectTags(string project, List<TagInfoJS> tags) => throw new NotImplementedException("J14");
-
-		public virtual IEnumerable<string> GetAllNoteTagIcons(string project) => throw new NotImplementedException("J14");
-
-		public virtual bool HasConflictNoteVerseChanged(string project, string threadId) => throw new NotImplementedException("J12");
 
 		public virtual void InitializeBiblicalTermsCache(string project, System.Action<string, string> changeListener) => throw new NotImplementedException("J17");
 
@@ -746,17 +716,11 @@ namespace PTLite
 
 		public virtual void RemoveLexiconEntry(string project, string glossLanguage, string word, string type, string gloss) => throw new NotImplementedException("J20");
 
-		public virtual bool UpdateComment(string project, CommentsJS comment, string reviewersName) => throw new NotImplementedException("J13");
-
 		public virtual bool IsRegistered => throw new NotImplementedException("J43");
 
 		public virtual bool UpdateRegistration(string jsonRegistrationDetails) => throw new NotImplementedException("J43");
 
 		public virtual bool IsValidRegistration(string name, string code) => throw new NotImplementedException("J43");
-
-		public virtual bool HasRenderingsPermission(string projectName) => throw new NotImplementedException("J10");
-
-		public virtual bool CanEdit(PermissionCheck check) => throw new NotImplementedException("J10");
 
 		public virtual void MarkPointInHistory(string projectName, string jsonCommitMessage) => throw new NotImplementedException("J37");
 
@@ -784,8 +748,6 @@ namespace PTLite
 
 		public virtual bool IsResource(string project) => throw new NotImplementedException();
 
-		public virtual bool IsNoteOnlyProject(string project) => throw new NotImplementedException("J12");
-
 		public virtual bool IsEnhancedResource(string project) => throw new NotImplementedException("J32");
 
 		public virtual IEnumerable<SearchResult> Search(string searchProject, string searchText, SearchFilter filter, SearchRestriction restriction, string book, string chapter, bool matchCase, bool onlyVerseText, string[] bookList, int limit = 1000) => throw new NotImplementedException("J26");
@@ -800,8 +762,6 @@ namespace PTLite
 
 		public virtual int DetermineAutoCorrectContextNeeded(string project) => throw new NotImplementedException("J25");
 
-		public virtual void MarkThreadRead(string project, string commentId) => throw new NotImplementedException("J12");
-
 		public virtual void ImportProjectFromURL(string url) => throw new NotImplementedException("J36");
 
 		public virtual string TakeScreenshot(string htmlDump) => throw new NotImplementedException("J50");
@@ -815,8 +775,6 @@ namespace PTLite
 		public virtual string GetLogPageReverse(int pageNum) => throw new NotImplementedException("J50");
 
 		public virtual void ResetSettings() => throw new NotImplementedException("J44");
-
-		public virtual bool CanInsertNote(string project) => throw new NotImplementedException("J13");
 
 		public virtual string QueryOtherDevices() => throw new NotImplementedException("J35");
 
@@ -874,18 +832,6 @@ namespace PTLite
 
 		public virtual SLTData GetSLTData(SLTRequest request) => throw new NotImplementedException("J30");
 
-		public virtual IEnumerable<UserPermissions> GetUserPermissions(string project) => throw new NotImplementedException("J11");
-
-		public virtual IEnumerable<string> GetAllOtherPermissions() => throw new NotImplementedException("J11");
-
-		public virtual void SetUserPermissions(string project, IEnumerable<UserPermissions> permissions) => throw new NotImplementedException("J11");
-
-		public virtual string AddUserToProject(string project, string user) => throw new NotImplementedException("J11");
-
-		public virtual void RemoveUserFromProject(string project, string user) => throw new NotImplementedException("J11");
-
-		public virtual void ChangeUserRole(string project, string user, string role) => throw new NotImplementedException("J11");
-
 		public virtual IEnumerable<string> ReadAutoCorrect(string project) => throw new NotImplementedException("J25");
 
 		public virtual void UpdateAutoCorrect(string project, IEnumerable<string> entries) => throw new NotImplementedException("J25");
@@ -915,8 +861,6 @@ namespace PTLite
 		public virtual void CancelProgress(object progressToken) => throw new NotImplementedException("J33");
 
 		public virtual void ResetProgress(object progressToken) => throw new NotImplementedException("J33");
-
-		public virtual VerseRefJS GetUnfinishedVerse(VerseRefJS verseRefJS, bool previous) => throw new NotImplementedException("J16");
 
 		public virtual IEnumerable<LocLanguageInfo> GetLocalizationLanguages() => throw new NotImplementedException("J48");
 
