@@ -90,6 +90,7 @@ namespace PTLite
 		public virtual void SetupParatext()
 		{
 			ScrStylesheet.DefaultStylesheetDirectory = Path.Combine(Files, "paratext");
+			Paratext.Data.Terms.BiblicalTerms.ListsDirectory = Path.Combine(Files, "paratext");
 			TraceInformation("SetupParatext for {0}",
 				string.IsNullOrEmpty(RegistrationInfo.DefaultUser.Name) ? "an unregistered user" : RegistrationInfo.DefaultUser.Name);
 		}
@@ -698,53 +699,11 @@ namespace PTLite
 
 		public virtual bool HasConflictNoteVerseChanged(string project, string threadId) => throw new NotImplementedException("J12");
 
-		public virtual void InitializeBiblicalTermsCache(string project, System.Action<string, string> changeListener) => throw new NotImplementedException("J17");
-
-		public virtual string GetBiblicalTerms(jsonInterops.biblicalTerms.BiblicalTermsDataRequest dataRequest, string currentBook, string currentChapter, string currentVerse) => throw new NotImplementedException("J17");
-
-		public virtual void UpdateBiblicalTerm(jsonInterops.biblicalTerms.UpdateTerm updateTerm) => throw new NotImplementedException("J18");
-
-		public virtual void UpdateBiblicalTermOccurrence(jsonInterops.biblicalTerms.UpdateTermOccurrence updateTermOccurrence) => throw new NotImplementedException("J18");
-
-		public virtual string GetBiblicalTermOccurrences(jsonInterops.biblicalTerms.TermOccurrence dataRequest, string currentBook, string currentChapter, string currentVerse) => throw new NotImplementedException("J17");
-
 		public virtual IEnumerable<Language> GetLanguages(string project) => throw new NotImplementedException("J41");
 
 		public virtual IEnumerable<Language> GetLanguages() => throw new NotImplementedException("J41");
 
 		public virtual IEnumerable<Language> SuggestLanguages(string text) => throw new NotImplementedException("J41");
-
-		public virtual string GetBiblicalTermNotes(jsonInterops.biblicalTerms.TermOccurrence dataRequest) => throw new NotImplementedException("J17");
-
-		public virtual string GetBiblicalTermDescription(jsonInterops.biblicalTerms.TermOccurrence dataRequest) => throw new NotImplementedException("J17");
-
-		public virtual jsonInterops.Interlinearizer.InterlinearVerseData GetInterlinearVerseWords(string project, string book, string chapter, string verse, string glossLanguage) => throw new NotImplementedException("J19");
-
-		public virtual void SetInterlinearVerseWords(string project, string book, string chapter, string verse, string glossLanguage, jsonInterops.Interlinearizer.InterlinearVerseData interlinearVerseData) => throw new NotImplementedException("J19");
-
-		public virtual string ComputeHash(string project, string book, string chapter, string verse) => throw new NotImplementedException("J19");
-
-		public virtual string ValidateAnalysis(string project, string text) => throw new NotImplementedException("J21");
-
-		public virtual IEnumerable<jsonInterops.Interlinearizer.Lexeme> ParseAnalysis(string project, string text) => throw new NotImplementedException("J21");
-
-		public virtual string GetWordAnalyses(string project, string word, IEnumerable<jsonInterops.Interlinearizer.Lexeme> existingAnalysis, bool allowGuess) => throw new NotImplementedException("J21");
-
-		public virtual IEnumerable<string> GetAllWordAnalyses(string project, string word) => throw new NotImplementedException("J21");
-
-		public virtual void DeleteWordAnalysis(string project, string word, string analysis) => throw new NotImplementedException("J21");
-
-		public virtual void AddWordAnalysis(string project, string word, string analysis) => throw new NotImplementedException("J21");
-
-		public virtual ProjectBookChapterVerse FindNextUnapprovedVerse(string project, string book, string chapter, string verse, string glossLanguage) => throw new NotImplementedException("J19");
-
-		public virtual IEnumerable<jsonInterops.Interlinearizer.GlossaryEntry> GetGlossaryEntries(string project, string glossLanguage) => throw new NotImplementedException("J20");
-
-		public virtual void UpdateGlossaryEntry(string project, string glossLanguage, string form, string oldGloss, string type, string newGloss) => throw new NotImplementedException("J20");
-
-		public virtual IEnumerable<string> GetLexiconEntries(string project, string glossLanguage, string word, string type) => throw new NotImplementedException("J20");
-
-		public virtual void RemoveLexiconEntry(string project, string glossLanguage, string word, string type, string gloss) => throw new NotImplementedException("J20");
 
 		public virtual bool UpdateComment(string project, CommentsJS comment, string reviewersName) => throw new NotImplementedException("J13");
 
@@ -805,10 +764,6 @@ namespace PTLite
 		public virtual void ImportProjectFromURL(string url) => throw new NotImplementedException("J36");
 
 		public virtual string TakeScreenshot(string htmlDump) => throw new NotImplementedException("J50");
-
-		public virtual DeviceOnlyPersistedScrTextState GetDeviceOnlyPersistedScrTextState(string project, ViewType viewType) => throw new NotImplementedException("J19");
-
-		public virtual void SetDeviceOnlyPersistedScrTextState(string project, ViewType viewType, DeviceOnlyPersistedScrTextState state) => throw new NotImplementedException("J19");
 
 		public virtual void SaveDeviceOnlyPersistedScrTextState() => throw new NotImplementedException();
 

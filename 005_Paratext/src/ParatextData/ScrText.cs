@@ -50,6 +50,9 @@ namespace Paratext.Data
 
 		public bool RightToLeft => Language.RightToLeft;
 
+		/// <summary>How the project's language makes words.</summary>
+		public CharacterCategorizer CharacterCategorizer => Language.CharacterCategorizer;
+
 		/// <summary>
 		/// The project's stylesheet: the one its StyleSheet setting names (in its folder, or else the shipped one of that
 		/// name) or the shipped usfm.sty, with the markers of its custom.sty over it when it has one.

@@ -76,6 +76,9 @@ namespace Paratext.Data
 
 		public static bool IsPresent(string name) => Find(name) != null;
 
+		/// <summary>True when there is a project of this name (or a resource, with includeResources).</summary>
+		public static bool IsPresent(string name, bool includeResources) => Find(name) is ScrText scrText && (includeResources || !scrText.IsResourceProject);
+
 		/// <summary>Takes a project out of the list (when it has been deleted).</summary>
 		public static void Remove(ScrText scrText)
 		{

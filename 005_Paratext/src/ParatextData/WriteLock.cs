@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using SIL.Scripture;
 
@@ -47,6 +48,7 @@ namespace Paratext.Data
 	public sealed class WriteLockManager
 	{
 		readonly HashSet<ScrText> _lockedProjects = new HashSet<ScrText>();
+		readonly List<Action<WriteLock, WriteScope>> _changeListeners = new List<Action<WriteLock, WriteScope>>();
 
 		public static WriteLockManager Default { get; } = new WriteLockManager();
 
@@ -71,6 +73,24 @@ namespace Paratext.Data
 				_lockedProjects.Remove(writeLock.Scope.Project);
 				Monitor.PulseAll(_lockedProjects);
 			}
+			List<Action<WriteLock, WriteScope>> listeners;
+			lock (_changeListeners)
+				listeners = _changeListeners.ToList();
+			foreach (var listener in listeners)
+				listener(writeLock, writeLock.Scope);
+		}
+
+		/// <summary>Adds a listener that hears of each write scope whose lock is released (what it covers may have changed).</summary>
+		public void AddChangeListener(Action<WriteLock, WriteScope> listener)
+		{
+			lock (_changeListeners)
+				_changeListeners.Add(listener);
+		}
+
+		public void RemoveChangeListener(Action<WriteLock, WriteScope> listener)
+		{
+			lock (_changeListeners)
+				_changeListeners.Remove(listener);
 		}
 	}
 }

@@ -13,6 +13,8 @@ using PTLite.AgendaContext;
 using PTLite.jsonInterops.biblicalTerms;
 using SIL.Scripture;
 using Term = Paratext.Data.Terms.Term;
+using TermRendering = Paratext.Data.Terms.TermRendering;
+using TermRenderings = Paratext.Data.Terms.TermRenderings;
 
 namespace SharedNonPortable
 {
@@ -204,6 +206,7 @@ namespace SharedNonPortable
 			lock (_lockObject)
 			{
 				VerseRef verse = new VerseRef(currentBook, currentChapter, currentVerse, _scrText.Settings.SafeVersification());
+				_biblicalTermsCurrentVerseRef = verse;
 				if (_biblicalTermsHTMLBuilder == null)
 				{
 					var scrTextList = new List<ScrText> { _scrText };

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using PTLite.jsonInterops.Interlinearizer;
+using Range = PTLite.jsonInterops.Interlinearizer.Range;
 
 namespace SharedNonPortable
 {

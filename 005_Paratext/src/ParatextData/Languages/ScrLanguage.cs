@@ -56,6 +56,22 @@ namespace Paratext.Data.Languages
 			}
 		}
 
+		/// <summary>
+		/// How the language's characters make words, from the LDML file's exemplar characters: the main and auxiliary ones are
+		/// its letters, those of type "wordMedial" its word-medial punctuation, those of type "wordForming" its other
+		/// word-forming characters. Without the file every Unicode letter is a letter.
+		/// </summary>
+		public CharacterCategorizer CharacterCategorizer
+		{
+			get
+			{
+				var exemplars = (File.Exists(_ldmlPath) ? XDocument.Load(_ldmlPath).Descendants("exemplarCharacters") : Enumerable.Empty<XElement>())
+					.ToLookup(e => (string)e.Attribute("type") ?? "", e => e.Value.Trim('[', ']'));
+				return new CharacterCategorizer(string.Join(" ", exemplars[""].Concat(exemplars["auxiliary"])),
+					string.Join(" ", exemplars["wordMedial"]), string.Join(" ", exemplars["wordForming"]));
+			}
+		}
+
 		/// <summary>The characters shown in place of word-break characters (none here).</summary>
 		public Dictionary<char, char> WordBreakCharMapping { get; } = new Dictionary<char, char>();
 	}

@@ -83,6 +83,9 @@ namespace Paratext.Data.ProjectSettingsAccess
 		public LanguageId LanguageID =>
 			new LanguageId(string.Join("-", (GetSetting("LanguageIsoCode") ?? "").Split(':').Where(part => part.Length > 0)));
 
+		/// <summary>The biblical terms list of the project (the BiblicalTermsListSetting setting), one of the shipped lists; BiblicalTerms.xml without one.</summary>
+		public string BiblicalTermsListInfo => GetSetting("BiblicalTermsListSetting", "BiblicalTerms.xml");
+
 		/// <summary>The font the project's text is shown in (the DefaultFont setting; Arial without one).</summary>
 		public string DefaultFont => string.IsNullOrEmpty(GetSetting("DefaultFont")) ? "Arial" : GetSetting("DefaultFont");
 

@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+
+namespace Paratext.Data
+{
+	/// <summary>
+	/// How a language's characters make words: its letters (those its settings list, with their upper case, or every Unicode
+	/// letter when they list none), the other characters that form words, and the punctuation that may stand inside a word
+	/// (as the apostrophe in "don't"). Combining marks always form words.
+	/// </summary>
+	public class CharacterCategorizer
+	{
+		readonly HashSet<char> _letters;
+		readonly HashSet<char> _wordMedialPunctuation;
+		readonly HashSet<char> _wordFormingCharacters;
+
+		/// <param name="letters">The letters, separated by spaces ("" for every Unicode letter).</param>
+		/// <param name="wordMedialPunctuation">The punctuation that may stand between two letters of a word.</param>
+		/// <param name="wordFormingCharacters">The characters other than letters that form words.</param>
+		public CharacterCategorizer(string letters, string wordMedialPunctuation, string wordFormingCharacters)
+		{
+			_letters = Characters(letters);
+			_letters.UnionWith(_letters.Select(char.ToUpperInvariant).ToList());
+			_wordMedialPunctuation = Characters(wordMedialPunctuation);
+			_wordFormingCharacters = Characters(wordFormingCharacters);
+		}
+
+		static HashSet<char> Characters(string list) => new HashSet<char>((list ?? "").Where(c => !char.IsWhiteSpace(c)));
+
+		public bool IsLetter(char c) => _letters.Count == 0 ? char.IsLetter(c) : _letters.Contains(c);
+
+		/// <summary>True for a letter, a combining mark or another character that forms words.</summary>
+		public bool IsWordFormingCharacter(char c)
+		{
+			UnicodeCategory category = CharUnicodeInfo.GetUnicodeCategory(c);
+			return IsLetter(c) || _wordFormingCharacters.Contains(c) ||
+				category == UnicodeCategory.NonSpacingMark || category == UnicodeCategory.SpacingCombiningMark;
+		}
+
+		public bool IsWordMedialPunctuation(char c) => _wordMedialPunctuation.Contains(c);
+
+		public string ToLower(string text) => text.ToLowerInvariant();
+	}
+}
