@@ -19,6 +19,7 @@ using PTLite.jsonInterops;
 using PtxUtils;
 using PtxUtils.Fonts;
 using SharedNonPortable;
+using SharedNonPortable.Checking.Spelling;
 using SIL.Scripture;
 using Xamarin.Forms;
 
@@ -498,8 +499,8 @@ namespace PTLite
 
 		/// <summary>
 		/// A chapter of a project in a view (BasicPlus, FormattedPlus...) as HTML, with the CSS that shows it; a resource's
-		/// chapters are cached. The chapter's annotations are its notes and derived status (see ChapterAnnotationSources);
-		/// spelling annotations come with their job. The view's transform gets the pane, whether the text is read-only and
+		/// chapters are cached. The chapter's annotations are its notes and derived status (see ChapterAnnotationSources)
+		/// and, with includeSpellingAnnotations, its misspelt words. The view's transform gets the pane, whether the text is read-only and
 		/// whether footnote callers are hidden as the parameters "pane", "readonly" and "hideFootnoteCallers".
 		/// </summary>
 		public virtual string GetProjectHtml(string pane, string project, string book, string chapter, out string css, bool includeAnnotations,
@@ -519,7 +520,8 @@ namespace PTLite
 				Tuple.Create("hideFootnoteCallers", (object)hidefootnoteCallers),
 			};
 			var converter = new ViewUsfmXhtmlConverterWithFallbackFont(ScriptureViewSource.Instance.GetViewByName(view), scrText,
-				verseRef.BookNum, ChapterAnnotationSources(scrText, includeAnnotations, hideDerivedStatus), AllNotes, extraParams);
+				verseRef.BookNum, ChapterAnnotationSources(scrText, includeAnnotations, hideDerivedStatus)
+				.Concat(includeSpellingAnnotations ? new[] { SpellingAnnoatationSources.Get(scrText) } : new AnnotationSource[0]).ToList(), AllNotes, extraParams);
 			html = converter.UsfmToXhtml(scrText.GetText(verseRef, true, true));
 			css = converter.GetCss(1.0, FontFamilies);
 			ResourceTransformCacher.Set(scrText, verseRef, html, css, view);
@@ -667,8 +669,6 @@ namespace PTLite
 
 		public virtual string ConvertHtmlToUsfm(string project, string html) => throw new NotImplementedException();
 
-		public virtual CommentsJS GetCommentForWord(ProjectAndWord projectAndWord) => throw new NotImplementedException("J23");
-
 		public virtual IEnumerable<Language> GetLanguages(string project) => throw new NotImplementedException("J41");
 
 		public virtual IEnumerable<Language> GetLanguages() => throw new NotImplementedException("J41");
@@ -684,10 +684,6 @@ namespace PTLite
 		public virtual void MarkPointInHistory(string projectName, string jsonCommitMessage) => throw new NotImplementedException("J37");
 
 		public virtual int GetNumberOfRevs(string projectName) => throw new NotImplementedException("J37");
-
-		public virtual bool IsUpper(string project, string str) => throw new NotImplementedException("J24");
-
-		public virtual string ToUpper(string project, string str) => throw new NotImplementedException("J24");
 
 		public virtual HistoryEntry GetHistoryEntry(string projectName, string[] bookFilter, string[] chapterFilter, int distanceFromTip) => throw new NotImplementedException("J37");
 
@@ -709,17 +705,7 @@ namespace PTLite
 
 		public virtual bool IsEnhancedResource(string project) => throw new NotImplementedException("J32");
 
-		public virtual IEnumerable<SearchResult> Search(string searchProject, string searchText, SearchFilter filter, SearchRestriction restriction, string book, string chapter, bool matchCase, bool onlyVerseText, string[] bookList, int limit = 1000) => throw new NotImplementedException("J26");
-
-		public virtual IEnumerable<CheckResult> RunBasicChecks(string project, string[] checks, string[] books, int firstChapter = -1, int lastChapter = -1) => throw new NotImplementedException("J27");
-
-		public virtual IEnumerable<CheckDefinition> GetAvailableChecksNames() => throw new NotImplementedException("J27");
-
 		public virtual void RequestInstallFont() => throw new NotImplementedException("J49");
-
-		public virtual string AutoCorrect(string project, string context) => throw new NotImplementedException("J25");
-
-		public virtual int DetermineAutoCorrectContextNeeded(string project) => throw new NotImplementedException("J25");
 
 		public virtual void ImportProjectFromURL(string url) => throw new NotImplementedException("J36");
 
@@ -749,20 +735,6 @@ namespace PTLite
 
 		public virtual string ReadFile(string relativePath) => throw new NotImplementedException("J51");
 
-		public virtual WordListEntry[] GetWordList(WordListRequest wordListRequest) => throw new NotImplementedException("J22");
-
-		public virtual WordListVerseEntry[] GetWordOccurrence(WordOccurrenceRequest wordOccurrenceRequest) => throw new NotImplementedException("J22");
-
-		public virtual WordListEntry GetWordListSingleWord(WordOccurrenceRequest singleWordRequest) => throw new NotImplementedException("J22");
-
-		public virtual string GetWordSpellingStatus(WordSpellingStatus WordSpellingStatus) => throw new NotImplementedException("J23");
-
-		public virtual void UpdateWordSpellingStatus(WordSpellingStatus updateWordSpellingStatus) => throw new NotImplementedException("J23");
-
-		public virtual IEnumerable<WordSpellingStatus> WordListCheckPhraseSpelling(string project, string phrase) => throw new NotImplementedException("J23");
-
-		public virtual IEnumerable<SpellingSuggestionResult> GetSpellingSuggestions(string project, string word, int limit) => throw new NotImplementedException("J23");
-
 		public virtual IEnumerable<System.Tuple<string, string>> GetProjectStages(string project) => throw new NotImplementedException("J29");
 
 		public virtual IEnumerable<MyTaskRowBase> GetMyTasksAndChecks(string project, string book) => throw new NotImplementedException("J29");
@@ -786,10 +758,6 @@ namespace PTLite
 		public virtual void SaveTasks(string project) => throw new NotImplementedException("J29");
 
 		public virtual SLTData GetSLTData(SLTRequest request) => throw new NotImplementedException("J30");
-
-		public virtual IEnumerable<string> ReadAutoCorrect(string project) => throw new NotImplementedException("J25");
-
-		public virtual void UpdateAutoCorrect(string project, IEnumerable<string> entries) => throw new NotImplementedException("J25");
 
 		public virtual IEnumerable<Project> GetSLTDictionaries() => throw new NotImplementedException("J31");
 

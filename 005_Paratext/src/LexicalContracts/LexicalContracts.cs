@@ -12,6 +12,9 @@ namespace Paratext.LexicalContracts
 		Prefix,
 		Stem,
 		Suffix,
+		/// <summary>A prefix or suffix that a word's root takes (analyses entered here have none).</summary>
+		RootPrefix,
+		RootSuffix,
 	}
 
 	/// <summary>A lexeme: its type and its form. Its id, "Type:Form", names it in the lexicon and the interlinear data.</summary>

@@ -15,7 +15,11 @@ namespace NetLoc
 		public static Localizer Default
 		{
 			get => _default;
-			set => _default = value ?? new Localizer();
+			set
+			{
+				_default = value ?? new Localizer();
+				_updaters.ForEach(u => u.Update(_default));
+			}
 		}
 
 		/// <summary>The localized form of <paramref name="source"/>, or <paramref name="source"/> itself when there is none.</summary>
@@ -36,5 +40,27 @@ namespace NetLoc
 		{
 			_strings = new Dictionary<string, string>(strings);
 		}
+
+		private static readonly List<SimpleLocUpdater> _updaters = new List<SimpleLocUpdater>();
+
+		/// <summary>Runs an updater of localized strings now and again whenever another localizer comes in use.</summary>
+		public void RegisterAndUpdateLocUpdater(SimpleLocUpdater updater)
+		{
+			_updaters.Add(updater);
+			updater.Update(this);
+		}
+	}
+
+	/// <summary>Makes again what holds localized strings, when the strings change.</summary>
+	public class SimpleLocUpdater
+	{
+		private readonly System.Action<Localizer> _update;
+
+		public SimpleLocUpdater(System.Action<Localizer> update)
+		{
+			_update = update;
+		}
+
+		public void Update(Localizer localizer) => _update(localizer);
 	}
 }

@@ -40,6 +40,23 @@ namespace Paratext.Data
 
 		public bool IsWordMedialPunctuation(char c) => _wordMedialPunctuation.Contains(c);
 
+		/// <summary>The letters its settings list, each with its upper case (none when every Unicode letter is a letter).</summary>
+		public IEnumerable<string> Letters => _letters.Select(c => c.ToString());
+
+		public IEnumerable<string> WordMedialPunctuation => _wordMedialPunctuation.Select(c => c.ToString());
+
+		/// <summary>What a regular expression's character class holds to match a diacritic (a combining mark).</summary>
+		public string DiacriticCharacterRegex => @"\p{Mn}";
+
+		public static bool IsHighSurrogate(char c) => char.IsHighSurrogate(c);
+
+		/// <summary>True for a letter of the language that is upper case.</summary>
+		public bool IsUpper(char c) => IsLetter(c) && char.IsUpper(c);
+
+		public bool IsLower(char c) => IsLetter(c) && char.IsLower(c);
+
 		public string ToLower(string text) => text.ToLowerInvariant();
+
+		public string ToUpper(string text) => text.ToUpperInvariant();
 	}
 }

@@ -44,6 +44,16 @@ namespace Paratext.Data
 			_scrText = scrText;
 		}
 
+		/// <summary>The parser keeps nothing between calls, so there is nothing to clear.</summary>
+		public void ClearCaches()
+		{
+		}
+
+		public string GetBookUsfm(int bookNum) => _scrText.GetText(bookNum);
+
+		/// <summary>The text runs of tokens of the reference's book or chapter (see <see cref="ParatextTextToken.Make"/>).</summary>
+		public List<ParatextTextToken> GetTextTokens(VerseRef vref, List<UsfmToken> tokens) => ParatextTextToken.Make(_scrText, vref, tokens);
+
 		/// <summary>The tokens of a book.</summary>
 		public List<UsfmToken> GetUsfmTokens(int bookNum) => UsfmToken.Tokenize(_scrText, bookNum, _scrText.GetText(bookNum));
 

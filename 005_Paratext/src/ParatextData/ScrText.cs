@@ -26,6 +26,7 @@ namespace Paratext.Data
 		ScrLanguage _language;
 		ScrStylesheet _stylesheet;
 		PermissionManager _permissions;
+		BookNames _bookNames;
 
 		public ScrText(string directory)
 		{
@@ -33,6 +34,8 @@ namespace Paratext.Data
 			FileManager = new ProjectFileManager(directory);
 			Settings = new ProjectSettings(FileManager);
 		}
+
+		public HexId Guid => Settings.Guid;
 
 		/// <summary>The project's folder.</summary>
 		public string Directory { get; }
@@ -97,6 +100,21 @@ namespace Paratext.Data
 
 		/// <summary>The project's text cut into verses.</summary>
 		public ScrParser Parser => new ScrParser(this);
+
+		/// <summary>The project whose settings (checking settings among them) this one uses: its own.</summary>
+		public ScrText SettingsScrText => this;
+
+		/// <summary>The text a book is read from, with what is joined to it (a study Bible's additions; PTLite projects have none).</summary>
+		public ScrText GetJoinedText(int bookNum) => this;
+
+		/// <summary>The names its references give its books.</summary>
+		public BookNames BookNames => _bookNames ?? (_bookNames = new BookNames(this));
+
+		/// <summary>Writes the project's settings.</summary>
+		public void Save() => Settings.Save();
+
+		/// <summary>The text in Unicode's composed form (or with <paramref name="composed"/> false, its decomposed form).</summary>
+		public string Normalize(string text, bool composed) => text.Normalize(composed ? System.Text.NormalizationForm.FormC : System.Text.NormalizationForm.FormD);
 
 		/// <summary>A book's USFM, or "" when the project doesn't have the book.</summary>
 		public string GetText(int bookNum)

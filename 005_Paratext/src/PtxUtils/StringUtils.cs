@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Linq;
 using System.Text;
 
 namespace PtxUtils
@@ -86,5 +88,24 @@ namespace PtxUtils
 			newContextAfter = after;
 			return revised;
 		}
+
+		/// <summary>The text without its diacritics (the combining marks of its decomposed form).</summary>
+		public static string RemoveDiacritics(this string text) => new string(text.Normalize(NormalizationForm.FormD)
+			.Where(c => CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.NonSpacingMark).ToArray()).Normalize(NormalizationForm.FormC);
+
+		/// <summary>The text followed by its characters' code points ("“ (U+201C)").</summary>
+		public static string ToHexString(string text) => $"{text} ({string.Join(" ", text.Select(c => $"U+{(int)c:X4}"))})";
+
+		/// <summary>The substring as much of it as the text has ("" past its end).</summary>
+		public static string SubstringSafe(this string text, int start, int length)
+		{
+			start = Math.Max(0, Math.Min(start, text.Length));
+			return text.Substring(start, Math.Max(0, Math.Min(length, text.Length - start)));
+		}
+
+		/// <summary>The MD5 hash of the text's UTF-8 bytes, in hexadecimal.</summary>
+		public static string FindHashHex(string text) => Convert.ToHexString(System.Security.Cryptography.MD5.HashData(Encoding.UTF8.GetBytes(text)));
+
+		public static bool StartsWith(string text, char c) => !string.IsNullOrEmpty(text) && text[0] == c;
 	}
 }

@@ -13,6 +13,7 @@ using SIL.Scripture;
 
 namespace Paratext.Checking
 {
+	using Checks = Paratext.Checks.Checks;
 
 
 	public class RunBasicChecks : IRecordCheckError

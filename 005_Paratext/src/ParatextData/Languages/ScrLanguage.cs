@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -72,7 +73,28 @@ namespace Paratext.Data.Languages
 			}
 		}
 
+		/// <summary>The characters of the language as the checks see them (they read them through its character categorizer).</summary>
+		public LanguageCharacters Characters { get; } = new LanguageCharacters();
+
+		/// <summary>The text cut into characters, each with the combining marks that follow it (a surrogate pair is one character).</summary>
+		public IEnumerable<string> CharacterSequences(string text)
+		{
+			for (int i = 0; i < text.Length;)
+			{
+				int end = i + (char.IsHighSurrogate(text[i]) && i + 1 < text.Length ? 2 : 1);
+				while (end < text.Length && CharUnicodeInfo.GetUnicodeCategory(text[end]) == UnicodeCategory.NonSpacingMark)
+					end++;
+				yield return text.Substring(i, end - i);
+				i = end;
+			}
+		}
+
 		/// <summary>The characters shown in place of word-break characters (none here).</summary>
 		public Dictionary<char, char> WordBreakCharMapping { get; } = new Dictionary<char, char>();
+	}
+
+	/// <summary>The characters of a language, for the checks.</summary>
+	public class LanguageCharacters
+	{
 	}
 }

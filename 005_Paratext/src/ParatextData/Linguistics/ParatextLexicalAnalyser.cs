@@ -40,6 +40,17 @@ namespace Paratext.Data.Linguistics
 			}
 		}
 
+		/// <summary>The project's analyser, with <paramref name="reload"/> read again from its files.</summary>
+		public static ParatextLexicalAnalyser Get(ScrText scrText, bool reload)
+		{
+			if (reload)
+			{
+				lock (_analysers)
+					_analysers.Remove(scrText);
+			}
+			return Get(scrText);
+		}
+
 		public Lexicon Lexicon { get; }
 
 		string Lower(string word) => _scrText.CharacterCategorizer.ToLower(word ?? "");

@@ -83,6 +83,9 @@ namespace Paratext.Data.ProjectComments
 		public IEnumerable<int> TagIds => (Last("Tags") ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse);
 
 		public string AssignedUser => Last("AssignedUser") ?? "";
+
+		/// <summary>True for a note about a word's spelling (it has the spelling tag).</summary>
+		public bool IsSpellingNote => TagIds.Contains(CommentTags.SpellingTagId);
 	}
 
 	/// <summary>

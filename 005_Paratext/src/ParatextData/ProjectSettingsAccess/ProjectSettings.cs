@@ -31,6 +31,8 @@ namespace Paratext.Data.ProjectSettingsAccess
 
 		public string GetSetting(string name) => _settings.Root.Element(name)?.Value;
 
+		public string GetSetting(Setting setting) => GetSetting(setting.ToString());
+
 		/// <summary>A setting, or <paramref name="defaultValue"/> when the project has none.</summary>
 		public string GetSetting(string name, string defaultValue) => GetSetting(name) ?? defaultValue;
 
@@ -102,6 +104,9 @@ namespace Paratext.Data.ProjectSettingsAccess
 		/// <summary>The Bible modules that books of the project are associated with (PTLite has none).</summary>
 		public BibleModuleAssociations BibleModuleAssociations { get; } = new BibleModuleAssociations();
 
+		/// <summary>True when the ReferenceSettingsHaveBeenReviewed setting is "T": the settings of Scripture references are set up.</summary>
+		public bool ReferenceSettingsHaveBeenReviewed => GetSetting("ReferenceSettingsHaveBeenReviewed") == "T";
+
 		/// <summary>False when the Editable setting is "F".</summary>
 		public bool Editable => GetSetting("Editable") != "F";
 
@@ -162,6 +167,18 @@ namespace Paratext.Data.ProjectSettingsAccess
 		{
 			_booksPresent = null;
 		}
+	}
+
+	/// <summary>The settings that the checks read, by the names of their elements.</summary>
+	public enum Setting
+	{
+		MatchedPairs,
+		SentenceFinalPunctuation,
+		QuotationMarks,
+		ChapterVerseSeparator,
+		RangeIndicator,
+		SequenceIndicator,
+		ReferenceSeparator,
 	}
 
 	/// <summary>Which books are made from Bible modules. Modules are made with Paratext's desktop tools; PTLite projects have none.</summary>
