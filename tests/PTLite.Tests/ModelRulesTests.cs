@@ -31,7 +31,7 @@ namespace PTLite.Tests
 			return new ScrText(folder);
 		}
 
-		class FolderVersificationTable : Versification.Table
+		internal class FolderVersificationTable : Versification.Table
 		{
 			readonly string _folder;
 

@@ -1,0 +1,70 @@
+using System;
+using System.IO;
+using System.Linq;
+using Paratext.Checking;
+using Paratext.Data;
+using Paratext.Data.Words;
+using SIL.Scripture;
+using Xunit;
+
+namespace PTLite.Tests
+{
+	/// <summary>In the launcher's collection: the shipped stylesheet's and versifications' folder, which the program sets, are the test's own here.</summary>
+	[Collection("Launcher")]
+	public class ChecksRulesTests : IDisposable
+	{
+		readonly string _folder = Path.Combine(Path.GetTempPath(), "ptlite-checks-" + Guid.NewGuid().ToString("N"));
+		readonly Versification.Table _versifications = Versification.Table.Implementation;
+
+		public ChecksRulesTests()
+		{
+			Directory.CreateDirectory(_folder);
+			ScrStylesheet.DefaultStylesheetDirectory = Path.Combine(AppContext.BaseDirectory, "Assets", "paratext");
+			Versification.Table.Implementation = new ModelRulesTests.FolderVersificationTable(ScrStylesheet.DefaultStylesheetDirectory);
+		}
+
+		public void Dispose()
+		{
+			Versification.Table.Implementation = _versifications;
+			Directory.Delete(_folder, true);
+		}
+
+		/// <summary>A project with Ruth 1 of the verses given, its valid characters and punctuation listed.</summary>
+		ScrText Project(string verses)
+		{
+			File.WriteAllText(Path.Combine(_folder, "Settings.xml"), "<ScriptureText><Name>CHK</Name><LanguageIsoCode>en:::</LanguageIsoCode>" +
+				"<ValidCharacters>. , “ ” ’ ( )</ValidCharacters><ValidPunctuation>. , “ ”</ValidPunctuation><Naming PrePart=\"\" PostPart=\"CHK.SFM\" BookNameForm=\"41MAT\" /></ScriptureText>");
+			File.WriteAllText(Path.Combine(_folder, "en.ldml"), WordListTests.Ldml);
+			File.WriteAllText(Path.Combine(_folder, "08RUTCHK.SFM"), "\\id RUT\n\\c 1\n\\p\n" + verses);
+			return new ScrText(_folder);
+		}
+
+		[Theory]
+		[InlineData("ChapterVerse", "\\v 1 Naomi went.\n\\v 1 Ruth went.", "CV_VerseOutOfOrder")]
+		[InlineData("Capitalization", "\\v 1 Naomi went. ruth stayed.", "Cap_Uncapitalized")]
+		[InlineData("Marker", "\\v 1 Naomi \\w went.", "Mark_NotClosed")]
+		[InlineData("RepeatedWord", "\\v 1 Naomi went Went home.", "Rep_Word")]
+		[InlineData("Character", "\\v 1 Naomi went @home.", "Char_CharacterInvalid")]
+		[InlineData("MatchedPairs", "\\v 1 Naomi (went home.", "Pair_NotClosed")]
+		[InlineData("Punctuation", "\\v 1 Naomi went home!?", "Punct_Invalid")]
+		[InlineData("Quotation", "\\v 1 Naomi said, Go home.”", "Quot_CloserUnexpected")]
+		[InlineData("Reference", "\\v 1 Naomi went.\\x - \\xo 1:1 \\xt Rut 9:1\\x*", "Ref_OutOfRange")]
+		[InlineData("Number", "\\v 1 Naomi had 1,00 sheep.", "Num_Invalid")]
+		[InlineData("QuotedText", "\\v 1 Naomi said \\qt “Go home.”\\qt*", "QText_QuoteInside")]
+		public void EachBasicCheck_ReportsItsErrorAtItsVerse(string check, string verses, string messageId)
+		{
+			var checks = new RunBasicChecks(Project(verses), RunBasicChecks.AvailableChecks.Where(c => c.CheckName == check).ToList());
+			checks.Initialize(false);
+			Assert.Contains(checks.Run(new BookSet(new[] { 8 }), 1, 1, out bool _), item => item.MessageID.InternalValue == messageId && item.VerseReference?.ToString() == "RUT 1:1");
+		}
+
+		[Fact]
+		public void AWord_HoldsTheLanguagesWordMedialPunctuation_OnlyBetweenItsLetters()
+		{
+			ScrText scrText = Project("\\v 1 Naomi’s sons’ wives went.");
+			WordOccurrences naomis = WordOccurrencesCache.Get(scrText).GetOccurrences(8)["naomi’s"];
+			Assert.Equal(new[] { "naomi’s", "sons", "went", "wives" }, WordOccurrencesCache.Get(scrText).GetOccurrences(8).Keys.OrderBy(k => k, StringComparer.Ordinal));
+			Assert.Equal(("Naomi’s", 0), (naomis.Display, naomis.LowercaseCount));
+		}
+	}
+}
