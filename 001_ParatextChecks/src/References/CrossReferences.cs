@@ -154,71 +154,32 @@ namespace Paratext.Checks.References
 		}
 	}
 
-	/// <summary>Finds the references in the text of a book's USFM tokens, with where each starts in its verse's USFM.</summary>
+	/// <summary>Finds the references in the text runs of a book's USFM tokens (see <see cref="ParatextTextToken"/>), with where each starts in its verse's USFM.</summary>
 	public static class CrossReferencesManager
 	{
-		/// <summary>
-		/// Calls <paramref name="text"/> for each text of the tokens with its paragraph's, note's and character marker (or null), whether
-		/// it is in a sidebar (\esb...\esbe) and its offset; the scanner's CurrentRef is the text's verse.
-		/// </summary>
-		static void Walk(ScrText scrText, int bookNum, CrossReferenceScanner scanner, List<UsfmToken> tokens, Action<UsfmToken, string, string, string, bool, int> text)
+		/// <summary>The text runs of a book's tokens, each after the scanner's CurrentRef is set to its verse.</summary>
+		static IEnumerable<ParatextTextToken> Walk(ScrText scrText, int bookNum, CrossReferenceScanner scanner, List<UsfmToken> tokens)
 		{
-			var vref = new VerseRef(bookNum, 1, 0, scrText.Settings.Versification);
-			string para = null, note = null, character = null;
-			bool sidebar = false;
-			int offset = 0;
-			foreach (UsfmToken token in tokens)
+			foreach (ParatextTextToken token in ParatextTextToken.Make(scrText, new VerseRef(bookNum, 1, 0, scrText.Settings.Versification), tokens))
 			{
-				sidebar = token.Marker == "esb" || sidebar && token.Marker != "esbe";
-				switch (token.Type)
-				{
-					case UsfmTokenType.Chapter:
-						vref.Chapter = token.Data;
-						vref.VerseNum = 0;
-						offset = 0;
-						break;
-					case UsfmTokenType.Verse:
-						vref.Verse = token.Data;
-						offset = 0;
-						break;
-					case UsfmTokenType.Book:
-					case UsfmTokenType.Paragraph:
-						para = token.Marker;
-						note = character = null;
-						break;
-					case UsfmTokenType.Note:
-						note = token.Marker;
-						character = null;
-						break;
-					case UsfmTokenType.Character:
-						character = token.NestlessMarker;
-						break;
-					case UsfmTokenType.End:
-						if (token.Marker == note + "*")
-							note = null;
-						character = null;
-						break;
-					case UsfmTokenType.Text:
-						scanner.CurrentRef = vref;
-						text(token, para, note, character, sidebar, offset);
-						break;
-				}
-				offset += token.ToUsfm().Length;
+				scanner.CurrentRef = token.VerseRef;
+				yield return token;
 			}
 		}
 
 		/// <summary>
 		/// Reports the references of a book's notes (origins \fr and \xo, targets \xt) and its standalone \xt: offset in the verse,
-		/// text, marker, whether a standalone \xt, whether a footnote's origin, whether in a sidebar.
+		/// text, marker, whether a standalone \xt, whether a footnote's origin, whether in a sidebar (PTLite's stylesheet has none).
 		/// </summary>
 		public static void ParseProjectXRefs(ScrText scrText, int bookNum, CrossReferenceScanner crs, List<UsfmToken> tokens, bool addOffsetForMoveToMethod,
 			Action<int, string, string, bool, bool, bool> reportReference)
 		{
-			Walk(scrText, bookNum, crs, tokens, (token, para, note, character, sidebar, offset) =>
+			foreach (ParatextTextToken token in Walk(scrText, bookNum, crs, tokens))
 			{
-				if (character == "xt" || note != null && (character == "xo" || character == "fr"))
-					reportReference(offset, token.Text, character, character == "xt" && note == null, character == "fr", sidebar);
-			});
+				string character = token.CharMarker;
+				if (character == "xt" || token.NoteMarker != null && (character == "xo" || character == "fr"))
+					reportReference(token.VerseOffset, token.Text, character, character == "xt" && token.NoteMarker == null, character == "fr", false);
+			}
 		}
 
 		/// <summary>
@@ -229,11 +190,8 @@ namespace Paratext.Checks.References
 			bool addOffsetForMoveToMethod, Action<int, string, string> reportReference, Action<VerseRef, int, string, string, Enum<MessageId>> reportGraftedReference,
 			bool combineAdjacentReferences)
 		{
-			Walk(scrText, bookNum, pprs, tokens, (token, para, note, character, sidebar, offset) =>
-			{
-				if (para == "r" && note == null)
-					reportReference(offset, token.Text, para);
-			});
+			foreach (ParatextTextToken token in Walk(scrText, bookNum, pprs, tokens).Where(t => t.ParaMarker == "r" && t.NoteMarker == null))
+				reportReference(token.VerseOffset, token.Text, token.ParaMarker);
 		}
 	}
 }
