@@ -695,12 +695,6 @@ namespace PTLite
 
 		public virtual void ReportException(System.Exception e) => throw new NotImplementedException("J50");
 
-		public virtual void SaveWorkspaces(string layoutName, GlobalState gs) => throw new NotImplementedException("J47");
-
-		public virtual void DeleteWorkspaceLayout(string layoutName) => throw new NotImplementedException("J47");
-
-		public virtual string GetUserWorkspaceLayoutNames() => throw new NotImplementedException("J47");
-
 		public virtual bool IsResource(string project) => throw new NotImplementedException();
 
 		public virtual bool IsEnhancedResource(string project) => throw new NotImplementedException("J32");
@@ -786,8 +780,6 @@ namespace PTLite
 		public virtual void ResetProgress(object progressToken) => throw new NotImplementedException("J33");
 
 		public virtual IEnumerable<LocLanguageInfo> GetLocalizationLanguages() => throw new NotImplementedException("J48");
-
-		public virtual GlobalState GetWorkspaces(string layoutName = "") => throw new NotImplementedException("J47");
 		#endregion
 	}
 }
