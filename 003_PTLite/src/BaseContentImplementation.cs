@@ -620,33 +620,15 @@ namespace PTLite
 
 		public virtual List<RepoInfo> GetInternetRepos() => throw new NotImplementedException("J33");
 
-		public virtual List<RepoInfo> GetUSBRepos() => throw new NotImplementedException("J33");
-
-		public virtual List<RepoInfo> GetSDCardRepos() => throw new NotImplementedException("J33");
-
-		public virtual List<RepoInfo> GetWiFiRepos(string serverAddress, System.Func<bool> isCanceled, System.Action handleRejectedConnection) => throw new NotImplementedException("J33");
-
 		public virtual void GetDBLResources(System.Action<List<ResourceInfo>> resourcesCallback) => throw new NotImplementedException("J39");
 
 		public virtual void GetLocalResources(System.Action<List<ResourceInfo>> resourcesCallback) => throw new NotImplementedException("J39");
-
-		public virtual bool GetRepo(string project, string source) => throw new NotImplementedException("J33");
-
-		public virtual void EndGetRepos() => throw new NotImplementedException("J33");
-
-		public virtual bool IsPresent(string project) => throw new NotImplementedException("J33");
 
 		public virtual bool InstallResource(string project) => throw new NotImplementedException("J39");
 
 		public virtual bool InstallLocalResource(string project) => throw new NotImplementedException("J39");
 
 		public virtual bool IsBookInCompletedStage(string project, string book, ReadOnlyLockStateJSON readonlyLockState) => throw new NotImplementedException("J29");
-
-		public virtual string GetVersionedProjectUsfm(string project, string book, string chapter, int rev) => throw new NotImplementedException("J38");
-
-		public virtual string ConvertUsfmDiffToUsx(string project, string book, string chapter, string usfmBase, string usfmNew, bool addIsDominant) => throw new NotImplementedException("J38");
-
-		public virtual string GetChaptersDiff(string jsonUsxDiffRequest) => throw new NotImplementedException("J38");
 
 		public virtual jsonInterops.ScrTextSettings GetProjectSettings(string project, string book) => throw new NotImplementedException("J40");
 
@@ -722,17 +704,9 @@ namespace PTLite
 
 		public virtual bool IsValidRegistration(string name, string code) => throw new NotImplementedException("J43");
 
-		public virtual void MarkPointInHistory(string projectName, string jsonCommitMessage) => throw new NotImplementedException("J37");
-
-		public virtual int GetNumberOfRevs(string projectName) => throw new NotImplementedException("J37");
-
 		public virtual bool IsUpper(string project, string str) => throw new NotImplementedException("J24");
 
 		public virtual string ToUpper(string project, string str) => throw new NotImplementedException("J24");
-
-		public virtual HistoryEntry GetHistoryEntry(string projectName, string[] bookFilter, string[] chapterFilter, int distanceFromTip) => throw new NotImplementedException("J37");
-
-		public virtual IEnumerable<HistoryEntry> GetHistoryEntries(string projectName, string[] bookFilter, string[] chapterFilter, int distanceFromTip = 0, int maxNumberOfEntries = -1) => throw new NotImplementedException("J37");
 
 		public virtual string ReportFeedback(string title, string severity, string project, string steps, string repeatable, string results, string expectedResults, string organization, bool sendScreenShot, string html, string screenshotdataurl) => throw new NotImplementedException("J50");
 
@@ -762,8 +736,6 @@ namespace PTLite
 
 		public virtual int DetermineAutoCorrectContextNeeded(string project) => throw new NotImplementedException("J25");
 
-		public virtual void ImportProjectFromURL(string url) => throw new NotImplementedException("J36");
-
 		public virtual string TakeScreenshot(string htmlDump) => throw new NotImplementedException("J50");
 
 		public virtual DeviceOnlyPersistedScrTextState GetDeviceOnlyPersistedScrTextState(string project, ViewType viewType) => throw new NotImplementedException("J19");
@@ -776,17 +748,9 @@ namespace PTLite
 
 		public virtual void ResetSettings() => throw new NotImplementedException("J44");
 
-		public virtual string QueryOtherDevices() => throw new NotImplementedException("J35");
-
-		public virtual bool Commit(string projectName, string message) => throw new NotImplementedException("J37");
-
-		public virtual void OpenWiFiSettings() => throw new NotImplementedException("J35");
-
 		public virtual string GreekTrans(string word) => throw new NotImplementedException("J30");
 
 		public virtual string HebrewTrans(string word) => throw new NotImplementedException("J30");
-
-		public virtual void HideSRProject(string project, bool hide) => throw new NotImplementedException("J33");
 
 		public virtual Folder GetFilesAndFolders(string relativePath) => throw new NotImplementedException("J51");
 
@@ -855,12 +819,6 @@ namespace PTLite
 		public virtual MarbleSemanticLexicalDomainJS GetMarbleSemanticDomain(string book, string domainId) => throw new NotImplementedException("J32");
 
 		public virtual IEnumerable<MarbleSelectedSenseJS> FindMarbleDomainEntries(string book, string domainId, string languageCode) => throw new NotImplementedException("J32");
-
-		public virtual object GetProgressToken() => throw new NotImplementedException("J33");
-
-		public virtual void CancelProgress(object progressToken) => throw new NotImplementedException("J33");
-
-		public virtual void ResetProgress(object progressToken) => throw new NotImplementedException("J33");
 
 		public virtual IEnumerable<LocLanguageInfo> GetLocalizationLanguages() => throw new NotImplementedException("J48");
 

@@ -49,6 +49,43 @@ namespace Android.Content
 				}
 			}
 			_packageManager = new PackageManager(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"), dataDir);
+			InstallMercurial(dataDir);
+		}
+
+		/// <summary>
+		/// The app runs Mercurial as its native library folder's libexepython2.7.so on the hg asset under its Personal folder
+		/// (on Android its files folder), with PYTHONHOME (python2.7) and PYTHONPATH (hg/lib/python) there too. Here HOME is the
+		/// device folder, whose Documents (.NET's Personal) is a link to files, and those are links to this machine's Debian hg
+		/// (package mercurial), the python it runs with, that python's standard library and where the mercurial modules are.
+		/// </summary>
+		static void InstallMercurial(string dataDir)
+		{
+			string files = Path.Combine(dataDir, "files");
+			System.Environment.SetEnvironmentVariable("HOME", dataDir);
+			Link(Path.Combine(dataDir, "Documents"), files);
+			string hg = (System.Environment.GetEnvironmentVariable("PATH") ?? "").Split(':').Select(d => Path.Combine(d, "hg")).FirstOrDefault(File.Exists);
+			if (hg == null)
+			{
+				Console.Error.WriteLine("The device has no Mercurial: install Debian's mercurial.");
+				return;
+			}
+			string python = File.ReadLines(hg).First().TrimStart('#', '!').Trim().Split(' ')[0];
+			var paths = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(python, "-c \"import os, sysconfig, mercurial; " +
+				"print(os.path.dirname(os.path.dirname(mercurial.__file__))); print(sysconfig.get_paths()['stdlib'])\"") { RedirectStandardOutput = true });
+			string[] folders = paths.StandardOutput.ReadToEnd().Split('\n');
+			paths.WaitForExit();
+			Link(Path.Combine(dataDir, "lib", "libexepython2.7.so"), python);
+			Link(Path.Combine(files, "hg", "bin", "hg"), hg);
+			Link(Path.Combine(files, "hg", "lib", "python"), folders[0].Trim());
+			Link(Path.Combine(files, "python2.7", "lib", Path.GetFileName(folders[1].Trim())), folders[1].Trim());
+		}
+
+		static void Link(string path, string target)
+		{
+			if (File.Exists(path) || Directory.Exists(path))
+				return;
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			File.CreateSymbolicLink(path, target);
 		}
 
 		public Context ApplicationContext => Application.Context;

@@ -1,6 +1,6 @@
 // Stand-in for Android.OS (the build, the shared-storage folders, bundles and the main looper), Android.OS.Storage,
 // Android.Provider, Android.Net, Android.Util, Android.Runtime and the Android.Manifest/Android.Resource constants:
-// plain, with only the members PTLite calls. The shared storage is <DataDir>/sdcard, and no removable media are present.
+// plain, with only the members PTLite calls. The shared storage is <DataDir>/sdcard; removable media are the folders the device's mounts file lists.
 // The main looper is the Xamarin.Forms main-thread queue.
 using System;
 using System.Collections.Generic;
@@ -115,30 +115,47 @@ namespace Android.OS
 
 namespace Android.OS.Storage
 {
-	/// <summary>Reached through Java reflection (getStorageVolumes); lists the primary shared storage only.</summary>
+	/// <summary>
+	/// Reached through Java reflection (getStorageVolumes): the primary shared storage, and the removable media that the
+	/// device's mounts file (DataDir/proc/mounts, lines "DEVICE MOUNTPOINT TYPE OPTIONS 0 0") lists as vold public volumes:
+	/// "/dev/block/vold/public:8,N" a USB drive, "public:179,N" an SD card, each the folder MOUNTPOINT under DataDir.
+	/// </summary>
 	public class StorageManager : Java.Lang.Object
 	{
-		public Java.Util.ArrayList GetStorageVolumes() =>
-			new Java.Util.ArrayList(new[] { new StorageVolume(Android.OS.Environment.ExternalStorageDirectory.Path) });
+		public Java.Util.ArrayList GetStorageVolumes()
+		{
+			string dataDir = Android.App.Application.Context.ApplicationInfo.DataDir;
+			string mounts = Path.Combine(dataDir, "proc", "mounts");
+			var removable = (File.Exists(mounts) ? File.ReadAllLines(mounts) : new string[0])
+				.Select(line => line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+				.Where(fields => fields.Length >= 2 && fields[0].StartsWith("/dev/block/vold/public:"))
+				.Select(fields => new StorageVolume(Path.Combine(dataDir, fields[1].TrimStart('/')), Path.GetFileName(fields[1]),
+					fields[0].Contains(":179,") ? "StorageVolume: SD card" : "StorageVolume: USB drive"));
+			return new Java.Util.ArrayList(new[] { new StorageVolume(Android.OS.Environment.ExternalStorageDirectory.Path, null, null) }.Concat(removable));
+		}
 	}
 
-	/// <summary>The primary shared storage, with the methods that Java reflection calls.</summary>
+	/// <summary>A storage volume (the primary shared storage when it has no uuid), with the methods that Java reflection calls.</summary>
 	public class StorageVolume : Java.Lang.Object
 	{
 		readonly string _path;
+		readonly string _uuid;
+		readonly string _description;
 
-		internal StorageVolume(string path)
+		internal StorageVolume(string path, string uuid, string description)
 		{
 			_path = path;
+			_uuid = uuid;
+			_description = description ?? "StorageVolume: Internal shared storage";
 		}
 
 		public string GetPath() => _path;
-		public string GetUuid() => null;
-		public string GetState() => "mounted";
-		public bool IsPrimary() => true;
-		public bool IsEmulated() => true;
-		public bool IsRemovable() => false;
-		public override string ToString() => "StorageVolume: Internal shared storage";
+		public string GetUuid() => _uuid;
+		public string GetState() => Directory.Exists(_path) ? "mounted" : "unmounted";
+		public bool IsPrimary() => _uuid == null;
+		public bool IsEmulated() => _uuid == null;
+		public bool IsRemovable() => _uuid != null;
+		public override string ToString() => _description;
 	}
 }
 

@@ -16,7 +16,7 @@ namespace Paratext.Data
 	/// <summary>
 	/// A Scripture project (or resource) on this device: its folder, its settings and its books' USFM.
 	/// </summary>
-	public class ScrText
+	public class ScrText : IGetText
 	{
 		static readonly Regex _chapterMarker = new Regex(@"\\c\s+(\d+)");
 		static readonly Regex _verseMarker = new Regex(@"\\v\s+((\d+)\w*(?:-(\d+)\w*)?)");
@@ -213,6 +213,17 @@ namespace Paratext.Data
 			}
 			chapters[chapters.Count - 1] += usfm.Substring(start);
 			return chapters;
+		}
+
+		/// <summary>A book's USFM read from elsewhere (an earlier revision) as GetText gives it: PTLite keeps no-break spaces as
+		/// they are written, so it is unchanged.</summary>
+		public string FixNBSP(string usfm) => usfm;
+
+		/// <summary>Nothing tells a project's readers of changes: the page is told by EmitProjectChanged.</summary>
+		public event EventHandler<TextChangedEventArgs> TextChanged
+		{
+			add { }
+			remove { }
 		}
 
 		public override string ToString() => Name;

@@ -60,6 +60,14 @@ namespace Paratext.Data
 			Data = data;
 		}
 
+		/// <summary>A copy of a token, for tokens that carry more (a difference's).</summary>
+		protected UsfmToken(UsfmToken token)
+			: this(token.Type, token.Marker, token.Text, token.EndMarker, token.Data)
+		{
+			Attributes = token.Attributes;
+			AttributesUsfm = token.AttributesUsfm;
+		}
+
 		public UsfmTokenType Type { get; }
 		/// <summary>The marker without its backslash ("p", "+nd", "nd*"), null for text.</summary>
 		public string Marker { get; }

@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.Xml;
+using System.Xml.Schema;
+using System.Xml.Serialization;
 
 namespace PtxUtils
 {
@@ -24,8 +27,34 @@ namespace PtxUtils
 		void SafeSave();
 	}
 
-	/// <summary>A string-to-string dictionary for settings.</summary>
-	public class SerializableStringDictionary : Dictionary<string, string>
+	/// <summary>A string-to-string dictionary for settings, kept in XML as &lt;item key="..."&gt;value&lt;/item&gt; elements.</summary>
+	public class SerializableStringDictionary : Dictionary<string, string>, IXmlSerializable
 	{
+		public XmlSchema GetSchema() => null;
+
+		public void ReadXml(XmlReader reader)
+		{
+			bool empty = reader.IsEmptyElement;
+			reader.ReadStartElement();
+			if (empty)
+				return;
+			while (reader.MoveToContent() == XmlNodeType.Element)
+			{
+				string key = reader.GetAttribute("key");
+				this[key] = reader.ReadElementContentAsString();
+			}
+			reader.ReadEndElement();
+		}
+
+		public void WriteXml(XmlWriter writer)
+		{
+			foreach (KeyValuePair<string, string> item in this)
+			{
+				writer.WriteStartElement("item");
+				writer.WriteAttributeString("key", item.Key);
+				writer.WriteString(item.Value);
+				writer.WriteEndElement();
+			}
+		}
 	}
 }

@@ -59,5 +59,29 @@ namespace PtxUtils
 				Thread.Sleep(msBetween);
 			}
 		}
+
+		/// <summary>
+		/// Calls <paramref name="function"/> up to <paramref name="tries"/> times, waiting <paramref name="msBetween"/> ms
+		/// between tries, until it gives an answer (not null, no exception); default when it never does.
+		/// </summary>
+		public static T RetryFunction<T>(string reason, Func<T> function, int tries, int msBetween = 100) where T : class
+		{
+			for (int i = 1; i <= tries; i++)
+			{
+				try
+				{
+					T answer = function();
+					if (answer != null)
+						return answer;
+				}
+				catch (Exception e)
+				{
+					Trace.TraceWarning($"Try {i} failed ({reason}): {e.Message}");
+				}
+				if (i < tries)
+					Thread.Sleep(msBetween);
+			}
+			return null;
+		}
 	}
 }

@@ -127,6 +127,9 @@ namespace Paratext.Data.ProjectSettingsAccess
 				versification.Name + "-" + Guid.Id));
 		}
 
+		/// <summary>The code page the project's book files are written in (the Encoding setting; 65001, UTF-8, without one).</summary>
+		public ProjectEncoder Encoder => new ProjectEncoder(int.TryParse(GetSetting("Encoding"), out int codePage) ? codePage : 65001);
+
 		/// <summary>
 		/// The name of a book's file: the Naming element's PrePart, then its BookNameForm with "41" made the book's file number
 		/// and "MAT" its id, then its PostPart. Without a Naming element: "41MAT" and the project's name with ".SFM".
@@ -184,5 +187,21 @@ namespace Paratext.Data.ProjectSettingsAccess
 
 		/// <summary>The project this one is made from, when it is on the device.</summary>
 		public ScrText BaseScrText => ScrTextCollection.Find(BaseProjectName);
+	}
+
+	/// <summary>How a project's book files are encoded: compares as its code page number.</summary>
+	public class ProjectEncoder
+	{
+		public ProjectEncoder(int codePage)
+		{
+			CodePage = codePage;
+		}
+
+		public int CodePage { get; }
+
+		public static implicit operator int(ProjectEncoder encoder) => encoder.CodePage;
+
+		/// <summary>A book file's bytes as text.</summary>
+		public string Convert(byte[] data) => System.Text.Encoding.GetEncoding(CodePage).GetString(data);
 	}
 }

@@ -1,11 +1,22 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using SharedNonPortable;
 
 namespace Paratext.Data.Repository
 {
-	/// <summary>Mercurial: where the hg program and the merge script are, and how to make a runner for a repository.</summary>
+	/// <summary>
+	/// Mercurial: where the hg program and the merge script are, how to make a runner for a repository, and the hg commands
+	/// the project's repositories are kept with (a project's repository is its folder).
+	/// </summary>
 	public class Hg
 	{
+		const char FieldSeparator = '\x1f';
+		const char RecordSeparator = '\x1e';
+
 		public static Hg Default { get; set; }
 
 		/// <summary>Makes a runner from (hg install path, repository folder, merge path); when null, a BaseHgExeRunner.</summary>
@@ -29,9 +40,198 @@ namespace Paratext.Data.Repository
 		{
 			BaseHgExeRunner runner = DefaultRunnerCreationFunc != null
 				? DefaultRunnerCreationFunc(HgPath, repository, MergePath)
-				: new BaseHgExeRunner(HgPath, repository, MergePath, true);
+				: new BaseHgExeRunner(HgPath, repository, MergePath, false);
 			runner.Initialize();
 			return runner;
+		}
+
+		/// <summary>Runs hg in <paramref name="repository"/> and returns what it printed; an exit code other than 0 and
+		/// <paramref name="allowedExitCodes"/> throws an HgException with what hg said.</summary>
+		public string Run(string repository, string args, params int[] allowedExitCodes) =>
+			Execute(repository, args, allowedExitCodes).StandardOutput;
+
+		BaseHgExeRunner Execute(string repository, string args, params int[] allowedExitCodes)
+		{
+			BaseHgExeRunner runner = CreateRunner(repository);
+			runner.RunHg(args);
+			if (runner.ExitCode != 0 && !allowedExitCodes.Contains(runner.ExitCode))
+				throw new HgException(runner.ExitCode, runner.StandardError);
+			return runner;
+		}
+
+		/// <summary>A command-line argument in quotes.</summary>
+		public static string Quote(string arg) => "\"" + arg.Replace("\"", "\\\"") + "\"";
+
+		/// <summary>True when the folder is a Mercurial repository.</summary>
+		public static bool IsRepository(string folder) => Directory.Exists(Path.Combine(folder, ".hg"));
+
+		/// <summary>Makes the folder (if needed) a repository.</summary>
+		public void Init(string repository)
+		{
+			Directory.CreateDirectory(repository);
+			if (!IsRepository(repository))
+				Run(repository, "init");
+		}
+
+		/// <summary>Commits every change of the working folder (files added and removed too) as <paramref name="user"/>,
+		/// making the folder a repository first if it isn't one; false when nothing changed.</summary>
+		public bool Commit(string repository, string user, string message)
+		{
+			Init(repository);
+			string messageFile = Path.GetTempFileName();
+			try
+			{
+				File.WriteAllText(messageFile, string.IsNullOrWhiteSpace(message) ? "-" : message);
+				return Execute(repository, $"commit -A -u {Quote(user)} -l {Quote(messageFile)}", 1).ExitCode == 0;
+			}
+			finally
+			{
+				File.Delete(messageFile);
+			}
+		}
+
+		/// <summary>The id of the tip changeset ("" when there is none).</summary>
+		public string TipId(string repository) =>
+			IsRepository(repository) ? Run(repository, "log -r tip --template {node}").Trim().TrimStart('0') : "";
+
+		/// <summary>True when the working folder has changes not committed.</summary>
+		public bool HasUncommittedChanges(string repository) => !IsRepository(repository) || Run(repository, "status").Length > 0;
+
+		/// <summary>The repository's revisions, newest first.</summary>
+		public List<HgRevision> GetRevisions(string repository)
+		{
+			if (!IsRepository(repository))
+				return new List<HgRevision>();
+			string template = "{rev}\x1f{p1rev} {p2rev}\x1f{date|hgdate}\x1f{author}\x1f{files % '{file}\x1d'}\x1f{desc}\x1e";
+			string log = Run(repository, $"log --template {Quote(template)}");
+			return log.Split(new[] { RecordSeparator }, StringSplitOptions.RemoveEmptyEntries).Select(record =>
+			{
+				string[] fields = record.Split(FieldSeparator);
+				string[] date = fields[2].Split(' ');
+				return new HgRevision
+				{
+					Number = int.Parse(fields[0], CultureInfo.InvariantCulture),
+					Parents = fields[1].Split(' ').Select(int.Parse).Where(p => p >= 0).ToArray(),
+					Date = DateTimeOffset.FromUnixTimeSeconds(long.Parse(date[0], CultureInfo.InvariantCulture)).LocalDateTime,
+					User = fields[3],
+					Files = fields[4].Split(new[] { '\x1d' }, StringSplitOptions.RemoveEmptyEntries),
+					Summary = fields[5],
+				};
+			}).ToList();
+		}
+
+		/// <summary>A text file as it was at a revision (its bytes read as UTF-8).</summary>
+		public string GetTextFileRevision(string repository, string rev, string fileName) =>
+			Cat(repository, rev, fileName, () => Run(repository, $"cat -r {rev} {Quote(fileName)}", 1));
+
+		/// <summary>A file's bytes as they were at a revision.</summary>
+		public byte[] GetFileRevision(string repository, string rev, string fileName)
+		{
+			string outputFile = Path.GetTempFileName();
+			try
+			{
+				return Cat(repository, rev, fileName, () =>
+				{
+					Run(repository, $"cat -r {rev} -o {Quote(outputFile)} {Quote(fileName)}", 1);
+					return File.ReadAllBytes(outputFile);
+				});
+			}
+			finally
+			{
+				File.Delete(outputFile);
+			}
+		}
+
+		T Cat<T>(string repository, string rev, string fileName, Func<T> cat)
+		{
+			if (!GetFilesAvailableAtRevision(repository, rev).Contains(fileName))
+				throw new HgFileNotFoundException(fileName, rev);
+			return cat();
+		}
+
+		/// <summary>The files of the repository at a revision.</summary>
+		public IEnumerable<string> GetFilesAvailableAtRevision(string repository, string rev) =>
+			Run(repository, $"files -r {rev}", 1).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(f => f.Replace('\\', '/'));
+
+		/// <summary>Brings the changesets of <paramref name="source"/> (a folder or URL) into the repository.</summary>
+		public void Pull(string repository, string source) => Run(repository, "pull " + Quote(source));
+
+		/// <summary>Sends the repository's changesets to <paramref name="destination"/> (nothing to send is no error).</summary>
+		public void Push(string repository, string destination) => Run(repository, "push " + Quote(destination), 1);
+
+		/// <summary>Brings the working folder to the tip.</summary>
+		public void Update(string repository) => Run(repository, "update");
+
+		/// <summary>Copies the repository at <paramref name="source"/> (a folder or URL) to the folder <paramref name="destination"/>.</summary>
+		public void Clone(string source, string destination) =>
+			Run(Path.GetDirectoryName(destination), $"clone {Quote(source)} {Quote(destination)}");
+
+		/// <summary>
+		/// Merges the other head into the working folder's, as <paramref name="user"/>: lines changed on one side only take
+		/// that change, and where both sides changed the same lines the working folder's side is kept. False when there was
+		/// no other head.
+		/// </summary>
+		public bool Merge(string repository, string user)
+		{
+			if (Run(repository, "heads --template {rev}\\n").Split('\n').Count(h => h.Length > 0) < 2)
+			{
+				Update(repository);
+				return false;
+			}
+			Run(repository, "merge --tool internal:merge-local");
+			Commit(repository, user, "Merge");
+			return true;
+		}
+
+		/// <summary>Serves the repository over HTTP on 127.0.0.1 (any free port; pushes allowed) in the background, its process
+		/// id in <paramref name="pidFile"/>; returns its URL.</summary>
+		public string Serve(string repository, string pidFile)
+		{
+			string output = Run(repository, $"serve -d -a 127.0.0.1 -p 0 --pid-file {Quote(pidFile)} --config web.push_ssl=False --config web.allow-push=*");
+			Match port = Regex.Match(output, @"bound to [^:]+:(\d+)");
+			if (!port.Success)
+				throw new HgException(0, output);
+			return $"http://127.0.0.1:{port.Groups[1].Value}/";
+		}
+	}
+
+	/// <summary>One changeset of a repository.</summary>
+	public class HgRevision
+	{
+		/// <summary>The local revision number (0 for the first).</summary>
+		public int Number { get; set; }
+
+		public int[] Parents { get; set; }
+
+		public DateTime Date { get; set; }
+
+		public string User { get; set; }
+
+		/// <summary>The commit message.</summary>
+		public string Summary { get; set; }
+
+		/// <summary>The files the changeset changed.</summary>
+		public string[] Files { get; set; }
+	}
+
+	/// <summary>hg failed; the message is what it said.</summary>
+	public class HgException : Exception
+	{
+		public HgException(int exitCode, string message)
+			: base(message.Trim())
+		{
+			ExitCode = exitCode;
+		}
+
+		public int ExitCode { get; }
+	}
+
+	/// <summary>A file is not in the repository at a revision.</summary>
+	public class HgFileNotFoundException : Exception
+	{
+		public HgFileNotFoundException(string fileName, string rev)
+			: base($"{fileName} is not in revision {rev}")
+		{
 		}
 	}
 }
