@@ -65,15 +65,19 @@ namespace PTLite.Launcher
 			}
 		}
 
-		/// <summary>Calls an action as the page does (a missing argument is '', a null one null), with a fresh callback id, and returns that id.</summary>
+		/// <summary>Calls an action as the page does (a missing argument is '', a null one null), with a fresh callback id (also its
+		/// cancel id), and returns that id.</summary>
 		public string Call(string action, string simpleData = "", string json = "", string paneName = "")
 		{
 			string callbackId = "launcher" + Interlocked.Increment(ref _lastCallbackId);
 			lock (_callsUnderWay)
 				_callsUnderWay.Add(callbackId);
-			_bridge.InvokeAction(paneName, action, simpleData, json, null, callbackId);
+			_bridge.InvokeAction(paneName, action, simpleData, json, callbackId, callbackId);
 			return callbackId;
 		}
+
+		/// <summary>Cancels a call still under way (its callback id), as the page's cancel does.</summary>
+		public void Cancel(string callbackId) => _bridge.InvokeAction("", "__cancel__", "", "", callbackId, null);
 
 		/// <summary>
 		/// The user taps the page's image input, and the device's file picker hands back the file at <paramref name="path"/>;

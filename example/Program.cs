@@ -8,7 +8,8 @@ namespace PTLite.Launcher
 	/// dotnet run --project example -- DEVICE_DIR
 	/// Reads calls from standard input, one a line, as a JSON array [action, simpleData, json], and prints every script sent to the page;
 	/// at the end of the input it waits for the answers of the calls still under way.
-	/// A line "pick PATH" taps the page's image input and picks the file at PATH in the device's file picker.
+	/// A line "pick PATH" taps the page's image input and picks the file at PATH in the device's file picker; a line
+	/// "cancel ID" cancels the call of that callback id.
 	/// </summary>
 	public static class Program
 	{
@@ -27,6 +28,11 @@ namespace PTLite.Launcher
 				{
 					if (string.IsNullOrWhiteSpace(line))
 						continue;
+					if (line.StartsWith("cancel "))
+					{
+						launcher.Cancel(line.Substring(7).Trim());
+						continue;
+					}
 					if (line.StartsWith("pick "))
 					{
 						if (!launcher.PickFile(line.Substring(5).Trim()))
