@@ -241,15 +241,24 @@ namespace PTLite
 
 		public abstract void OpenWiFiSettings();
 
-		/// <summary>Gets a project from the URL of its Mercurial repository into a folder named as the URL's last part.</summary>
+		/// <summary>Gets a project from the URL of its Mercurial repository into a folder named as the project.</summary>
 		public virtual void ImportProjectFromURL(string url)
 		{
-			string name = new Uri(url).Segments.Last().Trim('/');
-			string folder = Path.Combine(ScrTextCollection.SettingsDirectory, name);
+			string folder = Path.Combine(ScrTextCollection.SettingsDirectory, "import-" + Guid.NewGuid().ToString("N"));
 			Hg.Default.Clone(url, folder);
+			string name = File.Exists(Path.Combine(folder, ProjectFileAccessSettingsFile)) ? new ScrText(folder).Name : null;
+			string target = name == null ? null : Path.Combine(ScrTextCollection.SettingsDirectory, name);
+			if (target == null || Directory.Exists(target))
+			{
+				Directory.Delete(folder, true);
+				throw new InvalidOperationException(name == null ? string.Format(Localizer.Str("{0} holds no project."), url)
+					: string.Format(Localizer.Str("A project {0} is already on this device."), name));
+			}
+			Directory.Move(folder, target);
 			ScrTextCollection.RefreshScrTexts();
 			_cSharpObject?.UpdateNumberOfProjectsMeta();
 		}
+
 		string GetInternetRepositoryUrl(string project) => throw new NotImplementedException("J33");
 		#endregion
 	}

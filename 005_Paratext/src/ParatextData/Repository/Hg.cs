@@ -214,11 +214,11 @@ namespace Paratext.Data.Repository
 		public string[] Files { get; set; }
 	}
 
-	/// <summary>hg failed; the message is what it said.</summary>
+	/// <summary>hg failed; the message is what it said (its "abort:" line when it has one).</summary>
 	public class HgException : Exception
 	{
 		public HgException(int exitCode, string message)
-			: base(message.Trim())
+			: base(message.Split('\n').FirstOrDefault(line => line.StartsWith("abort:"))?.Trim() ?? message.Trim())
 		{
 			ExitCode = exitCode;
 		}
