@@ -33,6 +33,7 @@ namespace PTLite.Launcher
 			var launcher = new Launcher(pageOutput);
 			WebView earlierWebView = WebView.Current; // an earlier start's page, in the same process
 			Android.App.Application.Create(deviceDir);
+			Paratext.Data.Repository.Hg.Default = null; // as in a new app process, Mercurial is set up for this device
 			WebView.ScriptEvaluated += launcher.OnScriptEvaluated;
 			new Thread(() => Device.PumpMainThread(launcher._mainThread.Token)) { IsBackground = true, Name = "main" }.Start();
 			Device.BeginInvokeOnMainThread(() => Android.App.Activity.Launch(typeof(MainActivity), null));

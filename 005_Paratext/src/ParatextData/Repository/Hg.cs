@@ -167,9 +167,9 @@ namespace Paratext.Data.Repository
 			Run(Path.GetDirectoryName(destination), $"clone {Quote(source)} {Quote(destination)}");
 
 		/// <summary>
-		/// Merges the other head into the working folder's, as <paramref name="user"/>: lines changed on one side only take
-		/// that change, and where both sides changed the same lines the working folder's side is kept. False when there was
-		/// no other head.
+		/// Merges the other head into the working folder's, as <paramref name="user"/>. A file changed on both sides is merged
+		/// verse by verse (see MergeVerses) when it can be; else lines changed on one side only take that change, and where both
+		/// sides changed the same lines the working folder's side is kept. False when there was no other head.
 		/// </summary>
 		public bool Merge(string repository, string user)
 		{
@@ -178,9 +178,48 @@ namespace Paratext.Data.Repository
 				Update(repository);
 				return false;
 			}
-			Run(repository, "merge --tool internal:merge-local");
+			Run(repository, "merge --tool internal:fail", 1);
+			foreach (string file in Run(repository, "resolve --list").Split('\n').Where(l => l.StartsWith("U ")).Select(l => l.Substring(2).Trim()))
+			{
+				string merged = MergeVerses(GetTextFileRevision(repository, "ancestor(p1(),p2())", file),
+					GetTextFileRevision(repository, "p1()", file), GetTextFileRevision(repository, "p2()", file));
+				if (merged != null)
+				{
+					File.WriteAllText(Path.Combine(repository, file), merged);
+					Run(repository, "resolve --mark " + Quote(file));
+				}
+				else
+					Run(repository, "resolve --tool internal:merge-local " + Quote(file));
+			}
 			Commit(repository, user, "Merge");
 			return true;
+		}
+
+		static readonly Regex _verseOrChapter = new Regex(@"(?=\\[cv]\s+\S)");
+
+		/// <summary>
+		/// A three-way merge of USFM verse by verse (the text before the first \c or \v, each \c and each \v with what follows
+		/// it): a verse changed on one side takes that change, a verse changed on both the local side. Null when the sides don't
+		/// have the same verses in the same order (or the text has none).
+		/// </summary>
+		static string MergeVerses(string baseText, string local, string other)
+		{
+			List<(string key, string text)> Verses(string text)
+			{
+				string chapter = "";
+				return _verseOrChapter.Split(text).Select(piece =>
+				{
+					string marker = Regex.Match(piece, @"^\\[cv]\s+\S+").Value;
+					if (marker.StartsWith("\\c"))
+						chapter = marker;
+					return (chapter + " " + marker, piece);
+				}).ToList();
+			}
+			List<(string key, string text)> b = Verses(baseText), l = Verses(local), o = Verses(other);
+			if (b.Count < 2 || !b.Select(v => v.key).SequenceEqual(l.Select(v => v.key)) || !b.Select(v => v.key).SequenceEqual(o.Select(v => v.key)) ||
+				b.Select(v => v.key).Distinct().Count() != b.Count)
+				return null;
+			return string.Concat(b.Select((verse, i) => l[i].text == verse.text ? o[i].text : l[i].text));
 		}
 
 		/// <summary>Serves the repository over HTTP on 127.0.0.1 (any free port; pushes allowed) in the background, its process
