@@ -9,6 +9,7 @@ using Newtonsoft.Json.Linq;
 using Paratext;
 using Paratext.Data;
 using Paratext.Data.Repository;
+using Paratext.Data.Users;
 using PTLite.jsonInterops;
 using PtxUtils;
 using SharedNonPortable.Repository;
@@ -259,7 +260,27 @@ namespace PTLite
 			_cSharpObject?.UpdateNumberOfProjectsMeta();
 		}
 
-		string GetInternetRepositoryUrl(string project) => throw new NotImplementedException("J33");
+		/// <summary>
+		/// The projects of the Send/Receive server (its "projects" list: name, id and the URL of each one's repository), with
+		/// this device's projects it lacks. Only a registered user may Send/Receive over the internet: the registry is asked
+		/// first (see IsRegistered), and the internet must be allowed.
+		/// </summary>
+		public virtual List<RepoInfo> GetInternetRepos()
+		{
+			if (InternetAccess.Status != InternetAccessStatus.Available)
+				throw new InvalidOperationException(Localizer.Str("The use of the internet is turned off."));
+			if (string.IsNullOrEmpty(RegistrationInfo.DefaultUser.RegistrationCode) || !IsRegistered)
+				throw new UnauthorizedAccessException(Localizer.Str("Only a registered user can Send/Receive over the internet."));
+			JArray projects = JArray.Parse(new RESTClient(InternetAccess.SendReceiveServer + "/", GetAppInfo().packageVersion).Get("projects"));
+			_internetRepositoryUrls = projects.ToDictionary(p => (string)p["name"], p => (string)p["url"], StringComparer.OrdinalIgnoreCase);
+			return Repos(projects.Select(p => ((string)p["name"], (string)p["id"])));
+		}
+
+		Dictionary<string, string> _internetRepositoryUrls = new Dictionary<string, string>();
+
+		/// <summary>The URL of a project's repository on the Send/Receive server, as its last listing gave it.</summary>
+		string GetInternetRepositoryUrl(string project) => _internetRepositoryUrls.TryGetValue(project, out string url) ? url
+			: throw new InvalidOperationException(string.Format(Localizer.Str("{0} is not on the Send/Receive server."), project));
 		#endregion
 	}
 }

@@ -618,8 +618,6 @@ namespace PTLite
 
 		protected string CreateProblemReportAttachment(string[] files) => throw new NotImplementedException("J50");
 
-		public virtual List<RepoInfo> GetInternetRepos() => throw new NotImplementedException("J33");
-
 		public virtual void GetDBLResources(System.Action<List<ResourceInfo>> resourcesCallback) => throw new NotImplementedException("J39");
 
 		public virtual void GetLocalResources(System.Action<List<ResourceInfo>> resourcesCallback) => throw new NotImplementedException("J39");

@@ -34,6 +34,19 @@ namespace PTLite.Tests
 		static string Drive(string deviceDir) => Path.Combine(deviceDir, "mnt", "media_rw", "USB1");
 
 		[Fact]
+		public void AnUnregisteredUserIsRefusedTheInternetAndAHiddenProjectIsListedHidden()
+		{
+			using (var session = new LauncherSession(d => { HistoryTests.MakeProject(d); PlugIn(d, ""); }))
+			{
+				Assert.Contains("Only a registered user can Send/Receive over the internet.", session.CallFailing("getRepos", "", "{\"source\":\"internet\"}"));
+				session.Call("hideSRProject", "0123456789abcdef0123456789abcdef01234567");
+				Assert.True((bool)JArray.Parse(session.Call("getRepos", "", "{\"source\":\"usb\"}")).Single()["isHidden"]);
+				session.Call("unhideSRProject", "0123456789abcdef0123456789abcdef01234567");
+				Assert.False((bool)JArray.Parse(session.Call("getRepos", "", "{\"source\":\"usb\"}")).Single()["isHidden"]);
+			}
+		}
+
+		[Fact]
 		public void ChangesToTwoVersesOfAChapterMeetThroughAUsbDrive()
 		{
 			string store = TempFolder(), usb = Path.Combine(store, "USB1"), project = Path.Combine(store, "P");

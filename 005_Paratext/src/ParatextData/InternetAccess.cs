@@ -35,6 +35,13 @@ namespace Paratext.Data
 			set => _registryServer = value;
 		}
 
+		/// <summary>The environment variable that points the program at the Send/Receive server, e.g. http://127.0.0.1:21310.</summary>
+		public const string SendReceiveServerVariable = "PTLITE_SEND_RECEIVE_SERVER";
+
+		/// <summary>Base URL of the Send/Receive server (no trailing slash), from PTLITE_SEND_RECEIVE_SERVER.</summary>
+		public static string SendReceiveServer =>
+			Environment.GetEnvironmentVariable(SendReceiveServerVariable)?.TrimEnd('/') ?? throw new InvalidOperationException("No Send/Receive server is set: " + SendReceiveServerVariable);
+
 		public static InternetAccessStatus Status { get; set; } = InternetAccessStatus.Available;
 	}
 }
