@@ -31,6 +31,7 @@ namespace PTLite.Launcher
 			WebView earlierWebView = WebView.Current; // an earlier start's page, in the same process
 			Android.App.Application.Create(deviceDir);
 			WebView.ScriptEvaluated += launcher.OnScriptEvaluated;
+			WebView.PageLoading += launcher.OnPageLoading;
 			new Thread(() => Device.PumpMainThread(launcher._mainThread.Token)) { IsBackground = true, Name = "main" }.Start();
 			Device.BeginInvokeOnMainThread(() => Android.App.Activity.Launch(typeof(MainActivity), null));
 			while (WebView.Current == earlierWebView ||
@@ -43,6 +44,19 @@ namespace PTLite.Launcher
 
 		void OnScriptEvaluated(object sender, string script) => _pageOutput(script);
 
+		/// <summary>A page after the first: the activity restarted, and the new page makes its opening calls through its bridge.</summary>
+		void OnPageLoading(object sender, EventArgs e)
+		{
+			if (_bridge == null)
+				return;
+			_bridge = ((WebView)sender).GetJavascriptInterface("jsBridge") as JSBridge;
+			System.Threading.Tasks.Task.Run(() =>
+			{
+				Call("beforeRender");
+				Call("ready");
+			});
+		}
+
 		/// <summary>Calls an action as the page does (a missing argument is '', a null one null), with a fresh callback id, and returns that id.</summary>
 		public string Call(string action, string simpleData = "", string json = "", string paneName = "")
 		{
@@ -52,16 +66,24 @@ namespace PTLite.Launcher
 		}
 
 		/// <summary>
-		/// The user taps the page's image input, and the device's file picker hands back the file at <paramref name="path"/>;
-		/// true once the page's input has it.
+		/// The device's file picker hands back the file at <paramref name="path"/>: to the picker the app opened (the font
+		/// picker) if one waits, once the app has it; else the user taps the page's image input, true once the input has it.
 		/// </summary>
 		public bool PickFile(string path)
 		{
+			var file = new Intent(Intent.ActionGetContent, Android.Net.Uri.Parse(new Uri(Path.GetFullPath(path)).AbsoluteUri));
+			if (Android.App.Activity.AnswerWaitingRequest(file))
+			{
+				var answered = new ManualResetEventSlim();
+				Device.BeginInvokeOnMainThread(answered.Set);
+				return answered.Wait(TimeSpan.FromSeconds(10));
+			}
 			var picked = new PickedFiles();
-			Android.App.Activity.ResultProvider = (intent, requestCode) =>
-				new Intent(Intent.ActionGetContent, Android.Net.Uri.Parse(new Uri(Path.GetFullPath(path)).AbsoluteUri));
+			Android.App.Activity.ResultProvider = (intent, requestCode) => file;
 			Device.BeginInvokeOnMainThread(() => WebView.Current.WebChromeClient.OnShowFileChooser(WebView.Current, picked, null));
-			return picked.Received.Wait(TimeSpan.FromSeconds(10));
+			bool received = picked.Received.Wait(TimeSpan.FromSeconds(10));
+			Android.App.Activity.ResultProvider = null;
+			return received;
 		}
 
 		/// <summary>The page's input that gets the picked files.</summary>
@@ -79,6 +101,7 @@ namespace PTLite.Launcher
 		public void Dispose()
 		{
 			WebView.ScriptEvaluated -= OnScriptEvaluated;
+			WebView.PageLoading -= OnPageLoading;
 			_mainThread.Cancel();
 		}
 	}

@@ -7,7 +7,8 @@ namespace PTLite.Launcher
 	/// <summary>
 	/// dotnet run --project example -- DEVICE_DIR
 	/// Reads calls from standard input, one a line, as a JSON array [action, simpleData, json], and prints every script sent to the page.
-	/// A line "pick PATH" taps the page's image input and picks the file at PATH in the device's file picker.
+	/// A line "pick PATH" picks the file at PATH in the device's file picker: the one the app opened (request 33, the font
+	/// picker) if it waits, else the page's image input's.
 	/// </summary>
 	public static class Program
 	{

@@ -1,6 +1,7 @@
 // Stand-in for Android.App (the device's app process, activities, dialogs and the activity manager): plain, with only
 // the members PTLite calls. The device has no screens of its own: a started activity is written to standard error,
-// and a request for a result is answered on the main thread by ResultProvider (null: the user cancelled).
+// and a request for a result is answered on the main thread by ResultProvider (null: the user cancelled); without a
+// ResultProvider it waits for the user's choice (AnswerWaitingRequest).
 using System;
 using System.IO;
 using System.Linq;
@@ -45,6 +46,10 @@ namespace Android.App
 		public static Func<Intent, int, Intent> ResultProvider;
 
 		public virtual bool IsFinishing { get; private set; }
+
+		Android.Views.Window _window;
+
+		public Android.Views.Window Window => _window ?? (_window = new Android.Views.Window(this));
 
 		/// <summary>Creates an activity of the given type and runs its OnCreate, as the system does when the app is launched.</summary>
 		public static Activity Launch(Type activityType, Bundle savedInstanceState)
@@ -99,11 +104,27 @@ namespace Android.App
 		public virtual void StartActivityForResult(Intent intent, int requestCode)
 		{
 			Console.Error.WriteLine($"StartActivityForResult {requestCode}: {intent}");
-			Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
-			{
-				Intent data = ResultProvider?.Invoke(intent, requestCode);
-				OnActivityResult(requestCode, data != null ? Result.Ok : Result.Canceled, data);
-			});
+			Action<Intent> answer = data => OnActivityResult(requestCode, data != null ? Result.Ok : Result.Canceled, data);
+			Func<Intent, int, Intent> provider = ResultProvider;
+			if (provider == null)
+				_waitingRequest = answer;
+			else
+				Xamarin.Forms.Device.BeginInvokeOnMainThread(() => answer(provider(intent, requestCode)));
+		}
+
+		static Action<Intent> _waitingRequest;
+
+		/// <summary>
+		/// The user makes their choice (data; null: cancels) in the activity that waits for it, if one does: its result is
+		/// handed back on the main thread. False when none waits.
+		/// </summary>
+		public static bool AnswerWaitingRequest(Intent data)
+		{
+			Action<Intent> answer = System.Threading.Interlocked.Exchange(ref _waitingRequest, null);
+			if (answer == null)
+				return false;
+			Xamarin.Forms.Device.BeginInvokeOnMainThread(() => answer(data));
+			return true;
 		}
 	}
 
