@@ -156,6 +156,8 @@ namespace PTLite
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(GlobalOptionsPath));
 			File.WriteAllText(GlobalOptionsPath, JsonConvert.SerializeObject(jsonOptions.ToDictionary(o => o.key, o => o.currentValue)));
+			if (_cSharpObject != null)
+				_cSharpObject.State.GlobalOptions = GetGlobalOptions(); // what getGlobalOptions gives the page
 		}
 
 		public virtual void ApplyGlobalOptions()
@@ -619,11 +621,6 @@ namespace PTLite
 		protected IEnumerable<ResourceInfo> InstallResourcesCollectionToResourceInfoCollection(IEnumerable<InstallableResource> resources) =>
 			throw new NotImplementedException("J39");
 
-		protected static LocLanguageInfo LocFileToLocLanguageInfo(string xlfFile, Func<string, IEnumerable<string>> readLines) =>
-			throw new NotImplementedException("J48");
-
-		protected string CreateProblemReportAttachment(string[] files) => throw new NotImplementedException("J50");
-
 		public virtual List<RepoInfo> GetInternetRepos() => throw new NotImplementedException("J33");
 
 		public virtual List<RepoInfo> GetUSBRepos() => throw new NotImplementedException("J33");
@@ -653,20 +650,6 @@ namespace PTLite
 		public virtual string ConvertUsfmDiffToUsx(string project, string book, string chapter, string usfmBase, string usfmNew, bool addIsDominant) => throw new NotImplementedException("J38");
 
 		public virtual string GetChaptersDiff(string jsonUsxDiffRequest) => throw new NotImplementedException("J38");
-
-		public virtual jsonInterops.ScrTextSettings GetProjectSettings(string project, string book) => throw new NotImplementedException("J40");
-
-		public virtual void SetProjectSettings(jsonInterops.ScrTextSettings scrTextSettings) => throw new NotImplementedException("J40");
-
-		public virtual void CreateNewProject(NewProjectSettings newProjectSettings) => throw new NotImplementedException("J40");
-
-		public virtual JSONProjectLicense GetProjectLicense(string guid) => throw new NotImplementedException("J42");
-
-		public virtual void RefreshLicense(string guid) => throw new NotImplementedException("J42");
-
-		public virtual void OpenUrl(string url) => throw new NotImplementedException("J52");
-
-		public virtual IEnumerable<string> GetFilesForFont(string fontFamily) => throw new NotImplementedException("J49");
 
 		public virtual IEnumerable<ProjectAndEnabled> GetConsultantNotesProjectsStateForProject(string project) => throw new NotImplementedException("J15");
 
@@ -708,12 +691,6 @@ namespace PTLite
 
 		public virtual string GetBiblicalTermOccurrences(jsonInterops.biblicalTerms.TermOccurrence dataRequest, string currentBook, string currentChapter, string currentVerse) => throw new NotImplementedException("J17");
 
-		public virtual IEnumerable<Language> GetLanguages(string project) => throw new NotImplementedException("J41");
-
-		public virtual IEnumerable<Language> GetLanguages() => throw new NotImplementedException("J41");
-
-		public virtual IEnumerable<Language> SuggestLanguages(string text) => throw new NotImplementedException("J41");
-
 		public virtual string GetBiblicalTermNotes(jsonInterops.biblicalTerms.TermOccurrence dataRequest) => throw new NotImplementedException("J17");
 
 		public virtual string GetBiblicalTermDescription(jsonInterops.biblicalTerms.TermOccurrence dataRequest) => throw new NotImplementedException("J17");
@@ -748,12 +725,6 @@ namespace PTLite
 
 		public virtual bool UpdateComment(string project, CommentsJS comment, string reviewersName) => throw new NotImplementedException("J13");
 
-		public virtual bool IsRegistered => throw new NotImplementedException("J43");
-
-		public virtual bool UpdateRegistration(string jsonRegistrationDetails) => throw new NotImplementedException("J43");
-
-		public virtual bool IsValidRegistration(string name, string code) => throw new NotImplementedException("J43");
-
 		public virtual bool HasRenderingsPermission(string projectName) => throw new NotImplementedException("J10");
 
 		public virtual bool CanEdit(PermissionCheck check) => throw new NotImplementedException("J10");
@@ -769,12 +740,6 @@ namespace PTLite
 		public virtual HistoryEntry GetHistoryEntry(string projectName, string[] bookFilter, string[] chapterFilter, int distanceFromTip) => throw new NotImplementedException("J37");
 
 		public virtual IEnumerable<HistoryEntry> GetHistoryEntries(string projectName, string[] bookFilter, string[] chapterFilter, int distanceFromTip = 0, int maxNumberOfEntries = -1) => throw new NotImplementedException("J37");
-
-		public virtual string ReportFeedback(string title, string severity, string project, string steps, string repeatable, string results, string expectedResults, string organization, bool sendScreenShot, string html, string screenshotdataurl) => throw new NotImplementedException("J50");
-
-		public virtual void ReportException(string message, string stack) => throw new NotImplementedException("J50");
-
-		public virtual void ReportException(System.Exception e) => throw new NotImplementedException("J50");
 
 		public virtual void SaveWorkspaces(string layoutName, GlobalState gs) => throw new NotImplementedException("J47");
 
@@ -794,8 +759,6 @@ namespace PTLite
 
 		public virtual IEnumerable<CheckDefinition> GetAvailableChecksNames() => throw new NotImplementedException("J27");
 
-		public virtual void RequestInstallFont() => throw new NotImplementedException("J49");
-
 		public virtual string AutoCorrect(string project, string context) => throw new NotImplementedException("J25");
 
 		public virtual int DetermineAutoCorrectContextNeeded(string project) => throw new NotImplementedException("J25");
@@ -804,17 +767,11 @@ namespace PTLite
 
 		public virtual void ImportProjectFromURL(string url) => throw new NotImplementedException("J36");
 
-		public virtual string TakeScreenshot(string htmlDump) => throw new NotImplementedException("J50");
-
 		public virtual DeviceOnlyPersistedScrTextState GetDeviceOnlyPersistedScrTextState(string project, ViewType viewType) => throw new NotImplementedException("J19");
 
 		public virtual void SetDeviceOnlyPersistedScrTextState(string project, ViewType viewType, DeviceOnlyPersistedScrTextState state) => throw new NotImplementedException("J19");
 
 		public virtual void SaveDeviceOnlyPersistedScrTextState() => throw new NotImplementedException();
-
-		public virtual string GetLogPageReverse(int pageNum) => throw new NotImplementedException("J50");
-
-		public virtual void ResetSettings() => throw new NotImplementedException("J44");
 
 		public virtual bool CanInsertNote(string project) => throw new NotImplementedException("J13");
 
@@ -829,12 +786,6 @@ namespace PTLite
 		public virtual string HebrewTrans(string word) => throw new NotImplementedException("J30");
 
 		public virtual void HideSRProject(string project, bool hide) => throw new NotImplementedException("J33");
-
-		public virtual Folder GetFilesAndFolders(string relativePath) => throw new NotImplementedException("J51");
-
-		public virtual void DeleteFile(string relativePath) => throw new NotImplementedException("J51");
-
-		public virtual string ReadFile(string relativePath) => throw new NotImplementedException("J51");
 
 		public virtual WordListEntry[] GetWordList(WordListRequest wordListRequest) => throw new NotImplementedException("J22");
 
@@ -917,8 +868,6 @@ namespace PTLite
 		public virtual void ResetProgress(object progressToken) => throw new NotImplementedException("J33");
 
 		public virtual VerseRefJS GetUnfinishedVerse(VerseRefJS verseRefJS, bool previous) => throw new NotImplementedException("J16");
-
-		public virtual IEnumerable<LocLanguageInfo> GetLocalizationLanguages() => throw new NotImplementedException("J48");
 
 		public virtual GlobalState GetWorkspaces(string layoutName = "") => throw new NotImplementedException("J47");
 		#endregion

@@ -35,6 +35,12 @@ namespace Paratext.Data
 			set => _registryServer = value;
 		}
 
+		/// <summary>The environment variable that gives the feedback and error-report service's base URL, e.g. http://127.0.0.1:8081.</summary>
+		public const string FeedbackServerVariable = "PTLITE_FEEDBACK_SERVER";
+
+		/// <summary>Base URL of the feedback and error-report service (no trailing slash), or null when none is set.</summary>
+		public static string FeedbackServer => Environment.GetEnvironmentVariable(FeedbackServerVariable)?.TrimEnd('/');
+
 		public static InternetAccessStatus Status { get; set; } = InternetAccessStatus.Available;
 	}
 }
