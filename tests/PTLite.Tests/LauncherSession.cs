@@ -43,18 +43,19 @@ namespace PTLite.Tests
 			}
 		}
 
-		/// <summary>Waits for a script that contains the text, and returns it.</summary>
-		public string WaitFor(string text, int seconds = 30)
+		/// <summary>Waits for a script that contains the text (the nth such script with <paramref name="occurrence"/>), and returns it.</summary>
+		public string WaitFor(string text, int seconds = 30, int occurrence = 1)
 		{
 			lock (_seen)
 			{
-				string found = _seen.FirstOrDefault(s => s.Contains(text));
+				string found = _seen.Where(s => s.Contains(text)).Skip(occurrence - 1).FirstOrDefault();
 				if (found != null)
 					return found;
+				int seen = _seen.Count(s => s.Contains(text));
 				while (_scripts.TryTake(out string script, TimeSpan.FromSeconds(seconds)))
 				{
 					_seen.Add(script);
-					if (script.Contains(text))
+					if (script.Contains(text) && ++seen == occurrence)
 						return script;
 				}
 			}
