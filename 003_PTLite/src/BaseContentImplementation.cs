@@ -19,6 +19,7 @@ using PTLite.jsonInterops;
 using PtxUtils;
 using PtxUtils.Fonts;
 using SharedNonPortable;
+using SharedNonPortable.Checking.Spelling;
 using SIL.Scripture;
 using Xamarin.Forms;
 
@@ -90,6 +91,7 @@ namespace PTLite
 		public virtual void SetupParatext()
 		{
 			ScrStylesheet.DefaultStylesheetDirectory = Path.Combine(Files, "paratext");
+			Paratext.Data.Terms.BiblicalTerms.ListsDirectory = Path.Combine(Files, "paratext");
 			TraceInformation("SetupParatext for {0}",
 				string.IsNullOrEmpty(RegistrationInfo.DefaultUser.Name) ? "an unregistered user" : RegistrationInfo.DefaultUser.Name);
 		}
@@ -156,6 +158,8 @@ namespace PTLite
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(GlobalOptionsPath));
 			File.WriteAllText(GlobalOptionsPath, JsonConvert.SerializeObject(jsonOptions.ToDictionary(o => o.key, o => o.currentValue)));
+			if (_cSharpObject != null)
+				_cSharpObject.State.GlobalOptions = GetGlobalOptions(); // what getGlobalOptions gives the page
 		}
 
 		public virtual void ApplyGlobalOptions()
@@ -497,8 +501,8 @@ namespace PTLite
 
 		/// <summary>
 		/// A chapter of a project in a view (BasicPlus, FormattedPlus...) as HTML, with the CSS that shows it; a resource's
-		/// chapters are cached. The chapter's annotations are its notes and derived status (see ChapterAnnotationSources);
-		/// spelling annotations come with their job. The view's transform gets the pane, whether the text is read-only and
+		/// chapters are cached. The chapter's annotations are its notes and derived status (see ChapterAnnotationSources)
+		/// and, with includeSpellingAnnotations, its misspelt words. The view's transform gets the pane, whether the text is read-only and
 		/// whether footnote callers are hidden as the parameters "pane", "readonly" and "hideFootnoteCallers".
 		/// </summary>
 		public virtual string GetProjectHtml(string pane, string project, string book, string chapter, out string css, bool includeAnnotations,
@@ -518,7 +522,8 @@ namespace PTLite
 				Tuple.Create("hideFootnoteCallers", (object)hidefootnoteCallers),
 			};
 			var converter = new ViewUsfmXhtmlConverterWithFallbackFont(ScriptureViewSource.Instance.GetViewByName(view), scrText,
-				verseRef.BookNum, ChapterAnnotationSources(scrText, includeAnnotations, hideDerivedStatus), AllNotes, extraParams);
+				verseRef.BookNum, ChapterAnnotationSources(scrText, includeAnnotations, hideDerivedStatus)
+				.Concat(includeSpellingAnnotations ? new[] { SpellingAnnoatationSources.Get(scrText) } : new AnnotationSource[0]).ToList(), AllNotes, extraParams);
 			html = converter.UsfmToXhtml(scrText.GetText(verseRef, true, true));
 			css = converter.GetCss(1.0, FontFamilies);
 			ResourceTransformCacher.Set(scrText, verseRef, html, css, view);
@@ -613,11 +618,6 @@ namespace PTLite
 		protected IEnumerable<ResourceInfo> InstallResourcesCollectionToResourceInfoCollection(IEnumerable<InstallableResource> resources) =>
 			throw new NotImplementedException("J39");
 
-		protected static LocLanguageInfo LocFileToLocLanguageInfo(string xlfFile, Func<string, IEnumerable<string>> readLines) =>
-			throw new NotImplementedException("J48");
-
-		protected string CreateProblemReportAttachment(string[] files) => throw new NotImplementedException("J50");
-
 		public virtual void GetDBLResources(System.Action<List<ResourceInfo>> resourcesCallback) => throw new NotImplementedException("J39");
 
 		public virtual void GetLocalResources(System.Action<List<ResourceInfo>> resourcesCallback) => throw new NotImplementedException("J39");
@@ -628,89 +628,9 @@ namespace PTLite
 
 		public virtual bool IsBookInCompletedStage(string project, string book, ReadOnlyLockStateJSON readonlyLockState) => throw new NotImplementedException("J29");
 
-		public virtual jsonInterops.ScrTextSettings GetProjectSettings(string project, string book) => throw new NotImplementedException("J40");
-
-		public virtual void SetProjectSettings(jsonInterops.ScrTextSettings scrTextSettings) => throw new NotImplementedException("J40");
-
-		public virtual void CreateNewProject(NewProjectSettings newProjectSettings) => throw new NotImplementedException("J40");
-
-		public virtual JSONProjectLicense GetProjectLicense(string guid) => throw new NotImplementedException("J42");
-
-		public virtual void RefreshLicense(string guid) => throw new NotImplementedException("J42");
-
-		public virtual void OpenUrl(string url) => throw new NotImplementedException("J52");
-
-		public virtual IEnumerable<string> GetFilesForFont(string fontFamily) => throw new NotImplementedException("J49");
-
 		public virtual void UpdateSelection(ref int start, ref int length, string before, string after) => throw new NotImplementedException();
 
 		public virtual string ConvertHtmlToUsfm(string project, string html) => throw new NotImplementedException();
-
-		public virtual CommentsJS GetCommentForWord(ProjectAndWord projectAndWord) => throw new NotImplementedException("J23");
-
-		public virtual void InitializeBiblicalTermsCache(string project, System.Action<string, string> changeListener) => throw new NotImplementedException("J17");
-
-		public virtual string GetBiblicalTerms(jsonInterops.biblicalTerms.BiblicalTermsDataRequest dataRequest, string currentBook, string currentChapter, string currentVerse) => throw new NotImplementedException("J17");
-
-		public virtual void UpdateBiblicalTerm(jsonInterops.biblicalTerms.UpdateTerm updateTerm) => throw new NotImplementedException("J18");
-
-		public virtual void UpdateBiblicalTermOccurrence(jsonInterops.biblicalTerms.UpdateTermOccurrence updateTermOccurrence) => throw new NotImplementedException("J18");
-
-		public virtual string GetBiblicalTermOccurrences(jsonInterops.biblicalTerms.TermOccurrence dataRequest, string currentBook, string currentChapter, string currentVerse) => throw new NotImplementedException("J17");
-
-		public virtual IEnumerable<Language> GetLanguages(string project) => throw new NotImplementedException("J41");
-
-		public virtual IEnumerable<Language> GetLanguages() => throw new NotImplementedException("J41");
-
-		public virtual IEnumerable<Language> SuggestLanguages(string text) => throw new NotImplementedException("J41");
-
-		public virtual string GetBiblicalTermNotes(jsonInterops.biblicalTerms.TermOccurrence dataRequest) => throw new NotImplementedException("J17");
-
-		public virtual string GetBiblicalTermDescription(jsonInterops.biblicalTerms.TermOccurrence dataRequest) => throw new NotImplementedException("J17");
-
-		public virtual jsonInterops.Interlinearizer.InterlinearVerseData GetInterlinearVerseWords(string project, string book, string chapter, string verse, string glossLanguage) => throw new NotImplementedException("J19");
-
-		public virtual void SetInterlinearVerseWords(string project, string book, string chapter, string verse, string glossLanguage, jsonInterops.Interlinearizer.InterlinearVerseData interlinearVerseData) => throw new NotImplementedException("J19");
-
-		public virtual string ComputeHash(string project, string book, string chapter, string verse) => throw new NotImplementedException("J19");
-
-		public virtual string ValidateAnalysis(string project, string text) => throw new NotImplementedException("J21");
-
-		public virtual IEnumerable<jsonInterops.Interlinearizer.Lexeme> ParseAnalysis(string project, string text) => throw new NotImplementedException("J21");
-
-		public virtual string GetWordAnalyses(string project, string word, IEnumerable<jsonInterops.Interlinearizer.Lexeme> existingAnalysis, bool allowGuess) => throw new NotImplementedException("J21");
-
-		public virtual IEnumerable<string> GetAllWordAnalyses(string project, string word) => throw new NotImplementedException("J21");
-
-		public virtual void DeleteWordAnalysis(string project, string word, string analysis) => throw new NotImplementedException("J21");
-
-		public virtual void AddWordAnalysis(string project, string word, string analysis) => throw new NotImplementedException("J21");
-
-		public virtual ProjectBookChapterVerse FindNextUnapprovedVerse(string project, string book, string chapter, string verse, string glossLanguage) => throw new NotImplementedException("J19");
-
-		public virtual IEnumerable<jsonInterops.Interlinearizer.GlossaryEntry> GetGlossaryEntries(string project, string glossLanguage) => throw new NotImplementedException("J20");
-
-		public virtual void UpdateGlossaryEntry(string project, string glossLanguage, string form, string oldGloss, string type, string newGloss) => throw new NotImplementedException("J20");
-
-		public virtual IEnumerable<string> GetLexiconEntries(string project, string glossLanguage, string word, string type) => throw new NotImplementedException("J20");
-
-		public virtual void RemoveLexiconEntry(string project, string glossLanguage, string word, string type, string gloss) => throw new NotImplementedException("J20");
-
-		public virtual bool IsRegistered => throw new NotImplementedException("J43");
-
-		public virtual bool UpdateRegistration(string jsonRegistrationDetails) => throw new NotImplementedException("J43");
-
-		public virtual bool IsValidRegistration(string name, string code) => throw new NotImplementedException("J43");
-
-		public virtual bool IsUpper(string project, string str) => throw new NotImplementedException("J24");
-
-		public virtual string ToUpper(string project, string str) => throw new NotImplementedException("J24");
-
-		public virtual string ReportFeedback(string title, string severity, string project, string steps, string repeatable, string results, string expectedResults, string organization, bool sendScreenShot, string html, string screenshotdataurl) => throw new NotImplementedException("J50");
-
-		public virtual void ReportException(string message, string stack) => throw new NotImplementedException("J50");
-
-		public virtual void ReportException(System.Exception e) => throw new NotImplementedException("J50");
 
 		public virtual void SaveWorkspaces(string layoutName, GlobalState gs) => throw new NotImplementedException("J47");
 
@@ -722,53 +642,11 @@ namespace PTLite
 
 		public virtual bool IsEnhancedResource(string project) => throw new NotImplementedException("J32");
 
-		public virtual IEnumerable<SearchResult> Search(string searchProject, string searchText, SearchFilter filter, SearchRestriction restriction, string book, string chapter, bool matchCase, bool onlyVerseText, string[] bookList, int limit = 1000) => throw new NotImplementedException("J26");
-
-		public virtual IEnumerable<CheckResult> RunBasicChecks(string project, string[] checks, string[] books, int firstChapter = -1, int lastChapter = -1) => throw new NotImplementedException("J27");
-
-		public virtual IEnumerable<CheckDefinition> GetAvailableChecksNames() => throw new NotImplementedException("J27");
-
-		public virtual void RequestInstallFont() => throw new NotImplementedException("J49");
-
-		public virtual string AutoCorrect(string project, string context) => throw new NotImplementedException("J25");
-
-		public virtual int DetermineAutoCorrectContextNeeded(string project) => throw new NotImplementedException("J25");
-
-		public virtual string TakeScreenshot(string htmlDump) => throw new NotImplementedException("J50");
-
-		public virtual DeviceOnlyPersistedScrTextState GetDeviceOnlyPersistedScrTextState(string project, ViewType viewType) => throw new NotImplementedException("J19");
-
-		public virtual void SetDeviceOnlyPersistedScrTextState(string project, ViewType viewType, DeviceOnlyPersistedScrTextState state) => throw new NotImplementedException("J19");
-
 		public virtual void SaveDeviceOnlyPersistedScrTextState() => throw new NotImplementedException();
-
-		public virtual string GetLogPageReverse(int pageNum) => throw new NotImplementedException("J50");
-
-		public virtual void ResetSettings() => throw new NotImplementedException("J44");
 
 		public virtual string GreekTrans(string word) => throw new NotImplementedException("J30");
 
 		public virtual string HebrewTrans(string word) => throw new NotImplementedException("J30");
-
-		public virtual Folder GetFilesAndFolders(string relativePath) => throw new NotImplementedException("J51");
-
-		public virtual void DeleteFile(string relativePath) => throw new NotImplementedException("J51");
-
-		public virtual string ReadFile(string relativePath) => throw new NotImplementedException("J51");
-
-		public virtual WordListEntry[] GetWordList(WordListRequest wordListRequest) => throw new NotImplementedException("J22");
-
-		public virtual WordListVerseEntry[] GetWordOccurrence(WordOccurrenceRequest wordOccurrenceRequest) => throw new NotImplementedException("J22");
-
-		public virtual WordListEntry GetWordListSingleWord(WordOccurrenceRequest singleWordRequest) => throw new NotImplementedException("J22");
-
-		public virtual string GetWordSpellingStatus(WordSpellingStatus WordSpellingStatus) => throw new NotImplementedException("J23");
-
-		public virtual void UpdateWordSpellingStatus(WordSpellingStatus updateWordSpellingStatus) => throw new NotImplementedException("J23");
-
-		public virtual IEnumerable<WordSpellingStatus> WordListCheckPhraseSpelling(string project, string phrase) => throw new NotImplementedException("J23");
-
-		public virtual IEnumerable<SpellingSuggestionResult> GetSpellingSuggestions(string project, string word, int limit) => throw new NotImplementedException("J23");
 
 		public virtual IEnumerable<System.Tuple<string, string>> GetProjectStages(string project) => throw new NotImplementedException("J29");
 
@@ -794,10 +672,6 @@ namespace PTLite
 
 		public virtual SLTData GetSLTData(SLTRequest request) => throw new NotImplementedException("J30");
 
-		public virtual IEnumerable<string> ReadAutoCorrect(string project) => throw new NotImplementedException("J25");
-
-		public virtual void UpdateAutoCorrect(string project, IEnumerable<string> entries) => throw new NotImplementedException("J25");
-
 		public virtual IEnumerable<Project> GetSLTDictionaries() => throw new NotImplementedException("J31");
 
 		public virtual SLTDictionaryData GetSLTDictionaryData(string name) => throw new NotImplementedException("J31");
@@ -817,8 +691,6 @@ namespace PTLite
 		public virtual MarbleSemanticLexicalDomainJS GetMarbleSemanticDomain(string book, string domainId) => throw new NotImplementedException("J32");
 
 		public virtual IEnumerable<MarbleSelectedSenseJS> FindMarbleDomainEntries(string book, string domainId, string languageCode) => throw new NotImplementedException("J32");
-
-		public virtual IEnumerable<LocLanguageInfo> GetLocalizationLanguages() => throw new NotImplementedException("J48");
 
 		public virtual GlobalState GetWorkspaces(string layoutName = "") => throw new NotImplementedException("J47");
 		#endregion

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -56,7 +57,44 @@ namespace Paratext.Data.Languages
 			}
 		}
 
+		/// <summary>
+		/// How the language's characters make words, from the LDML file's exemplar characters: the main and auxiliary ones are
+		/// its letters, those of type "wordMedial" its word-medial punctuation, those of type "wordForming" its other
+		/// word-forming characters. Without the file every Unicode letter is a letter.
+		/// </summary>
+		public CharacterCategorizer CharacterCategorizer
+		{
+			get
+			{
+				var exemplars = (File.Exists(_ldmlPath) ? XDocument.Load(_ldmlPath).Descendants("exemplarCharacters") : Enumerable.Empty<XElement>())
+					.ToLookup(e => (string)e.Attribute("type") ?? "", e => e.Value.Trim('[', ']'));
+				return new CharacterCategorizer(string.Join(" ", exemplars[""].Concat(exemplars["auxiliary"])),
+					string.Join(" ", exemplars["wordMedial"]), string.Join(" ", exemplars["wordForming"]));
+			}
+		}
+
+		/// <summary>The characters of the language as the checks see them (they read them through its character categorizer).</summary>
+		public LanguageCharacters Characters { get; } = new LanguageCharacters();
+
+		/// <summary>The text cut into characters, each with the combining marks that follow it (a surrogate pair is one character).</summary>
+		public IEnumerable<string> CharacterSequences(string text)
+		{
+			for (int i = 0; i < text.Length;)
+			{
+				int end = i + (char.IsHighSurrogate(text[i]) && i + 1 < text.Length ? 2 : 1);
+				while (end < text.Length && CharUnicodeInfo.GetUnicodeCategory(text[end]) == UnicodeCategory.NonSpacingMark)
+					end++;
+				yield return text.Substring(i, end - i);
+				i = end;
+			}
+		}
+
 		/// <summary>The characters shown in place of word-break characters (none here).</summary>
 		public Dictionary<char, char> WordBreakCharMapping { get; } = new Dictionary<char, char>();
+	}
+
+	/// <summary>The characters of a language, for the checks.</summary>
+	public class LanguageCharacters
+	{
 	}
 }
