@@ -9,7 +9,6 @@ using Newtonsoft.Json.Linq;
 using Paratext;
 using Paratext.Data;
 using Paratext.Data.Repository;
-using Paratext.Data.Users;
 using PTLite.jsonInterops;
 using PtxUtils;
 using SharedNonPortable.Repository;
@@ -269,7 +268,7 @@ namespace PTLite
 		{
 			if (InternetAccess.Status != InternetAccessStatus.Available)
 				throw new InvalidOperationException(Localizer.Str("The use of the internet is turned off."));
-			if (string.IsNullOrEmpty(RegistrationInfo.DefaultUser.RegistrationCode) || !IsRegistered)
+			if (!IsRegistered)
 				throw new UnauthorizedAccessException(Localizer.Str("Only a registered user can Send/Receive over the internet."));
 			JArray projects = JArray.Parse(new RESTClient(InternetAccess.SendReceiveServer + "/", GetAppInfo().packageVersion).Get("projects"));
 			_internetRepositoryUrls = projects.ToDictionary(p => (string)p["name"], p => (string)p["url"], StringComparer.OrdinalIgnoreCase);

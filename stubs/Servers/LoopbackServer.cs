@@ -68,6 +68,6 @@ namespace PTLite.Servers
 		/// <summary>The status code and the JSON body of the answer to a request.</summary>
 		protected abstract (int status, string body) Answer(HttpListenerRequest request);
 
-		public void Dispose() => _listener.Close();
+		public virtual void Dispose() => _listener.Close();
 	}
 }
