@@ -158,6 +158,8 @@ namespace PTLite
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(GlobalOptionsPath));
 			File.WriteAllText(GlobalOptionsPath, JsonConvert.SerializeObject(jsonOptions.ToDictionary(o => o.key, o => o.currentValue)));
+			if (_cSharpObject != null)
+				_cSharpObject.State.GlobalOptions = GetGlobalOptions(); // what getGlobalOptions gives the page
 		}
 
 		public virtual void ApplyGlobalOptions()
@@ -616,28 +618,9 @@ namespace PTLite
 		protected IEnumerable<ResourceInfo> InstallResourcesCollectionToResourceInfoCollection(IEnumerable<InstallableResource> resources) =>
 			throw new NotImplementedException("J39");
 
-		protected static LocLanguageInfo LocFileToLocLanguageInfo(string xlfFile, Func<string, IEnumerable<string>> readLines) =>
-			throw new NotImplementedException("J48");
-
-		protected string CreateProblemReportAttachment(string[] files) => throw new NotImplementedException("J50");
-
-		public virtual List<RepoInfo> GetInternetRepos() => throw new NotImplementedException("J33");
-
-		public virtual List<RepoInfo> GetUSBRepos() => throw new NotImplementedException("J33");
-
-		public virtual List<RepoInfo> GetSDCardRepos() => throw new NotImplementedException("J33");
-
-		public virtual List<RepoInfo> GetWiFiRepos(string serverAddress, System.Func<bool> isCanceled, System.Action handleRejectedConnection) => throw new NotImplementedException("J33");
-
 		public virtual void GetDBLResources(System.Action<List<ResourceInfo>> resourcesCallback) => throw new NotImplementedException("J39");
 
 		public virtual void GetLocalResources(System.Action<List<ResourceInfo>> resourcesCallback) => throw new NotImplementedException("J39");
-
-		public virtual bool GetRepo(string project, string source) => throw new NotImplementedException("J33");
-
-		public virtual void EndGetRepos() => throw new NotImplementedException("J33");
-
-		public virtual bool IsPresent(string project) => throw new NotImplementedException("J33");
 
 		public virtual bool InstallResource(string project) => throw new NotImplementedException("J39");
 
@@ -645,89 +628,19 @@ namespace PTLite
 
 		public virtual bool IsBookInCompletedStage(string project, string book, ReadOnlyLockStateJSON readonlyLockState) => throw new NotImplementedException("J29");
 
-		public virtual string GetVersionedProjectUsfm(string project, string book, string chapter, int rev) => throw new NotImplementedException("J38");
-
-		public virtual string ConvertUsfmDiffToUsx(string project, string book, string chapter, string usfmBase, string usfmNew, bool addIsDominant) => throw new NotImplementedException("J38");
-
-		public virtual string GetChaptersDiff(string jsonUsxDiffRequest) => throw new NotImplementedException("J38");
-
-		public virtual jsonInterops.ScrTextSettings GetProjectSettings(string project, string book) => throw new NotImplementedException("J40");
-
-		public virtual void SetProjectSettings(jsonInterops.ScrTextSettings scrTextSettings) => throw new NotImplementedException("J40");
-
-		public virtual void CreateNewProject(NewProjectSettings newProjectSettings) => throw new NotImplementedException("J40");
-
-		public virtual JSONProjectLicense GetProjectLicense(string guid) => throw new NotImplementedException("J42");
-
-		public virtual void RefreshLicense(string guid) => throw new NotImplementedException("J42");
-
-		public virtual void OpenUrl(string url) => throw new NotImplementedException("J52");
-
-		public virtual IEnumerable<string> GetFilesForFont(string fontFamily) => throw new NotImplementedException("J49");
-
 		public virtual void UpdateSelection(ref int start, ref int length, string before, string after) => throw new NotImplementedException();
 
 		public virtual string ConvertHtmlToUsfm(string project, string html) => throw new NotImplementedException();
-
-		public virtual IEnumerable<Language> GetLanguages(string project) => throw new NotImplementedException("J41");
-
-		public virtual IEnumerable<Language> GetLanguages() => throw new NotImplementedException("J41");
-
-		public virtual IEnumerable<Language> SuggestLanguages(string text) => throw new NotImplementedException("J41");
-
-		public virtual bool IsRegistered => throw new NotImplementedException("J43");
-
-		public virtual bool UpdateRegistration(string jsonRegistrationDetails) => throw new NotImplementedException("J43");
-
-		public virtual bool IsValidRegistration(string name, string code) => throw new NotImplementedException("J43");
-
-		public virtual void MarkPointInHistory(string projectName, string jsonCommitMessage) => throw new NotImplementedException("J37");
-
-		public virtual int GetNumberOfRevs(string projectName) => throw new NotImplementedException("J37");
-
-		public virtual HistoryEntry GetHistoryEntry(string projectName, string[] bookFilter, string[] chapterFilter, int distanceFromTip) => throw new NotImplementedException("J37");
-
-		public virtual IEnumerable<HistoryEntry> GetHistoryEntries(string projectName, string[] bookFilter, string[] chapterFilter, int distanceFromTip = 0, int maxNumberOfEntries = -1) => throw new NotImplementedException("J37");
-
-		public virtual string ReportFeedback(string title, string severity, string project, string steps, string repeatable, string results, string expectedResults, string organization, bool sendScreenShot, string html, string screenshotdataurl) => throw new NotImplementedException("J50");
-
-		public virtual void ReportException(string message, string stack) => throw new NotImplementedException("J50");
-
-		public virtual void ReportException(System.Exception e) => throw new NotImplementedException("J50");
 
 		public virtual bool IsResource(string project) => throw new NotImplementedException();
 
 		public virtual bool IsEnhancedResource(string project) => throw new NotImplementedException("J32");
 
-		public virtual void RequestInstallFont() => throw new NotImplementedException("J49");
-
-		public virtual void ImportProjectFromURL(string url) => throw new NotImplementedException("J36");
-
-		public virtual string TakeScreenshot(string htmlDump) => throw new NotImplementedException("J50");
-
 		public virtual void SaveDeviceOnlyPersistedScrTextState() => throw new NotImplementedException();
-
-		public virtual string GetLogPageReverse(int pageNum) => throw new NotImplementedException("J50");
-
-		public virtual void ResetSettings() => throw new NotImplementedException("J44");
-
-		public virtual string QueryOtherDevices() => throw new NotImplementedException("J35");
-
-		public virtual bool Commit(string projectName, string message) => throw new NotImplementedException("J37");
-
-		public virtual void OpenWiFiSettings() => throw new NotImplementedException("J35");
 
 		public virtual string GreekTrans(string word) => throw new NotImplementedException("J30");
 
 		public virtual string HebrewTrans(string word) => throw new NotImplementedException("J30");
-
-		public virtual void HideSRProject(string project, bool hide) => throw new NotImplementedException("J33");
-
-		public virtual Folder GetFilesAndFolders(string relativePath) => throw new NotImplementedException("J51");
-
-		public virtual void DeleteFile(string relativePath) => throw new NotImplementedException("J51");
-
-		public virtual string ReadFile(string relativePath) => throw new NotImplementedException("J51");
 
 		public virtual IEnumerable<System.Tuple<string, string>> GetProjectStages(string project) => throw new NotImplementedException("J29");
 
@@ -772,14 +685,6 @@ namespace PTLite
 		public virtual MarbleSemanticLexicalDomainJS GetMarbleSemanticDomain(string book, string domainId) => throw new NotImplementedException("J32");
 
 		public virtual IEnumerable<MarbleSelectedSenseJS> FindMarbleDomainEntries(string book, string domainId, string languageCode) => throw new NotImplementedException("J32");
-
-		public virtual object GetProgressToken() => throw new NotImplementedException("J33");
-
-		public virtual void CancelProgress(object progressToken) => throw new NotImplementedException("J33");
-
-		public virtual void ResetProgress(object progressToken) => throw new NotImplementedException("J33");
-
-		public virtual IEnumerable<LocLanguageInfo> GetLocalizationLanguages() => throw new NotImplementedException("J48");
 		#endregion
 	}
 }
