@@ -88,6 +88,16 @@ namespace PTLite.Launcher
 			return picked.Received.Wait(TimeSpan.FromSeconds(10));
 		}
 
+		/// <summary>
+		/// From now on the device's folder picker (request 34) hands back the folder at <paramref name="path"/> (a folder of the
+		/// primary storage, as the device's document provider names it); with no path the user cancels it.
+		/// </summary>
+		public void PickFolder(string path)
+		{
+			Android.App.Activity.ResultProvider = string.IsNullOrEmpty(path) ? null : (intent, requestCode) => new Intent(Intent.ActionOpenDocumentTree,
+				Android.Net.Uri.Parse("content://com.android.externalstorage.documents/tree/" + Uri.EscapeDataString("primary:" + Path.GetFullPath(path))));
+		}
+
 		/// <summary>The page's input that gets the picked files.</summary>
 		sealed class PickedFiles : Java.Lang.Object, IValueCallback
 		{

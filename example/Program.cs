@@ -8,7 +8,8 @@ namespace PTLite.Launcher
 	/// dotnet run --project example -- DEVICE_DIR
 	/// Reads calls from standard input, one a line, as a JSON array [action, simpleData, json], and prints every script sent to the page;
 	/// at the end of the input it waits for the answers of the calls still under way.
-	/// A line "pick PATH" taps the page's image input and picks the file at PATH in the device's file picker.
+	/// A line "pick PATH" taps the page's image input and picks the file at PATH in the device's file picker; a line "folder PATH"
+	/// has the device's folder picker hand back the folder at PATH from then on ("folder" alone: the user cancels it).
 	/// </summary>
 	public static class Program
 	{
@@ -31,6 +32,11 @@ namespace PTLite.Launcher
 					{
 						if (!launcher.PickFile(line.Substring(5).Trim()))
 							Console.Error.WriteLine("the picker handed back no file");
+						continue;
+					}
+					if (line == "folder" || line.StartsWith("folder "))
+					{
+						launcher.PickFolder(line.Substring(6).Trim());
 						continue;
 					}
 					try

@@ -213,6 +213,7 @@ namespace PTLite
 		{
 			return ScrTextCollection.ScrTexts(includeResources ? IncludeProjects.AllAccessible : IncludeProjects.ScriptureOnly)
 				.Where(s => includeConsultantNotes || !IsNoteOnly(s))
+				.Where(s => includeMarbleProjects || !(s is Paratext.Marble.MarbleScrText))
 				.Select(s => new Project(s.Name, s.Settings.FullName, s.Name, s.Settings.FullName, s.IsResourceProject, s.Settings.LanguageName))
 				.ToList();
 		}
@@ -515,7 +516,7 @@ namespace PTLite
 			var extraParams = new[]
 			{
 				Tuple.Create("pane", (object)(pane ?? "")),
-				Tuple.Create("readonly", (object)(forceReadonly || !scrText.Settings.Editable)),
+				Tuple.Create("readonly", (object)(forceReadonly || !scrText.Settings.Editable || scrText.IsResourceProject)),
 				Tuple.Create("hideFootnoteCallers", (object)hidefootnoteCallers),
 			};
 			var converter = new ViewUsfmXhtmlConverterWithFallbackFont(ScriptureViewSource.Instance.GetViewByName(view), scrText,
@@ -611,9 +612,6 @@ namespace PTLite
 		#region later jobs
 		protected void GetDBLResourcesInternal(Action<List<ResourceInfo>> resourcesCallback) => throw new NotImplementedException("J39");
 
-		protected IEnumerable<ResourceInfo> InstallResourcesCollectionToResourceInfoCollection(IEnumerable<InstallableResource> resources) =>
-			throw new NotImplementedException("J39");
-
 		protected static LocLanguageInfo LocFileToLocLanguageInfo(string xlfFile, Func<string, IEnumerable<string>> readLines) =>
 			throw new NotImplementedException("J48");
 
@@ -629,17 +627,11 @@ namespace PTLite
 
 		public virtual void GetDBLResources(System.Action<List<ResourceInfo>> resourcesCallback) => throw new NotImplementedException("J39");
 
-		public virtual void GetLocalResources(System.Action<List<ResourceInfo>> resourcesCallback) => throw new NotImplementedException("J39");
-
 		public virtual bool GetRepo(string project, string source) => throw new NotImplementedException("J33");
 
 		public virtual void EndGetRepos() => throw new NotImplementedException("J33");
 
-		public virtual bool IsPresent(string project) => throw new NotImplementedException("J33");
-
 		public virtual bool InstallResource(string project) => throw new NotImplementedException("J39");
-
-		public virtual bool InstallLocalResource(string project) => throw new NotImplementedException("J39");
 
 		public virtual bool IsBookInCompletedStage(string project, string book, ReadOnlyLockStateJSON readonlyLockState) => throw new NotImplementedException("J29");
 
@@ -707,8 +699,6 @@ namespace PTLite
 
 		public virtual bool IsResource(string project) => throw new NotImplementedException();
 
-		public virtual bool IsEnhancedResource(string project) => throw new NotImplementedException("J32");
-
 		public virtual IEnumerable<SearchResult> Search(string searchProject, string searchText, SearchFilter filter, SearchRestriction restriction, string book, string chapter, bool matchCase, bool onlyVerseText, string[] bookList, int limit = 1000) => throw new NotImplementedException("J26");
 
 		public virtual IEnumerable<CheckResult> RunBasicChecks(string project, string[] checks, string[] books, int firstChapter = -1, int lastChapter = -1) => throw new NotImplementedException("J27");
@@ -736,10 +726,6 @@ namespace PTLite
 		public virtual bool Commit(string projectName, string message) => throw new NotImplementedException("J37");
 
 		public virtual void OpenWiFiSettings() => throw new NotImplementedException("J35");
-
-		public virtual string GreekTrans(string word) => throw new NotImplementedException("J30");
-
-		public virtual string HebrewTrans(string word) => throw new NotImplementedException("J30");
 
 		public virtual void HideSRProject(string project, bool hide) => throw new NotImplementedException("J33");
 
@@ -785,31 +771,9 @@ namespace PTLite
 
 		public virtual void SaveTasks(string project) => throw new NotImplementedException("J29");
 
-		public virtual SLTData GetSLTData(SLTRequest request) => throw new NotImplementedException("J30");
-
 		public virtual IEnumerable<string> ReadAutoCorrect(string project) => throw new NotImplementedException("J25");
 
 		public virtual void UpdateAutoCorrect(string project, IEnumerable<string> entries) => throw new NotImplementedException("J25");
-
-		public virtual IEnumerable<Project> GetSLTDictionaries() => throw new NotImplementedException("J31");
-
-		public virtual SLTDictionaryData GetSLTDictionaryData(string name) => throw new NotImplementedException("J31");
-
-		public virtual string GetSLTDictionaryFigure(string dictionary, string figure) => throw new NotImplementedException("J31");
-
-		public virtual IEnumerable<Project> GetEnhancedResourceProjects() => throw new NotImplementedException("J32");
-
-		public virtual IEnumerable<MarbleTokenJS> GetMarbleTokens(string project, string book, string chapter, string verse) => throw new NotImplementedException("J32");
-
-		public virtual MarbleLexicalEntryJS GetMarbleLexicalEntry(string dbkey) => throw new NotImplementedException("J32");
-
-		public virtual MarbleSourceWord FindMarbleSourceWord(string verseRefString) => throw new NotImplementedException("J32");
-
-		public virtual MarbleTokenJS FindMarbleToken(string project, string wordRef) => throw new NotImplementedException("J32");
-
-		public virtual MarbleSemanticLexicalDomainJS GetMarbleSemanticDomain(string book, string domainId) => throw new NotImplementedException("J32");
-
-		public virtual IEnumerable<MarbleSelectedSenseJS> FindMarbleDomainEntries(string book, string domainId, string languageCode) => throw new NotImplementedException("J32");
 
 		public virtual object GetProgressToken() => throw new NotImplementedException("J33");
 

@@ -159,7 +159,8 @@ namespace PTLite
 						}
 						ar.Completed += (b, s, failStacktrace, exceptionName) => {
 							lock (_cancelable)
-								_cancelable.Remove (cancelId);
+								if (!string.IsNullOrEmpty (cancelId))
+									_cancelable.Remove (cancelId);
 							OutputTiming (method.Name, start);
 							if (b) {
 								Success (callbackid, s);

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace NetLoc
 {
@@ -22,6 +24,15 @@ namespace NetLoc
 		public static string Str(string source)
 		{
 			return Default.Localize(source);
+		}
+
+		/// <summary>The item of the language (or of a language it is a variant of, "en" for "en-GB"), else of English, else the first.</summary>
+		public static T GetBestLocalization<T>(IEnumerable<T> localizations, string languageId, Func<T, string> languageOf)
+		{
+			List<T> items = localizations?.ToList() ?? new List<T>();
+			string language = (languageId ?? "").Split('-')[0];
+			return items.Where(item => languageOf(item) == languageId).Concat(items.Where(item => languageOf(item) == language))
+				.Concat(items.Where(item => languageOf(item) == "en")).Concat(items).FirstOrDefault();
 		}
 
 		public string Localize(string source)

@@ -26,6 +26,12 @@ namespace Paratext.Data
 			_wordFormingCharacters = Characters(wordFormingCharacters);
 		}
 
+		/// <param name="otherSettings">The language's other character settings, which don't change how words are cut.</param>
+		public CharacterCategorizer(string letters, string wordMedialPunctuation, string wordFormingCharacters, params object[] otherSettings)
+			: this(letters, wordMedialPunctuation, wordFormingCharacters)
+		{
+		}
+
 		static HashSet<char> Characters(string list) => new HashSet<char>((list ?? "").Where(c => !char.IsWhiteSpace(c)));
 
 		public bool IsLetter(char c) => _letters.Count == 0 ? char.IsLetter(c) : _letters.Contains(c);

@@ -10,5 +10,9 @@ namespace Paratext.Data
 		StudyBible,
 		StudyBibleAdditions,
 		ConsultantNotes,
+		/// <summary>A source-language dictionary (resource).</summary>
+		Dictionary,
+		/// <summary>An enhanced (Marble) resource, or one of the lexicons and texts that enhanced resources read.</summary>
+		MarbleResource,
 	}
 }

@@ -51,6 +51,9 @@ namespace Paratext.Data
 		public List<UsfmToken> GetUsfmTokens(VerseRef vref, bool singleChapter, bool doMapIn) =>
 			UsfmToken.Tokenize(_scrText, vref.BookNum, _scrText.GetText(vref, singleChapter, doMapIn));
 
+		/// <summary>The text of the reference's verse (see ScrText.GetVerseText) without its markers and notes.</summary>
+		public string GetVerseText(VerseRef vref) => Linguistics.VerseParser.Markup.Replace(_scrText.GetVerseText(vref), "").Trim();
+
 		/// <summary>The verses of a book's or chapter's tokens, in order.</summary>
 		private IEnumerable<VerseTokens> Verses(List<UsfmToken> tokens, int bookNum)
 		{

@@ -28,21 +28,53 @@ namespace Paratext.Data
 		PermissionManager _permissions;
 
 		public ScrText(string directory)
+			: this(directory, new ProjectFileManager(directory))
+		{
+		}
+
+		/// <summary>A project whose files the file manager reads; without one, the subclass sets it and calls Reload.</summary>
+		protected ScrText(string directory, ProjectFileManager fileManager)
 		{
 			Directory = directory;
-			FileManager = new ProjectFileManager(directory);
-			Settings = new ProjectSettings(FileManager);
+			FileManager = fileManager;
+			if (fileManager != null)
+				Reload();
 		}
 
 		/// <summary>The project's folder.</summary>
 		public string Directory { get; }
 
 		/// <summary>The project's short name (its folder's name when the settings don't give one).</summary>
-		public string Name => Settings.Name ?? Path.GetFileName(Directory);
+		public string Name => Settings?.Name ?? Path.GetFileName(Directory);
 
-		public ProjectSettings Settings { get; }
+		public ProjectSettings Settings { get; private set; }
 
-		public ProjectFileManager FileManager { get; }
+		public ProjectFileManager FileManager { get; private set; }
+
+		/// <summary>Changes what reads the project's files (null: nothing, until Reload).</summary>
+		public void SetFileManager(ProjectFileManager fileManager)
+		{
+			FileManager = fileManager;
+		}
+
+		/// <summary>Reads the project's settings again (after its files changed).</summary>
+		public virtual void Reload()
+		{
+			Settings = new ProjectSettings(FileManager);
+			_language = null;
+			_stylesheet = null;
+		}
+
+		/// <summary>Sets the books present (null: they are looked for again).</summary>
+		public void SetBooksPresent(BookSet booksPresent)
+		{
+			Settings.BooksPresentSet = booksPresent;
+		}
+
+		/// <summary>A project keeps no file open, so there is nothing to release.</summary>
+		public void Dispose()
+		{
+		}
 
 		/// <summary>The folder that holds the project's folder.</summary>
 		public string SettingsDirectory => Path.GetDirectoryName(Directory);
@@ -189,6 +221,15 @@ namespace Paratext.Data
 			}
 			FileManager.WriteAllText(Settings.BookFileName(bookNum), usfm);
 			Settings.ClearBooksPresent();
+		}
+
+		/// <summary>The text of the reference's chapter in a book's USFM, after its \c marker; "" when the book doesn't have it.</summary>
+		public static string GetChapterFromBookText(string scrTextName, VerseRef vref, string bookText)
+		{
+			List<string> chapters = SplitIntoChapters(scrTextName, vref.BookNum, bookText);
+			string chapter = vref.ChapterNum >= 1 && vref.ChapterNum <= chapters.Count ? chapters[vref.ChapterNum - 1] : "";
+			Match marker = _chapterMarker.Match(chapter);
+			return marker.Success ? chapter.Substring(marker.Index + marker.Length) : chapter;
 		}
 
 		/// <summary>

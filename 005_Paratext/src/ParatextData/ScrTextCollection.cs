@@ -31,6 +31,12 @@ namespace Paratext.Data
 		/// <summary>The folder that holds the projects.</summary>
 		public static string SettingsDirectory { get; private set; }
 
+		/// <summary>The folder that holds the installed resources (.p8z): the projects folder.</summary>
+		public static string ResourcesDirectory => SettingsDirectory;
+
+		/// <summary>The folder that holds the installed dictionaries (.p8z) and their fonts.</summary>
+		public static string DictionariesDirectory => Path.Combine(SettingsDirectory, "_Dictionaries");
+
 		/// <summary>Finds the projects in the projects folder.</summary>
 		public static void Initialize(string settingsDirectory)
 		{
@@ -78,6 +84,21 @@ namespace Paratext.Data
 
 		/// <summary>True when there is a project of this name (or a resource, with includeResources).</summary>
 		public static bool IsPresent(string name, bool includeResources) => Find(name) is ScrText scrText && (includeResources || !scrText.IsResourceProject);
+
+		/// <summary>Puts a project (or resource) in the list, in place of one of its name.</summary>
+		public static void Add(ScrText scrText)
+		{
+			lock (Implementation._scrTexts)
+				Implementation._scrTexts[scrText.Name] = scrText;
+		}
+
+		/// <summary>Takes a project out of the list, and with dispose lets go of its files.</summary>
+		public static void Remove(ScrText scrText, bool dispose)
+		{
+			Remove(scrText);
+			if (dispose)
+				scrText.Dispose();
+		}
 
 		/// <summary>Takes a project out of the list (when it has been deleted).</summary>
 		public static void Remove(ScrText scrText)

@@ -6,6 +6,10 @@ namespace PtxUtils
 	/// <summary>Helpers for strings.</summary>
 	public static class StringUtils
 	{
+		public const string Cr = "\r";
+
+		public const string Lf = "\n";
+
 		/// <summary>The text with &amp;, &lt; and &gt; (and with <paramref name="escapeQuotes"/> the quotes) written as HTML entities.</summary>
 		public static string EscapeHtml(string text, bool escapeQuotes)
 		{

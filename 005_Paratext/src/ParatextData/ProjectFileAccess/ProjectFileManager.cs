@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using System.Xml.Serialization;
 
 namespace Paratext.Data.ProjectFileAccess
 {
@@ -28,22 +32,52 @@ namespace Paratext.Data.ProjectFileAccess
 		public virtual string MakeSureFigureIsAccessible(string figName) => Path.Combine(FiguresDirectory, figName);
 
 		public virtual DateTime GetLastWriteTime(string fileName) => File.GetLastWriteTimeUtc(Path.Combine(Directory, fileName));
+
+		/// <summary>The names of the files of the project's folder (not its subfolders) that match a pattern such as "*.font".</summary>
+		public virtual IEnumerable<string> ProjectFiles(string searchPattern) => System.IO.Directory.Exists(Directory)
+			? System.IO.Directory.EnumerateFiles(Directory, searchPattern).Select(Path.GetFileName).ToList() : new List<string>();
+
+		/// <summary>A file of the project to read from the start.</summary>
+		public virtual Stream OpenStream(string fileName) => File.OpenRead(Path.Combine(Directory, fileName));
+
+		public BinaryReader OpenFileForByteRead(string fileName) => new BinaryReader(OpenStream(fileName));
+
+		public TextReader OpenFileForRead(string fileName) => new StreamReader(OpenStream(fileName));
+
+		/// <summary>A file of the project read as XML into the type it serializes.</summary>
+		public T GetXml<T>(string fileName)
+		{
+			using (TextReader reader = OpenFileForRead(fileName))
+				return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+		}
 	}
 
 	/// <summary>The files of a resource, zipped in one file.</summary>
 	public abstract class ZippedProjectFileManagerBase : ProjectFileManager
 	{
+		const string DBLResourceSettingsFileName = "DBLResourceSettings.xml";
+
 		protected ZippedProjectFileManagerBase(string directory)
 			: base(directory)
 		{
 		}
 
-		public DBLResourceSettings DBLResourceSettings => throw new NotImplementedException("J39");
+		/// <summary>What the Digital Bible Library says of the resource: its DBLResourceSettings.xml.</summary>
+		public DBLResourceSettings DBLResourceSettings =>
+			new DBLResourceSettings(Exists(DBLResourceSettingsFileName) ? XElement.Parse(ReadAllText(DBLResourceSettingsFileName)) : null);
 	}
 
 	/// <summary>The Digital Bible Library's details of a resource.</summary>
 	public class DBLResourceSettings
 	{
-		public int Revision => throw new NotImplementedException("J39");
+		readonly XElement _settings;
+
+		public DBLResourceSettings(XElement settings)
+		{
+			_settings = settings;
+		}
+
+		/// <summary>The resource's revision in the library (its Revision element; 0 without one).</summary>
+		public int Revision => int.TryParse(_settings?.Element("Revision")?.Value, out int revision) ? revision : 0;
 	}
 }

@@ -154,8 +154,11 @@ namespace Paratext.Data.ProjectSettingsAccess
 		}
 
 		/// <summary>The books whose files are in the project's folder (looked for once, until ClearBooksPresent).</summary>
-		public BookSet BooksPresentSet =>
-			_booksPresent ?? (_booksPresent = new BookSet(Enumerable.Range(1, Canon.LastBook).Where(bookNum => _fileManager.Exists(BookFileName(bookNum)))));
+		public BookSet BooksPresentSet
+		{
+			get => _booksPresent ?? (_booksPresent = new BookSet(Enumerable.Range(1, Canon.LastBook).Where(bookNum => _fileManager.Exists(BookFileName(bookNum)))));
+			set => _booksPresent = value;
+		}
 
 		/// <summary>Forgets the books present, so that they are looked for again (after a book is added or removed).</summary>
 		public void ClearBooksPresent()
