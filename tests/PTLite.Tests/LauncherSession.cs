@@ -83,6 +83,9 @@ namespace PTLite.Tests
 		/// <summary>Picks a file for the page's image input in the device's file picker; true once the page has it.</summary>
 		public bool PickFile(string path) => _launcher.PickFile(path);
 
+		/// <summary>From now on the device's folder picker hands back this folder (null: the user cancels it).</summary>
+		public void PickFolder(string path) => _launcher.PickFolder(path);
+
 		public void Dispose()
 		{
 			_launcher.Dispose();
