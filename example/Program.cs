@@ -9,7 +9,8 @@ namespace PTLite.Launcher
 	/// Reads calls from standard input, one a line, as a JSON array [action, simpleData, json], and prints every script sent to the page;
 	/// at the end of the input it waits for the answers of the calls still under way.
 	/// A line "pick PATH" taps the page's image input and picks the file at PATH in the device's file picker; a line "folder PATH"
-	/// has the device's folder picker hand back the folder at PATH from then on ("folder" alone: the user cancels it).
+	/// has the device's folder picker hand back the folder at PATH from then on ("folder" alone: the user cancels it), once the calls
+	/// under way have their answers.
 	/// </summary>
 	public static class Program
 	{
@@ -36,6 +37,7 @@ namespace PTLite.Launcher
 					}
 					if (line == "folder" || line.StartsWith("folder "))
 					{
+						launcher.WaitForCalls();
 						launcher.PickFolder(line.Substring(6).Trim());
 						continue;
 					}
