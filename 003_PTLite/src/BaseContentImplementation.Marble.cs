@@ -16,11 +16,7 @@ namespace PTLite
 		static IEnumerable<MarbleScrText> Lexicons =>
 			new[] { "SDBG", "SDBH" }.Select(MarbleDataAccess.Default.GetResearchProject).Where(lexicon => lexicon != null);
 
-		public virtual IEnumerable<Project> GetEnhancedResourceProjects()
-		{
-			return MarbleDataAccess.Default.EnhancedResources
-				.Select(s => new Project(s.Name, s.Settings.FullName, s.Name, s.Settings.FullName, true, s.Settings.LanguageName)).ToList();
-		}
+		public virtual IEnumerable<Project> GetEnhancedResourceProjects() => MarbleDataAccess.Default.EnhancedResources.Select(ProjectOf).ToList();
 
 		public virtual bool IsEnhancedResource(string project) => Marble(project) != null;
 

@@ -68,10 +68,7 @@ namespace PTLite
 		static IEnumerable<ScrText> Dictionaries => ScrTextCollection.ScrTexts(IncludeProjects.AllAccessible)
 			.Where(scrText => scrText.Settings.TranslationInfo.Type == ProjectType.Dictionary);
 
-		public virtual IEnumerable<Project> GetSLTDictionaries()
-		{
-			return Dictionaries.Select(s => new Project(s.Name, s.Settings.FullName, s.Name, s.Settings.FullName, true, s.Settings.LanguageName)).ToList();
-		}
+		public virtual IEnumerable<Project> GetSLTDictionaries() => Dictionaries.Select(ProjectOf).ToList();
 
 		/// <summary>A dictionary's data: the texts of its files NAME.dts, NAME.db and NAME.tags (null for those it hasn't); null for an unknown dictionary.</summary>
 		public virtual SLTDictionaryData GetSLTDictionaryData(string name)

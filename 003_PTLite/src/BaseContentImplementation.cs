@@ -214,9 +214,11 @@ namespace PTLite
 			return ScrTextCollection.ScrTexts(includeResources ? IncludeProjects.AllAccessible : IncludeProjects.ScriptureOnly)
 				.Where(s => includeConsultantNotes || !IsNoteOnly(s))
 				.Where(s => includeMarbleProjects || !(s is Paratext.Marble.MarbleScrText))
-				.Select(s => new Project(s.Name, s.Settings.FullName, s.Name, s.Settings.FullName, s.IsResourceProject, s.Settings.LanguageName))
+				.Select(ProjectOf)
 				.ToList();
 		}
+
+		static Project ProjectOf(ScrText s) => new Project(s.Name, s.Settings.FullName, s.Name, s.Settings.FullName, s.IsResourceProject, s.Settings.LanguageName);
 
 		public virtual string GetFullName(string project) => ScrTextCollection.Find(project)?.Settings.FullName;
 
