@@ -10,7 +10,7 @@ namespace PTLite.Launcher
 	/// at the end of the input it waits for the answers of the calls still under way.
 	/// A line "pick PATH" taps the page's image input and picks the file at PATH in the device's file picker; a line "folder PATH"
 	/// has the device's folder picker hand back the folder at PATH from then on ("folder" alone: the user cancels it), once the calls
-	/// under way have their answers.
+	/// under way have their answers; a line "wait" waits for those answers.
 	/// </summary>
 	public static class Program
 	{
@@ -33,6 +33,11 @@ namespace PTLite.Launcher
 					{
 						if (!launcher.PickFile(line.Substring(5).Trim()))
 							Console.Error.WriteLine("the picker handed back no file");
+						continue;
+					}
+					if (line == "wait")
+					{
+						launcher.WaitForCalls();
 						continue;
 					}
 					if (line == "folder" || line.StartsWith("folder "))

@@ -28,9 +28,8 @@ namespace Paratext.Data
 
 		/// <param name="options">Options of the kind of resource (the Marble resources give theirs); every resource is read the same way.</param>
 		public ResourceScrText(ProjectName name, RegistrationInfo user, IZippedResourcePasswordProvider passwordProvider, params bool[] options)
-			: base(Path.Combine(ScrTextCollection.ResourcesDirectory, name.ShortName), null)
+			: base(Path.Combine(ScrTextCollection.ResourcesDirectory, name.ShortName))
 		{
-			Reload();
 		}
 
 		/// <summary>The resource's zip file.</summary>
@@ -40,13 +39,7 @@ namespace Paratext.Data
 			return File.Exists(path) ? path : Path.Combine(ScrTextCollection.DictionariesDirectory, Name + FileExtension);
 		}
 
-		/// <summary>Reads the settings again, from the zip file when the resource had let go of it.</summary>
-		public override void Reload()
-		{
-			if (FileManager == null)
-				SetFileManager(new ZippedProjectFileManager(GetZipPath()));
-			base.Reload();
-		}
+		protected override ProjectFileManager CreateFileManager() => new ZippedProjectFileManager(GetZipPath());
 
 		/// <summary>
 		/// True when a resource file can be installed as <paramref name="installedFile"/>: it is a zip that holds the resource's

@@ -26,19 +26,12 @@ namespace Paratext.Data
 		ScrLanguage _language;
 		ScrStylesheet _stylesheet;
 		PermissionManager _permissions;
+		ProjectFileManager _fileManager;
 
 		public ScrText(string directory)
-			: this(directory, new ProjectFileManager(directory))
-		{
-		}
-
-		/// <summary>A project whose files the file manager reads; without one, the subclass sets it and calls Reload.</summary>
-		protected ScrText(string directory, ProjectFileManager fileManager)
 		{
 			Directory = directory;
-			FileManager = fileManager;
-			if (fileManager != null)
-				Reload();
+			Reload();
 		}
 
 		/// <summary>The project's folder.</summary>
@@ -49,16 +42,19 @@ namespace Paratext.Data
 
 		public ProjectSettings Settings { get; private set; }
 
-		public ProjectFileManager FileManager { get; private set; }
+		/// <summary>What reads the project's files (made anew when it has been set to null).</summary>
+		public ProjectFileManager FileManager => _fileManager ?? (_fileManager = CreateFileManager());
 
-		/// <summary>Changes what reads the project's files (null: nothing, until Reload).</summary>
+		protected virtual ProjectFileManager CreateFileManager() => new ProjectFileManager(Directory);
+
+		/// <summary>Changes what reads the project's files (null: lets go of them, until they are read again).</summary>
 		public void SetFileManager(ProjectFileManager fileManager)
 		{
-			FileManager = fileManager;
+			_fileManager = fileManager;
 		}
 
 		/// <summary>Reads the project's settings again (after its files changed).</summary>
-		public virtual void Reload()
+		public void Reload()
 		{
 			Settings = new ProjectSettings(FileManager);
 			_language = null;
