@@ -34,6 +34,7 @@ namespace PTLite.Launcher
 			WebView earlierWebView = WebView.Current; // an earlier start's page, in the same process
 			Android.App.Application.Create(deviceDir);
 			WebView.ScriptEvaluated += launcher.OnScriptEvaluated;
+			WebView.PageLoading += launcher.OnPageLoading;
 			new Thread(() => Device.PumpMainThread(launcher._mainThread.Token)) { IsBackground = true, Name = "main" }.Start();
 			Device.BeginInvokeOnMainThread(() => Android.App.Activity.Launch(typeof(MainActivity), null));
 			while (WebView.Current == earlierWebView ||
@@ -65,6 +66,19 @@ namespace PTLite.Launcher
 			}
 		}
 
+		/// <summary>A page after the first: the activity restarted, and the new page makes its opening calls through its bridge.</summary>
+		void OnPageLoading(object sender, EventArgs e)
+		{
+			if (_bridge == null)
+				return;
+			_bridge = ((WebView)sender).GetJavascriptInterface("jsBridge") as JSBridge;
+			System.Threading.Tasks.Task.Run(() =>
+			{
+				Call("beforeRender");
+				Call("ready");
+			});
+		}
+
 		/// <summary>Calls an action as the page does (a missing argument is '', a null one null), with a fresh callback id, and returns that id.</summary>
 		public string Call(string action, string simpleData = "", string json = "", string paneName = "")
 		{
@@ -76,26 +90,42 @@ namespace PTLite.Launcher
 		}
 
 		/// <summary>
-		/// The user taps the page's image input, and the device's file picker hands back the file at <paramref name="path"/>;
-		/// true once the page's input has it.
+		/// The device's file picker hands back the file at <paramref name="path"/>: to the picker the app opened (the font
+		/// picker) if one waits, once the app has it; else the user taps the page's image input, true once the input has it.
 		/// </summary>
 		public bool PickFile(string path)
 		{
+			var file = new Intent(Intent.ActionGetContent, Android.Net.Uri.Parse(new Uri(Path.GetFullPath(path)).AbsoluteUri));
+			if (Android.App.Activity.AnswerWaitingRequest(file))
+			{
+				var answered = new ManualResetEventSlim();
+				Device.BeginInvokeOnMainThread(answered.Set);
+				return answered.Wait(TimeSpan.FromSeconds(10));
+			}
 			var picked = new PickedFiles();
-			Android.App.Activity.ResultProvider = (intent, requestCode) =>
-				new Intent(Intent.ActionGetContent, Android.Net.Uri.Parse(new Uri(Path.GetFullPath(path)).AbsoluteUri));
+			Android.App.Activity.ResultProvider = (intent, requestCode) => file;
 			Device.BeginInvokeOnMainThread(() => WebView.Current.WebChromeClient.OnShowFileChooser(WebView.Current, picked, null));
-			return picked.Received.Wait(TimeSpan.FromSeconds(10));
+			bool received = picked.Received.Wait(TimeSpan.FromSeconds(10));
+			Android.App.Activity.ResultProvider = null;
+			return received;
 		}
 
 		/// <summary>
-		/// From now on the device's folder picker (request 34) hands back the folder at <paramref name="path"/> (a folder of the
-		/// primary storage, as the device's document provider names it); with no path the user cancels it.
+		/// The user picks the folder at <paramref name="path"/> (a folder of the primary storage, as the device's document
+		/// provider names it) in the folder picker the app opened (request 34), or with no path cancels it; false when no
+		/// picker opens within 10 seconds.
 		/// </summary>
-		public void PickFolder(string path)
+		public bool PickFolder(string path)
 		{
-			Android.App.Activity.ResultProvider = string.IsNullOrEmpty(path) ? null : (intent, requestCode) => new Intent(Intent.ActionOpenDocumentTree,
+			Intent folder = string.IsNullOrEmpty(path) ? null : new Intent(Intent.ActionOpenDocumentTree,
 				Android.Net.Uri.Parse("content://com.android.externalstorage.documents/tree/" + Uri.EscapeDataString("primary:" + Path.GetFullPath(path))));
+			for (int waited = 0; !Android.App.Activity.AnswerWaitingRequest(folder); waited += 20)
+			{
+				if (waited > 10000)
+					return false;
+				Thread.Sleep(20);
+			}
+			return true;
 		}
 
 		/// <summary>The page's input that gets the picked files.</summary>
@@ -113,6 +143,7 @@ namespace PTLite.Launcher
 		public void Dispose()
 		{
 			WebView.ScriptEvaluated -= OnScriptEvaluated;
+			WebView.PageLoading -= OnPageLoading;
 			_mainThread.Cancel();
 		}
 	}

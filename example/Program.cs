@@ -8,9 +8,10 @@ namespace PTLite.Launcher
 	/// dotnet run --project example -- DEVICE_DIR
 	/// Reads calls from standard input, one a line, as a JSON array [action, simpleData, json], and prints every script sent to the page;
 	/// at the end of the input it waits for the answers of the calls still under way.
-	/// A line "pick PATH" taps the page's image input and picks the file at PATH in the device's file picker; a line "folder PATH"
-	/// has the device's folder picker hand back the folder at PATH from then on ("folder" alone: the user cancels it), once the calls
-	/// under way have their answers; a line "wait" waits for those answers.
+	/// A line "pick PATH" picks the file at PATH in the device's file picker: the one the app opened (request 33, the font
+	/// picker) if it waits, else the page's image input's. A line "folder PATH" picks the
+	/// folder at PATH in the folder picker the app opened (request 34; "folder" alone cancels it); a line "wait" waits for the
+	/// answers of the calls under way.
 	/// </summary>
 	public static class Program
 	{
@@ -42,8 +43,8 @@ namespace PTLite.Launcher
 					}
 					if (line == "folder" || line.StartsWith("folder "))
 					{
-						launcher.WaitForCalls();
-						launcher.PickFolder(line.Substring(6).Trim());
+						if (!launcher.PickFolder(line.Substring(6).Trim()))
+							Console.Error.WriteLine("no folder picker is open");
 						continue;
 					}
 					try

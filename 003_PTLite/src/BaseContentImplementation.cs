@@ -19,6 +19,7 @@ using PTLite.jsonInterops;
 using PtxUtils;
 using PtxUtils.Fonts;
 using SharedNonPortable;
+using SharedNonPortable.Checking.Spelling;
 using SIL.Scripture;
 using Xamarin.Forms;
 
@@ -157,6 +158,8 @@ namespace PTLite
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(GlobalOptionsPath));
 			File.WriteAllText(GlobalOptionsPath, JsonConvert.SerializeObject(jsonOptions.ToDictionary(o => o.key, o => o.currentValue)));
+			if (_cSharpObject != null)
+				_cSharpObject.State.GlobalOptions = GetGlobalOptions(); // what getGlobalOptions gives the page
 		}
 
 		public virtual void ApplyGlobalOptions()
@@ -501,8 +504,8 @@ namespace PTLite
 
 		/// <summary>
 		/// A chapter of a project in a view (BasicPlus, FormattedPlus...) as HTML, with the CSS that shows it; a resource's
-		/// chapters are cached. The chapter's annotations are its notes and derived status (see ChapterAnnotationSources);
-		/// spelling annotations come with their job. The view's transform gets the pane, whether the text is read-only and
+		/// chapters are cached. The chapter's annotations are its notes and derived status (see ChapterAnnotationSources)
+		/// and, with includeSpellingAnnotations, its misspelt words. The view's transform gets the pane, whether the text is read-only and
 		/// whether footnote callers are hidden as the parameters "pane", "readonly" and "hideFootnoteCallers".
 		/// </summary>
 		public virtual string GetProjectHtml(string pane, string project, string book, string chapter, out string css, bool includeAnnotations,
@@ -522,7 +525,8 @@ namespace PTLite
 				Tuple.Create("hideFootnoteCallers", (object)hidefootnoteCallers),
 			};
 			var converter = new ViewUsfmXhtmlConverterWithFallbackFont(ScriptureViewSource.Instance.GetViewByName(view), scrText,
-				verseRef.BookNum, ChapterAnnotationSources(scrText, includeAnnotations, hideDerivedStatus), AllNotes, extraParams);
+				verseRef.BookNum, ChapterAnnotationSources(scrText, includeAnnotations, hideDerivedStatus)
+				.Concat(includeSpellingAnnotations ? new[] { SpellingAnnoatationSources.Get(scrText) } : new AnnotationSource[0]).ToList(), AllNotes, extraParams);
 			html = converter.UsfmToXhtml(scrText.GetText(verseRef, true, true));
 			css = converter.GetCss(1.0, FontFamilies);
 			ResourceTransformCacher.Set(scrText, verseRef, html, css, view);
@@ -614,11 +618,6 @@ namespace PTLite
 		#region later jobs
 		protected void GetDBLResourcesInternal(Action<List<ResourceInfo>> resourcesCallback) => throw new NotImplementedException("J39");
 
-		protected static LocLanguageInfo LocFileToLocLanguageInfo(string xlfFile, Func<string, IEnumerable<string>> readLines) =>
-			throw new NotImplementedException("J48");
-
-		protected string CreateProblemReportAttachment(string[] files) => throw new NotImplementedException("J50");
-
 		public virtual List<RepoInfo> GetInternetRepos() => throw new NotImplementedException("J33");
 
 		public virtual List<RepoInfo> GetUSBRepos() => throw new NotImplementedException("J33");
@@ -643,55 +642,17 @@ namespace PTLite
 
 		public virtual string GetChaptersDiff(string jsonUsxDiffRequest) => throw new NotImplementedException("J38");
 
-		public virtual jsonInterops.ScrTextSettings GetProjectSettings(string project, string book) => throw new NotImplementedException("J40");
-
-		public virtual void SetProjectSettings(jsonInterops.ScrTextSettings scrTextSettings) => throw new NotImplementedException("J40");
-
-		public virtual void CreateNewProject(NewProjectSettings newProjectSettings) => throw new NotImplementedException("J40");
-
-		public virtual JSONProjectLicense GetProjectLicense(string guid) => throw new NotImplementedException("J42");
-
-		public virtual void RefreshLicense(string guid) => throw new NotImplementedException("J42");
-
-		public virtual void OpenUrl(string url) => throw new NotImplementedException("J52");
-
-		public virtual IEnumerable<string> GetFilesForFont(string fontFamily) => throw new NotImplementedException("J49");
-
 		public virtual void UpdateSelection(ref int start, ref int length, string before, string after) => throw new NotImplementedException();
 
 		public virtual string ConvertHtmlToUsfm(string project, string html) => throw new NotImplementedException();
-
-		public virtual CommentsJS GetCommentForWord(ProjectAndWord projectAndWord) => throw new NotImplementedException("J23");
-
-		public virtual IEnumerable<Language> GetLanguages(string project) => throw new NotImplementedException("J41");
-
-		public virtual IEnumerable<Language> GetLanguages() => throw new NotImplementedException("J41");
-
-		public virtual IEnumerable<Language> SuggestLanguages(string text) => throw new NotImplementedException("J41");
-
-		public virtual bool IsRegistered => throw new NotImplementedException("J43");
-
-		public virtual bool UpdateRegistration(string jsonRegistrationDetails) => throw new NotImplementedException("J43");
-
-		public virtual bool IsValidRegistration(string name, string code) => throw new NotImplementedException("J43");
 
 		public virtual void MarkPointInHistory(string projectName, string jsonCommitMessage) => throw new NotImplementedException("J37");
 
 		public virtual int GetNumberOfRevs(string projectName) => throw new NotImplementedException("J37");
 
-		public virtual bool IsUpper(string project, string str) => throw new NotImplementedException("J24");
-
-		public virtual string ToUpper(string project, string str) => throw new NotImplementedException("J24");
-
 		public virtual HistoryEntry GetHistoryEntry(string projectName, string[] bookFilter, string[] chapterFilter, int distanceFromTip) => throw new NotImplementedException("J37");
 
 		public virtual IEnumerable<HistoryEntry> GetHistoryEntries(string projectName, string[] bookFilter, string[] chapterFilter, int distanceFromTip = 0, int maxNumberOfEntries = -1) => throw new NotImplementedException("J37");
-
-		public virtual string ReportFeedback(string title, string severity, string project, string steps, string repeatable, string results, string expectedResults, string organization, bool sendScreenShot, string html, string screenshotdataurl) => throw new NotImplementedException("J50");
-
-		public virtual void ReportException(string message, string stack) => throw new NotImplementedException("J50");
-
-		public virtual void ReportException(System.Exception e) => throw new NotImplementedException("J50");
 
 		public virtual void SaveWorkspaces(string layoutName, GlobalState gs) => throw new NotImplementedException("J47");
 
@@ -701,27 +662,10 @@ namespace PTLite
 
 		public virtual bool IsResource(string project) => throw new NotImplementedException();
 
-		public virtual IEnumerable<SearchResult> Search(string searchProject, string searchText, SearchFilter filter, SearchRestriction restriction, string book, string chapter, bool matchCase, bool onlyVerseText, string[] bookList, int limit = 1000) => throw new NotImplementedException("J26");
-
-		public virtual IEnumerable<CheckResult> RunBasicChecks(string project, string[] checks, string[] books, int firstChapter = -1, int lastChapter = -1) => throw new NotImplementedException("J27");
-
-		public virtual IEnumerable<CheckDefinition> GetAvailableChecksNames() => throw new NotImplementedException("J27");
-
-		public virtual void RequestInstallFont() => throw new NotImplementedException("J49");
-
-		public virtual string AutoCorrect(string project, string context) => throw new NotImplementedException("J25");
-
-		public virtual int DetermineAutoCorrectContextNeeded(string project) => throw new NotImplementedException("J25");
 
 		public virtual void ImportProjectFromURL(string url) => throw new NotImplementedException("J36");
 
-		public virtual string TakeScreenshot(string htmlDump) => throw new NotImplementedException("J50");
-
 		public virtual void SaveDeviceOnlyPersistedScrTextState() => throw new NotImplementedException();
-
-		public virtual string GetLogPageReverse(int pageNum) => throw new NotImplementedException("J50");
-
-		public virtual void ResetSettings() => throw new NotImplementedException("J44");
 
 		public virtual string QueryOtherDevices() => throw new NotImplementedException("J35");
 
@@ -730,26 +674,6 @@ namespace PTLite
 		public virtual void OpenWiFiSettings() => throw new NotImplementedException("J35");
 
 		public virtual void HideSRProject(string project, bool hide) => throw new NotImplementedException("J33");
-
-		public virtual Folder GetFilesAndFolders(string relativePath) => throw new NotImplementedException("J51");
-
-		public virtual void DeleteFile(string relativePath) => throw new NotImplementedException("J51");
-
-		public virtual string ReadFile(string relativePath) => throw new NotImplementedException("J51");
-
-		public virtual WordListEntry[] GetWordList(WordListRequest wordListRequest) => throw new NotImplementedException("J22");
-
-		public virtual WordListVerseEntry[] GetWordOccurrence(WordOccurrenceRequest wordOccurrenceRequest) => throw new NotImplementedException("J22");
-
-		public virtual WordListEntry GetWordListSingleWord(WordOccurrenceRequest singleWordRequest) => throw new NotImplementedException("J22");
-
-		public virtual string GetWordSpellingStatus(WordSpellingStatus WordSpellingStatus) => throw new NotImplementedException("J23");
-
-		public virtual void UpdateWordSpellingStatus(WordSpellingStatus updateWordSpellingStatus) => throw new NotImplementedException("J23");
-
-		public virtual IEnumerable<WordSpellingStatus> WordListCheckPhraseSpelling(string project, string phrase) => throw new NotImplementedException("J23");
-
-		public virtual IEnumerable<SpellingSuggestionResult> GetSpellingSuggestions(string project, string word, int limit) => throw new NotImplementedException("J23");
 
 		public virtual IEnumerable<System.Tuple<string, string>> GetProjectStages(string project) => throw new NotImplementedException("J29");
 
@@ -773,17 +697,12 @@ namespace PTLite
 
 		public virtual void SaveTasks(string project) => throw new NotImplementedException("J29");
 
-		public virtual IEnumerable<string> ReadAutoCorrect(string project) => throw new NotImplementedException("J25");
-
-		public virtual void UpdateAutoCorrect(string project, IEnumerable<string> entries) => throw new NotImplementedException("J25");
 
 		public virtual object GetProgressToken() => throw new NotImplementedException("J33");
 
 		public virtual void CancelProgress(object progressToken) => throw new NotImplementedException("J33");
 
 		public virtual void ResetProgress(object progressToken) => throw new NotImplementedException("J33");
-
-		public virtual IEnumerable<LocLanguageInfo> GetLocalizationLanguages() => throw new NotImplementedException("J48");
 
 		public virtual GlobalState GetWorkspaces(string layoutName = "") => throw new NotImplementedException("J47");
 		#endregion

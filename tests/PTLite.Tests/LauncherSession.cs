@@ -43,28 +43,33 @@ namespace PTLite.Tests
 			}
 		}
 
-		/// <summary>Waits for a script that contains the text, and returns it.</summary>
-		public string WaitFor(string text, int seconds = 30)
+		/// <summary>Waits for a script that contains the text (the nth such script with <paramref name="occurrence"/>), and returns it.</summary>
+		public string WaitFor(string text, int seconds = 30, int occurrence = 1)
 		{
 			lock (_seen)
 			{
-				string found = _seen.FirstOrDefault(s => s.Contains(text));
+				string found = _seen.Where(s => s.Contains(text)).Skip(occurrence - 1).FirstOrDefault();
 				if (found != null)
 					return found;
+				int seen = _seen.Count(s => s.Contains(text));
 				while (_scripts.TryTake(out string script, TimeSpan.FromSeconds(seconds)))
 				{
 					_seen.Add(script);
-					if (script.Contains(text))
+					if (script.Contains(text) && ++seen == occurrence)
 						return script;
 				}
 			}
 			throw new TimeoutException($"the page got no script with {text}");
 		}
 
-		/// <summary>Calls an action and returns what its success callback carries (null for null); a fail callback throws.</summary>
-		public string Call(string action, string simpleData = "", string json = "")
+		/// <summary>
+		/// Calls an action and returns what its success callback carries (null for null); a fail callback throws. The user does
+		/// <paramref name="meanwhile"/> (picks in a picker the call opens) before the answer comes.
+		/// </summary>
+		public string Call(string action, string simpleData = "", string json = "", Action meanwhile = null)
 		{
 			string id = _launcher.Call(action, simpleData, json);
+			meanwhile?.Invoke();
 			string script = WaitFor($"window.csharp.callbacks['{id}");
 			Assert.True(script.StartsWith($"window.csharp.callbacks['{id}success']"), script);
 			Match match = Regex.Match(script, @"^[^(]*\((null|true) && '((?:[^'\\]|\\.)*)'\);");
@@ -83,8 +88,8 @@ namespace PTLite.Tests
 		/// <summary>Picks a file for the page's image input in the device's file picker; true once the page has it.</summary>
 		public bool PickFile(string path) => _launcher.PickFile(path);
 
-		/// <summary>From now on the device's folder picker hands back this folder (null: the user cancels it).</summary>
-		public void PickFolder(string path) => _launcher.PickFolder(path);
+		/// <summary>Picks a folder in the folder picker the app opened (null: cancels it).</summary>
+		public void PickFolder(string path) => Assert.True(_launcher.PickFolder(path), "no folder picker opened");
 
 		public void Dispose()
 		{

@@ -47,8 +47,7 @@ namespace PTLite.Tests
 
 				string folder = Path.Combine(session.DeviceDir, "sdcard", "Download");
 				MakeResource(Path.Combine(folder, "DBLR.p8z"), settings, Files(2, "Second"));
-				session.PickFolder(folder);
-				Assert.True((bool)JArray.Parse(session.Call("getResourcesList", "local")).Single()["hasUpdate"]);
+				Assert.True((bool)JArray.Parse(ListFolder(session, folder)).Single()["hasUpdate"]);
 				Assert.Equal("False", Install(session, "DBLR"));
 				Assert.Contains("Second", Chapter());
 				Assert.Equal(new[] { "2" }, Directory.GetDirectories(viewCache).Select(Path.GetFileName));

@@ -34,6 +34,10 @@ namespace PTLite.Tests
 		/// <summary>Where an installed resource's file is.</summary>
 		internal static string Installed(string deviceDir, string name) => Path.Combine(deviceDir, "files", "Paratext8Projects", name + ".p8z");
 
+		/// <summary>The resources of a folder the user picks (null: the picker is cancelled).</summary>
+		internal static string ListFolder(LauncherSession session, string folder) =>
+			session.Call("getResourcesList", "local", "", () => session.PickFolder(folder));
+
 		internal static string Install(LauncherSession session, string name) =>
 			session.Call("installResource", "", $"{{\"project\":\"{name}\",\"fromDBL\":false}}");
 
@@ -45,8 +49,7 @@ namespace PTLite.Tests
 				string folder = Path.Combine(session.DeviceDir, "sdcard", "Download");
 				MakeResource(Path.Combine(folder, "WEBR.p8z"), Settings("WEBR"), ("41MATWEBR.SFM", Matthew), ("42MRKWEBR.SFM", "\\id MRK\n\\c 1\n\\p\n\\v 1 The beginning.\n"));
 				File.WriteAllText(Path.Combine(folder, "readme.txt"), "not a resource");
-				session.PickFolder(folder);
-				JToken listed = JArray.Parse(session.Call("getResourcesList", "local")).Single();
+				JToken listed = JArray.Parse(ListFolder(session, folder)).Single();
 				Assert.Equal(("WEBR", "WEBR resource", false), ((string)listed["name"], (string)listed["fullName"], (bool)listed["installed"]));
 				Assert.Equal("True", Install(session, "WEBR"));
 
@@ -58,10 +61,8 @@ namespace PTLite.Tests
 				Assert.Contains("Permission error.", session.CallFailing("saveContentHtml", html.Replace("Abraham", "Sarah"),
 					"{\"project\":\"WEBR\",\"book\":\"MAT\",\"chapter\":\"1\",\"view\":\"Basic\"}"));
 
-				session.PickFolder(Path.Combine(session.DeviceDir, "files"));
-				Assert.Equal("[]", session.Call("getResourcesList", "local"));
-				session.PickFolder(null);
-				Assert.Equal("[]", session.Call("getResourcesList", "local"));
+				Assert.Equal("[]", ListFolder(session, Path.Combine(session.DeviceDir, "files")));
+				Assert.Equal("[]", ListFolder(session, null));
 			}
 		}
 
@@ -93,8 +94,7 @@ namespace PTLite.Tests
 				string folder = Path.Combine(session.DeviceDir, "sdcard", "Download");
 				MakeResource(Path.Combine(folder, "DICT.p8z"), Settings("DICT", "Dictionary"), ("DICT.db", "{\"βίβλος\":\"book\",\"λόγος\":\"word\"}"),
 					("DICT.tags", "{\"N-NSF\":\"noun\"}"), ("DictFont.ttf.font", "font"), ("figures/scroll.png", "png"));
-				session.PickFolder(folder);
-				Assert.True((bool)JArray.Parse(session.Call("getResourcesList", "local")).Single()["isDictionary"]);
+				Assert.True((bool)JArray.Parse(ListFolder(session, folder)).Single()["isDictionary"]);
 				Assert.Equal("True", Install(session, "DICT"));
 
 				Assert.Equal("DICT", (string)JArray.Parse(session.Call("getDictionaries")).Single()["name"]);
