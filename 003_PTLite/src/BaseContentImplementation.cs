@@ -616,8 +616,6 @@ namespace PTLite
 		#endregion
 
 		#region later jobs
-		protected void GetDBLResourcesInternal(Action<List<ResourceInfo>> resourcesCallback) => throw new NotImplementedException("J39");
-
 		public virtual List<RepoInfo> GetInternetRepos() => throw new NotImplementedException("J33");
 
 		public virtual List<RepoInfo> GetUSBRepos() => throw new NotImplementedException("J33");
@@ -626,13 +624,9 @@ namespace PTLite
 
 		public virtual List<RepoInfo> GetWiFiRepos(string serverAddress, System.Func<bool> isCanceled, System.Action handleRejectedConnection) => throw new NotImplementedException("J33");
 
-		public virtual void GetDBLResources(System.Action<List<ResourceInfo>> resourcesCallback) => throw new NotImplementedException("J39");
-
 		public virtual bool GetRepo(string project, string source) => throw new NotImplementedException("J33");
 
 		public virtual void EndGetRepos() => throw new NotImplementedException("J33");
-
-		public virtual bool InstallResource(string project) => throw new NotImplementedException("J39");
 
 		public virtual bool IsBookInCompletedStage(string project, string book, ReadOnlyLockStateJSON readonlyLockState) => throw new NotImplementedException("J29");
 

@@ -46,9 +46,8 @@ namespace PTLite.Servers
 				}
 				try
 				{
-					(int status, string body) = Answer(context.Request);
+					(int status, byte[] bytes) = AnswerBytes(context.Request);
 					Console.Error.WriteLine($"{GetType().Name}: {context.Request.HttpMethod} {context.Request.Url.PathAndQuery} -> {status}");
-					byte[] bytes = Encoding.UTF8.GetBytes(body);
 					context.Response.StatusCode = status;
 					context.Response.ContentType = "application/json";
 					context.Response.OutputStream.Write(bytes, 0, bytes.Length);
@@ -67,6 +66,13 @@ namespace PTLite.Servers
 
 		/// <summary>The status code and the JSON body of the answer to a request.</summary>
 		protected abstract (int status, string body) Answer(HttpListenerRequest request);
+
+		/// <summary>The status code and the body of the answer as bytes: the JSON body's, unless a server sends a file.</summary>
+		protected virtual (int status, byte[] body) AnswerBytes(HttpListenerRequest request)
+		{
+			(int status, string body) = Answer(request);
+			return (status, Encoding.UTF8.GetBytes(body));
+		}
 
 		public void Dispose() => _listener.Close();
 	}

@@ -6,6 +6,7 @@ namespace PTLite.Servers
 	/// <summary>
 	/// dotnet run --project stubs/Servers -- registry PORT
 	/// dotnet run --project stubs/Servers -- feedback PORT FOLDER
+	/// dotnet run --project stubs/Servers -- dbl PORT FOLDER
 	/// Starts a stand-in server on 127.0.0.1:PORT (0: a free port) and serves until stopped.
 	/// </summary>
 	public static class Program
@@ -19,10 +20,12 @@ namespace PTLite.Servers
 					server = new RegistryServer(port);
 				else if (args[0] == "feedback" && args.Length == 3)
 					server = new FeedbackServer(port, args[2]);
+				else if (args[0] == "dbl" && args.Length == 3)
+					server = new DblServer(port, args[2]);
 			}
 			if (server == null)
 			{
-				Console.Error.WriteLine("usage: dotnet run --project stubs/Servers -- registry PORT | feedback PORT FOLDER");
+				Console.Error.WriteLine("usage: dotnet run --project stubs/Servers -- registry PORT | feedback PORT FOLDER | dbl PORT FOLDER");
 				return 2;
 			}
 			Console.WriteLine($"{args[0]} stand-in on {server.Url}");

@@ -3,6 +3,8 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using Paratext.Data;
+using PTLite.Servers;
 using Xunit;
 
 namespace PTLite.Tests
@@ -63,6 +65,26 @@ namespace PTLite.Tests
 
 				Assert.Equal("[]", ListFolder(session, Path.Combine(session.DeviceDir, "files")));
 				Assert.Equal("[]", ListFolder(session, null));
+			}
+		}
+
+		[Fact]
+		public void DigitalBibleLibraryStopsAtTheRegistrysRefusal()
+		{
+			StandIns.PointTheProgramAtThem();
+			string folder = Path.Combine(Path.GetTempPath(), "ptlite-dbl-" + System.Guid.NewGuid().ToString("N"));
+			MakeResource(Path.Combine(folder, "WEBR.p8z"), Settings("WEBR"), ("41MATWEBR.SFM", Matthew));
+			using (var dbl = new DblServer(0, folder))
+			using (var session = new LauncherSession(device =>
+			{
+				Directory.CreateDirectory(Path.Combine(device, "files", "settings"));
+				File.WriteAllText(Path.Combine(device, "files", "settings", "ParatextDataSettings.json"), "{\"RegistrationName\":\"A User\",\"RegistrationCode\":\"ABC-123\"}");
+			}))
+			{
+				System.Environment.SetEnvironmentVariable(InternetAccess.DBLServerVariable, dbl.Url);
+				Assert.Equal("[]", session.Call("getResourcesList", "dbl"));
+				Assert.Contains("Only a registered user can install resources", session.WaitFor("window.displayAlert("));
+				Assert.Equal("False", session.Call("installResource", "", "{\"project\":\"WEBR\",\"fromDBL\":true}"));
 			}
 		}
 

@@ -41,6 +41,12 @@ namespace Paratext.Data
 		/// <summary>Base URL of the feedback and error-report service (no trailing slash), or null when none is set.</summary>
 		public static string FeedbackServer => Environment.GetEnvironmentVariable(FeedbackServerVariable)?.TrimEnd('/');
 
+		/// <summary>The environment variable that gives the Digital Bible Library's base URL, e.g. http://127.0.0.1:8082.</summary>
+		public const string DBLServerVariable = "PTLITE_DBL_SERVER";
+
+		/// <summary>Base URL of the Digital Bible Library (no trailing slash), or null when none is set.</summary>
+		public static string DBLServer => Environment.GetEnvironmentVariable(DBLServerVariable)?.TrimEnd('/');
+
 		public static InternetAccessStatus Status { get; set; } = InternetAccessStatus.Available;
 	}
 }

@@ -6,7 +6,7 @@ namespace Paratext.Marble
 	public class InstallableRemoteMarbleResource : InstallableDBLResource
 	{
 		public InstallableRemoteMarbleResource(string name, string fullName, string languageName, int revision)
-			: base(name, fullName, languageName, revision)
+			: base(name, fullName, languageName, revision, false)
 		{
 		}
 	}

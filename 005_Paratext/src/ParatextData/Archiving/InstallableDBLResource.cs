@@ -3,8 +3,9 @@ namespace Paratext.Data.Archiving
 	/// <summary>A resource that the Digital Bible Library offers: listed from the library, downloaded when it is installed.</summary>
 	public class InstallableDBLResource
 	{
-		public InstallableDBLResource(string name, string fullName, string languageName, int revision)
+		public InstallableDBLResource(string name, string fullName, string languageName, int revision, bool isDictionary)
 		{
+			IsDictionary = isDictionary;
 			Name = name;
 			FullName = fullName;
 			LanguageName = languageName;
@@ -19,5 +20,7 @@ namespace Paratext.Data.Archiving
 
 		/// <summary>The resource's revision in the library.</summary>
 		public int Revision { get; }
+
+		public bool IsDictionary { get; }
 	}
 }
