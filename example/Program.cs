@@ -9,7 +9,7 @@ namespace PTLite.Launcher
 	/// Reads calls from standard input, one a line, as a JSON array [action, simpleData, json], and prints every script sent to the page;
 	/// at the end of the input it waits for the answers of the calls still under way.
 	/// A line "pick PATH" picks the file at PATH in the device's file picker: the one the app opened (request 33, the font
-	/// picker) if it waits, else the page's image input's. A line "folder PATH" picks the
+	/// picker) if it waits, else the page's image input's; a line "cancel ID" cancels the call of that callback id. A line "folder PATH" picks the
 	/// folder at PATH in the folder picker the app opened (request 34; "folder" alone cancels it); a line "wait" waits for the
 	/// answers of the calls under way.
 	/// </summary>
@@ -30,6 +30,11 @@ namespace PTLite.Launcher
 				{
 					if (string.IsNullOrWhiteSpace(line))
 						continue;
+					if (line.StartsWith("cancel "))
+					{
+						launcher.Cancel(line.Substring(7).Trim());
+						continue;
+					}
 					if (line.StartsWith("pick "))
 					{
 						if (!launcher.PickFile(line.Substring(5).Trim()))

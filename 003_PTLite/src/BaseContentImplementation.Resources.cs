@@ -90,9 +90,6 @@ namespace PTLite
 		/// <summary>The resource files (.p8z) of a folder the user picks: the platform has the folder picker.</summary>
 		public abstract void GetLocalResources(Action<List<ResourceInfo>> resourcesCallback);
 
-		/// <summary>True when a project or resource of this name is on the device.</summary>
-		public virtual bool IsPresent(string project) => ScrTextCollection.IsPresent(project);
-
 		/// <summary>
 		/// Installs a resource of the folder <see cref="GetLocalResources"/> last listed (a dictionary into the dictionaries
 		/// folder); false when it has no such resource or the installation didn't take.

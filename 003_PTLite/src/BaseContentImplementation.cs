@@ -616,37 +616,12 @@ namespace PTLite
 		#endregion
 
 		#region later jobs
-		public virtual List<RepoInfo> GetInternetRepos() => throw new NotImplementedException("J33");
-
-		public virtual List<RepoInfo> GetUSBRepos() => throw new NotImplementedException("J33");
-
-		public virtual List<RepoInfo> GetSDCardRepos() => throw new NotImplementedException("J33");
-
-		public virtual List<RepoInfo> GetWiFiRepos(string serverAddress, System.Func<bool> isCanceled, System.Action handleRejectedConnection) => throw new NotImplementedException("J33");
-
-		public virtual bool GetRepo(string project, string source) => throw new NotImplementedException("J33");
-
-		public virtual void EndGetRepos() => throw new NotImplementedException("J33");
 
 		public virtual bool IsBookInCompletedStage(string project, string book, ReadOnlyLockStateJSON readonlyLockState) => throw new NotImplementedException("J29");
-
-		public virtual string GetVersionedProjectUsfm(string project, string book, string chapter, int rev) => throw new NotImplementedException("J38");
-
-		public virtual string ConvertUsfmDiffToUsx(string project, string book, string chapter, string usfmBase, string usfmNew, bool addIsDominant) => throw new NotImplementedException("J38");
-
-		public virtual string GetChaptersDiff(string jsonUsxDiffRequest) => throw new NotImplementedException("J38");
 
 		public virtual void UpdateSelection(ref int start, ref int length, string before, string after) => throw new NotImplementedException();
 
 		public virtual string ConvertHtmlToUsfm(string project, string html) => throw new NotImplementedException();
-
-		public virtual void MarkPointInHistory(string projectName, string jsonCommitMessage) => throw new NotImplementedException("J37");
-
-		public virtual int GetNumberOfRevs(string projectName) => throw new NotImplementedException("J37");
-
-		public virtual HistoryEntry GetHistoryEntry(string projectName, string[] bookFilter, string[] chapterFilter, int distanceFromTip) => throw new NotImplementedException("J37");
-
-		public virtual IEnumerable<HistoryEntry> GetHistoryEntries(string projectName, string[] bookFilter, string[] chapterFilter, int distanceFromTip = 0, int maxNumberOfEntries = -1) => throw new NotImplementedException("J37");
 
 		public virtual void SaveWorkspaces(string layoutName, GlobalState gs) => throw new NotImplementedException("J47");
 
@@ -656,18 +631,7 @@ namespace PTLite
 
 		public virtual bool IsResource(string project) => throw new NotImplementedException();
 
-
-		public virtual void ImportProjectFromURL(string url) => throw new NotImplementedException("J36");
-
 		public virtual void SaveDeviceOnlyPersistedScrTextState() => throw new NotImplementedException();
-
-		public virtual string QueryOtherDevices() => throw new NotImplementedException("J35");
-
-		public virtual bool Commit(string projectName, string message) => throw new NotImplementedException("J37");
-
-		public virtual void OpenWiFiSettings() => throw new NotImplementedException("J35");
-
-		public virtual void HideSRProject(string project, bool hide) => throw new NotImplementedException("J33");
 
 		public virtual IEnumerable<System.Tuple<string, string>> GetProjectStages(string project) => throw new NotImplementedException("J29");
 
@@ -690,13 +654,6 @@ namespace PTLite
 		public virtual string ToggleParallelPassageStatus(SingleParallelPassage passage) => throw new NotImplementedException("J28");
 
 		public virtual void SaveTasks(string project) => throw new NotImplementedException("J29");
-
-
-		public virtual object GetProgressToken() => throw new NotImplementedException("J33");
-
-		public virtual void CancelProgress(object progressToken) => throw new NotImplementedException("J33");
-
-		public virtual void ResetProgress(object progressToken) => throw new NotImplementedException("J33");
 
 		public virtual GlobalState GetWorkspaces(string layoutName = "") => throw new NotImplementedException("J47");
 		#endregion

@@ -74,6 +74,6 @@ namespace PTLite.Servers
 			return (status, Encoding.UTF8.GetBytes(body));
 		}
 
-		public void Dispose() => _listener.Close();
+		public virtual void Dispose() => _listener.Close();
 	}
 }
