@@ -25,7 +25,7 @@ namespace Android.App
 		public static Context Create(string dataDir)
 		{
 			dataDir = Path.GetFullPath(dataDir);
-			Directory.CreateDirectory(dataDir);
+			Directory.CreateDirectory(Path.Combine(dataDir, "sdcard")); // the device's shared storage, always there
 			InstallApp(dataDir);
 			Context = new Application();
 			return Context;
