@@ -115,6 +115,24 @@ namespace PTLite.Launcher
 			return received;
 		}
 
+		/// <summary>
+		/// The user picks the folder at <paramref name="path"/> (a folder of the primary storage, as the device's document
+		/// provider names it) in the folder picker the app opened (request 34), or with no path cancels it; false when no
+		/// picker opens within 10 seconds.
+		/// </summary>
+		public bool PickFolder(string path)
+		{
+			Intent folder = string.IsNullOrEmpty(path) ? null : new Intent(Intent.ActionOpenDocumentTree,
+				Android.Net.Uri.Parse("content://com.android.externalstorage.documents/tree/" + Uri.EscapeDataString("primary:" + Path.GetFullPath(path))));
+			for (int waited = 0; !Android.App.Activity.AnswerWaitingRequest(folder); waited += 20)
+			{
+				if (waited > 10000)
+					return false;
+				Thread.Sleep(20);
+			}
+			return true;
+		}
+
 		/// <summary>The page's input that gets the picked files.</summary>
 		sealed class PickedFiles : Java.Lang.Object, IValueCallback
 		{

@@ -9,7 +9,9 @@ namespace PTLite.Launcher
 	/// Reads calls from standard input, one a line, as a JSON array [action, simpleData, json], and prints every script sent to the page;
 	/// at the end of the input it waits for the answers of the calls still under way.
 	/// A line "pick PATH" picks the file at PATH in the device's file picker: the one the app opened (request 33, the font
-	/// picker) if it waits, else the page's image input's; a line "cancel ID" cancels the call of that callback id.
+	/// picker) if it waits, else the page's image input's; a line "cancel ID" cancels the call of that callback id. A line "folder PATH" picks the
+	/// folder at PATH in the folder picker the app opened (request 34; "folder" alone cancels it); a line "wait" waits for the
+	/// answers of the calls under way.
 	/// </summary>
 	public static class Program
 	{
@@ -37,6 +39,17 @@ namespace PTLite.Launcher
 					{
 						if (!launcher.PickFile(line.Substring(5).Trim()))
 							Console.Error.WriteLine("the picker handed back no file");
+						continue;
+					}
+					if (line == "wait")
+					{
+						launcher.WaitForCalls();
+						continue;
+					}
+					if (line == "folder" || line.StartsWith("folder "))
+					{
+						if (!launcher.PickFolder(line.Substring(6).Trim()))
+							Console.Error.WriteLine("no folder picker is open");
 						continue;
 					}
 					try
