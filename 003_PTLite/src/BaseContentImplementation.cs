@@ -216,9 +216,12 @@ namespace PTLite
 		{
 			return ScrTextCollection.ScrTexts(includeResources ? IncludeProjects.AllAccessible : IncludeProjects.ScriptureOnly)
 				.Where(s => includeConsultantNotes || !IsNoteOnly(s))
-				.Select(s => new Project(s.Name, s.Settings.FullName, s.Name, s.Settings.FullName, s.IsResourceProject, s.Settings.LanguageName))
+				.Where(s => includeMarbleProjects || !(s is Paratext.Marble.MarbleScrText))
+				.Select(ProjectOf)
 				.ToList();
 		}
+
+		static Project ProjectOf(ScrText s) => new Project(s.Name, s.Settings.FullName, s.Name, s.Settings.FullName, s.IsResourceProject, s.Settings.LanguageName);
 
 		public virtual string GetFullName(string project) => ScrTextCollection.Find(project)?.Settings.FullName;
 
@@ -518,7 +521,7 @@ namespace PTLite
 			var extraParams = new[]
 			{
 				Tuple.Create("pane", (object)(pane ?? "")),
-				Tuple.Create("readonly", (object)(forceReadonly || !scrText.Settings.Editable)),
+				Tuple.Create("readonly", (object)(forceReadonly || !scrText.Settings.Editable || scrText.IsResourceProject)),
 				Tuple.Create("hideFootnoteCallers", (object)hidefootnoteCallers),
 			};
 			var converter = new ViewUsfmXhtmlConverterWithFallbackFont(ScriptureViewSource.Instance.GetViewByName(view), scrText,
@@ -613,18 +616,6 @@ namespace PTLite
 		#endregion
 
 		#region later jobs
-		protected void GetDBLResourcesInternal(Action<List<ResourceInfo>> resourcesCallback) => throw new NotImplementedException("J39");
-
-		protected IEnumerable<ResourceInfo> InstallResourcesCollectionToResourceInfoCollection(IEnumerable<InstallableResource> resources) =>
-			throw new NotImplementedException("J39");
-
-		public virtual void GetDBLResources(System.Action<List<ResourceInfo>> resourcesCallback) => throw new NotImplementedException("J39");
-
-		public virtual void GetLocalResources(System.Action<List<ResourceInfo>> resourcesCallback) => throw new NotImplementedException("J39");
-
-		public virtual bool InstallResource(string project) => throw new NotImplementedException("J39");
-
-		public virtual bool InstallLocalResource(string project) => throw new NotImplementedException("J39");
 
 		public virtual bool IsBookInCompletedStage(string project, string book, ReadOnlyLockStateJSON readonlyLockState) => throw new NotImplementedException("J29");
 
@@ -634,13 +625,7 @@ namespace PTLite
 
 		public virtual bool IsResource(string project) => throw new NotImplementedException();
 
-		public virtual bool IsEnhancedResource(string project) => throw new NotImplementedException("J32");
-
 		public virtual void SaveDeviceOnlyPersistedScrTextState() => throw new NotImplementedException();
-
-		public virtual string GreekTrans(string word) => throw new NotImplementedException("J30");
-
-		public virtual string HebrewTrans(string word) => throw new NotImplementedException("J30");
 
 		public virtual IEnumerable<System.Tuple<string, string>> GetProjectStages(string project) => throw new NotImplementedException("J29");
 
@@ -663,28 +648,6 @@ namespace PTLite
 		public virtual string ToggleParallelPassageStatus(SingleParallelPassage passage) => throw new NotImplementedException("J28");
 
 		public virtual void SaveTasks(string project) => throw new NotImplementedException("J29");
-
-		public virtual SLTData GetSLTData(SLTRequest request) => throw new NotImplementedException("J30");
-
-		public virtual IEnumerable<Project> GetSLTDictionaries() => throw new NotImplementedException("J31");
-
-		public virtual SLTDictionaryData GetSLTDictionaryData(string name) => throw new NotImplementedException("J31");
-
-		public virtual string GetSLTDictionaryFigure(string dictionary, string figure) => throw new NotImplementedException("J31");
-
-		public virtual IEnumerable<Project> GetEnhancedResourceProjects() => throw new NotImplementedException("J32");
-
-		public virtual IEnumerable<MarbleTokenJS> GetMarbleTokens(string project, string book, string chapter, string verse) => throw new NotImplementedException("J32");
-
-		public virtual MarbleLexicalEntryJS GetMarbleLexicalEntry(string dbkey) => throw new NotImplementedException("J32");
-
-		public virtual MarbleSourceWord FindMarbleSourceWord(string verseRefString) => throw new NotImplementedException("J32");
-
-		public virtual MarbleTokenJS FindMarbleToken(string project, string wordRef) => throw new NotImplementedException("J32");
-
-		public virtual MarbleSemanticLexicalDomainJS GetMarbleSemanticDomain(string book, string domainId) => throw new NotImplementedException("J32");
-
-		public virtual IEnumerable<MarbleSelectedSenseJS> FindMarbleDomainEntries(string book, string domainId, string languageCode) => throw new NotImplementedException("J32");
 		#endregion
 	}
 }

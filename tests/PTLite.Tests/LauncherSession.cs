@@ -62,10 +62,14 @@ namespace PTLite.Tests
 			throw new TimeoutException($"the page got no script with {text}");
 		}
 
-		/// <summary>Calls an action and returns what its success callback carries (null for null); a fail callback throws.</summary>
-		public string Call(string action, string simpleData = "", string json = "")
+		/// <summary>
+		/// Calls an action and returns what its success callback carries (null for null); a fail callback throws. The user does
+		/// <paramref name="meanwhile"/> (picks in a picker the call opens) before the answer comes.
+		/// </summary>
+		public string Call(string action, string simpleData = "", string json = "", Action meanwhile = null)
 		{
 			string id = _launcher.Call(action, simpleData, json);
+			meanwhile?.Invoke();
 			string script = WaitFor($"window.csharp.callbacks['{id}");
 			Assert.True(script.StartsWith($"window.csharp.callbacks['{id}success']"), script);
 			Match match = Regex.Match(script, @"^[^(]*\((null|true) && '((?:[^'\\]|\\.)*)'\);");
@@ -83,6 +87,9 @@ namespace PTLite.Tests
 
 		/// <summary>Picks a file for the page's image input in the device's file picker; true once the page has it.</summary>
 		public bool PickFile(string path) => _launcher.PickFile(path);
+
+		/// <summary>Picks a folder in the folder picker the app opened (null: cancels it).</summary>
+		public void PickFolder(string path) => Assert.True(_launcher.PickFolder(path), "no folder picker opened");
 
 		public void Dispose()
 		{

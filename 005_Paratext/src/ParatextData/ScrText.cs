@@ -26,13 +26,13 @@ namespace Paratext.Data
 		ScrLanguage _language;
 		ScrStylesheet _stylesheet;
 		PermissionManager _permissions;
+		ProjectFileManager _fileManager;
 		BookNames _bookNames;
 
 		public ScrText(string directory)
 		{
 			Directory = directory;
-			FileManager = new ProjectFileManager(directory);
-			Settings = new ProjectSettings(FileManager);
+			Reload();
 		}
 
 		public HexId Guid => Settings.Guid;
@@ -41,11 +41,39 @@ namespace Paratext.Data
 		public string Directory { get; }
 
 		/// <summary>The project's short name (its folder's name when the settings don't give one).</summary>
-		public string Name => Settings.Name ?? Path.GetFileName(Directory);
+		public string Name => Settings?.Name ?? Path.GetFileName(Directory);
 
-		public ProjectSettings Settings { get; }
+		public ProjectSettings Settings { get; private set; }
 
-		public ProjectFileManager FileManager { get; }
+		/// <summary>What reads the project's files (made anew when it has been set to null).</summary>
+		public ProjectFileManager FileManager => _fileManager ?? (_fileManager = CreateFileManager());
+
+		protected virtual ProjectFileManager CreateFileManager() => new ProjectFileManager(Directory);
+
+		/// <summary>Changes what reads the project's files (null: lets go of them, until they are read again).</summary>
+		public void SetFileManager(ProjectFileManager fileManager)
+		{
+			_fileManager = fileManager;
+		}
+
+		/// <summary>Reads the project's settings again (after its files changed).</summary>
+		public void Reload()
+		{
+			Settings = new ProjectSettings(FileManager);
+			_language = null;
+			_stylesheet = null;
+		}
+
+		/// <summary>Sets the books present (null: they are looked for again).</summary>
+		public void SetBooksPresent(BookSet booksPresent)
+		{
+			Settings.BooksPresentSet = booksPresent;
+		}
+
+		/// <summary>A project keeps no file open, so there is nothing to release.</summary>
+		public void Dispose()
+		{
+		}
 
 		/// <summary>The folder that holds the project's folder.</summary>
 		public string SettingsDirectory => Path.GetDirectoryName(Directory);
@@ -207,6 +235,15 @@ namespace Paratext.Data
 			}
 			FileManager.WriteAllText(Settings.BookFileName(bookNum), usfm);
 			Settings.ClearBooksPresent();
+		}
+
+		/// <summary>The text of the reference's chapter in a book's USFM, after its \c marker; "" when the book doesn't have it.</summary>
+		public static string GetChapterFromBookText(string scrTextName, VerseRef vref, string bookText)
+		{
+			List<string> chapters = SplitIntoChapters(scrTextName, vref.BookNum, bookText);
+			string chapter = vref.ChapterNum >= 1 && vref.ChapterNum <= chapters.Count ? chapters[vref.ChapterNum - 1] : "";
+			Match marker = _chapterMarker.Match(chapter);
+			return marker.Success ? chapter.Substring(marker.Index + marker.Length) : chapter;
 		}
 
 		/// <summary>
