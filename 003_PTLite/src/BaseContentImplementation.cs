@@ -92,6 +92,7 @@ namespace PTLite
 		{
 			ScrStylesheet.DefaultStylesheetDirectory = Path.Combine(Files, "paratext");
 			Paratext.Data.Terms.BiblicalTerms.ListsDirectory = Path.Combine(Files, "paratext");
+			ParatextInfo.BaseFolder = Path.Combine(Files, "paratext");
 			TraceInformation("SetupParatext for {0}",
 				string.IsNullOrEmpty(RegistrationInfo.DefaultUser.Name) ? "an unregistered user" : RegistrationInfo.DefaultUser.Name);
 		}
@@ -617,8 +618,6 @@ namespace PTLite
 
 		#region later jobs
 
-		public virtual bool IsBookInCompletedStage(string project, string book, ReadOnlyLockStateJSON readonlyLockState) => throw new NotImplementedException("J29");
-
 		public virtual void UpdateSelection(ref int start, ref int length, string before, string after) => throw new NotImplementedException();
 
 		public virtual string ConvertHtmlToUsfm(string project, string html) => throw new NotImplementedException();
@@ -626,28 +625,6 @@ namespace PTLite
 		public virtual bool IsResource(string project) => throw new NotImplementedException();
 
 		public virtual void SaveDeviceOnlyPersistedScrTextState() => throw new NotImplementedException();
-
-		public virtual IEnumerable<System.Tuple<string, string>> GetProjectStages(string project) => throw new NotImplementedException("J29");
-
-		public virtual IEnumerable<MyTaskRowBase> GetMyTasksAndChecks(string project, string book) => throw new NotImplementedException("J29");
-
-		public virtual string GetNextBookWithMyTasks(string project, string book, bool forward) => throw new NotImplementedException("J29");
-
-		public virtual MyTaskRowBase UpdateTask(string project, string book, string taskId, string action, int[] chapters) => throw new NotImplementedException("J29");
-
-		public virtual void RefreshTasksAndChecksCaches(string project, string book, string taskId) => throw new NotImplementedException("J29");
-
-		public virtual IEnumerable<ParallelPassage> GetParallelPassages(ParallelPassagesRequest request, System.Action<string, string> changeListener) => throw new NotImplementedException("J28");
-
-		public virtual string GetParallelPassage(ParallelPassageRequest request, System.Action<string, string> changeListener) => throw new NotImplementedException("J28");
-
-		public virtual string GetParallelPassageStatus(SingleParallelPassage passage) => throw new NotImplementedException("J28");
-
-		public virtual string GetOutdatedPassageDiff(SingleParallelPassage statusRequest) => throw new NotImplementedException("J28");
-
-		public virtual string ToggleParallelPassageStatus(SingleParallelPassage passage) => throw new NotImplementedException("J28");
-
-		public virtual void SaveTasks(string project) => throw new NotImplementedException("J29");
 		#endregion
 	}
 }

@@ -34,6 +34,30 @@ namespace Paratext.Data
 
 		static HashSet<char> Characters(string list) => new HashSet<char>((list ?? "").Where(c => !char.IsWhiteSpace(c)));
 
+		const string SentenceFinalPunctuation = ".!?։؟۔।॥።。！？";
+
+		/// <summary>True for punctuation that ends a sentence.</summary>
+		public static bool IsSentenceFinalPunctuation(char c) => SentenceFinalPunctuation.IndexOf(c) >= 0;
+
+		/// <summary>
+		/// The words of a text (see VerseParser), each with what follows it up to the next word: spaces included when
+		/// <paramref name="keepSpaces"/>, else trimmed; with <paramref name="keepLeading"/>, what comes before the first word is an
+		/// entry of its own with an empty word.
+		/// </summary>
+		public List<WordAndPunct> WordAndPuncts(string text, bool keepSpaces, bool keepLeading)
+		{
+			var result = new List<WordAndPunct>();
+			Linguistics.StringRange[] words = new Linguistics.VerseParser(this).ParseWords(text);
+			for (int i = -1; i < words.Length; i++)
+			{
+				int start = i < 0 ? 0 : words[i].Index + words[i].Length;
+				string punct = text.Substring(start, (i + 1 < words.Length ? words[i + 1].Index : text.Length) - start);
+				if (i >= 0 || keepLeading && punct.Length > 0)
+					result.Add(new WordAndPunct(i < 0 ? "" : words[i].Substring(text), keepSpaces ? punct : punct.Trim()));
+			}
+			return result;
+		}
+
 		public bool IsLetter(char c) => _letters.Count == 0 ? char.IsLetter(c) : _letters.Contains(c);
 
 		/// <summary>True for a letter, a combining mark or another character that forms words.</summary>
@@ -64,5 +88,19 @@ namespace Paratext.Data
 		public string ToLower(string text) => text.ToLowerInvariant();
 
 		public string ToUpper(string text) => text.ToUpperInvariant();
+	}
+
+	/// <summary>A word of a text and the punctuation that follows it.</summary>
+	public class WordAndPunct
+	{
+		public WordAndPunct(string word, string punct)
+		{
+			Word = word;
+			Punct = punct;
+		}
+
+		public string Word { get; }
+
+		public string Punct { get; }
 	}
 }

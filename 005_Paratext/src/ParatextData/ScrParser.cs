@@ -54,6 +54,15 @@ namespace Paratext.Data
 		/// <summary>The text runs of tokens of the reference's book or chapter (see <see cref="ParatextTextToken.Make"/>).</summary>
 		public List<ParatextTextToken> GetTextTokens(VerseRef vref, List<UsfmToken> tokens) => ParatextTextToken.Make(_scrText, vref, tokens);
 
+		/// <summary>The text runs of a book (chapter 0) or of one of its chapters: its notes', headings' and other text's runs when asked for.</summary>
+		public List<ParatextTextToken> GetTextTokens(int bookNum, int chapterNum, bool includeNotes, bool includeHeadings, bool includeOther)
+		{
+			var vref = new VerseRef(bookNum, chapterNum, 0, _scrText.Settings.Versification);
+			return GetTextTokens(vref, chapterNum == 0 ? GetUsfmTokens(bookNum) : GetUsfmTokens(vref, true, false)).Where(t =>
+				(includeNotes || t.TextType != TextType.NoteText) && (includeOther || t.TextType != TextType.Other) &&
+				(includeHeadings || t.TextType != TextType.Title && t.TextType != TextType.Section)).ToList();
+		}
+
 		/// <summary>The tokens of a book.</summary>
 		public List<UsfmToken> GetUsfmTokens(int bookNum) => UsfmToken.Tokenize(_scrText, bookNum, _scrText.GetText(bookNum));
 
@@ -63,6 +72,19 @@ namespace Paratext.Data
 
 		/// <summary>The text of the reference's verse (see ScrText.GetVerseText) without its markers and notes.</summary>
 		public string GetVerseText(VerseRef vref) => Linguistics.VerseParser.Markup.Replace(_scrText.GetVerseText(vref), "").Trim();
+
+		/// <summary>The verse's text as GetVerseText gives it, or "" when the book's chapters can't be told apart (a chapter number doesn't go up).</summary>
+		public string GetVerseTextSafe(VerseRef vref)
+		{
+			try
+			{
+				return GetVerseText(vref);
+			}
+			catch (ChapterizationException)
+			{
+				return "";
+			}
+		}
 
 		/// <summary>The verses of a book's or chapter's tokens, in order.</summary>
 		private IEnumerable<VerseTokens> Verses(List<UsfmToken> tokens, int bookNum)

@@ -124,7 +124,15 @@ namespace Paratext.Data
 		public BookSet BooksPresentSet => Settings.BooksPresentSet;
 
 		/// <summary>Who may edit what in the project (its users file).</summary>
-		public PermissionManager Permissions => _permissions ?? (_permissions = new ProjectPermissionManager(this));
+		public ProjectPermissionManager Permissions => (ProjectPermissionManager)(_permissions ?? (_permissions = new ProjectPermissionManager(this)));
+
+		ProjectProgress.ProjectProgressInfo _progress;
+
+		/// <summary>The project's plan and its progress (its ProjectProgress.xml).</summary>
+		public ProjectProgress.ProjectProgressInfo Progress => _progress ?? (_progress = ProjectProgress.ProjectProgressInfo.Load(this));
+
+		/// <summary>The last chapter of a book that users may be given to edit: the versification's last.</summary>
+		public int GetLastChapterEditableByAnyUser(int bookNum) => Settings.Versification.GetLastChapter(bookNum);
 
 		/// <summary>The project's text cut into verses.</summary>
 		public ScrParser Parser => new ScrParser(this);

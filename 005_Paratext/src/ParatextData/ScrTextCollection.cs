@@ -82,8 +82,12 @@ namespace Paratext.Data
 
 		public static bool IsPresent(string name) => Find(name) != null;
 
+		/// <summary>The project with this name (not a resource unless <paramref name="includeResources"/>), or null.</summary>
+		public static ScrText Find(string name, bool includeResources) =>
+			Find(name) is ScrText scrText && (includeResources || !scrText.IsResourceProject) ? scrText : null;
+
 		/// <summary>True when there is a project of this name (or a resource, with includeResources).</summary>
-		public static bool IsPresent(string name, bool includeResources) => Find(name) is ScrText scrText && (includeResources || !scrText.IsResourceProject);
+		public static bool IsPresent(string name, bool includeResources) => Find(name, includeResources) != null;
 
 		/// <summary>Puts a project (or resource) in the list, in place of one of its name.</summary>
 		public static void Add(ScrText scrText)

@@ -17,6 +17,15 @@ namespace Paratext.Data
 
 		public static WriteScope ProjectText(ScrText project, int bookNum = 0) => new WriteScope(project, bookNum);
 
+		/// <summary>Every project's text (no project named).</summary>
+		public static WriteScope AllProjects() => new WriteScope(null, 0);
+
+		/// <summary>One file of a project's folder.</summary>
+		public static WriteScope ProjectFile(ScrText project, string fileName) => new WriteScope(project, 0) { LastPathPart = fileName };
+
+		/// <summary>The file the scope covers (null for a project's text).</summary>
+		public string LastPathPart { get; private set; }
+
 		public ScrText Project { get; }
 
 		public int BookNum { get; }
@@ -85,6 +94,19 @@ namespace Paratext.Data
 		{
 			lock (_changeListeners)
 				_changeListeners.Add(listener);
+		}
+
+		/// <summary>Adds a listener that hears of the write scopes within <paramref name="scope"/> (all projects when it names
+		/// none) whose lock is released, before the other listeners when it has <paramref name="priority"/>.</summary>
+		public void AddPriorityChangeListener(Action<WriteLock, WriteScope> listener, bool priority, WriteScope scope)
+		{
+			Action<WriteLock, WriteScope> filtered = (writeLock, written) =>
+			{
+				if (scope.Project == null || scope.Project == written.Project)
+					listener(writeLock, written);
+			};
+			lock (_changeListeners)
+				_changeListeners.Insert(priority ? 0 : _changeListeners.Count, filtered);
 		}
 
 		public void RemoveChangeListener(Action<WriteLock, WriteScope> listener)

@@ -64,7 +64,7 @@ namespace PtxUtils
 		/// Calls <paramref name="function"/> up to <paramref name="tries"/> times, waiting <paramref name="msBetween"/> ms
 		/// between tries, until it gives an answer (not null, no exception); default when it never does.
 		/// </summary>
-		public static T RetryFunction<T>(string reason, Func<T> function, int tries, int msBetween = 100) where T : class
+		public static T RetryFunction<T>(string reason, Func<T> function, int tries = 3, int msBetween = 100) where T : class
 		{
 			for (int i = 1; i <= tries; i++)
 			{

@@ -18,6 +18,11 @@ namespace PtxUtils
 				return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
 		}
 
+		/// <summary>The object an XML file describes.</summary>
+		public static T GetXml<T>(string path) where T : new() => FromXmlString<T>(File.ReadAllText(path));
+
+		public static XmlSerializer CreateXmlSerializer(System.Type type) => new XmlSerializer(type);
+
 		/// <summary>Serializes <paramref name="obj"/> to an XML file at <paramref name="path"/>, creating its folder.</summary>
 		public static void SetXml(object obj, string path)
 		{

@@ -8,6 +8,10 @@ namespace PtxUtils
 	/// <summary>Helpers for strings.</summary>
 	public static class StringUtils
 	{
+		/// <summary>The text with each character that can't stand in a CSS class name (other than a letter, digit, '-' or '_') made '_'.</summary>
+		public static string ToSafeText(this string text) =>
+			new string((text ?? "").Select(c => char.IsLetterOrDigit(c) || c == '-' || c == '_' ? c : '_').ToArray());
+
 		public const string Cr = "\r";
 
 		public const string Lf = "\n";

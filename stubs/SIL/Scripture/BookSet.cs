@@ -28,5 +28,11 @@ namespace SIL.Scripture
 		public int FirstSelectedBookNum => _bookNums.Count == 0 ? 0 : _bookNums.Min;
 
 		public bool IsSelected(int bookNum) => _bookNums.Contains(bookNum);
+
+		/// <summary>The first selected book after the book (the book itself when none is).</summary>
+		public int NextSelected(int bookNum) => _bookNums.Where(b => b > bookNum).DefaultIfEmpty(bookNum).First();
+
+		/// <summary>The last selected book before the book (the book itself when none is).</summary>
+		public int PreviousSelected(int bookNum) => _bookNums.Where(b => b < bookNum).DefaultIfEmpty(bookNum).Last();
 	}
 }

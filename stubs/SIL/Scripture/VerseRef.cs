@@ -300,6 +300,9 @@ namespace SIL.Scripture
 
 		public override string ToString() => IsDefault ? "" : Book + " " + Chapter + ":" + Verse;
 
+		/// <summary>The reference as text (as ToString gives it).</summary>
+		public string Text => ToString();
+
 		public static bool operator ==(VerseRef a, VerseRef b) => a.Equals(b);
 
 		public static bool operator !=(VerseRef a, VerseRef b) => !a.Equals(b);

@@ -76,7 +76,7 @@ namespace Paratext.Checking
 		/// <summary>
 		/// Gets the read-only enumeration of the available basic checks.  They are in the order of the checks menu.
 		/// </summary>
-		public static IEnumerable<ScriptureCheckBase> AvailableChecks
+		public static List<ScriptureCheckBase> AvailableChecks
 		{
 			get { return basicChecksList; }
 		}

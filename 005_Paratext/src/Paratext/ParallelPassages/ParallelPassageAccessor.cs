@@ -9,7 +9,6 @@ using PtxUtils;
 using SIL.Scripture;
 using ParallelPassageVerseRef = SIL.Scripture.VerseRef;
 using ParallelPassageSetXml = global::Paratext.ParallelPassages.ParallelPassageSet;
-using FourthParallelPassageReferenceXml = global::Paratext.ParallelPassages.FourthParallelPassageReference;
 using ParallelPassageReferenceXml = global::Paratext.ParallelPassages.ParallelPassageReference;
 
 namespace Paratext.ParallelPassages

@@ -5,7 +5,6 @@ using Paratext.Data.ParallelPassages;
 using SIL.Scripture;
 using ParallelPassageVerseRef = SIL.Scripture.VerseRef;
 using ParallelPassageSetXml = global::Paratext.ParallelPassages.ParallelPassageSet;
-using FourthParallelPassageReferenceXml = global::Paratext.ParallelPassages.FourthParallelPassageReference;
 using ParallelPassageReferenceXml = global::Paratext.ParallelPassages.ParallelPassageReference;
 
 namespace Paratext.ParallelPassages

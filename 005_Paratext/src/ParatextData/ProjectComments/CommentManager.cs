@@ -86,6 +86,12 @@ namespace Paratext.Data.ProjectComments
 
 		/// <summary>True for a note about a word's spelling (it has the spelling tag).</summary>
 		public bool IsSpellingNote => TagIds.Contains(CommentTags.SpellingTagId);
+
+		/// <summary>The biblical term a note is about (its BiblicalTerm attribute), or null.</summary>
+		public string BiblicalTermId => Comments[0].Attribute("BiblicalTerm");
+
+		/// <summary>True for a note about a biblical term's rendering.</summary>
+		public bool IsBTNote => BiblicalTermId != null;
 	}
 
 	/// <summary>
@@ -148,6 +154,10 @@ namespace Paratext.Data.ProjectComments
 
 		/// <summary>The threads that match.</summary>
 		public IEnumerable<CommentThread> FindThreads(Func<CommentThread, bool> match) => Threads.Where(match).ToList();
+
+		/// <summary>The threads that match, deleted ones among them when <paramref name="includeDeleted"/> (PTLite's notes files
+		/// hold no deleted comments, so none is left out).</summary>
+		public IEnumerable<CommentThread> FindThreads(Func<CommentThread, bool> match, bool includeDeleted) => FindThreads(match);
 
 		/// <summary>The thread with this id, or null.</summary>
 		public CommentThread FindThread(string threadId) => Threads.FirstOrDefault(t => t.Id == threadId);

@@ -31,6 +31,9 @@ namespace Paratext.Data.ProjectFileAccess
 		/// <summary>The full path of a figure of the project (its figures folder holds them).</summary>
 		public virtual string MakeSureFigureIsAccessible(string figName) => Path.Combine(FiguresDirectory, figName);
 
+		/// <summary>Whether the project's files may be written (a resource's may not).</summary>
+		public bool IsWritable => !(this is ZippedProjectFileManagerBase);
+
 		public virtual DateTime GetLastWriteTime(string fileName) => File.GetLastWriteTimeUtc(Path.Combine(Directory, fileName));
 
 		/// <summary>The names of the files of the project's folder (not its subfolders) that match a pattern such as "*.font".</summary>

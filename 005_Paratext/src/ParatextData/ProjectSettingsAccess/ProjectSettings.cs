@@ -85,6 +85,9 @@ namespace Paratext.Data.ProjectSettingsAccess
 		public LanguageId LanguageID =>
 			new LanguageId(string.Join("-", (GetSetting("LanguageIsoCode") ?? "").Split(':').Where(part => part.Length > 0)));
 
+		/// <summary>The project whose language the project's interlinear glosses are in (none when it isn't set up).</summary>
+		public string InterlinearModelText => GetSetting("InterlinearModelText");
+
 		/// <summary>The biblical terms list of the project (the BiblicalTermsListSetting setting), one of the shipped lists; BiblicalTerms.xml without one.</summary>
 		public string BiblicalTermsListInfo => GetSetting("BiblicalTermsListSetting", "BiblicalTerms.xml");
 
@@ -151,6 +154,10 @@ namespace Paratext.Data.ProjectSettingsAccess
 				postPart;
 		}
 
+		/// <summary>A book's file name, or with <paramref name="fullPath"/> its path in the project's folder.</summary>
+		public string BookFileName(int bookNum, bool fullPath) =>
+			fullPath ? System.IO.Path.Combine(_fileManager.Directory, BookFileName(bookNum)) : BookFileName(bookNum);
+
 		/// <summary>
 		/// A book's two-character file number: 01-39 for the Old Testament, the book number + 1 from Matthew on (41-67 for the
 		/// New Testament, 68 on for the books after it); from 100 on the tens are a letter (A0 is 100, B0 110).
@@ -210,6 +217,8 @@ namespace Paratext.Data.ProjectSettingsAccess
 
 		/// <summary>The project this one is made from, when it is on the device.</summary>
 		public ScrText BaseScrText => ScrTextCollection.Find(BaseProjectName);
+
+		public bool BaseTranslationExists => BaseScrText != null;
 	}
 
 	/// <summary>How a project's book files are encoded: compares as its code page number.</summary>

@@ -97,13 +97,13 @@ namespace Paratext.Data.Repository
 		/// <summary>True when the working folder has changes not committed.</summary>
 		public bool HasUncommittedChanges(string repository) => !IsRepository(repository) || Run(repository, "status").Length > 0;
 
-		/// <summary>The repository's revisions, newest first.</summary>
-		public List<HgRevision> GetRevisions(string repository)
+		/// <summary>The repository's revisions (those <paramref name="revisions"/> names, all when null), newest first.</summary>
+		public List<HgRevision> GetRevisions(string repository, string revisions = null)
 		{
 			if (!IsRepository(repository))
 				return new List<HgRevision>();
-			string template = "{rev}\x1f{p1rev} {p2rev}\x1f{date|hgdate}\x1f{author}\x1f{files % '{file}\x1d'}\x1f{desc}\x1e";
-			string log = Run(repository, $"log --template {Quote(template)}");
+			string template = "{rev}\x1f{p1rev} {p2rev}\x1f{date|hgdate}\x1f{author}\x1f{files % '{file}\x1d'}\x1f{desc}\x1f{node}\x1e";
+			string log = Run(repository, "log " + (revisions == null ? "" : "-r " + revisions + " ") + $"--template {Quote(template)}");
 			return log.Split(new[] { RecordSeparator }, StringSplitOptions.RemoveEmptyEntries).Select(record =>
 			{
 				string[] fields = record.Split(FieldSeparator);
@@ -116,8 +116,28 @@ namespace Paratext.Data.Repository
 					User = fields[3],
 					Files = fields[4].Split(new[] { '\x1d' }, StringSplitOptions.RemoveEmptyEntries),
 					Summary = fields[5],
+					Id = fields[6],
 				};
 			}).ToList();
+		}
+
+		/// <summary>The revisions the working folder's files stand on (none before the first commit).</summary>
+		public List<HgRevision> GetParents(string repository) => GetRevisions(repository, ".").Where(r => r.Number >= 0).ToList();
+
+		/// <summary>How a file of the working folder differs from its parent revision (Changed: modified).</summary>
+		public enum FileStatus
+		{
+			Modified = 0, Changed = 0, Added = 1, Removed = 2, Missing = 3, Unknown = 4
+		}
+
+		/// <summary>The files of the working folder that differ from its parent revision (hg status's codes M, A, R, ! and ?, in
+		/// the order of FileStatus), by their names in the folder; every file, unknown, in a folder that isn't a repository yet.</summary>
+		public Dictionary<string, FileStatus> GetStatuses(string repository)
+		{
+			if (!IsRepository(repository))
+				return Directory.GetFiles(repository).ToDictionary(Path.GetFileName, file => FileStatus.Unknown);
+			return Run(repository, "status").Split('\n', StringSplitOptions.RemoveEmptyEntries).Where(line => line.Length > 2 && "MAR!?".Contains(line[0]))
+				.ToDictionary(line => line.Substring(2).TrimEnd('\r'), line => (FileStatus)"MAR!?".IndexOf(line[0]));
 		}
 
 		/// <summary>A text file as it was at a revision (its bytes read as UTF-8).</summary>
@@ -251,6 +271,25 @@ namespace Paratext.Data.Repository
 
 		/// <summary>The files the changeset changed.</summary>
 		public string[] Files { get; set; }
+
+		/// <summary>The changeset's id (its node).</summary>
+		public string Id { get; set; }
+
+		public DateTimeOffset CommitTimeStamp => Date;
+	}
+
+	/// <summary>A repository's revisions, found by their id.</summary>
+	public class HgRevisionCollection
+	{
+		readonly Dictionary<string, HgRevision> _revisions;
+
+		public HgRevisionCollection(IEnumerable<HgRevision> revisions)
+		{
+			_revisions = revisions.ToDictionary(r => r.Id);
+		}
+
+		/// <summary>The revision with the id, or null.</summary>
+		public HgRevision this[string id] => id != null && _revisions.TryGetValue(id, out HgRevision revision) ? revision : null;
 	}
 
 	/// <summary>hg failed; the message is what it said (its "abort:" line when it has one).</summary>

@@ -24,5 +24,14 @@ namespace Paratext.Data.Repository
 
 		/// <summary>Commits the project's changes with a message (the repository is made at the first commit); false when nothing changed.</summary>
 		public bool Commit(string message) => Hg.Default.Commit(Repository, User, message);
+
+		/// <summary>Commits as <see cref="Commit(string)"/> does (the flags of a desktop commit change nothing here).</summary>
+		public bool Commit(string message, bool flag1, bool flag2) => Commit(message);
+	}
+
+	/// <summary>Gives the versioned text of a project.</summary>
+	public static class VersioningManager
+	{
+		public static VersionedText Get(ScrText scrText) => new VersionedText(scrText);
 	}
 }

@@ -35,7 +35,16 @@ namespace Paratext.Data.Terms
 			}
 		}
 
+		/// <summary>The list a project's settings name.</summary>
+		public static BiblicalTerms GetBiblicalTerms(ProjectSettingsAccess.ProjectSettings settings) => GetBiblicalTerms(settings.BiblicalTermsListInfo);
+
+		/// <summary>Whether the list the project's settings name is here.</summary>
+		public static bool ListExists(ScrText scrText) => File.Exists(Path.Combine(ListsDirectory, scrText.Settings.BiblicalTermsListInfo));
+
 		public IEnumerable<Term> Terms { get; }
+
+		/// <summary>The term with this id, or null.</summary>
+		public Term GetIfPresent(string id) => Terms.FirstOrDefault(t => t.Id == id);
 	}
 
 	/// <summary>A biblical term: a lemma of the original text and the verses it stands in.</summary>

@@ -15,6 +15,9 @@ namespace Paratext.Data.Users
 
 		public string RegistrationCode { get; }
 
+		/// <summary>The name of the user registered on this device (empty when none is).</summary>
+		public static string UserName => DefaultUser.Name;
+
 		/// <summary>
 		/// The user registered on this device, from the settings (DataSettings&lt;IParatextDataSettings&gt;);
 		/// an unregistered device gives a user with empty name and code.

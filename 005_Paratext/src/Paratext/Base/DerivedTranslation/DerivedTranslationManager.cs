@@ -32,6 +32,14 @@ namespace Paratext.Base.DerivedTranslation
 		/// Creates a new instance of the DerivedTranslationManager
 		/// </summary>
 		/// <exception cref="ArgumentException">Thrown when the scripture text passed has no base Scripture text</exception>
+		public DerivedTranslationManager(ScrText derivedScrText) : this(derivedScrText, null)
+		{
+		}
+
+		/// <summary>
+		/// Creates a new instance of the DerivedTranslationManager
+		/// </summary>
+		/// <exception cref="ArgumentException">Thrown when the scripture text passed has no base Scripture text</exception>
 		public DerivedTranslationManager(ScrText derivedScrText, object usfmPane)
 		{
 			baseScrText = derivedScrText.Settings.TranslationInfo.BaseScrText;
