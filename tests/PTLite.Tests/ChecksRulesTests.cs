@@ -9,14 +9,16 @@ using Xunit;
 
 namespace PTLite.Tests
 {
-	/// <summary>In the launcher's collection: the shipped stylesheet's and versifications' folder, which the program sets, are the test's own here.</summary>
-	[Collection("Launcher")]
-	public class ChecksRulesTests : IDisposable
+	/// <summary>
+	/// Rule tests on a project folder of their own, in the launcher's collection: the shipped stylesheet's and versifications'
+	/// folder, which the program sets, are the test's own here.
+	/// </summary>
+	public abstract class ProjectFolderRulesTests : IDisposable
 	{
-		readonly string _folder = Path.Combine(Path.GetTempPath(), "ptlite-checks-" + Guid.NewGuid().ToString("N"));
+		protected readonly string _folder = Path.Combine(Path.GetTempPath(), "ptlite-rules-" + Guid.NewGuid().ToString("N"));
 		readonly Versification.Table _versifications = Versification.Table.Implementation;
 
-		public ChecksRulesTests()
+		protected ProjectFolderRulesTests()
 		{
 			Directory.CreateDirectory(_folder);
 			ScrStylesheet.DefaultStylesheetDirectory = Path.Combine(AppContext.BaseDirectory, "Assets", "paratext");
@@ -28,7 +30,11 @@ namespace PTLite.Tests
 			Versification.Table.Implementation = _versifications;
 			Directory.Delete(_folder, true);
 		}
+	}
 
+	[Collection("Launcher")]
+	public class ChecksRulesTests : ProjectFolderRulesTests
+	{
 		/// <summary>A project with Ruth 1 of the verses given, its valid characters and punctuation listed.</summary>
 		ScrText Project(string verses)
 		{

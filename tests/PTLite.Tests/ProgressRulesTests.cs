@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Paratext.Data;
 using Paratext.Data.ParallelPassages;
@@ -10,26 +9,9 @@ using Xunit;
 
 namespace PTLite.Tests
 {
-	/// <summary>In the launcher's collection: the shipped stylesheet's and versifications' folder, which the program sets, are the test's own here.</summary>
 	[Collection("Launcher")]
-	public class ProgressRulesTests : IDisposable
+	public class ProgressRulesTests : ProjectFolderRulesTests
 	{
-		readonly string _folder = Path.Combine(Path.GetTempPath(), "ptlite-progress-" + Guid.NewGuid().ToString("N"));
-		readonly Versification.Table _versifications = Versification.Table.Implementation;
-
-		public ProgressRulesTests()
-		{
-			Directory.CreateDirectory(_folder);
-			ScrStylesheet.DefaultStylesheetDirectory = Path.Combine(AppContext.BaseDirectory, "Assets", "paratext");
-			Versification.Table.Implementation = new ModelRulesTests.FolderVersificationTable(ScrStylesheet.DefaultStylesheetDirectory);
-		}
-
-		public void Dispose()
-		{
-			Versification.Table.Implementation = _versifications;
-			Directory.Delete(_folder, true);
-		}
-
 		ScrText Project(string book, string usfm, string plan = "<ProjectProgress />")
 		{
 			File.WriteAllText(Path.Combine(_folder, "Settings.xml"), "<ScriptureText><Name>PRR</Name><LanguageIsoCode>en:::</LanguageIsoCode><Versification>4</Versification>" +
