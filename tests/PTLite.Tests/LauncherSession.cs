@@ -9,7 +9,8 @@ using Xunit;
 namespace PTLite.Tests
 {
 	/// <summary>
-	/// The program started by the launcher's own start code on a temporary device folder, with what it sends to the page.
+	/// The program started by the launcher's own start code on a temporary device folder, with what it sends to the page;
+	/// the registry and the feedback service are their stand-ins, unless a test points the program elsewhere first.
 	/// </summary>
 	public sealed class LauncherSession : IDisposable
 	{
@@ -22,6 +23,8 @@ namespace PTLite.Tests
 			DeviceDir = Path.Combine(Path.GetTempPath(), "ptlite-test-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(DeviceDir);
 			prepareDevice?.Invoke(DeviceDir);
+			if (Environment.GetEnvironmentVariable(Paratext.Data.InternetAccess.RegistryServerVariable) == null)
+				StandIns.PointTheProgramAtThem();
 			_launcher = Launcher.Launcher.Start(DeviceDir, _scripts.Add);
 			WaitFor("window.readyDone();");
 		}

@@ -71,7 +71,6 @@ namespace PTLite.Tests
 		[Fact]
 		public void DigitalBibleLibraryStopsAtTheRegistrysRefusal()
 		{
-			StandIns.PointTheProgramAtThem();
 			string folder = Path.Combine(Path.GetTempPath(), "ptlite-dbl-" + System.Guid.NewGuid().ToString("N"));
 			MakeResource(Path.Combine(folder, "WEBR.p8z"), Settings("WEBR"), ("41MATWEBR.SFM", Matthew));
 			using (var dbl = new DblServer(0, folder))

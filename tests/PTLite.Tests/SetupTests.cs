@@ -29,11 +29,6 @@ namespace PTLite.Tests
 	[Collection("Launcher")]
 	public class SetupTests
 	{
-		public SetupTests()
-		{
-			StandIns.PointTheProgramAtThem();
-		}
-
 		[Fact]
 		public void J40_ANewProjectGetsItsBooks_AndItsSettingsAreChangedAndReadBack()
 		{
