@@ -4,7 +4,30 @@ namespace PTLite
 {
 	public class AsyncResult
 	{
-		public event Action<bool, string, string, string> Completed = (a, b, e, m) => { };
+		Action<bool, string, string, string> _completed = (a, b, e, m) => { };
+		string _stackTrace, _exceptionName;
+
+		/// <summary>Raised when the result completes; a handler added after that is called at once, so no caller misses it.</summary>
+		public event Action<bool, string, string, string> Completed
+		{
+			add
+			{
+				lock (this)
+				{
+					if (!IsComplete)
+					{
+						_completed += value;
+						return;
+					}
+				}
+				value (IsSuccess, Result, _stackTrace, _exceptionName);
+			}
+			remove
+			{
+				lock (this)
+					_completed -= value;
+			}
+		}
 		public event Action<string> Cancel = (a) => { };
 		public bool IsComplete { get; private set; }
 		public bool IsSuccess { get; private set; }
@@ -13,18 +36,26 @@ namespace PTLite
 
 		public void Success (string result = null)
 		{
-			Result = result;
-			IsSuccess = true;
-			IsComplete = true;
-			Completed (true, result, null, null);
+			lock (this)
+			{
+				Result = result;
+				IsSuccess = true;
+				IsComplete = true;
+			}
+			_completed (true, result, null, null);
 		}
 
 		public void Fail (string failMessage = null, string stackTrace = null, string exceptionName = null)
 		{
-			Result = failMessage;
-			IsSuccess = false;
-			IsComplete = true;
-			Completed (false, failMessage, stackTrace, exceptionName);
+			lock (this)
+			{
+				Result = failMessage;
+				IsSuccess = false;
+				_stackTrace = stackTrace;
+				_exceptionName = exceptionName;
+				IsComplete = true;
+			}
+			_completed (false, failMessage, stackTrace, exceptionName);
 		}
 
 		public void RequestCancel (string cancelId)
