@@ -142,7 +142,7 @@ namespace Paratext.Data.Repository
 
 		/// <summary>A text file as it was at a revision (its bytes read as UTF-8).</summary>
 		public string GetTextFileRevision(string repository, string rev, string fileName) =>
-			Cat(repository, rev, fileName, () => Run(repository, $"cat -r {rev} {Quote(fileName)}", 1));
+			Cat(repository, rev, fileName, $"cat -r {rev} {Quote(fileName)}").StandardOutput;
 
 		/// <summary>A file's bytes as they were at a revision.</summary>
 		public byte[] GetFileRevision(string repository, string rev, string fileName)
@@ -150,11 +150,8 @@ namespace Paratext.Data.Repository
 			string outputFile = Path.GetTempFileName();
 			try
 			{
-				return Cat(repository, rev, fileName, () =>
-				{
-					Run(repository, $"cat -r {rev} -o {Quote(outputFile)} {Quote(fileName)}", 1);
-					return File.ReadAllBytes(outputFile);
-				});
+				Cat(repository, rev, fileName, $"cat -r {rev} -o {Quote(outputFile)} {Quote(fileName)}");
+				return File.ReadAllBytes(outputFile);
 			}
 			finally
 			{
@@ -162,11 +159,13 @@ namespace Paratext.Data.Repository
 			}
 		}
 
-		T Cat<T>(string repository, string rev, string fileName, Func<T> cat)
+		/// <summary>Runs hg cat; its exit code 1 says the file is not in the revision.</summary>
+		BaseHgExeRunner Cat(string repository, string rev, string fileName, string args)
 		{
-			if (!GetFilesAvailableAtRevision(repository, rev).Contains(fileName))
+			BaseHgExeRunner runner = Execute(repository, args, 1);
+			if (runner.ExitCode == 1)
 				throw new HgFileNotFoundException(fileName, rev);
-			return cat();
+			return runner;
 		}
 
 		/// <summary>The files of the repository at a revision.</summary>
