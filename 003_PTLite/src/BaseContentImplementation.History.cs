@@ -54,7 +54,7 @@ namespace PTLite
 				{
 					changedBooks = changedBooks.Intersect(wantedBooks).ToList();
 					if (changedBooks.Count == 0 || (wantedChapters != null && wantedChapters.Count > 0 &&
-						!changedBooks.Any(book => wantedChapters.Any(chapter => ChapterChanged(versionedText, revision, book, chapter)))))
+						!ChaptersChanged(versionedText, revision, changedBooks, wantedChapters)))
 						return null;
 				}
 				return new HistoryEntry
@@ -69,11 +69,16 @@ namespace PTLite
 			return (maxNumberOfEntries < 0 ? entries : entries.Take(maxNumberOfEntries)).ToList();
 		}
 
-		static bool ChapterChanged(VersionedText versionedText, HgRevision revision, int book, int chapter)
+		/// <summary>Whether the revision changed one of the chapters of one of the books (each book read once a side).</summary>
+		static bool ChaptersChanged(VersionedText versionedText, HgRevision revision, List<int> books, List<int> chapters)
 		{
-			var verseRef = new VerseRef(book, chapter, 1, versionedText.ScrText.Settings.Versification);
 			IGetText before = revision.Parents.Length == 0 ? new EmptyIGetText() : new VersionGetText(versionedText, revision.Parents[0].ToString());
-			return new VersionGetText(versionedText, revision.Number.ToString()).GetText(verseRef, true, false) != before.GetText(verseRef, true, false);
+			IGetText after = new VersionGetText(versionedText, revision.Number.ToString());
+			return books.Any(book => chapters.Any(chapter =>
+			{
+				var verseRef = new VerseRef(book, chapter, 1, versionedText.ScrText.Settings.Versification);
+				return after.GetText(verseRef, true, false) != before.GetText(verseRef, true, false);
+			}));
 		}
 
 		/// <summary>A project's text at a revision: -1 is the working folder, a revision it doesn't have an empty text.</summary>
