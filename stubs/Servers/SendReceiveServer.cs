@@ -31,7 +31,8 @@ namespace PTLite.Servers
 			_stopSignals = new[] { PosixSignal.SIGTERM, PosixSignal.SIGINT }.Select(signal => PosixSignalRegistration.Create(signal, context => Dispose())).ToArray();
 		}
 
-		static string Hg(string folder, string args)
+		/// <summary>Runs Debian's hg in a folder and returns what it printed.</summary>
+		public static string Hg(string folder, string args)
 		{
 			using (Process hg = Process.Start(new ProcessStartInfo("hg", args) { WorkingDirectory = folder, RedirectStandardOutput = true, RedirectStandardError = true }))
 			{

@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using PTLite.Servers;
 using Xunit;
 
 namespace PTLite.Tests
@@ -139,26 +140,15 @@ namespace PTLite.Tests
 			throw new TimeoutException("the peer's page got no " + text);
 		}
 
-		/// <summary>Runs Debian's hg in a folder and returns what it printed.</summary>
-		static string Hg(string folder, string args)
-		{
-			using (Process hg = Process.Start(new ProcessStartInfo("hg", args) { WorkingDirectory = folder, RedirectStandardOutput = true }))
-			{
-				string output = hg.StandardOutput.ReadToEnd();
-				hg.WaitForExit();
-				return output;
-			}
-		}
-
 		[Fact]
 		public void AProjectComesFromAMercurialUrlAndAUrlWithoutOneIsRefused()
 		{
 			string served = TempFolder();
 			HistoryTests.MakeProject(served);
 			string repository = Path.Combine(served, "files", "Paratext8Projects", "P"), pidFile = Path.Combine(served, "hg.pid");
-			Hg(repository, "init");
-			Hg(repository, "commit -A -u tester -m first");
-			string port = Regex.Match(Hg(repository, $"serve -d -a 127.0.0.1 -p 0 --pid-file \"{pidFile}\""), @":(\d+)\)").Groups[1].Value;
+			SendReceiveServer.Hg(repository, "init");
+			SendReceiveServer.Hg(repository, "commit -A -u tester -m first");
+			string port = Regex.Match(SendReceiveServer.Hg(repository, $"serve -d -a 127.0.0.1 -p 0 --pid-file \"{pidFile}\""), @":(\d+)\)").Groups[1].Value;
 			try
 			{
 				using (var session = new LauncherSession())
