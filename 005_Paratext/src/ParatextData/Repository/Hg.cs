@@ -55,7 +55,7 @@ namespace Paratext.Data.Repository
 			BaseHgExeRunner runner = CreateRunner(repository);
 			runner.RunHg(args);
 			if (runner.ExitCode != 0 && !allowedExitCodes.Contains(runner.ExitCode))
-				throw new HgException(runner.ExitCode, runner.StandardError);
+				throw new HgException(runner.StandardError);
 			return runner;
 		}
 
@@ -248,7 +248,7 @@ namespace Paratext.Data.Repository
 			string output = Run(repository, $"serve -d -a 127.0.0.1 -p 0 --pid-file {Quote(pidFile)} --config web.push_ssl=False --config web.allow-push=*");
 			Match port = Regex.Match(output, @"bound to [^:]+:(\d+)");
 			if (!port.Success)
-				throw new HgException(0, output);
+				throw new HgException(output);
 			return $"http://127.0.0.1:{port.Groups[1].Value}/";
 		}
 	}
@@ -294,13 +294,10 @@ namespace Paratext.Data.Repository
 	/// <summary>hg failed; the message is what it said (its "abort:" line when it has one).</summary>
 	public class HgException : Exception
 	{
-		public HgException(int exitCode, string message)
+		public HgException(string message)
 			: base(message.Split('\n').FirstOrDefault(line => line.StartsWith("abort:"))?.Trim() ?? message.Trim())
 		{
-			ExitCode = exitCode;
 		}
-
-		public int ExitCode { get; }
 	}
 
 	/// <summary>A file is not in the repository at a revision.</summary>
