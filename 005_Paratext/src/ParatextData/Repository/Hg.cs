@@ -55,7 +55,7 @@ namespace Paratext.Data.Repository
 			BaseHgExeRunner runner = CreateRunner(repository);
 			runner.RunHg(args);
 			if (runner.ExitCode != 0 && !allowedExitCodes.Contains(runner.ExitCode))
-				throw new HgException(runner.ExitCode, runner.StandardError);
+				throw new HgException(runner.StandardError);
 			return runner;
 		}
 
@@ -142,7 +142,7 @@ namespace Paratext.Data.Repository
 
 		/// <summary>A text file as it was at a revision (its bytes read as UTF-8).</summary>
 		public string GetTextFileRevision(string repository, string rev, string fileName) =>
-			Cat(repository, rev, fileName, () => Run(repository, $"cat -r {rev} {Quote(fileName)}", 1));
+			Cat(repository, rev, fileName, $"cat -r {rev} {Quote(fileName)}").StandardOutput;
 
 		/// <summary>A file's bytes as they were at a revision.</summary>
 		public byte[] GetFileRevision(string repository, string rev, string fileName)
@@ -150,11 +150,8 @@ namespace Paratext.Data.Repository
 			string outputFile = Path.GetTempFileName();
 			try
 			{
-				return Cat(repository, rev, fileName, () =>
-				{
-					Run(repository, $"cat -r {rev} -o {Quote(outputFile)} {Quote(fileName)}", 1);
-					return File.ReadAllBytes(outputFile);
-				});
+				Cat(repository, rev, fileName, $"cat -r {rev} -o {Quote(outputFile)} {Quote(fileName)}");
+				return File.ReadAllBytes(outputFile);
 			}
 			finally
 			{
@@ -162,11 +159,13 @@ namespace Paratext.Data.Repository
 			}
 		}
 
-		T Cat<T>(string repository, string rev, string fileName, Func<T> cat)
+		/// <summary>Runs hg cat; its exit code 1 says the file is not in the revision.</summary>
+		BaseHgExeRunner Cat(string repository, string rev, string fileName, string args)
 		{
-			if (!GetFilesAvailableAtRevision(repository, rev).Contains(fileName))
+			BaseHgExeRunner runner = Execute(repository, args, 1);
+			if (runner.ExitCode == 1)
 				throw new HgFileNotFoundException(fileName, rev);
-			return cat();
+			return runner;
 		}
 
 		/// <summary>The files of the repository at a revision.</summary>
@@ -249,7 +248,7 @@ namespace Paratext.Data.Repository
 			string output = Run(repository, $"serve -d -a 127.0.0.1 -p 0 --pid-file {Quote(pidFile)} --config web.push_ssl=False --config web.allow-push=*");
 			Match port = Regex.Match(output, @"bound to [^:]+:(\d+)");
 			if (!port.Success)
-				throw new HgException(0, output);
+				throw new HgException(output);
 			return $"http://127.0.0.1:{port.Groups[1].Value}/";
 		}
 	}
@@ -295,13 +294,10 @@ namespace Paratext.Data.Repository
 	/// <summary>hg failed; the message is what it said (its "abort:" line when it has one).</summary>
 	public class HgException : Exception
 	{
-		public HgException(int exitCode, string message)
+		public HgException(string message)
 			: base(message.Split('\n').FirstOrDefault(line => line.StartsWith("abort:"))?.Trim() ?? message.Trim())
 		{
-			ExitCode = exitCode;
 		}
-
-		public int ExitCode { get; }
 	}
 
 	/// <summary>A file is not in the repository at a revision.</summary>
