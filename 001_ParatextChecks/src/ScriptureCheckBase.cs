@@ -38,6 +38,10 @@ namespace Paratext.Checks
 
 		protected void Record(IRecordCheckError recordError, ITextToken token, int offset, int length, string message, Enum<MessageId> messageId) =>
 			recordError.RecordError(token, offset, length, Type, message, messageId);
+
+		/// <summary>True when the text's <paramref name="length"/> characters from <paramref name="offset"/> stand between two word-forming characters.</summary>
+		protected static bool IsInsideWord(CharacterCategorizer categorizer, string text, int offset, int length) => offset > 0 && offset + length < text.Length &&
+			categorizer.IsWordFormingCharacter(text[offset - 1]) && categorizer.IsWordFormingCharacter(text[offset + length]);
 	}
 
 	/// <summary>

@@ -46,7 +46,7 @@ namespace Paratext.Checks.Checks
 		{
 			char c = text[i];
 			return !char.IsWhiteSpace(c) && !char.IsDigit(c) && !categorizer.IsWordFormingCharacter(c) && !(categorizer.IsWordMedialPunctuation(c) &&
-				i > 0 && i + 1 < text.Length && categorizer.IsWordFormingCharacter(text[i - 1]) && categorizer.IsWordFormingCharacter(text[i + 1]));
+				IsInsideWord(categorizer, text, i, 1));
 		}
 
 		protected override List<TextTokenSubstring> GetReferencesInternal(IEnumerable<ITextToken> tokens, string desiredKey)

@@ -65,8 +65,7 @@ namespace Paratext.Checks.Checks
 			{
 				string text = token.Text;
 				bool At(int i, string mark) => string.CompareOrdinal(text, i, mark, 0, mark.Length) == 0;
-				bool IsApostrophe(int i, string mark) => mark.Length == 1 && categorizer.IsWordMedialPunctuation(mark[0]) && i > 0 && i + 1 < text.Length &&
-					categorizer.IsWordFormingCharacter(text[i - 1]) && categorizer.IsWordFormingCharacter(text[i + 1]);
+				bool IsApostrophe(int i, string mark) => mark.Length == 1 && categorizer.IsWordMedialPunctuation(mark[0]) && IsInsideWord(categorizer, text, i, 1);
 				void Open(int i, int length) => open.Add(new QuotationMarkToken(new TextTokenSubstring(token, i, length), open.Count));
 
 				int start = 0;
@@ -114,8 +113,7 @@ namespace Paratext.Checks.Checks
 					}
 					else if (otherCloser != null && !IsApostrophe(i, otherCloser))
 					{
-						if (i > 0 && i + otherCloser.Length < text.Length && categorizer.IsWordFormingCharacter(text[i - 1]) &&
-							categorizer.IsWordFormingCharacter(text[i + otherCloser.Length]))
+						if (IsInsideWord(categorizer, text, i, otherCloser.Length))
 							Report(token, i, otherCloser.Length, Msg.WrongUseOfClosingQuote, otherCloser);
 						else
 						{
