@@ -130,7 +130,6 @@ namespace Paratext.Checks.References
 				int chapter = int.Parse(match.Groups["chapter"].Value);
 				var verses = Regex.Matches(match.Groups["verses"].Value, @"\d+").Cast<Match>().Select(m => int.Parse(m.Value)).ToList();
 				if (chapter < 1 || chapter > versification.GetLastChapter(book) || verses.Any(v => v < 1 || v > versification.GetLastVerse(book, chapter)) ||
-					Regex.IsMatch(match.Groups["verses"].Value, $@"(\d+)[a-z]?\s*{range}\s*(\d+)") &&
 					Regex.Matches(match.Groups["verses"].Value, $@"(\d+)[a-z]?\s*{range}\s*(\d+)").Cast<Match>().Any(m => int.Parse(m.Groups[1].Value) >= int.Parse(m.Groups[2].Value)))
 					return new ReferenceError(trimmed, at, string.Format(Localizer.Str("Reference out of range: {0}"), "||" + trimmed + "||"), MessageId.Ref_OutOfRange);
 			}
