@@ -96,7 +96,7 @@ namespace Paratext.Data.Words
 			var parser = new VerseParser(categorizer);
 			var wordOccs = new Dictionary<string, WordOccurrences>();
 			var vref = new VerseRef(bookNum, 0, 0, _scrText.Settings.Versification);
-			foreach (ParatextTextToken token in _scrText.Parser.GetTextTokens(vref, _scrText.Parser.GetUsfmTokens(bookNum))
+			foreach (ParatextTextToken token in _scrText.Parser.GetTextTokens(vref, UsfmToken.Tokenize(_scrText, bookNum, usfm))
 				.Where(t => t.TextType != TextType.Other && t.TextType != TextType.Unspecified))
 			{
 				foreach (StringRange range in parser.ParseWords(token.Text))
