@@ -11,24 +11,28 @@ namespace Paratext.Checks.Spelling
 	{
 		readonly ScrText _scrText;
 		SpellingStatuses _statuses;
+		CharacterCategorizer _categorizer;
 
 		public SpellingAnnotationSource(ScrText scrText)
 		{
 			_scrText = scrText;
 		}
 
-		/// <summary>Reads the project's spelling states.</summary>
-		public void Setup() => _statuses = SpellingStatuses.Get(_scrText);
+		/// <summary>Reads the project's spelling states and how its language's characters make words.</summary>
+		public void Setup()
+		{
+			_statuses = SpellingStatuses.Get(_scrText);
+			_categorizer = _scrText.CharacterCategorizer;
+		}
 
 		public override void AssignVerses(ScrText scrText, List<VerseRef> verses) => Setup();
 
 		public override IEnumerable<Annotation> GetAnnotations(ScrText scrText, VerseRef verseRef, string verseUsfm)
 		{
-			CharacterCategorizer categorizer = _scrText.CharacterCategorizer;
-			foreach (StringRange word in new VerseParser(categorizer).ParseWords(verseUsfm))
+			foreach (StringRange word in new VerseParser(_categorizer).ParseWords(verseUsfm))
 			{
 				string text = word.Substring(verseUsfm);
-				if (_statuses.GetSpellingStatus(categorizer.ToLower(text)).State == SpellingStates.Wrong)
+				if (_statuses.GetSpellingStatus(_categorizer.ToLower(text)).State == SpellingStates.Wrong)
 					yield return new Annotation(new ScriptureSelection(verseRef, text, word.Index), "spelling");
 			}
 		}
