@@ -18,6 +18,9 @@ namespace PTLite
 		#region word list, spelling and character case
 		static string SpellingStatusName(SpellingStates state) => state == SpellingStates.Right ? "Correct" : state == SpellingStates.Wrong ? "Incorrect" : "Unknown";
 
+		/// <summary>Whether a request's versesFilter names all books (AllBooks, or no filter), not its book (CurrentBook) or chapter (CurrentChapter).</summary>
+		static bool AllBooks(WordListRequest request) => request.versesFilter != "CurrentBook" && request.versesFilter != "CurrentChapter";
+
 		/// <summary>
 		/// The words of the verses that a request's versesFilter names: its book's (CurrentBook), its chapter's (CurrentChapter) or
 		/// all books' (AllBooks, and without a filter).
@@ -26,9 +29,8 @@ namespace PTLite
 		{
 			int bookNum = Canon.BookIdToNumber(request.book ?? "");
 			int.TryParse(request.chapter, out int chapter);
-			bool wholeProject = request.versesFilter != "CurrentBook" && request.versesFilter != "CurrentChapter";
 			WordOccurrencesCache cache = WordOccurrencesCache.Get(scrText);
-			return WordOccurrences.Select(scrText.BooksPresentSet.SelectedBookNumbers.Where(b => wholeProject || b == bookNum).Select(cache.GetOccurrences),
+			return WordOccurrences.Select(scrText.BooksPresentSet.SelectedBookNumbers.Where(b => AllBooks(request) || b == bookNum).Select(cache.GetOccurrences),
 				vref => request.versesFilter != "CurrentChapter" || vref.ChapterNum == chapter);
 		}
 
@@ -49,9 +51,8 @@ namespace PTLite
 			ScrText scrText = ScrTextCollection.Get(wordListRequest.project);
 			var source = new DefaultWordListSource();
 			Dictionary<string, WordOccurrences> wordOccs = source.Load(scrText, WordOccurrencesFor(scrText, wordListRequest));
-			bool wholeProject = wordListRequest.versesFilter != "CurrentBook" && wordListRequest.versesFilter != "CurrentChapter";
 			string text = scrText.CharacterCategorizer.ToLower(wordListRequest.textFilter ?? "");
-			return source.Words.Where(w => (wholeProject || wordOccs.ContainsKey(w)) && w.Contains(text)).OrderBy(w => w, System.StringComparer.Ordinal)
+			return source.Words.Where(w => (AllBooks(wordListRequest) || wordOccs.ContainsKey(w)) && w.Contains(text)).OrderBy(w => w, System.StringComparer.Ordinal)
 				.Select(w => WordEntry(w, wordOccs, source.GetSpellingStatuses()))
 				.Where(e => string.IsNullOrEmpty(wordListRequest.wordsFilter) || e.spellingStatus == wordListRequest.wordsFilter).ToArray();
 		}
@@ -114,8 +115,7 @@ namespace PTLite
 			CharacterCategorizer categorizer = scrText.CharacterCategorizer;
 			string key = categorizer.ToLower(word ?? "");
 			SpellingStatuses statuses = SpellingStatuses.Get(scrText);
-			WordOccurrencesCache cache = WordOccurrencesCache.Get(scrText);
-			Dictionary<string, WordOccurrences> wordOccs = WordOccurrences.Select(scrText.BooksPresentSet.SelectedBookNumbers.Select(cache.GetOccurrences), v => true);
+			Dictionary<string, WordOccurrences> wordOccs = WordOccurrencesFor(scrText, new WordListRequest());
 			string correction = statuses.GetSpellingStatus(key).Correction;
 			var words = new List<string>();
 			if (correction != null)
