@@ -134,9 +134,10 @@ namespace PTLite
 		public virtual CommentsJS GetCommentForWord(ProjectAndWord projectAndWord)
 		{
 			ScrText scrText = ScrTextCollection.Get(projectAndWord.project);
-			string word = scrText.CharacterCategorizer.ToLower(projectAndWord.word ?? "");
+			CharacterCategorizer categorizer = scrText.CharacterCategorizer;
+			string word = categorizer.ToLower(projectAndWord.word ?? "");
 			CommentThread thread = CommentManager.Get(scrText).FindThreads(t => t.IsSpellingNote &&
-				scrText.CharacterCategorizer.ToLower(t.ScriptureSelection.SelectedText) == word).FirstOrDefault();
+				categorizer.ToLower(t.ScriptureSelection.SelectedText) == word).FirstOrDefault();
 			return thread == null ? null : ThreadJS(thread);
 		}
 
