@@ -100,7 +100,7 @@ namespace PTLite
 			fontFamily = scrText.Language.FontName,
 			fontSize = scrText.Language.FontSize.ToString(CultureInfo.InvariantCulture),
 			allTags = CommentTags.Get(scrText).Tags.Select(TagJS).ToList(),
-			assignableUsers = Permissions(scrText).UserNames.Select(user => new AssignableUserJS { value = user, primaryText = user }).ToList(),
+			assignableUsers = scrText.Permissions.UserNames.Select(user => new AssignableUserJS { value = user, primaryText = user }).ToList(),
 			read = true,
 		};
 

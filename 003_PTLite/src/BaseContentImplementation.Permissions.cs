@@ -13,9 +13,6 @@ namespace PTLite
 	public abstract partial class BaseContentImplementation
 	{
 		#region permissions, users and roles
-		/// <summary>The project's users and permissions, or an error when the project isn't there.</summary>
-		static ProjectPermissionManager Permissions(ScrText scrText) => (ProjectPermissionManager)scrText.Permissions;
-
 		/// <summary>True when the current user may edit the project's biblical term renderings.</summary>
 		public virtual bool HasRenderingsPermission(string projectName) => CanEdit(new PermissionCheck { project = projectName, permissionType = "Renderings" });
 
@@ -38,10 +35,10 @@ namespace PTLite
 			if (scrText == null)
 				return null;
 			var users = new ProjectUsers(scrText);
-			return Permissions(scrText).UserNames.Select(user => new UserPermissions
+			return scrText.Permissions.UserNames.Select(user => new UserPermissions
 			{
 				regName = user,
-				role = Permissions(scrText).GetRole(user).ToString(),
+				role = scrText.Permissions.GetRole(user).ToString(),
 				allBooks = users.AllBooks(user),
 				editableBooks = users.GetUsersEditableBooks(user),
 				otherPermissions = users.GetUsersOtherPermissions(user),
@@ -58,7 +55,7 @@ namespace PTLite
 			var users = new ProjectUsers(scrText);
 			foreach (UserPermissions user in permissions)
 			{
-				Permissions(scrText).SetRole(user.regName, ParseRole(user.role));
+				scrText.Permissions.SetRole(user.regName, ParseRole(user.role));
 				users.SetUserEditableBooks(user.regName, user.editableBooks ?? "");
 				users.SetAllBooks(user.regName, user.allBooks);
 				users.SetUsersOtherPermissions(user.regName, user.otherPermissions ?? new string[0]);
@@ -71,11 +68,11 @@ namespace PTLite
 			ScrText scrText = ScrTextCollection.Get(project);
 			if (string.IsNullOrWhiteSpace(user))
 				return "A user needs a name";
-			if (Permissions(scrText).GetRole(user) != null)
+			if (scrText.Permissions.GetRole(user) != null)
 				return $"{user} is already a user of {project}";
-			Permissions(scrText).SetRole(user, UserRoles.Translator);
+			scrText.Permissions.SetRole(user, UserRoles.Translator);
 			foreach (PermissionInfo permission in PermissionManager.AllPermissions.Where(p => p.IsDefaultFor(UserRoles.Translator)))
-				Permissions(scrText).SetPermission(user, permission.Type, true);
+				scrText.Permissions.SetPermission(user, permission.Type, true);
 			return null;
 		}
 
@@ -83,18 +80,18 @@ namespace PTLite
 		public virtual void RemoveUserFromProject(string project, string user)
 		{
 			ScrText scrText = ScrTextCollection.Get(project);
-			if (Permissions(scrText).GetRole(user) == null)
+			if (scrText.Permissions.GetRole(user) == null)
 				throw new ArgumentException($"{user} is not a user of {project}");
-			Permissions(scrText).RemoveUser(user);
+			scrText.Permissions.RemoveUser(user);
 		}
 
 		/// <summary>Gives a user of the project another role (Administrator, Translator, Consultant or Observer).</summary>
 		public virtual void ChangeUserRole(string project, string user, string role)
 		{
 			ScrText scrText = ScrTextCollection.Get(project);
-			if (Permissions(scrText).GetRole(user) == null)
+			if (scrText.Permissions.GetRole(user) == null)
 				throw new ArgumentException($"{user} is not a user of {project}");
-			Permissions(scrText).SetRole(user, ParseRole(role));
+			scrText.Permissions.SetRole(user, ParseRole(role));
 		}
 
 		static UserRoles ParseRole(string role) =>
