@@ -108,9 +108,9 @@ namespace PTLite
 		static CommentsJS ThreadJS(CommentThread thread)
 		{
 			CommentsJS note = NoteJS(thread.ScrText, thread.Id, thread.ScriptureSelection);
-			CommentTag tag = thread.TagIds.Select(id => CommentTags.Get(thread.ScrText).Get(id)).FirstOrDefault(t => t != null);
-			note.tagName = tag?.Name;
-			note.userCanResolve &= tag?.CreatorResolve != true || thread.Comments[0].User == CurrentUser;
+			TagInfoJS tag = thread.TagIds.Select(id => note.allTags.FirstOrDefault(t => t.id == id)).FirstOrDefault(t => t != null);
+			note.tagName = tag?.name;
+			note.userCanResolve &= tag?.creatorResolve != true || thread.Comments[0].User == CurrentUser;
 			note.read = CommentManager.Get(thread.ScrText).IsRead(thread, CurrentUser);
 			note.isResolved = thread.Status == NoteStatus.Resolved;
 			note.conflictType = thread.Comments[0].Attribute("ConflictType");
@@ -230,7 +230,8 @@ namespace PTLite
 				!string.IsNullOrWhiteSpace(c.formattedHtml)).Select(c => new XElement("Comment", new XAttribute("Thread", threadId),
 				string.IsNullOrEmpty(c.assignedUser) ? null : new XAttribute("AssignedUser", c.assignedUser), new XElement("Contents", c.formattedHtml))).ToList();
 			bool resolved = thread?.Status == NoteStatus.Resolved;
-			int? tagId = CommentTags.Get(scrText).Tags.FirstOrDefault(tag => tag.Name == comment.tagName)?.Id;
+			List<CommentTag> projectTags = CommentTags.Get(scrText).Tags;
+			int? tagId = projectTags.FirstOrDefault(tag => tag.Name == comment.tagName)?.Id;
 			if (thread == null)
 			{
 				if (added.Count == 0 || string.IsNullOrEmpty(comment.verseRef))
@@ -240,7 +241,7 @@ namespace PTLite
 				added[0].Add(new XAttribute("VerseRef", verseRef.ToString()), new XAttribute("SelectedText", selection.SelectedText),
 					new XAttribute("StartPosition", selection.StartPosition), new XAttribute("ContextBefore", selection.ContextBefore),
 					new XAttribute("ContextAfter", selection.ContextAfter), new XElement("VerseText", scrText.GetVerseText(verseRef)));
-				tagId = tagId ?? CommentTags.Get(scrText).Tags.FirstOrDefault()?.Id;
+				tagId = tagId ?? projectTags.FirstOrDefault()?.Id;
 			}
 			string status = comment.isResolved != resolved ? (comment.isResolved ? "resolved" : "todo") : thread == null ? "todo" : null;
 			string tags = tagId != null && thread?.TagIds.Contains(tagId.Value) != true ? tagId.ToString() : null;
