@@ -247,23 +247,33 @@ namespace PTLite
 		#endregion
 
 		#region device-only project state
-		string DeviceOnlyStatesPath => Path.Combine(Files, "settings", "DeviceOnlyPersistedScrTextStates.json");
+		const string DeviceOnlyStatesFileName = "DeviceOnlyPersistedScrTextStates.json";
 
-		Dictionary<string, DeviceOnlyPersistedScrTextState> ReadDeviceOnlyStates() => File.Exists(DeviceOnlyStatesPath)
-			? JsonConvert.DeserializeObject<Dictionary<string, DeviceOnlyPersistedScrTextState>>(File.ReadAllText(DeviceOnlyStatesPath))
-			: new Dictionary<string, DeviceOnlyPersistedScrTextState>();
+		/// <summary>A JSON file of the app's settings folder, read as a dictionary (an empty one when the file isn't there).</summary>
+		Dictionary<string, T> ReadSettingsFile<T>(string fileName)
+		{
+			string path = Path.Combine(Files, "settings", fileName);
+			return File.Exists(path) ? JsonConvert.DeserializeObject<Dictionary<string, T>>(File.ReadAllText(path)) : new Dictionary<string, T>();
+		}
+
+		/// <summary>Writes a dictionary to a JSON file of the app's settings folder.</summary>
+		void WriteSettingsFile<T>(string fileName, Dictionary<string, T> values)
+		{
+			Directory.CreateDirectory(Path.Combine(Files, "settings"));
+			File.WriteAllText(Path.Combine(Files, "settings", fileName), JsonConvert.SerializeObject(values));
+		}
 
 		/// <summary>What this device keeps of a project's view (a new state when it keeps nothing yet).</summary>
 		public virtual DeviceOnlyPersistedScrTextState GetDeviceOnlyPersistedScrTextState(string project, ViewType viewType) =>
-			ReadDeviceOnlyStates().TryGetValue(project + "/" + viewType, out var state) ? state : new DeviceOnlyPersistedScrTextState();
+			ReadSettingsFile<DeviceOnlyPersistedScrTextState>(DeviceOnlyStatesFileName).TryGetValue(project + "/" + viewType, out var state)
+				? state : new DeviceOnlyPersistedScrTextState();
 
 		/// <summary>Keeps a project's view state on this device (in the app's settings folder).</summary>
 		public virtual void SetDeviceOnlyPersistedScrTextState(string project, ViewType viewType, DeviceOnlyPersistedScrTextState state)
 		{
-			var states = ReadDeviceOnlyStates();
+			var states = ReadSettingsFile<DeviceOnlyPersistedScrTextState>(DeviceOnlyStatesFileName);
 			states[project + "/" + viewType] = state;
-			Directory.CreateDirectory(Path.GetDirectoryName(DeviceOnlyStatesPath));
-			File.WriteAllText(DeviceOnlyStatesPath, JsonConvert.SerializeObject(states));
+			WriteSettingsFile(DeviceOnlyStatesFileName, states);
 		}
 		#endregion
 	}

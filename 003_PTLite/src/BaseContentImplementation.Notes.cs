@@ -295,14 +295,12 @@ namespace PTLite
 			commentTags.Save();
 		}
 
-		string ConsultantNotesStatePath => Path.Combine(Files, "settings", "ConsultantNotesProjects.json");
+		const string ConsultantNotesStateFileName = "ConsultantNotesProjects.json";
 
 		/// <summary>The consultant-notes projects of a project (those made on its text) and whether each is shown with it (unless turned off).</summary>
 		public virtual IEnumerable<ProjectAndEnabled> GetConsultantNotesProjectsStateForProject(string project)
 		{
-			Dictionary<string, bool> shown = null;
-			if (File.Exists(ConsultantNotesStatePath))
-				JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, bool>>>(File.ReadAllText(ConsultantNotesStatePath)).TryGetValue(project, out shown);
+			ReadSettingsFile<Dictionary<string, bool>>(ConsultantNotesStateFileName).TryGetValue(project, out Dictionary<string, bool> shown);
 			return ScrTextCollection.ScrTexts(IncludeProjects.ScriptureOnly)
 				.Where(scrText => IsNoteOnly(scrText) && string.Equals(scrText.Settings.TranslationInfo.BaseProjectName, project, StringComparison.OrdinalIgnoreCase))
 				.Select(scrText => new ProjectAndEnabled { project = scrText.Name, enabled = shown == null || !shown.TryGetValue(scrText.Name, out bool enabled) || enabled })
@@ -312,12 +310,9 @@ namespace PTLite
 		/// <summary>Saves which consultant-notes projects are shown with a project.</summary>
 		public virtual void SetConsultantNotesProjectsStateForProject(string project, IEnumerable<ProjectAndEnabled> consultantNotesProjectsState)
 		{
-			var state = File.Exists(ConsultantNotesStatePath)
-				? JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, bool>>>(File.ReadAllText(ConsultantNotesStatePath))
-				: new Dictionary<string, Dictionary<string, bool>>();
+			var state = ReadSettingsFile<Dictionary<string, bool>>(ConsultantNotesStateFileName);
 			state[project] = consultantNotesProjectsState.ToDictionary(p => p.project, p => p.enabled);
-			Directory.CreateDirectory(Path.GetDirectoryName(ConsultantNotesStatePath));
-			File.WriteAllText(ConsultantNotesStatePath, JsonConvert.SerializeObject(state));
+			WriteSettingsFile(ConsultantNotesStateFileName, state);
 		}
 
 		/// <summary>Shows the notes of the consultant-notes projects chosen for a project with its chapters.</summary>
