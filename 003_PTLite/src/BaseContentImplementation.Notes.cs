@@ -100,7 +100,7 @@ namespace PTLite
 			fontFamily = scrText.Language.FontName,
 			fontSize = scrText.Language.FontSize.ToString(CultureInfo.InvariantCulture),
 			allTags = CommentTags.Get(scrText).Tags.Select(TagJS).ToList(),
-			assignableUsers = Permissions(scrText).UserNames.Select(user => new AssignableUserJS { value = user, primaryText = user }).ToList(),
+			assignableUsers = scrText.Permissions.UserNames.Select(user => new AssignableUserJS { value = user, primaryText = user }).ToList(),
 			read = true,
 		};
 
@@ -108,9 +108,9 @@ namespace PTLite
 		static CommentsJS ThreadJS(CommentThread thread)
 		{
 			CommentsJS note = NoteJS(thread.ScrText, thread.Id, thread.ScriptureSelection);
-			CommentTag tag = thread.TagIds.Select(id => CommentTags.Get(thread.ScrText).Get(id)).FirstOrDefault(t => t != null);
-			note.tagName = tag?.Name;
-			note.userCanResolve &= tag?.CreatorResolve != true || thread.Comments[0].User == CurrentUser;
+			TagInfoJS tag = thread.TagIds.Select(id => note.allTags.FirstOrDefault(t => t.id == id)).FirstOrDefault(t => t != null);
+			note.tagName = tag?.name;
+			note.userCanResolve &= tag?.creatorResolve != true || thread.Comments[0].User == CurrentUser;
 			note.read = CommentManager.Get(thread.ScrText).IsRead(thread, CurrentUser);
 			note.isResolved = thread.Status == NoteStatus.Resolved;
 			note.conflictType = thread.Comments[0].Attribute("ConflictType");
@@ -230,7 +230,8 @@ namespace PTLite
 				!string.IsNullOrWhiteSpace(c.formattedHtml)).Select(c => new XElement("Comment", new XAttribute("Thread", threadId),
 				string.IsNullOrEmpty(c.assignedUser) ? null : new XAttribute("AssignedUser", c.assignedUser), new XElement("Contents", c.formattedHtml))).ToList();
 			bool resolved = thread?.Status == NoteStatus.Resolved;
-			int? tagId = CommentTags.Get(scrText).Tags.FirstOrDefault(tag => tag.Name == comment.tagName)?.Id;
+			List<CommentTag> projectTags = CommentTags.Get(scrText).Tags;
+			int? tagId = projectTags.FirstOrDefault(tag => tag.Name == comment.tagName)?.Id;
 			if (thread == null)
 			{
 				if (added.Count == 0 || string.IsNullOrEmpty(comment.verseRef))
@@ -240,7 +241,7 @@ namespace PTLite
 				added[0].Add(new XAttribute("VerseRef", verseRef.ToString()), new XAttribute("SelectedText", selection.SelectedText),
 					new XAttribute("StartPosition", selection.StartPosition), new XAttribute("ContextBefore", selection.ContextBefore),
 					new XAttribute("ContextAfter", selection.ContextAfter), new XElement("VerseText", scrText.GetVerseText(verseRef)));
-				tagId = tagId ?? CommentTags.Get(scrText).Tags.FirstOrDefault()?.Id;
+				tagId = tagId ?? projectTags.FirstOrDefault()?.Id;
 			}
 			string status = comment.isResolved != resolved ? (comment.isResolved ? "resolved" : "todo") : thread == null ? "todo" : null;
 			string tags = tagId != null && thread?.TagIds.Contains(tagId.Value) != true ? tagId.ToString() : null;
@@ -294,14 +295,12 @@ namespace PTLite
 			commentTags.Save();
 		}
 
-		string ConsultantNotesStatePath => Path.Combine(Files, "settings", "ConsultantNotesProjects.json");
+		const string ConsultantNotesStateFileName = "ConsultantNotesProjects.json";
 
 		/// <summary>The consultant-notes projects of a project (those made on its text) and whether each is shown with it (unless turned off).</summary>
 		public virtual IEnumerable<ProjectAndEnabled> GetConsultantNotesProjectsStateForProject(string project)
 		{
-			Dictionary<string, bool> shown = null;
-			if (File.Exists(ConsultantNotesStatePath))
-				JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, bool>>>(File.ReadAllText(ConsultantNotesStatePath)).TryGetValue(project, out shown);
+			ReadSettingsFile<Dictionary<string, bool>>(ConsultantNotesStateFileName).TryGetValue(project, out Dictionary<string, bool> shown);
 			return ScrTextCollection.ScrTexts(IncludeProjects.ScriptureOnly)
 				.Where(scrText => IsNoteOnly(scrText) && string.Equals(scrText.Settings.TranslationInfo.BaseProjectName, project, StringComparison.OrdinalIgnoreCase))
 				.Select(scrText => new ProjectAndEnabled { project = scrText.Name, enabled = shown == null || !shown.TryGetValue(scrText.Name, out bool enabled) || enabled })
@@ -311,12 +310,9 @@ namespace PTLite
 		/// <summary>Saves which consultant-notes projects are shown with a project.</summary>
 		public virtual void SetConsultantNotesProjectsStateForProject(string project, IEnumerable<ProjectAndEnabled> consultantNotesProjectsState)
 		{
-			var state = File.Exists(ConsultantNotesStatePath)
-				? JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, bool>>>(File.ReadAllText(ConsultantNotesStatePath))
-				: new Dictionary<string, Dictionary<string, bool>>();
+			var state = ReadSettingsFile<Dictionary<string, bool>>(ConsultantNotesStateFileName);
 			state[project] = consultantNotesProjectsState.ToDictionary(p => p.project, p => p.enabled);
-			Directory.CreateDirectory(Path.GetDirectoryName(ConsultantNotesStatePath));
-			File.WriteAllText(ConsultantNotesStatePath, JsonConvert.SerializeObject(state));
+			WriteSettingsFile(ConsultantNotesStateFileName, state);
 		}
 
 		/// <summary>Shows the notes of the consultant-notes projects chosen for a project with its chapters.</summary>
