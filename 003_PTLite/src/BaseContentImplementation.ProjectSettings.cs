@@ -47,7 +47,6 @@ namespace PTLite
 			if (scrText == null)
 				return null;
 			ProjectSettings settings = scrText.Settings;
-			string[] translationInfo = (settings.GetSetting("TranslationInfo") ?? "").Split(':');
 			JSONProjectLicense license = GetProjectLicense(settings.Guid.Id);
 			int bookNum = string.IsNullOrEmpty(book) ? 0 : Canon.BookIdToNumber(book);
 			return new ScrTextSettings
@@ -61,7 +60,7 @@ namespace PTLite
 				languageIso6393Code = Iso6393Code(settings.LanguageID.Id),
 				versification = settings.Versification.Type.ToString(),
 				typeOfProject = settings.TranslationInfo.Type.ToString(),
-				baseProject = translationInfo.Length > 1 ? translationInfo[1] : "",
+				baseProject = settings.TranslationInfo.BaseProjectName,
 				fontFamily = settings.DefaultFont,
 				allFontFamilies = FontFamilies,
 				fontSize = scrText.Language.FontSize,
