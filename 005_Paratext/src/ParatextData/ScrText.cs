@@ -25,7 +25,7 @@ namespace Paratext.Data
 		const string CustomStylesheetFileName = "custom.sty";
 		ScrLanguage _language;
 		ScrStylesheet _stylesheet;
-		PermissionManager _permissions;
+		ProjectPermissionManager _permissions;
 		ProjectFileManager _fileManager;
 		BookNames _bookNames;
 
@@ -124,7 +124,7 @@ namespace Paratext.Data
 		public BookSet BooksPresentSet => Settings.BooksPresentSet;
 
 		/// <summary>Who may edit what in the project (its users file).</summary>
-		public ProjectPermissionManager Permissions => (ProjectPermissionManager)(_permissions ?? (_permissions = new ProjectPermissionManager(this)));
+		public ProjectPermissionManager Permissions => _permissions ?? (_permissions = new ProjectPermissionManager(this));
 
 		ProjectProgress.ProjectProgressInfo _progress;
 
