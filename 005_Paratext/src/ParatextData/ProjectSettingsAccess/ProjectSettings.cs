@@ -114,9 +114,14 @@ namespace Paratext.Data.ProjectSettingsAccess
 		public bool Editable => GetSetting("Editable") != "F";
 
 		/// <summary>What kind of project this is: the first part of the TranslationInfo setting ("Type:BaseName:BaseGuid").</summary>
-		public TranslationInformation TranslationInfo =>
-			new TranslationInformation(Enum.TryParse((GetSetting("TranslationInfo") ?? "").Split(':')[0], out ProjectType type) ? type : ProjectType.Standard,
-				(GetSetting("TranslationInfo") ?? "").Split(':').ElementAtOrDefault(1) ?? "");
+		public TranslationInformation TranslationInfo
+		{
+			get
+			{
+				string[] parts = (GetSetting("TranslationInfo") ?? "").Split(':');
+				return new TranslationInformation(Enum.TryParse(parts[0], out ProjectType type) ? type : ProjectType.Standard, parts.ElementAtOrDefault(1) ?? "");
+			}
+		}
 
 		/// <summary>
 		/// The standard versification whose ScrVersType number the Versification setting stores (English when there is none,
