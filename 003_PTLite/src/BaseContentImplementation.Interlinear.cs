@@ -249,20 +249,6 @@ namespace PTLite
 		#region device-only project state
 		const string DeviceOnlyStatesFileName = "DeviceOnlyPersistedScrTextStates.json";
 
-		/// <summary>A JSON file of the app's settings folder, read as a dictionary (an empty one when the file isn't there).</summary>
-		Dictionary<string, T> ReadSettingsFile<T>(string fileName)
-		{
-			string path = Path.Combine(Files, "settings", fileName);
-			return File.Exists(path) ? JsonConvert.DeserializeObject<Dictionary<string, T>>(File.ReadAllText(path)) : new Dictionary<string, T>();
-		}
-
-		/// <summary>Writes a dictionary to a JSON file of the app's settings folder.</summary>
-		void WriteSettingsFile<T>(string fileName, Dictionary<string, T> values)
-		{
-			Directory.CreateDirectory(Path.Combine(Files, "settings"));
-			File.WriteAllText(Path.Combine(Files, "settings", fileName), JsonConvert.SerializeObject(values));
-		}
-
 		/// <summary>What this device keeps of a project's view (a new state when it keeps nothing yet).</summary>
 		public virtual DeviceOnlyPersistedScrTextState GetDeviceOnlyPersistedScrTextState(string project, ViewType viewType) =>
 			ReadSettingsFile<DeviceOnlyPersistedScrTextState>(DeviceOnlyStatesFileName).TryGetValue(project + "/" + viewType, out var state)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using Newtonsoft.Json;
 using PTLite.jsonInterops;
 
@@ -8,17 +7,9 @@ namespace PTLite
 	public abstract partial class BaseContentImplementation
 	{
 		#region workspace layouts
-		string WorkspaceLayoutsPath => Path.Combine(Files, "settings", "WorkspaceLayouts.json");
+		const string WorkspaceLayoutsFileName = "WorkspaceLayouts.json";
 
-		Dictionary<string, GlobalState> ReadWorkspaceLayouts() => File.Exists(WorkspaceLayoutsPath)
-			? JsonConvert.DeserializeObject<Dictionary<string, GlobalState>>(File.ReadAllText(WorkspaceLayoutsPath))
-			: new Dictionary<string, GlobalState>();
-
-		void WriteWorkspaceLayouts(Dictionary<string, GlobalState> layouts)
-		{
-			Directory.CreateDirectory(Path.GetDirectoryName(WorkspaceLayoutsPath));
-			File.WriteAllText(WorkspaceLayoutsPath, JsonConvert.SerializeObject(layouts));
-		}
+		Dictionary<string, GlobalState> ReadWorkspaceLayouts() => ReadSettingsFile<GlobalState>(WorkspaceLayoutsFileName);
 
 		/// <summary>The workspaces saved on this device under a layout's name (null when none is saved under it).</summary>
 		public virtual GlobalState GetWorkspaces(string layoutName = "") =>
@@ -29,7 +20,7 @@ namespace PTLite
 		{
 			var layouts = ReadWorkspaceLayouts();
 			layouts[layoutName ?? ""] = gs;
-			WriteWorkspaceLayouts(layouts);
+			WriteSettingsFile(WorkspaceLayoutsFileName, layouts);
 		}
 
 		/// <summary>Forgets the layout of that name (nothing happens when none is saved under it).</summary>
@@ -37,7 +28,7 @@ namespace PTLite
 		{
 			var layouts = ReadWorkspaceLayouts();
 			if (layouts.Remove(layoutName ?? ""))
-				WriteWorkspaceLayouts(layouts);
+				WriteSettingsFile(WorkspaceLayoutsFileName, layouts);
 		}
 
 		/// <summary>The names of the layouts saved on this device, as a JSON array.</summary>

@@ -114,7 +114,19 @@ namespace PTLite
 		}
 
 		#region options and state
-		string GlobalOptionsPath => Path.Combine(Files, "settings", GlobalOptionsFileName);
+		/// <summary>A JSON file of the app's settings folder, read as a dictionary (an empty one when the file isn't there).</summary>
+		Dictionary<string, T> ReadSettingsFile<T>(string fileName)
+		{
+			string path = Path.Combine(Files, "settings", fileName);
+			return File.Exists(path) ? JsonConvert.DeserializeObject<Dictionary<string, T>>(File.ReadAllText(path)) : new Dictionary<string, T>();
+		}
+
+		/// <summary>Writes a dictionary to a JSON file of the app's settings folder.</summary>
+		void WriteSettingsFile<T>(string fileName, Dictionary<string, T> values)
+		{
+			Directory.CreateDirectory(Path.Combine(Files, "settings"));
+			File.WriteAllText(Path.Combine(Files, "settings", fileName), JsonConvert.SerializeObject(values));
+		}
 
 		static GlobalOption Option(string key, string currentValue, GlobalOptionType type, params string[] values)
 		{
@@ -146,19 +158,15 @@ namespace PTLite
 			};
 			for (int i = 0; i < options.Count; i++)
 				options[i].priority = i;
-			if (File.Exists(GlobalOptionsPath))
-			{
-				var saved = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(GlobalOptionsPath));
-				foreach (var option in options.Where(o => saved.ContainsKey(o.key)))
-					option.currentValue = saved[option.key];
-			}
+			var saved = ReadSettingsFile<string>(GlobalOptionsFileName);
+			foreach (var option in options.Where(o => saved.ContainsKey(o.key)))
+				option.currentValue = saved[option.key];
 			return options;
 		}
 
 		public virtual void SetGlobalOptions(List<GlobalOption> jsonOptions)
 		{
-			Directory.CreateDirectory(Path.GetDirectoryName(GlobalOptionsPath));
-			File.WriteAllText(GlobalOptionsPath, JsonConvert.SerializeObject(jsonOptions.ToDictionary(o => o.key, o => o.currentValue)));
+			WriteSettingsFile(GlobalOptionsFileName, jsonOptions.ToDictionary(o => o.key, o => o.currentValue));
 			if (_cSharpObject != null)
 				_cSharpObject.State.GlobalOptions = GetGlobalOptions(); // what getGlobalOptions gives the page
 		}
