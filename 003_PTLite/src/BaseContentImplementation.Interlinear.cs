@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Newtonsoft.Json;
 using Paratext.Data;
 using Paratext.Data.Interlinear;
 using Paratext.Data.Linguistics;
