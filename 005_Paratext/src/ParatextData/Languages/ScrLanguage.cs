@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -60,18 +61,25 @@ namespace Paratext.Data.Languages
 		/// <summary>
 		/// How the language's characters make words, from the LDML file's exemplar characters: the main and auxiliary ones are
 		/// its letters, those of type "wordMedial" its word-medial punctuation, those of type "wordForming" its other
-		/// word-forming characters. Without the file every Unicode letter is a letter.
+		/// word-forming characters. Without the file every Unicode letter is a letter. The file is read again only when it has changed.
 		/// </summary>
 		public CharacterCategorizer CharacterCategorizer
 		{
 			get
 			{
+				DateTime written = File.GetLastWriteTimeUtc(_ldmlPath);
+				if (_categorizer != null && written == _categorizerWritten)
+					return _categorizer;
 				var exemplars = (File.Exists(_ldmlPath) ? XDocument.Load(_ldmlPath).Descendants("exemplarCharacters") : Enumerable.Empty<XElement>())
 					.ToLookup(e => (string)e.Attribute("type") ?? "", e => e.Value.Trim('[', ']'));
-				return new CharacterCategorizer(string.Join(" ", exemplars[""].Concat(exemplars["auxiliary"])),
+				_categorizerWritten = written;
+				return _categorizer = new CharacterCategorizer(string.Join(" ", exemplars[""].Concat(exemplars["auxiliary"])),
 					string.Join(" ", exemplars["wordMedial"]), string.Join(" ", exemplars["wordForming"]));
 			}
 		}
+
+		CharacterCategorizer _categorizer;
+		DateTime _categorizerWritten;
 
 		/// <summary>The characters of the language as the checks see them (they read them through its character categorizer).</summary>
 		public LanguageCharacters Characters { get; } = new LanguageCharacters();
