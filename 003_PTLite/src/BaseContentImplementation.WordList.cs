@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Paratext.Checking.Spelling;
 using Paratext.Data;
 using Paratext.Data.Checking.Spelling;
@@ -65,7 +64,7 @@ namespace PTLite
 			return (wo?.Verses ?? Enumerable.Empty<VerseRef>()).Select(vref => new WordListVerseEntry
 			{
 				verseref = vref.ToString(),
-				context = Regex.Replace(VerseParser.Markup.Replace(scrText.GetVerseText(vref), " "), @"\s+", " ").Trim(),
+				context = VerseParser.PlainText(scrText.GetVerseText(vref)),
 			}).ToArray();
 		}
 

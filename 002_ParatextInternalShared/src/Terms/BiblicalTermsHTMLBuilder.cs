@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Paratext.Data;
 using Paratext.Data.Linguistics;
 using Paratext.Data.Terms;
@@ -108,7 +107,7 @@ namespace Paratext.InternalShared.Terms
 					text.Substring(found.Index + found.Length);
 				end = found.Index;
 			}
-			return Regex.Replace(VerseParser.Markup.Replace(text, " "), @"\s+", " ").Trim();
+			return VerseParser.PlainText(text);
 		}
 
 		/// <summary>The verse text already read, for the matcher.</summary>

@@ -30,6 +30,9 @@ namespace Paratext.Data.Linguistics
 		public static readonly Regex Markup = new Regex(@"\\(?<marker>f|fe|x)\s.*?\\\k<marker>\*\s?|\\(?<marker>[cv])\s+(?<data>\S+)\s?|\\(?<marker>\+?\w+\*?)\s?",
 			RegexOptions.Singleline);
 
+		/// <summary>A text without its markup (see <see cref="Markup"/>), each run of white space one space.</summary>
+		public static string PlainText(string usfm) => Regex.Replace(Markup.Replace(usfm, " "), @"\s+", " ").Trim();
+
 		readonly CharacterCategorizer _categorizer;
 
 		public VerseParser(ScrText scrText)
