@@ -91,7 +91,7 @@ namespace Paratext.Data.Checking
 		CheckingStatuses(ScrText scrText)
 		{
 			_scrText = scrText;
-			_byBookAndCheck = (scrText.FileManager.Exists(FileName) ? XElement.Parse(scrText.FileManager.ReadAllText(FileName)).Elements("Status") : Enumerable.Empty<XElement>())
+			_byBookAndCheck = (scrText.FileManager.ReadXml(FileName)?.Elements("Status") ?? Enumerable.Empty<XElement>())
 				.Select(e => new CheckingStatus((string)e.Attribute("Book"), (string)e.Attribute("Check"), (string)e.Attribute("MD5"), (int)e.Attribute("Errors"),
 					(int)e.Attribute("Denied"))).ToDictionary(s => s.Book + " " + s.Check);
 		}
@@ -124,8 +124,8 @@ namespace Paratext.Data.Checking
 
 		ErrorMessageDenials(ScrText scrText)
 		{
-			_denials = new HashSet<string>((scrText.FileManager.Exists(FileName) ? XElement.Parse(scrText.FileManager.ReadAllText(FileName)).Elements("Denial") :
-				Enumerable.Empty<XElement>()).Select(e => Key((string)e.Attribute("MessageId"), (string)e.Attribute("Ref"), (string)e.Attribute("Message"), (string)e.Attribute("Text"))));
+			_denials = new HashSet<string>((scrText.FileManager.ReadXml(FileName)?.Elements("Denial") ?? Enumerable.Empty<XElement>())
+				.Select(e => Key((string)e.Attribute("MessageId"), (string)e.Attribute("Ref"), (string)e.Attribute("Message"), (string)e.Attribute("Text"))));
 		}
 
 		public static ErrorMessageDenials Get(ScrText scrText) => new ErrorMessageDenials(scrText);

@@ -37,7 +37,7 @@ namespace Paratext.Data.DerivedTranslation
 		private DerivedTranslationVerseFile(ScrText scrText)
 		{
 			_scrText = scrText;
-			_verses = scrText.FileManager.Exists(FileName) ? XElement.Parse(scrText.FileManager.ReadAllText(FileName)) : new XElement("DerivedTranslationStatus");
+			_verses = scrText.FileManager.ReadXml(FileName) ?? new XElement("DerivedTranslationStatus");
 		}
 
 		/// <summary>The finished verses of a derived project, read from its file.</summary>

@@ -23,6 +23,9 @@ namespace Paratext.Data.ProjectFileAccess
 
 		public virtual string ReadAllText(string fileName) => File.ReadAllText(Path.Combine(Directory, fileName));
 
+		/// <summary>The root element of an XML file of the project, or null when the project has no such file.</summary>
+		public XElement ReadXml(string fileName) => Exists(fileName) ? XElement.Parse(ReadAllText(fileName)) : null;
+
 		public virtual void WriteAllText(string fileName, string text) => File.WriteAllText(Path.Combine(Directory, fileName), text);
 
 		/// <summary>The folder that holds the project's figures.</summary>
@@ -67,7 +70,7 @@ namespace Paratext.Data.ProjectFileAccess
 
 		/// <summary>What the Digital Bible Library says of the resource: its DBLResourceSettings.xml.</summary>
 		public DBLResourceSettings DBLResourceSettings =>
-			new DBLResourceSettings(Exists(DBLResourceSettingsFileName) ? XElement.Parse(ReadAllText(DBLResourceSettingsFileName)) : null);
+			new DBLResourceSettings(ReadXml(DBLResourceSettingsFileName));
 	}
 
 	/// <summary>The Digital Bible Library's details of a resource.</summary>

@@ -22,7 +22,7 @@ namespace Paratext.Data.Users
 		public ProjectPermissionManager(ScrText scrText)
 		{
 			_scrText = scrText;
-			_users = scrText.FileManager.Exists(FileName) ? XElement.Parse(scrText.FileManager.ReadAllText(FileName)) : new XElement("ProjectUsers");
+			_users = scrText.FileManager.ReadXml(FileName) ?? new XElement("ProjectUsers");
 		}
 
 		private bool Restricted => _users.Elements("User").Any();

@@ -62,7 +62,7 @@ namespace Paratext.Data.Checking.Spelling
 		SpellingStatuses(ScrText scrText)
 		{
 			_scrText = scrText;
-			_statuses = (scrText.FileManager.Exists(FileName) ? XElement.Parse(scrText.FileManager.ReadAllText(FileName)).Elements("Status") : Enumerable.Empty<XElement>())
+			_statuses = (scrText.FileManager.ReadXml(FileName)?.Elements("Status") ?? Enumerable.Empty<XElement>())
 				.Select(e => new SpellingStatus((string)e.Attribute("Word"), (SpellingStates)System.Enum.Parse(typeof(SpellingStates), (string)e.Attribute("State")),
 					(string)e.Attribute("Correction"))).ToDictionary(s => s.Word);
 		}
