@@ -91,7 +91,6 @@ namespace PTLite
 		public virtual void SetupParatext()
 		{
 			ScrStylesheet.DefaultStylesheetDirectory = Path.Combine(Files, "paratext");
-			Paratext.Data.Terms.BiblicalTerms.ListsDirectory = Path.Combine(Files, "paratext");
 			ParatextInfo.BaseFolder = Path.Combine(Files, "paratext");
 			TraceInformation("SetupParatext for {0}",
 				string.IsNullOrEmpty(RegistrationInfo.DefaultUser.Name) ? "an unregistered user" : RegistrationInfo.DefaultUser.Name);

@@ -21,16 +21,13 @@ namespace Paratext.Data.Terms
 			Terms = XDocument.Load(path).Root.Elements("Term").Select(t => new Term(t)).ToList();
 		}
 
-		/// <summary>The folder of the shipped lists (the app's paratext files).</summary>
-		public static string ListsDirectory { get; set; }
-
 		/// <summary>The list a project's settings name (see ProjectSettings.BiblicalTermsListInfo), read once.</summary>
 		public static BiblicalTerms GetBiblicalTerms(string listInfo)
 		{
 			lock (_lists)
 			{
 				if (!_lists.TryGetValue(listInfo, out BiblicalTerms terms))
-					_lists[listInfo] = terms = new BiblicalTerms(Path.Combine(ListsDirectory, listInfo));
+					_lists[listInfo] = terms = new BiblicalTerms(Path.Combine(ParatextInfo.BaseFolder, listInfo));
 				return terms;
 			}
 		}
@@ -39,7 +36,7 @@ namespace Paratext.Data.Terms
 		public static BiblicalTerms GetBiblicalTerms(ProjectSettingsAccess.ProjectSettings settings) => GetBiblicalTerms(settings.BiblicalTermsListInfo);
 
 		/// <summary>Whether the list the project's settings name is here.</summary>
-		public static bool ListExists(ScrText scrText) => File.Exists(Path.Combine(ListsDirectory, scrText.Settings.BiblicalTermsListInfo));
+		public static bool ListExists(ScrText scrText) => File.Exists(Path.Combine(ParatextInfo.BaseFolder, scrText.Settings.BiblicalTermsListInfo));
 
 		public IEnumerable<Term> Terms { get; }
 

@@ -23,7 +23,7 @@ namespace Paratext.Data.Terms
 		}
 
 		public static TermLocalizations Localizations =>
-			_localizations ?? (_localizations = new TermLocalizations(XDocument.Load(Path.Combine(BiblicalTerms.ListsDirectory, FileName)).Root));
+			_localizations ?? (_localizations = new TermLocalizations(XDocument.Load(Path.Combine(ParatextInfo.BaseFolder, FileName)).Root));
 
 		/// <summary>A term's localization (one without notes for a term the file doesn't have).</summary>
 		public TermLocalization GetTermLocalization(string termId) =>
