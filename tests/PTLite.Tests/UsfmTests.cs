@@ -83,6 +83,16 @@ namespace PTLite.Tests
 		}
 
 		[Fact]
+		public void TagValidator_TakesAChaptersTextAsThatPartOfItsBook()
+		{
+			var stack = new System.Collections.Generic.List<ScrTag>();
+			bool Valid(string marker) => TagValidator.IsParagraphTagValid(stack, _stylesheet.GetTag(marker), true);
+
+			Assert.True(Valid("c") && Valid("p") && Valid("c"));
+			Assert.Equal(new[] { "id", "c" }, stack.Select(t => t.Marker));
+		}
+
+		[Fact]
 		public void Stylesheet_ReadsAMarkersPropertiesFromTheStyFile()
 		{
 			ScrTag tag = _stylesheet.GetTag("q2");

@@ -264,12 +264,15 @@ namespace Paratext.Data
 		/// Whether <paramref name="tag"/> may come here: a tag with occurs-under markers must find one of them among
 		/// the paragraph-level markers in <paramref name="stack"/> (the markers it is under, outermost first); a tag
 		/// without them, or an unknown one, may come anywhere. When <paramref name="updateStack"/>, a valid tag with
-		/// occurs-under markers then ends the stack, above the marker it was found under, and \id starts it anew.
+		/// occurs-under markers then ends the stack, above the marker it was found under, and \id starts it anew. A text that starts
+		/// at a \c (a chapter's, without \id) is that part of its book: the book's \id starts its stack.
 		/// </summary>
 		public static bool IsParagraphTagValid(List<ScrTag> stack, ScrTag tag, bool updateStack)
 		{
 			if (tag.StyleType == ScrStyleType.Unknown || tag.OccursUnderList.Count == 0 && tag.Marker != "id")
 				return true;
+			if (stack.Count == 0 && tag.Marker == "c")
+				stack.Add(new ScrTag("id"));
 			int under = stack.FindLastIndex(t => tag.OccursUnderList.Contains(t.Marker));
 			if (tag.OccursUnderList.Count > 0 && under < 0)
 				return false;
