@@ -72,5 +72,14 @@ namespace PTLite.Tests
 			Assert.Equal(new[] { "naomi’s", "sons", "went", "wives" }, WordOccurrencesCache.Get(scrText).GetOccurrences(8).Keys.OrderBy(k => k, StringComparer.Ordinal));
 			Assert.Equal(("Naomi’s", 0), (naomis.Display, naomis.LowercaseCount));
 		}
+
+		[Fact]
+		public void ALettersCase_FollowsTheCultureOfTheProjectsLanguage()
+		{
+			File.WriteAllText(Path.Combine(_folder, "Settings.xml"), "<ScriptureText><Name>TRK</Name><LanguageIsoCode>tr:::</LanguageIsoCode></ScriptureText>");
+			File.WriteAllText(Path.Combine(_folder, "tr.ldml"), "<ldml><characters><exemplarCharacters>[a b ğ ı i k l n s t u]</exemplarCharacters></characters></ldml>");
+			CharacterCategorizer categorizer = new ScrText(_folder).CharacterCategorizer;
+			Assert.Equal(("İSTANBUL ILIK", true), (categorizer.ToUpper("istanbul ılık"), categorizer.IsUpper('İ') && categorizer.IsUpper('Ğ')));
+		}
 	}
 }

@@ -14,14 +14,17 @@ namespace Paratext.Data
 		readonly HashSet<char> _letters;
 		readonly HashSet<char> _wordMedialPunctuation;
 		readonly HashSet<char> _wordFormingCharacters;
+		readonly CultureInfo _culture;
 
 		/// <param name="letters">The letters, separated by spaces ("" for every Unicode letter).</param>
 		/// <param name="wordMedialPunctuation">The punctuation that may stand between two letters of a word.</param>
 		/// <param name="wordFormingCharacters">The characters other than letters that form words.</param>
-		public CharacterCategorizer(string letters, string wordMedialPunctuation, string wordFormingCharacters)
+		/// <param name="culture">The culture whose case rules the language follows (the invariant culture when null).</param>
+		public CharacterCategorizer(string letters, string wordMedialPunctuation, string wordFormingCharacters, CultureInfo culture = null)
 		{
+			_culture = culture ?? CultureInfo.InvariantCulture;
 			_letters = Characters(letters);
-			_letters.UnionWith(_letters.Select(char.ToUpperInvariant).ToList());
+			_letters.UnionWith(_letters.Select(c => char.ToUpper(c, _culture)).ToList());
 			_wordMedialPunctuation = Characters(wordMedialPunctuation);
 			_wordFormingCharacters = Characters(wordFormingCharacters);
 		}
@@ -85,9 +88,9 @@ namespace Paratext.Data
 
 		public bool IsLower(char c) => IsLetter(c) && char.IsLower(c);
 
-		public string ToLower(string text) => text.ToLowerInvariant();
+		public string ToLower(string text) => text.ToLower(_culture);
 
-		public string ToUpper(string text) => text.ToUpperInvariant();
+		public string ToUpper(string text) => text.ToUpper(_culture);
 	}
 
 	/// <summary>A word of a text and the punctuation that follows it.</summary>

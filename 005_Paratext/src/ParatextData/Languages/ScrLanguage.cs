@@ -74,12 +74,28 @@ namespace Paratext.Data.Languages
 					.ToLookup(e => (string)e.Attribute("type") ?? "", e => e.Value.Trim('[', ']'));
 				_categorizerWritten = written;
 				return _categorizer = new CharacterCategorizer(string.Join(" ", exemplars[""].Concat(exemplars["auxiliary"])),
-					string.Join(" ", exemplars["wordMedial"]), string.Join(" ", exemplars["wordForming"]));
+					string.Join(" ", exemplars["wordMedial"]), string.Join(" ", exemplars["wordForming"]), Culture);
 			}
 		}
 
 		CharacterCategorizer _categorizer;
 		DateTime _categorizerWritten;
+
+		/// <summary>The culture of the language's code, whose case rules the language follows; invariant when the code names none.</summary>
+		CultureInfo Culture
+		{
+			get
+			{
+				try
+				{
+					return CultureInfo.GetCultureInfo(LanguageId.Id);
+				}
+				catch (CultureNotFoundException)
+				{
+					return CultureInfo.InvariantCulture;
+				}
+			}
+		}
 
 		/// <summary>The characters of the language as the checks see them (they read them through its character categorizer).</summary>
 		public LanguageCharacters Characters { get; } = new LanguageCharacters();
