@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using Paratext.Checking;
 using Paratext.Data;
+using Paratext.Data.Filters;
+using Paratext.Data.Find;
 using Paratext.Data.Words;
 using SIL.Scripture;
 using Xunit;
@@ -80,6 +82,28 @@ namespace PTLite.Tests
 			File.WriteAllText(Path.Combine(_folder, "tr.ldml"), "<ldml><characters><exemplarCharacters>[a b ğ ı i k l n s t u]</exemplarCharacters></characters></ldml>");
 			CharacterCategorizer categorizer = new ScrText(_folder).CharacterCategorizer;
 			Assert.Equal(("İSTANBUL ILIK", true), (categorizer.ToUpper("istanbul ılık"), categorizer.IsUpper('İ') && categorizer.IsUpper('Ğ')));
+		}
+
+		class BookFind : FindSource
+		{
+			public BookFind(ScrText scrText) : base(scrText)
+			{
+			}
+
+			protected override string GetText(VerseRef vref) => _scrText.GetText(vref.BookNum);
+
+			protected override void PutText(int bookNum, int chapterNum, string text, WriteLock textLock) => throw new NotSupportedException();
+
+			protected override WriteLock GetTextLock(SelectedPassages selectedPassages) => throw new NotSupportedException();
+		}
+
+		[Fact]
+		public void AFind_TakesANotesStartAndEndForWordBreaks()
+		{
+			var find = new BookFind(Project("\\v 1 the land\\f + \\ft Moab is east.\\f* of Moab"));
+			var passages = new SelectedPassages(new BookSet(new[] { 8 }));
+			Assert.Single(find.Find(passages, "land", false, true, true, false));
+			Assert.Equal(new[] { 9, 27 }, find.Find(passages, "Moab", false, true, true, false).Select(s => s.StartPosition));
 		}
 	}
 }

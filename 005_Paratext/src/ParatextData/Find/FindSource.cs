@@ -28,7 +28,8 @@ namespace Paratext.Data.Find
 
 		/// <summary>
 		/// Where the text stands in the verses of the passages, as selections in the verses' text: the text of their text runs
-		/// without markers (with <paramref name="onlyVerseText"/> only their Scripture text, without notes, headings and titles).
+		/// without markers, a space where a paragraph starts or a note starts or ends (with <paramref name="onlyVerseText"/> only their
+		/// Scripture text, without notes, headings and titles).
 		/// With <paramref name="wordStart"/> a match starts a word, with <paramref name="wordEnd"/> it ends one.
 		/// </summary>
 		public IEnumerable<ScriptureSelection> Find(SelectedPassages passages, string text, bool matchCase, bool wordStart, bool wordEnd, bool onlyVerseText)
@@ -48,7 +49,8 @@ namespace Paratext.Data.Find
 						t.TextType != TextType.Other && t.TextType != TextType.Unspecified);
 					foreach (var verse in runs.GroupBy(t => t.VerseRef))
 					{
-						string verseText = string.Concat(verse.Select((t, i) => (i > 0 && t.IsParagraphStart ? " " : "") + t.Text)).TrimEnd();
+						string verseText = string.Concat(verse.Select((t, i) => (i > 0 && (t.IsParagraphStart || t.NoteMarker != verse.ElementAt(i - 1).NoteMarker) ? " " : "") +
+							t.Text)).TrimEnd();
 						for (int index = verseText.IndexOf(text, comparison); index >= 0; index = verseText.IndexOf(text, index + 1, comparison))
 						{
 							if (wordStart && index > 0 && categorizer.IsWordFormingCharacter(verseText[index - 1]) ||
