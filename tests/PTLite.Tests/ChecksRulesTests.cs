@@ -51,6 +51,7 @@ namespace PTLite.Tests
 		[InlineData("ChapterVerse", "\\v 1 Naomi went.\n\\v 1 Ruth went.", "CV_VerseOutOfOrder")]
 		[InlineData("Capitalization", "\\v 1 Naomi went. ruth stayed.", "Cap_Uncapitalized")]
 		[InlineData("Marker", "\\v 1 Naomi \\w went.", "Mark_NotClosed")]
+		[InlineData("Marker", "\\v 1 Naomi \\wj went.\n\\v 2 Ruth stayed.", "Mark_NotClosed")]
 		[InlineData("RepeatedWord", "\\v 1 Naomi went Went home.", "Rep_Word")]
 		[InlineData("Character", "\\v 1 Naomi went @home.", "Char_CharacterInvalid")]
 		[InlineData("MatchedPairs", "\\v 1 Naomi (went home.", "Pair_NotClosed")]

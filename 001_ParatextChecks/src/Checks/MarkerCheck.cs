@@ -9,7 +9,8 @@ namespace Paratext.Checks.Checks
 {
 	/// <summary>
 	/// Checks a book's markers: each one known to the project's stylesheet, each end marker closing a marker that is open, and each
-	/// character marker outside a note closed before its paragraph ends (a note's own character markers end with the note).
+	/// character marker outside a note closed before its paragraph ends (a note's own character markers end with the note); a marker
+	/// not closed is reported at the verse where it opened.
 	/// </summary>
 	public class MarkerCheck : ScriptureCheckBase
 	{
@@ -29,15 +30,15 @@ namespace Paratext.Checks.Checks
 		public override void Run(int bookNum, ChecksDataSource source, IRecordCheckError recordError)
 		{
 			var vref = new VerseRef(bookNum, 1, 0, versification);
-			var open = new List<UsfmToken>();
-			void Error(string marker, string message, Enum<MessageId> id) =>
-				recordError.RecordError(vref, "\\" + marker, 0, string.Format(message, "\\" + marker), Type, id);
+			var open = new List<(UsfmToken token, VerseRef verse)>();
+			void Error(string marker, string message, Enum<MessageId> id, VerseRef? verse = null) =>
+				recordError.RecordError(verse ?? vref, "\\" + marker, 0, string.Format(message, "\\" + marker), Type, id);
 			void EndParagraph()
 			{
-				foreach (UsfmToken token in open)
+				foreach (var (token, verse) in open)
 				{
 					if (token.Type == UsfmTokenType.Character || token.Type == UsfmTokenType.Note)
-						Error(token.Marker, Localizer.Str("Marker {0} is not closed"), MessageId.Mark_NotClosed);
+						Error(token.Marker, Localizer.Str("Marker {0} is not closed"), MessageId.Mark_NotClosed, verse);
 				}
 				open.Clear();
 			}
@@ -61,14 +62,14 @@ namespace Paratext.Checks.Checks
 						break;
 					case UsfmTokenType.Unknown:
 						Error(token.Marker, Localizer.Str("Unknown marker: {0}"), MessageId.Mark_Unknown);
-						open.Add(token);
+						open.Add((token, vref));
 						break;
 					case UsfmTokenType.Character:
 					case UsfmTokenType.Note:
-						open.Add(token);
+						open.Add((token, vref));
 						break;
 					case UsfmTokenType.End:
-						int at = open.FindLastIndex(t => t.EndMarker == token.Marker);
+						int at = open.FindLastIndex(t => t.token.EndMarker == token.Marker);
 						if (at < 0)
 							Error(token.Marker, Localizer.Str("Closing marker {0} has no opening marker"), MessageId.Mark_NotOpened);
 						else
