@@ -98,7 +98,9 @@ namespace PTLite
 			SetIfGiven(settings, "FullName", given.fullName);
 			SetIfGiven(settings, "Copyright", given.copyright);
 			SetIfGiven(settings, "Language", given.language);
-			SetIfGiven(settings, "LanguageIsoCode", given.languageId?.Replace('-', ':'));
+			// the language's tag with each subtag in its slot of "code:script:region:variant"
+			Match tag = Regex.Match(given.languageId ?? "", @"^([^-]*)(?:-([A-Za-z]{4}))?(?:-([A-Za-z]{2}|[0-9]{3}))?(?:-(.+))?$");
+			SetIfGiven(settings, "LanguageIsoCode", given.languageId == null ? null : string.Join(":", tag.Groups[1], tag.Groups[2], tag.Groups[3], tag.Groups[4]));
 			if (Enum.TryParse(given.versification, out ScrVersType versification))
 				settings.SetSetting("Versification", ((int)versification).ToString());
 			if (Enum.TryParse(given.typeOfProject, out ProjectType type))

@@ -28,7 +28,7 @@ namespace PTLite.Tests
 				session.Call("saveProjectBookUsfm", "\\id GEN\n\\c 1\n\\p\n\\v 1 In.\n", "{\"project\":\"BT\",\"book\":\"GEN\"}");
 				string folder = Path.Combine(session.ProjectsDir, "BT");
 				XElement settings = XDocument.Load(Path.Combine(folder, "Settings.xml")).Root;
-				Assert.Equal(("BT", "Back", "sr:Latn", "1", "BackTranslation:ABC:00112233445566778899aabbccddeeff", 32),
+				Assert.Equal(("BT", "Back", "sr:Latn::", "1", "BackTranslation:ABC:00112233445566778899aabbccddeeff", 32),
 					((string)settings.Element("Name"), (string)settings.Element("FullName"), (string)settings.Element("LanguageIsoCode"),
 					(string)settings.Element("Versification"), (string)settings.Element("TranslationInfo"), ((string)settings.Element("Guid")).Length));
 				Assert.True(File.Exists(Path.Combine(folder, "01GENBT.SFM")));
@@ -36,6 +36,17 @@ namespace PTLite.Tests
 
 				Assert.Contains("plain folder name", session.CallFailing("createNewProject", null, "{\"shortName\":\"../OUT\"}"));
 				Assert.False(Directory.Exists(Path.Combine(session.DeviceDir, "files", "OUT")));
+			}
+		}
+
+		[Fact]
+		public void ALanguageWithARegionIsWrittenInItsSlot_AndReadBack()
+		{
+			using (var session = new LauncherSession(device => LauncherSession.MakeProject(device, "ABC", StandIns.Settings)))
+			{
+				session.Call("setProjectSettings", null, "{\"shortName\":\"ABC\",\"languageId\":\"pt-BR\"}");
+				Assert.Equal("pt::BR:", (string)XDocument.Load(Path.Combine(session.ProjectsDir, "ABC", "Settings.xml")).Root.Element("LanguageIsoCode"));
+				Assert.Equal("pt-BR", (string)JObject.Parse(session.Call("getProjectSettings", null, "{\"project\":\"ABC\"}"))["languageId"]);
 			}
 		}
 
