@@ -480,7 +480,7 @@ namespace PTLite
 				try
 				{
 					var repos = getRepo();
-					if (canceled)
+					if (canceled || result.IsComplete)
 						return;
 					if (repos == null)
 						repos = new List<RepoInfo>();
