@@ -41,6 +41,8 @@ namespace PTLite
 				sourceText = token.SourceText,
 				partsOfSpeach = token.PartOfSpeech,
 				targetLinks = token.TargetLinks,
+				verseReference = token.VerseReference,
+				strongNumber = token.StrongNumber,
 			};
 		}
 

@@ -28,6 +28,12 @@ namespace Paratext.Marble
 
 		/// <summary>The whole phrase when a linked word is part of one whose words stand apart.</summary>
 		public string PhraseText { get; set; }
+
+		/// <summary>The verse the token stands in ("MAT 1:1"; verse 0 before a chapter's first verse).</summary>
+		public string VerseReference { get; set; }
+
+		/// <summary>A linked word's Strong's number (its strong attribute).</summary>
+		public string StrongNumber { get; set; }
 	}
 
 	/// <summary>The tokens of a book or chapter of an enhanced resource.</summary>
@@ -44,13 +50,24 @@ namespace Paratext.Marble
 	/// <summary>
 	/// Reads the tokens of an enhanced resource's book from its USX: book, chapter and verse markers, paragraphs (para) and
 	/// character styles (char) as start and end, notes as their USX, a ref's text, words linked to their source words
-	/// (w, whose targetLinks attribute gives them) and text.
+	/// (w, whose targetLinks attribute gives them, and strong its Strong's number) and text; each with the verse it stands in.
 	/// </summary>
 	public class MarbleDataParser
 	{
 		public MarbleDataParser(string usx)
 		{
 			Add(XElement.Parse(usx, LoadOptions.PreserveWhitespace).Nodes());
+			string book = "", chapter = "0", verse = "0";
+			foreach (MarbleToken token in Tokens)
+			{
+				if (token.Type == MarbleTokenType.Book)
+					book = token.Value;
+				else if (token.Type == MarbleTokenType.Chapter)
+					(chapter, verse) = (token.Value, "0");
+				else if (token.Type == MarbleTokenType.Verse)
+					verse = token.Value;
+				token.VerseReference = $"{book} {chapter}:{verse}";
+			}
 		}
 
 		public List<MarbleToken> Tokens { get; } = new List<MarbleToken>();
@@ -95,7 +112,8 @@ namespace Paratext.Marble
 						Tokens.Add(new MarbleToken(MarbleTokenType.Reference, element.Value));
 						break;
 					case "w":
-						Tokens.Add(new MarbleToken(MarbleTokenType.TextLink, element.Value) { TargetLinks = (string)element.Attribute("targetLinks") ?? "" });
+						Tokens.Add(new MarbleToken(MarbleTokenType.TextLink, element.Value) { TargetLinks = (string)element.Attribute("targetLinks") ?? "",
+							StrongNumber = (string)element.Attribute("strong") });
 						break;
 				}
 			}
