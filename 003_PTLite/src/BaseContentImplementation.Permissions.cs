@@ -71,8 +71,8 @@ namespace PTLite
 			if (scrText.Permissions.GetRole(user) != null)
 				return $"{user} is already a user of {project}";
 			scrText.Permissions.SetRole(user, UserRoles.Translator);
-			foreach (PermissionInfo permission in PermissionManager.AllPermissions.Where(p => p.IsDefaultFor(UserRoles.Translator)))
-				scrText.Permissions.SetPermission(user, permission.Type, true);
+			var users = new ProjectUsers(scrText); // first: its static constructor adds PTLite's own permissions to AllPermissions
+			users.SetUsersOtherPermissions(user, PermissionManager.AllPermissions.Where(p => p.IsDefaultFor(UserRoles.Translator)).Select(p => p.Type.InternalValue));
 			return null;
 		}
 

@@ -56,6 +56,7 @@ namespace PTLite.Tests
 			{
 				string usersFile = Path.Combine(session.ProjectsDir, "WEB", "ProjectUsers.xml");
 				Assert.Null(session.Call("addUserToProject", "", "{\"project\":\"WEB\",\"user\":\"Cleo\"}"));
+				Assert.Contains("<Permission Type=\"UnformattedView\" />", File.ReadAllText(usersFile));
 				Assert.Equal("Cleo is already a user of WEB", session.Call("addUserToProject", "", "{\"project\":\"WEB\",\"user\":\"Cleo\"}"));
 				session.Call("setUserPermissions", "", "{\"project\":\"WEB\",\"permissions\":[{\"regName\":\"Cleo\",\"role\":\"Translator\"," +
 					"\"editableBooks\":\"GEN[1-2] MAT\",\"otherPermissions\":[\"Spellings\"]}]}");
