@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using Paratext.Data;
 using Paratext.Data.ProjectFileAccess;
 using Paratext.Data.ProjectSettingsAccess;
+using Paratext.Data.Users;
 using PtxUtils.Fonts;
 using PTLite.jsonInterops;
 using SIL.Scripture;
@@ -72,6 +73,7 @@ namespace PTLite
 				usfmVersion = bookNum == 0 ? null : Regex.Match(scrText.GetText(bookNum), @"\\usfm\s+(\S+)").Groups[1].Value,
 				encoding = settings.GetSetting("Encoding"),
 				editable = settings.Editable,
+				amAdministrator = scrText.Permissions.GetRole(null) == UserRoles.Administrator,
 				isResourceProject = scrText.IsResourceProject,
 				hasValidLicense = license != null && !license.isInvalid && !license.isExpired,
 			};

@@ -77,6 +77,21 @@ namespace PTLite.Tests
 		}
 
 		[Fact]
+		public void J11_TheDevicesUserIsAdministratorOfTheProjectWhoseUsersFileSaysSo()
+		{
+			using (var session = new LauncherSession(device =>
+			{
+				MakeProjects(device);
+				Directory.CreateDirectory(Path.Combine(device, "files", "settings"));
+				File.WriteAllText(Path.Combine(device, "files", "settings", "ParatextDataSettings.json"), "{\"RegistrationName\":\"Anna\"}");
+			}))
+			{
+				Assert.True((bool)JObject.Parse(session.Call("getProjectSettings", null, "{\"project\":\"WEB\"}"))["amAdministrator"]);
+				Assert.False((bool)JObject.Parse(session.Call("getProjectSettings", null, "{\"project\":\"ENG\"}"))["amAdministrator"]);
+			}
+		}
+
+		[Fact]
 		public void J12_NotesListWithVerseTextAndStatus_FoundByTheirAnnotationIdAndMarkedRead()
 		{
 			using (var session = new LauncherSession(MakeProjects))
