@@ -93,5 +93,16 @@ namespace PTLite.Tests
 				Assert.Equal("draft", (string)JArray.Parse(session.Call("getOpenProjectStages", "", "{\"projects\": [\"PRG\"]}")).Single()["value"]);
 			}
 		}
+
+		[Fact]
+		public void J29_ATeamTasksRowAfterAnUpdate_ShowsTheTeamsChapters()
+		{
+			using (var session = new LauncherSession(d => MakeSynoptic(d, "PRT", "<ProjectProgress PlannedBooks=\"MRK\"><Stage Id=\"draft\" Name=\"Drafting\">" +
+				"<Task Id=\"draft\" Name=\"Draft\" Type=\"ManualByChapter\"><Book Num=\"41\"><Assign User=\"Team\" /></Book></Task></Stage></ProjectProgress>")))
+			{
+				JObject row = JObject.Parse(session.Call("updateTask", "", "{\"project\": \"PRT\", \"book\": \"MRK\", \"id\": \"draft\", \"action\": \"addchapter\"}"));
+				Assert.Equal("Team 1 1", $"{row["assignedUserName"]} {string.Join(",", row["assignedChapters"])} {string.Join(",", row["completedChapters"])}");
+			}
+		}
 	}
 }

@@ -28,7 +28,9 @@ namespace SharedNonPortable
 				var task = (Task)taskBase;
 				if (task.Type == TaskType.ManualByChapter)
 				{
-					int[] assigned = task.GetChapterAssignment(BookNum, userName, NumChapters)?.Chapters.ToArray() ?? new int[0];
+					ChapterAssignment assignment = task.GetChapterAssignment(BookNum, userName, NumChapters) ?? task.GetChapterAssignment(BookNum, "Team", NumChapters);
+					userName = assignment?.ParatextUser ?? userName;
+					int[] assigned = assignment?.Chapters.ToArray() ?? new int[0];
 					row = new MyTaskRowManualByChapter
 					{
 						assignedChapters = assigned,
