@@ -56,6 +56,7 @@ namespace PTLite.Tests
 			{
 				string usersFile = Path.Combine(session.ProjectsDir, "WEB", "ProjectUsers.xml");
 				Assert.Null(session.Call("addUserToProject", "", "{\"project\":\"WEB\",\"user\":\"Cleo\"}"));
+				Assert.Contains("<Permission Type=\"UnformattedView\" />", File.ReadAllText(usersFile));
 				Assert.Equal("Cleo is already a user of WEB", session.Call("addUserToProject", "", "{\"project\":\"WEB\",\"user\":\"Cleo\"}"));
 				session.Call("setUserPermissions", "", "{\"project\":\"WEB\",\"permissions\":[{\"regName\":\"Cleo\",\"role\":\"Translator\"," +
 					"\"editableBooks\":\"GEN[1-2] MAT\",\"otherPermissions\":[\"Spellings\"]}]}");
@@ -72,6 +73,21 @@ namespace PTLite.Tests
 				Assert.DoesNotContain("Cleo", File.ReadAllText(usersFile));
 				Assert.Contains("Cleo is not a user of WEB", session.CallFailing("removeUserFromProject", "", "{\"project\":\"WEB\",\"user\":\"Cleo\"}"));
 				Assert.Contains("UnformattedView", session.Call("getAllOtherPermissions"));
+			}
+		}
+
+		[Fact]
+		public void J11_TheDevicesUserIsAdministratorOfTheProjectWhoseUsersFileSaysSo()
+		{
+			using (var session = new LauncherSession(device =>
+			{
+				MakeProjects(device);
+				Directory.CreateDirectory(Path.Combine(device, "files", "settings"));
+				File.WriteAllText(Path.Combine(device, "files", "settings", "ParatextDataSettings.json"), "{\"RegistrationName\":\"Anna\"}");
+			}))
+			{
+				Assert.True((bool)JObject.Parse(session.Call("getProjectSettings", null, "{\"project\":\"WEB\"}"))["amAdministrator"]);
+				Assert.False((bool)JObject.Parse(session.Call("getProjectSettings", null, "{\"project\":\"ENG\"}"))["amAdministrator"]);
 			}
 		}
 
