@@ -20,6 +20,7 @@ namespace PTLite.Launcher
 		readonly Action<string> _pageOutput;
 		readonly HashSet<string> _callsUnderWay = new HashSet<string>();
 		JSBridge _bridge;
+		volatile WebView _readyPage; // the last page that has had window.readyDone();
 		int _lastCallbackId;
 
 		Launcher(Action<string> pageOutput)
@@ -27,7 +28,8 @@ namespace PTLite.Launcher
 			_pageOutput = pageOutput;
 		}
 
-		/// <summary>Starts the program on a device folder; every script C# sends to the page goes to pageOutput.</summary>
+		/// <summary>Starts the program on a device folder, once the page has had window.readyDone(); every script C# sends to the
+		/// page goes to pageOutput.</summary>
 		public static Launcher Start(string deviceDir, Action<string> pageOutput)
 		{
 			var launcher = new Launcher(pageOutput);
@@ -43,12 +45,15 @@ namespace PTLite.Launcher
 				Thread.Sleep(20);
 			launcher.Call("beforeRender");
 			launcher.Call("ready");
+			launcher.WaitForPage();
 			return launcher;
 		}
 
 		void OnScriptEvaluated(object sender, string script)
 		{
 			_pageOutput(script);
+			if (script == "window.readyDone();")
+				_readyPage = (WebView)sender;
 			Match callback = Regex.Match(script, @"^window\.csharp\.callbacks\['(.*?)(success|fail)'\]");
 			lock (_callsUnderWay)
 			{
@@ -65,6 +70,14 @@ namespace PTLite.Launcher
 				while (_callsUnderWay.Count > 0)
 					Monitor.Wait(_callsUnderWay);
 			}
+		}
+
+		/// <summary>Waits until the page on the screen has had window.readyDone(); (a page makes no other call before), also after
+		/// a call that restarted the activity.</summary>
+		void WaitForPage()
+		{
+			while (_readyPage != WebView.Current || ((Android.App.Activity)WebView.Current.Context).IsFinishing)
+				Thread.Sleep(20);
 		}
 
 		/// <summary>A page after the first: the activity restarted, and the new page makes its opening calls through its bridge.</summary>
@@ -84,6 +97,8 @@ namespace PTLite.Launcher
 		/// cancel id), and returns that id.</summary>
 		public string Call(string action, string simpleData = "", string json = "", string paneName = "")
 		{
+			if (action != "beforeRender" && action != "ready")
+				WaitForPage();
 			string callbackId = "launcher" + Interlocked.Increment(ref _lastCallbackId);
 			lock (_callsUnderWay)
 				_callsUnderWay.Add(callbackId);
