@@ -56,7 +56,8 @@ namespace Android.Content
 		/// The app runs Mercurial as its native library folder's libexepython2.7.so on the hg asset under its Personal folder
 		/// (on Android its files folder), with PYTHONHOME (python2.7) and PYTHONPATH (hg/lib/python) there too. Here HOME is the
 		/// device folder, whose Documents (.NET's Personal) is a link to files, and those are links to this machine's Debian hg
-		/// (package mercurial), the python it runs with, that python's standard library and where the mercurial modules are.
+		/// (package mercurial), the python it runs with, that python's standard library and where the mercurial modules are;
+		/// python2.7/bin/python2.7, which the app makes executable, is a copy of that python.
 		/// </summary>
 		static void InstallMercurial(string dataDir)
 		{
@@ -78,6 +79,12 @@ namespace Android.Content
 			Link(Path.Combine(files, "hg", "bin", "hg"), hg);
 			Link(Path.Combine(files, "hg", "lib", "python"), folders[0].Trim());
 			Link(Path.Combine(files, "python2.7", "lib", Path.GetFileName(folders[1].Trim())), folders[1].Trim());
+			string pythonAsset = Path.Combine(files, "python2.7", "bin", "python2.7"); // a copy: the app's chmod would change a link's target
+			if (!File.Exists(pythonAsset))
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(pythonAsset));
+				File.Copy(python, pythonAsset);
+			}
 		}
 
 		static void Link(string path, string target)
