@@ -88,7 +88,7 @@ namespace Paratext.Checks
 			{
 				if (errorList.Count == prevState.Count)
 					return; // No more errors in the list added since last time
-				errorCount = errorList.Count;
+				errorCount = errorList.Count - prevState.Count;
 				prevState.Count = errorList.Count;
 				deniedErrorCount = 0;
 			}
