@@ -1,10 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Paratext.Data;
 using Paratext.Data.Interlinear;
 using Paratext.Data.Linguistics;
 using Paratext.Data.Terms;
+using Paratext.Data.Terms.Filters;
+using Paratext.InternalShared.Terms;
+using PTLite.AgendaContext;
+using SharedNonPortable;
 using SIL.Scripture;
 using Xunit;
 
@@ -43,6 +48,22 @@ namespace PTLite.Tests
 			Assert.Empty(Found(Project(), "god's spirit", verse));
 			ScrText apostropheInWords = Project("<ldml><characters><exemplarCharacters type=\"wordMedial\">[']</exemplarCharacters></characters></ldml>");
 			Assert.Equal(new[] { "God's Spirit" }, Found(apostropheInWords, "god's spirit*", verse));
+		}
+
+		[Fact]
+		public void ATermsOccurrences_InTwoProjects_ShowEachProjectsOwnVerse()
+		{
+			ScrText first = Project();
+			string other = Path.Combine(_folder, "OTH");
+			Directory.CreateDirectory(other);
+			File.WriteAllText(Path.Combine(other, "Settings.xml"), "<ScriptureText><Name>OTH</Name><Naming PrePart=\"\" PostPart=\"OTH.SFM\" BookNameForm=\"41MAT\" /></ScriptureText>");
+			File.WriteAllText(Path.Combine(other, "01GENOTH.SFM"), "\\id GEN\n\\c 1\n\\p\n\\v 1 Long ago God made everything.\n");
+			var adapter = new TermFilterSelectionAdapter(first, (_, __, ___) => null, new AllBooksFilter<Term>());
+			adapter.InitializeFilters(new PTLiteBiblicalTermsTextProvider(), null, null);
+			string json = new BiblicalTermsHTMLBuilder(new List<ScrText> { first, new ScrText(other) }, new string[0], "red").Build(new JsonReferencesGenerator(),
+				new List<VerseRef> { new VerseRef("GEN 1:1", ScrVers.English) }, "God", adapter, true, true, false, false);
+			Assert.Contains("In the beginning", json);
+			Assert.Contains("Long ago", json);
 		}
 
 		[Fact]

@@ -90,7 +90,7 @@ namespace Paratext.InternalShared.Terms
 				if (!_verseCache.TryGetValue(scrText, out var verses))
 					_verseCache[scrText] = verses = new Dictionary<string, string>();
 				if (!verses.TryGetValue(vref.ToString(), out string text))
-					verses[vref.ToString()] = text = adapter.GetVerseText(null, vref);
+					verses[vref.ToString()] = text = adapter.GetVerseText(scrText, null, vref);
 				return text;
 			}
 		}

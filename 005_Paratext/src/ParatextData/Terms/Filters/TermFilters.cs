@@ -110,7 +110,7 @@ namespace Paratext.Data.Terms.Filters
 			}
 		}
 
-		/// <summary>The text of a verse of the project (a reference in its versification) in which the term is looked for.</summary>
-		public string GetVerseText(Term term, VerseRef vref) => _verseText(_scrText, vref, term) ?? TextProvider.GetVerseText(_scrText, vref);
+		/// <summary>The text of a verse of a project (a reference in its versification) in which the term is looked for.</summary>
+		public string GetVerseText(ScrText scrText, Term term, VerseRef vref) => _verseText(scrText, vref, term) ?? TextProvider.GetVerseText(scrText, vref);
 	}
 }
