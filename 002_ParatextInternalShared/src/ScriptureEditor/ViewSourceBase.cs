@@ -140,7 +140,7 @@ namespace Paratext.InternalShared.ScriptureEditor
 			if (string.IsNullOrEmpty(css))
 				return css;
 
-			Regex importRegex = new Regex("@import \"(.*)\";");
+			Regex importRegex = new Regex("@import \"(.*?)\";");
 			for (Match importMatch = importRegex.Match(css); importMatch.Success; importMatch = importMatch.NextMatch())
 			{
 				var fullMatchValue = importMatch.Groups[0].Value;

@@ -29,7 +29,7 @@ namespace Paratext.InternalShared.Terms
 			// Build and insert the CSS styles of the document
             _builder.Append("<html><head><meta charset='UTF-8'><style>");
 
-			StreamReader reader = new StreamReader(
+			using StreamReader reader = new StreamReader(
                 Assembly.GetExecutingAssembly().GetManifestResourceStream(GetType(), "BiblicalTermsRenderings.css"));
 			string htmCss = reader.ReadToEnd();
 			_builder.Append(Theme.Current.ReplaceTokens(htmCss, true));
