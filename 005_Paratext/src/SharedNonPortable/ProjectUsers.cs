@@ -74,7 +74,7 @@ namespace SharedNonPortable
 			var wordSpaceRegEx = new Regex("(?<!,) ");
 			// book list is words separated by single space without a comma on the left
 			// format is BBB or BBB[c,c,c-c,...]
-			string[] books = wordSpaceRegEx.Split(editableString);
+			string[] books = wordSpaceRegEx.Split(editableString).Where(book => book.Length > 0).ToArray();
 
 			// First clear permissions for books selected in this project - still needed though not selected books cleared out by MergePermissionsInto below
 			foreach (var bookNum in _scrText.BooksPresentSet.SelectedBookNumbers)
