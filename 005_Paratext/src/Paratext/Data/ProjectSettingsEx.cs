@@ -13,7 +13,7 @@ namespace Paratext.Data
 			}
 			catch (ArgumentException)
 			{
-				return settings.Versification;
+				return ScrVers.English;
 			}
 		}
 	}
