@@ -316,7 +316,7 @@ namespace Paratext.Marble
 					}
 				}
 
-				cachedLemmaToEntry = lemmaDictionary?.ToDictionary(e => e.Lemma.Normalize(NormalizationForm.FormD)) ?? new Dictionary<string, Lexicon_Entry>();
+				var lemmaToEntry = lemmaDictionary?.ToDictionary(e => e.Lemma.Normalize(NormalizationForm.FormD)) ?? new Dictionary<string, Lexicon_Entry>();
 				if (lemmaDictionary != null)
 				{
 					foreach (var entry in lemmaDictionary)
@@ -324,12 +324,12 @@ namespace Paratext.Marble
 						foreach (var alternateLemma in entry.AlternateLemmas)
 						{
 							string normalizedLemma = alternateLemma.Normalize(NormalizationForm.FormD);
-							if (!cachedLemmaToEntry.ContainsKey(normalizedLemma))
-								cachedLemmaToEntry[normalizedLemma] = entry;
+							if (!lemmaToEntry.ContainsKey(normalizedLemma))
+								lemmaToEntry[normalizedLemma] = entry;
 						}
 					}
 				}
-				return cachedLemmaToEntry;
+				return cachedLemmaToEntry = lemmaToEntry;
 			}
 		}
 
@@ -349,11 +349,11 @@ namespace Paratext.Marble
 				fHBReplaceTransliterations = modTransliteration.GreekTrans;
 			}
 
-			cachedTransliterationToEntry = new Dictionary<string, Lexicon_Entry>();
+			var transliterationToEntry = new Dictionary<string, Lexicon_Entry>();
 			foreach (var kvp in lemmaDictionary)
-				cachedTransliterationToEntry[fHBReplaceTransliterations(kvp.Key)] = kvp.Value;
+				transliterationToEntry[fHBReplaceTransliterations(kvp.Key)] = kvp.Value;
 
-			return cachedTransliterationToEntry;
+			return cachedTransliterationToEntry = transliterationToEntry;
 		}
 
 		private static readonly object lexiconMutex = new object();
