@@ -66,8 +66,6 @@ namespace Paratext.ParallelPassages
 			ScrTextName = scrTextName;
 			List<VerseRef> orderedVerses;
 			List<string> orderedParallelWords;
-			CreateDisplayOrder(indexOfHeadReference, verses, parallelWords, out orderedVerses, out orderedParallelWords);
-
 			if (scrTextName.StartsWith("HEB") && IsOTNTPassage(verses) || scrTextName == "LXX/GRK" && IsOTOTPassage(verses))
 			{
 				parallelWords = new List<string>();
@@ -76,6 +74,7 @@ namespace Paratext.ParallelPassages
 					parallelWords.Add("");
 				});
 			}
+			CreateDisplayOrder(indexOfHeadReference, verses, parallelWords, out orderedVerses, out orderedParallelWords);
 			if (scrTextName == "LXX/GRK" || scrTextName == "HEB/GRK" || scrTextName == "HEB")
 				ParallelTextFromSLT(scrTextName, orderedVerses, orderedParallelWords);
 			else
