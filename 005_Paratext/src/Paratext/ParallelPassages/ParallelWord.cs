@@ -44,8 +44,8 @@ namespace Paratext.ParallelPassages
 
 		public override string ToString()
 		{
-			return (Degree == DegreeOfParallelism.Exact ? "" : "*") +
-				(Degree == DegreeOfParallelism.Some ? "" : "+") + Word + Punctuation;
+			return (Degree == DegreeOfParallelism.Exact ? "*" : "") +
+				(Degree == DegreeOfParallelism.Some ? "+" : "") + Word + Punctuation;
 		}
 	}
 }
