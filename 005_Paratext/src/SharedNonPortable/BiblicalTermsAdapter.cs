@@ -336,7 +336,8 @@ namespace SharedNonPortable
 					WriteLockManager.Default.RemoveChangeListener(ChangeListenerEvent);
 
 					// Remove from the biblical terms cache so that we don't show up next time
-					_adapterCache.Remove(_scrText.Name);
+					lock (_adapterCache)
+						_adapterCache.Remove(_scrText.Name);
 				}
 				else
 				{
