@@ -39,7 +39,8 @@ namespace Paratext.ParallelPassages.Filter
 
         protected override bool Equals(FilterComponent<SLTParallelPassage> other)
 		{
-			return other is PassageStatusFilter && ((PassageStatusFilter)other).state == state;
+			return other is PassageStatusFilter && ((PassageStatusFilter)other).state == state &&
+				((PassageStatusFilter)other).matchMissingText == matchMissingText;
 		}
 	}
 }
