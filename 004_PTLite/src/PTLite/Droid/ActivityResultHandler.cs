@@ -77,10 +77,11 @@ namespace PTLite.Droid
             }
             returnCursor.MoveToFirst();
             var displayName = returnCursor.GetString(returnCursor.GetColumnIndex(OpenableColumns.DisplayName));
+            returnCursor.Close();
             using var output = contentResolver.OpenInputStream(data.Data);
             using var outputMemoryStream = new MemoryStream();
             output.CopyTo(outputMemoryStream);
-            var localFilePath = Path.Combine(cacheDir, displayName);
+            var localFilePath = Path.Combine(cacheDir, Path.GetFileName(displayName));
             if (File.Exists(localFilePath))
             {
                 File.Delete(localFilePath);
@@ -127,7 +128,7 @@ namespace PTLite.Droid
 
                 output.CopyTo(outputMemoryStream);
 
-                var localFilePath = Path.Combine(filesDir, displayName);
+                var localFilePath = Path.Combine(filesDir, Path.GetFileName(displayName));
                 if (File.Exists(localFilePath))
                 {
                     File.Delete(localFilePath);
