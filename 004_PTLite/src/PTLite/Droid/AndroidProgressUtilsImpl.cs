@@ -26,7 +26,7 @@ namespace PTLite.Droid
             Handler handler = new Handler(Looper.MainLooper);
             bool onMainThread = Looper.MainLooper.IsCurrentThread;
             var finished = new ManualResetEventSlim(false);
-            handler.Post(()=>
+            Action run = ()=>
             {
                 try
                 {
@@ -41,7 +41,12 @@ namespace PTLite.Droid
                 {
                     finished.Set();
                 }
-            });
+            };
+            // On the main thread a post would run only after we return: run it now
+            if (onMainThread)
+                run();
+            else
+                handler.Post(run);
 
             // Wait for operation to finish
             if (!onMainThread)
