@@ -121,7 +121,7 @@ namespace CustomRenderer.Droid
             var activityIntent = Intent.CreateChooser(intent, "Select image file.");
             intent.AddCategory(Intent.CategoryDefault);
 
-            _activity.StartActivityForResult(intent, ActivityResultHandler.FigurePickerCode);
+            _activity.StartActivityForResult(activityIntent, ActivityResultHandler.FigurePickerCode);
 
             Action<global::Android.Net.Uri> filePicker = null;
             filePicker = uri =>
