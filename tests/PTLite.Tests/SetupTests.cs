@@ -189,6 +189,8 @@ namespace PTLite.Tests
 				session.Call("deleteFile", "files/notes.txt");
 				Assert.Null(session.Call("readFile", "files/notes.txt"));
 				Assert.Contains("FileNotFoundException", session.CallFailing("deleteFile", "files/notes.txt"));
+				Assert.Contains("FileNotFoundException", session.CallFailing("deleteFile", ""));
+				Assert.True(Directory.Exists(Path.Combine(session.DeviceDir, "files")));
 			}
 		}
 

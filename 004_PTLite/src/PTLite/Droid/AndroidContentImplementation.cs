@@ -298,7 +298,7 @@ namespace PTLite.Droid
 				if (success || !denyIsCritical)
 				{
 					Action runOperation = () => operation(resultsCallback);
-					runOperation.BeginInvoke(null, null);
+					Task.Run(runOperation).ContinueWith(t => resultsCallback(null), TaskContinuationOptions.OnlyOnFaulted);
 				}
 				else
 				{
@@ -333,7 +333,7 @@ namespace PTLite.Droid
 				InitializationManager.Clear();
 				ClearCaches();
 				Hg.Default = null;
-				_logTraceListener.Close();
+				_logTraceListener?.Close();
 				Trace.Listeners.Remove(_logTraceListener);
 				_logTraceListener = null;
 				ErrorUtils.IgnoreErrorsWithRetry(
@@ -399,9 +399,11 @@ namespace PTLite.Droid
 
 			foreach (var name in LinkNames(shortfilename, parts))
 			{
-				Process.Start("/system/bin/ln", "-s " + filename + " " + name);
+				using (var ln = Process.Start("/system/bin/ln", "-s " + filename + " " + name))
+					ln?.WaitForExit();
 			}
-			Process.Start("/system/bin/ln", "-s " + filename + " " + shortfilename);
+			using (var ln = Process.Start("/system/bin/ln", "-s " + filename + " " + shortfilename))
+				ln?.WaitForExit();
 		}
 
 		internal static void Warn(string msg)
@@ -751,7 +753,7 @@ namespace PTLite.Droid
 
 		internal static void DeleteFileInternal(string root, string relativePath) {
 			string path = CombineWithinRoot(root, relativePath);
-			if (path == null)
+			if (path == null || path == CombineWithinRoot(root, ""))
 				throw new System.IO.FileNotFoundException(relativePath);
 			if (File.Exists(path))
 			{
@@ -833,9 +835,9 @@ namespace PTLite.Droid
 			Intent intent = new Intent(Intent.ActionGetContent);
 			intent.AddCategory(Intent.CategoryOpenable);
 			intent.SetType("*/*");
-			Intent.CreateChooser(intent, "Select ttf file.");
+			Intent chooser = Intent.CreateChooser(intent, "Select ttf file.");
 			intent.AddCategory(Intent.CategoryDefault);
-			((Activity)Forms.Context).StartActivityForResult(intent, 33);
+			((Activity)Forms.Context).StartActivityForResult(chooser, 33);
 		}
 
 		public override void BeginInvokeOnMainThread(Action a)
