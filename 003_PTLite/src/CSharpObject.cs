@@ -463,7 +463,7 @@ namespace PTLite
 		public string UsfmToHtml([JSON] string jsonProjectUsfm)
 		{
 			var request = JObject.Parse(jsonProjectUsfm).ToObject<ProjectUsfm>();
-			return _resources.ConvertUsfmToHtml(request.project, request.usfm, "Basic");
+			return _resources.ConvertUsfmToHtml(request.project, request.usfm, request.type ?? "Basic");
 		}
 
 		void GetReposAsyncInternal(AsyncResult result, Func<List<RepoInfo>> getRepo)
@@ -639,14 +639,22 @@ namespace PTLite
 
 				getResources((List<ResourceInfo> resources) =>
 				{
-					result.Success((resources == null) ? "[]" : JArray.FromObject(resources).ToString());
+					if (!result.IsComplete)
+						result.Success((resources == null) ? "[]" : JArray.FromObject(resources).ToString());
 				});
 			};
 
 			// read projects from net in background thread
 			Task.Run(() =>
 			{
-				read();
+				try
+				{
+					read();
+				}
+				catch (Exception e)
+				{
+					result.Fail(e.Message, e.StackTrace, e.GetType().Name);
+				}
 			});
 			return result;
 		}
@@ -1265,10 +1273,14 @@ namespace PTLite
 						_resources.ClearBookCache(request.scrTextName);
 						UpdateNumberOfProjectsMeta();
 					}
+					result.Success(isSuccessful && first ? "true" : "false");
+				}
+				catch (Exception e)
+				{
+					result.Fail(e.Message, e.StackTrace, e.GetType().Name);
 				}
 				finally
 				{
-					result.Success(isSuccessful && first ? "true" : "false");
 					if (cancelled)
 					{
 						_resources.ResetProgress(progressToken);

@@ -186,8 +186,12 @@ namespace PTLite
 						return "error: not allowed;";
 					return Serve(argument);
 				case "url":
+					if (RequestPermission?.Invoke(address, "") != true)
+						return "error: not allowed;";
 					return _serveUrl == null ? "error: not serving;" : _serveUrl + ";";
 				case "endserve":
+					if (RequestPermission?.Invoke(address, "") != true)
+						return "error: not allowed;";
 					return EndServe();
 				case "release":
 					ReleasePermission?.Invoke(address);
@@ -204,7 +208,7 @@ namespace PTLite
 			{
 				if (_servedProject != null)
 					return "error: serve already running;";
-				if (string.IsNullOrEmpty(project) || Path.GetFileName(project) != project)
+				if (string.IsNullOrEmpty(project) || Path.GetFileName(project) != project || project == "." || project == "..")
 					return "error: no project " + project + ";";
 				ScrText scrText = ScrTextCollection.Find(project);
 				string folder = scrText?.Directory ?? Path.Combine(ScrTextCollection.SettingsDirectory, project);

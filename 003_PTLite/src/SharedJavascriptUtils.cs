@@ -61,7 +61,7 @@ namespace PTLite
 				{
 					Device.BeginInvokeOnMainThread(() =>
 					{
-						_injectJs($"invokeCSharpAction('{pane.Replace("##QUERYHTML##", "")}', 'async', document.getElementById({paneName}).innerHTML);");
+						_injectJs($"invokeCSharpAction('{pane.Replace("##QUERYHTML##", "")}', 'async', document.getElementById('{paneName}').innerHTML);");
 					});
 				}
 			}

@@ -42,6 +42,17 @@ namespace PTLite.Tests
 				Assert.Contains("#pane1 .usfm_p", session.Call("getProjectCSS", "", "{\"project\":\"P\",\"value\":\"pane1\"}"));
 				Assert.Contains(".language_en {", session.Call("getProjectLanguagesCSS", "P"));
 				Assert.Contains("Typed words", session.Call("usfmToHtml", "", "{\"project\":\"P\",\"usfm\":\"\\\\id GEN\\n\\\\p \\\\v 1 Typed words.\"}"));
+				var figure = new JObject { ["project"] = "P", ["usfm"] = "\\id GEN\n\\p \\v 1 Words.\\fig The light|src=\"light.jpg\" size=\"col\" ref=\"1:1\"\\fig*" };
+				Assert.DoesNotContain("light.jpg", session.Call("usfmToHtml", "", figure.ToString()));
+				figure["type"] = "Formatted";
+				Assert.Contains("light.jpg", session.Call("usfmToHtml", "", figure.ToString()));
+
+				string queried = null;
+				var injected = new System.Threading.ManualResetEventSlim();
+				new SharedJavascriptUtils(js => { queried = js; injected.Set(); }, null).HandlePropertyChanges(new System.ComponentModel.PropertyChangedEventArgs(nameof(HybridWebView.ContentHtmlPane)),
+					new HybridWebView { ContentHtmlPane = System.Tuple.Create("pane1", "##QUERYHTML##pane1") });
+				Assert.True(injected.Wait(10000));
+				Assert.Contains("document.getElementById('pane1').innerHTML", queried);
 				Assert.Contains("Project not found: NOPE",
 					session.CallFailing("getHtmlChapter", "", "{\"project\":\"NOPE\",\"book\":\"GEN\",\"chapter\":\"1\",\"projectViewType\":\"Basic\"}"));
 				session.Call("clearResourceCache");

@@ -79,6 +79,12 @@ namespace PTLite.Tests
 			return match.Groups[1].Value == "null" ? null : Regex.Unescape(match.Groups[2].Value.Replace("\\'", "'"));
 		}
 
+		/// <summary>Calls an action and returns its callback id (also its cancel id) without waiting for its answer.</summary>
+		public string Start(string action, string simpleData = "", string json = "") => _launcher.Call(action, simpleData, json);
+
+		/// <summary>Cancels a call under way, as the page's cancel does.</summary>
+		public void Cancel(string id) => _launcher.Cancel(id);
+
 		/// <summary>Calls an action that must fail, and returns its fail callback.</summary>
 		public string CallFailing(string action, string simpleData = "", string json = "")
 		{

@@ -65,6 +65,12 @@ namespace PTLite.Tests
 
 				Assert.Equal("[]", ListFolder(session, Path.Combine(session.DeviceDir, "files")));
 				Assert.Equal("[]", ListFolder(session, null));
+
+				string id = session.Start("getResourcesList", "local");
+				session.Cancel(id);
+				Assert.StartsWith($"window.csharp.callbacks['{id}success'](true && '[]')", session.WaitFor($"callbacks['{id}"));
+				session.PickFolder(folder);
+				Assert.Throws<System.TimeoutException>(() => session.WaitFor($"callbacks['{id}", 5, 2));
 			}
 		}
 

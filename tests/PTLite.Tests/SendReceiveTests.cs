@@ -40,6 +40,7 @@ namespace PTLite.Tests
 			using (var session = new LauncherSession(d => { HistoryTests.MakeProject(d); PlugIn(d, ""); }))
 			{
 				Assert.Contains("Only a registered user can Send/Receive over the internet.", session.CallFailing("getRepos", "", "{\"source\":\"internet\"}"));
+				Assert.Contains("P is not on the Send/Receive server.", session.CallFailing("getRepo", "", "{\"source\":\"internet\",\"scrTextName\":\"P\"}"));
 				session.Call("hideSRProject", "0123456789abcdef0123456789abcdef01234567");
 				Assert.True((bool)JArray.Parse(session.Call("getRepos", "", "{\"source\":\"usb\"}")).Single()["isHidden"]);
 				session.Call("unhideSRProject", "0123456789abcdef0123456789abcdef01234567");
@@ -109,6 +110,8 @@ namespace PTLite.Tests
 						WaitFor(peerScripts, "window.wifiDirectRequestPermission('127.0.0.1'");
 						peer.StandardInput.WriteLine("[\"wifiDirectGrantPermission\", null, {\"address\":\"127.0.0.1\",\"allow\":true}]");
 						Assert.Equal("P", (string)JArray.Parse(repos.Result).Single()["name"]);
+						Assert.Equal("false", session.Call("getRepo", "", "{\"source\":\"wifi\",\"scrTextName\":\"..\"}"));
+						Assert.False(Directory.Exists(Path.Combine(peerDir, "files", ".hg")));
 						Assert.Equal("true", session.Call("getRepo", "", "{\"source\":\"wifi\",\"scrTextName\":\"P\"}"));
 						HistoryTests.SaveVerse(session, "P", "1", "2", "\\v 2 The earth was empty.\n");
 						Assert.Equal("false", session.Call("getRepo", "", "{\"source\":\"wifi\",\"scrTextName\":\"P\"}"));
