@@ -1118,15 +1118,19 @@ namespace PTLite
 		public bool UpdateComment([Pane] string pane, [SimpleData] string action, [JSON] string jsonCommentsJS)
 		{
 			_projectChangedNotifier.BeginSave(pane);
+			try
+			{
+				bool resolve = action == "resolve";
+				var request = JObject.Parse(jsonCommentsJS).ToObject<CommentsJS>();
+				var resolved = _resources.UpdateComment(request.scrTextName, request, _app.ReadOnlyLockState.enabled ? _app.ReadOnlyLockState.reviewersName : string.Empty) | resolve;
 
-			bool resolve = action == "resolve";
-			var request = JObject.Parse(jsonCommentsJS).ToObject<CommentsJS>();
-			var resolved = _resources.UpdateComment(request.scrTextName, request, _app.ReadOnlyLockState.enabled ? _app.ReadOnlyLockState.reviewersName : string.Empty) | resolve;
-
-			_projectChangedNotifier.EmitProjectChanged(request.scrTextName);
-
-			_projectChangedNotifier.EndSave();
-			return resolved;
+				_projectChangedNotifier.EmitProjectChanged(request.scrTextName);
+				return resolved;
+			}
+			finally
+			{
+				_projectChangedNotifier.EndSave();
+			}
 		}
 
 		/// <summary>
@@ -1402,7 +1406,7 @@ namespace PTLite
 		{
 			var projectAndView = JObject.Parse(jsonProjectAndView).ToObject<ProjectAndView>();
 			var persistedState = _resources.GetDeviceOnlyPersistedScrTextState(projectAndView.project, projectAndView.type.ToViewType());
-			return (persistedState != null && persistedState.zoomLevel > 0 ? persistedState.zoomLevel : 1).ToString();
+			return (persistedState != null && persistedState.zoomLevel > 0 ? persistedState.zoomLevel : 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>

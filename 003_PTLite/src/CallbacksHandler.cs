@@ -177,7 +177,7 @@ namespace PTLite
 				if (callbackid != null)
 					Fail (callbackid, $"{e.Message} : {e.InnerException}", e.StackTrace, e.InnerException?.GetType ().Name);
 				else
-					throw e.InnerException;
+					throw e.InnerException ?? e;
 			}
 		}
 	}
