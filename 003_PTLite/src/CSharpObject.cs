@@ -463,7 +463,7 @@ namespace PTLite
 		public string UsfmToHtml([JSON] string jsonProjectUsfm)
 		{
 			var request = JObject.Parse(jsonProjectUsfm).ToObject<ProjectUsfm>();
-			return _resources.ConvertUsfmToHtml(request.project, request.usfm, "Basic");
+			return _resources.ConvertUsfmToHtml(request.project, request.usfm, request.type ?? "Basic");
 		}
 
 		void GetReposAsyncInternal(AsyncResult result, Func<List<RepoInfo>> getRepo)
@@ -639,14 +639,22 @@ namespace PTLite
 
 				getResources((List<ResourceInfo> resources) =>
 				{
-					result.Success((resources == null) ? "[]" : JArray.FromObject(resources).ToString());
+					if (!result.IsComplete)
+						result.Success((resources == null) ? "[]" : JArray.FromObject(resources).ToString());
 				});
 			};
 
 			// read projects from net in background thread
 			Task.Run(() =>
 			{
-				read();
+				try
+				{
+					read();
+				}
+				catch (Exception e)
+				{
+					result.Fail(e.Message, e.StackTrace, e.GetType().Name);
+				}
 			});
 			return result;
 		}
@@ -1110,15 +1118,19 @@ namespace PTLite
 		public bool UpdateComment([Pane] string pane, [SimpleData] string action, [JSON] string jsonCommentsJS)
 		{
 			_projectChangedNotifier.BeginSave(pane);
+			try
+			{
+				bool resolve = action == "resolve";
+				var request = JObject.Parse(jsonCommentsJS).ToObject<CommentsJS>();
+				var resolved = _resources.UpdateComment(request.scrTextName, request, _app.ReadOnlyLockState.enabled ? _app.ReadOnlyLockState.reviewersName : string.Empty) | resolve;
 
-			bool resolve = action == "resolve";
-			var request = JObject.Parse(jsonCommentsJS).ToObject<CommentsJS>();
-			var resolved = _resources.UpdateComment(request.scrTextName, request, _app.ReadOnlyLockState.enabled ? _app.ReadOnlyLockState.reviewersName : string.Empty) | resolve;
-
-			_projectChangedNotifier.EmitProjectChanged(request.scrTextName);
-
-			_projectChangedNotifier.EndSave();
-			return resolved;
+				_projectChangedNotifier.EmitProjectChanged(request.scrTextName);
+				return resolved;
+			}
+			finally
+			{
+				_projectChangedNotifier.EndSave();
+			}
 		}
 
 		/// <summary>
@@ -1265,10 +1277,14 @@ namespace PTLite
 						_resources.ClearBookCache(request.scrTextName);
 						UpdateNumberOfProjectsMeta();
 					}
+					result.Success(isSuccessful && first ? "true" : "false");
+				}
+				catch (Exception e)
+				{
+					result.Fail(e.Message, e.StackTrace, e.GetType().Name);
 				}
 				finally
 				{
-					result.Success(isSuccessful && first ? "true" : "false");
 					if (cancelled)
 					{
 						_resources.ResetProgress(progressToken);
@@ -1390,7 +1406,7 @@ namespace PTLite
 		{
 			var projectAndView = JObject.Parse(jsonProjectAndView).ToObject<ProjectAndView>();
 			var persistedState = _resources.GetDeviceOnlyPersistedScrTextState(projectAndView.project, projectAndView.type.ToViewType());
-			return (persistedState != null && persistedState.zoomLevel > 0 ? persistedState.zoomLevel : 1).ToString();
+			return (persistedState != null && persistedState.zoomLevel > 0 ? persistedState.zoomLevel : 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>
