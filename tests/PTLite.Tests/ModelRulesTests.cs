@@ -109,5 +109,27 @@ namespace PTLite.Tests
 			}
 			Assert.StartsWith("\\id GEN\n\\c 1\n\\v 1 A\n\\v 2-3 b\n", scrText.GetText(1));
 		}
+
+		[Fact]
+		public void WriteLock_OfAllProjectsWaitsForAProjectsHolder_AndAPriorityListenerIsRemoved()
+		{
+			var manager = new WriteLockManager();
+			ScrText scrText = Project("LCK", "<Name>LCK</Name>");
+			int heard = 0;
+			Action<WriteLock, WriteScope> listener = (writeLock, scope) => heard++;
+			manager.AddPriorityChangeListener(listener, true, WriteScope.AllProjects());
+			manager.RemoveChangeListener(listener);
+
+			WriteLock all = null;
+			var thread = new System.Threading.Thread(() => all = manager.ObtainLock(WriteScope.AllProjects())) { IsBackground = true };
+			using (manager.ObtainLock(WriteScope.ProjectText(scrText)))
+			{
+				thread.Start();
+				Assert.False(thread.Join(300));
+			}
+			Assert.True(thread.Join(5000));
+			all.Dispose();
+			Assert.Equal(0, heard);
+		}
 	}
 }

@@ -58,15 +58,18 @@ namespace Paratext.Data
 	{
 		readonly HashSet<ScrText> _lockedProjects = new HashSet<ScrText>();
 		readonly List<Action<WriteLock, WriteScope>> _changeListeners = new List<Action<WriteLock, WriteScope>>();
+		readonly Dictionary<Action<WriteLock, WriteScope>, Action<WriteLock, WriteScope>> _filteredListeners =
+			new Dictionary<Action<WriteLock, WriteScope>, Action<WriteLock, WriteScope>>(); // a priority listener's filter
 
 		public static WriteLockManager Default { get; } = new WriteLockManager();
 
-		/// <summary>The write lock of the scope's project, once no one else holds it (it is not re-entrant).</summary>
+		/// <summary>The write lock of the scope's project, once no one else holds it (it is not re-entrant); of all projects
+		/// (no project named), once no one holds any project's.</summary>
 		public WriteLock ObtainLock(WriteScope scope)
 		{
 			lock (_lockedProjects)
 			{
-				while (!_lockedProjects.Add(scope.Project))
+				while (_lockedProjects.Contains(null) || (scope.Project == null && _lockedProjects.Count > 0) || !_lockedProjects.Add(scope.Project))
 					Monitor.Wait(_lockedProjects);
 			}
 			return new WriteLock(this, scope);
@@ -106,13 +109,16 @@ namespace Paratext.Data
 					listener(writeLock, written);
 			};
 			lock (_changeListeners)
+			{
 				_changeListeners.Insert(priority ? 0 : _changeListeners.Count, filtered);
+				_filteredListeners[listener] = filtered;
+			}
 		}
 
 		public void RemoveChangeListener(Action<WriteLock, WriteScope> listener)
 		{
 			lock (_changeListeners)
-				_changeListeners.Remove(listener);
+				_changeListeners.Remove(_filteredListeners.Remove(listener, out var filtered) ? filtered : listener);
 		}
 	}
 }
