@@ -1,6 +1,8 @@
+using System;
 using System.IO;
 using Paratext.Data;
 using Paratext.Data.ParallelPassages;
+using Paratext.Data.ProjectProgress;
 using Paratext.ParallelPassages.Filter;
 using Paratext.ProjectProgress;
 using SharedNonPortableTests.ParallelPassages;
@@ -42,6 +44,18 @@ namespace PTLite.Tests
 			progress.UpdateResults(draft, "draft");
 			Assert.True(progress.RecordCompletedChapters("rev2"));
 			Assert.Equal((true, false), (scrText.Progress.IsCompleteAtStage("draft", MRK), scrText.Progress.IsCompleteAtStage("check", MRK)));
+		}
+
+		[Fact]
+		public void ThePlanIsUnlockedWhenItsSaveFails()
+		{
+			ProjectProgressInfo plan = ProjectProgressInfo.Load(Project("41MAT", "\\id MAT\n"));
+			File.Delete(Path.Combine(_folder, ProjectProgressInfo.FileName));
+			Directory.CreateDirectory(Path.Combine(_folder, ProjectProgressInfo.FileName));
+			Assert.ThrowsAny<Exception>(() => plan.UpdateLock(true).Dispose());
+			var other = new System.Threading.Thread(() => plan.UpdateLock().Dispose()) { IsBackground = true };
+			other.Start();
+			Assert.True(other.Join(5000));
 		}
 
 		[Fact]

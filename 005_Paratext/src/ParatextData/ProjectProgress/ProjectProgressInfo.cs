@@ -147,10 +147,16 @@ namespace Paratext.Data.ProjectProgress
 
 		public void Dispose()
 		{
-			if (_modified)
-				_info.Save();
-			_modified = false;
-			System.Threading.Monitor.Exit(_info);
+			try
+			{
+				if (_modified)
+					_info.Save();
+			}
+			finally
+			{
+				_modified = false;
+				System.Threading.Monitor.Exit(_info);
+			}
 		}
 	}
 
