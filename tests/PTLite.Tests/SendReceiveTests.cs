@@ -165,5 +165,31 @@ namespace PTLite.Tests
 				Directory.Delete(served, true);
 			}
 		}
+
+		[Fact]
+		public void TheTipIdIsTheWholeNodeId_AndAnIPv6AddressWithoutAPortTakesTheDefaultPort()
+		{
+			string repository = TempFolder();
+			Func<string, string, string, SharedNonPortable.BaseHgExeRunner> runners = Paratext.Data.Repository.Hg.DefaultRunnerCreationFunc;
+			Paratext.Data.Repository.Hg.DefaultRunnerCreationFunc = null;
+			try
+			{
+				var hg = new Paratext.Data.Repository.Hg("hg", null, null);
+				hg.Init(repository);
+				Assert.Equal("", hg.TipId(repository));
+				File.WriteAllText(Path.Combine(repository, "a.txt"), "a\n");
+				hg.Run(repository, "commit -A -u u -d \"0 0\" -m m2");
+				string node = hg.GetRevisions(repository).Single().Id;
+				Assert.StartsWith("0", node);
+				Assert.Equal(node, hg.TipId(repository));
+			}
+			finally
+			{
+				Paratext.Data.Repository.Hg.DefaultRunnerCreationFunc = runners;
+				Directory.Delete(repository, true);
+			}
+
+			Assert.Equal(new System.Net.IPEndPoint(System.Net.IPAddress.Parse("fe80::1"), 41720), PtxUtils.Networking.NetworkUtils.ParseEndPoint("fe80::1", 41720));
+		}
 	}
 }

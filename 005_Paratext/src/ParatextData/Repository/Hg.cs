@@ -92,7 +92,7 @@ namespace Paratext.Data.Repository
 
 		/// <summary>The id of the tip changeset ("" when there is none).</summary>
 		public string TipId(string repository) =>
-			IsRepository(repository) ? Run(repository, "log -r tip --template {node}").Trim().TrimStart('0') : "";
+			IsRepository(repository) ? Regex.Replace(Run(repository, "log -r tip --template {node}").Trim(), "^0+$", "") : "";
 
 		/// <summary>True when the working folder has changes not committed.</summary>
 		public bool HasUncommittedChanges(string repository) => !IsRepository(repository) || Run(repository, "status").Length > 0;

@@ -9,7 +9,7 @@ namespace PtxUtils.Networking
 		public static IPEndPoint ParseEndPoint(string address, int defaultPort)
 		{
 			int colon = address.LastIndexOf(':');
-			if (colon > 0 && int.TryParse(address.Substring(colon + 1), out int port))
+			if (colon > 0 && (address.IndexOf(':') == colon || address[colon - 1] == ']') && int.TryParse(address.Substring(colon + 1), out int port))
 				return new IPEndPoint(IPAddress.Parse(address.Substring(0, colon)), port);
 			return new IPEndPoint(IPAddress.Parse(address), defaultPort);
 		}
