@@ -32,9 +32,15 @@ namespace SharedNonPortable
 		[DllImport("user32.dll")]
 		static extern IntPtr GetDC(IntPtr hWnd);
 
+		[DllImport("user32.dll")]
+		static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
+
 		public override double GetDPI()
 		{
-			return GetDeviceCaps(GetDC(IntPtr.Zero), LOGPIXELSX);
+			IntPtr hdc = GetDC(IntPtr.Zero);
+			int dpi = GetDeviceCaps(hdc, LOGPIXELSX);
+			ReleaseDC(IntPtr.Zero, hdc);
+			return dpi;
 		}
 	}
 }

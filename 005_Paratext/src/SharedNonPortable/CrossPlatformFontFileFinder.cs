@@ -33,8 +33,11 @@ namespace SharedNonPortable
 
         public void ClearCache()
         {
-            _init = false;
-            _fontNameToFiles.Clear();
+            lock (_populateDictionaryLock)
+            {
+                _fontNameToFiles.Clear();
+                _init = false;
+            }
         }
 
         #region FontFileFinder
@@ -111,6 +114,7 @@ namespace SharedNonPortable
 
         protected override void PopulateDictionary()
         {
+            cachedRegistryFonts = null; // read the registry again: fonts may have been installed or removed since ClearCache
             foreach (var fontInformation in FontsFromRegistry)
             {
                 List<string> filesFromInstalledFonts;
@@ -130,7 +134,7 @@ namespace SharedNonPortable
         /// </summary>
         private sealed class FontInformation
         {
-            private static readonly Regex fontRegEx = new Regex(@"(?<name>(\s|\w)+?)(?<suffix>(Bold|Bold Italic|Italic)?\s?(\(TrueType\)))", RegexOptions.Compiled);
+            private static readonly Regex fontRegEx = new Regex(@"(?<name>(\s|\w)+?)(?<suffix>(Bold|Bold Italic|Italic)?\s?(\((TrueType|OpenType)\)))", RegexOptions.Compiled);
 
             public readonly string FileName;
             public readonly string SimpleNameLower;
@@ -206,7 +210,7 @@ namespace SharedNonPortable
 
         public static IEnumerable<KeyValuePair<string, string>> FindFonts()
         {
-            var fc_process = new Process();
+            using var fc_process = new Process();
             fc_process.StartInfo.FileName = "fc-match";
             fc_process.StartInfo.Arguments = $"-f \"%{{family}};%{{file}}\n\" --all";
             fc_process.StartInfo.UseShellExecute = false;
@@ -254,8 +258,8 @@ namespace SharedNonPortable
             {
                 foreach (var f in GetFontFilesFromDir(fontdir))
                 {
-                    var ttf = FontFileReader.ReadTTF(f);
-                    foreach (var fontFamily in ttf.FamilyNames)
+                    var ttf = ErrorUtils.IgnoreErrors("Font may be corrupt or malformed", () => FontFileReader.ReadTTF(f), true);
+                    foreach (var fontFamily in ttf?.FamilyNames ?? Enumerable.Empty<string>())
                     {
                         if (!string.IsNullOrEmpty(fontFamily) && !fontFamily.StartsWith('.'))
                         {
