@@ -26,7 +26,7 @@ namespace Paratext.InternalShared.ProjectComments
 					.Select(ScrTextCollection.Find).Where(notes => notes != null)).ToList();
 		}
 
-		/// <summary>Loads the notes of a project (and of its consultant-notes projects) before they are annotated (job J12).</summary>
+		/// <summary>Loads the notes of a project (and of its consultant-notes projects) before they are annotated.</summary>
 		public static void Get(ScrText scrText)
 		{
 			foreach (ScrText notes in ProjectsShownWith(scrText))
