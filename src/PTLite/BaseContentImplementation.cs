@@ -623,7 +623,7 @@ namespace PTLite
 			_cSharpObject.EmitProjectChanged(project);
 		#endregion
 
-		#region later jobs
+		#region not implemented
 
 		public virtual void UpdateSelection(ref int start, ref int length, string before, string after) => throw new NotImplementedException();
 
