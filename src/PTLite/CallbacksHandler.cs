@@ -127,14 +127,14 @@ namespace PTLite
 				return;
 			}
 			var methodparams = new List<object>();
-			JSInteropsGenerator.GetParamaters(method.GetParameters(), out string paneParam, out string d, out string p, out string c );
+			JSInteropsGenerator.GetParamaters(method.GetParameters(), out string paneParam, out string simpleDataParam, out string jsonParam, out string cancelIdParam );
 			if (paneParam != null)
 				methodparams.Add( paneName );
-			if (d != null)
+			if (simpleDataParam != null)
 				methodparams.Add( simpleData );
-			if (p != null)
+			if (jsonParam != null)
 				methodparams.Add( data == "null" ? null : data );
-			if (c != null)
+			if (cancelIdParam != null)
 				methodparams.Add( cancelId );
 			try {
 				var gottenParams = methodparams.ToArray();
