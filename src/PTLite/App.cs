@@ -167,17 +167,17 @@ namespace PTLite
 		/// </summary>
 		/// <param name="paneName"></param>
 		/// <param name="action"></param>
-		/// <param name="ns"></param>
+		/// <param name="simpleData"></param>
 		/// <param name="data"></param>
 		/// <param name="cancelId"></param>
 		/// <param name="callbackid"></param>
-		void HandleCallbacksProtected (string paneName, string action, string ns, string data, string cancelId, string callbackid = null)
+		void HandleCallbacksProtected (string paneName, string action, string simpleData, string data, string cancelId, string callbackid = null)
 		{
 			if (_callbacksHandler == null)
 				return;
 
 		    try {
-				_callbacksHandler.HandleCallbacks (paneName, action, ns, data, cancelId, callbackid);
+				_callbacksHandler.HandleCallbacks (paneName, action, simpleData, data, cancelId, callbackid);
 			} catch (Exception e) {
 				_resources.ReportException (e);
 			}
