@@ -2223,7 +2223,7 @@ namespace PTLite
 		public string GetCanon()
 		{
 			List<Book> books = new List<Book>();
-			for (int i = 1; i <= 123; i++) // obsolete books left in so that it may be altered to show other texts (NTPsalms152, Bel, 3Ezra, 4Ezra, EpJer, Jdt, AddEsth, EsthGr, PrAzar, Sus, 1Macc, 2Macc, 3Macc, 4Macc, EpLao_STUBExtra, PrMan, XXA, XXB, XXC, XXD, XXE, XXF, XXG, FrSir)
+			for (int i = 1; i <= SIL.Scripture.Canon.LastBook; i++) // obsolete books left in so that it may be altered to show other texts (NTPsalms152, Bel, 3Ezra, 4Ezra, EpJer, Jdt, AddEsth, EsthGr, PrAzar, Sus, 1Macc, 2Macc, 3Macc, 4Macc, EpLao_STUBExtra, PrMan, XXA, XXB, XXC, XXD, XXE, XXF, XXG, FrSir)
 				books.Add(_resources.GetBook(i));
 			return JArray.FromObject(books).ToString();
 		}
