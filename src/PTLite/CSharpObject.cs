@@ -1778,8 +1778,8 @@ namespace PTLite
 		[JSCallableMethod("Return project settings as JSON", argType = typeof(ProjectSettingsRequest), returnType = typeof(ScrTextSettings), tags = "Project")]
 		public string GetProjectSettings([JSON] string jsonProjectSettingsRequest)
 		{
-			var result = JObject.Parse(jsonProjectSettingsRequest).ToObject<ProjectSettingsRequest>();
-			var output = _resources.GetProjectSettings(result.project, result.book);
+			var request = JObject.Parse(jsonProjectSettingsRequest).ToObject<ProjectSettingsRequest>();
+			var output = _resources.GetProjectSettings(request.project, request.book);
 			return (output == null) ? null : JObject.FromObject(output).ToString();
 		}
 
@@ -1791,8 +1791,8 @@ namespace PTLite
 		[JSCallableMethod("Save project settings", argType = typeof(ScrTextSettings), tags = "Project")]
 		public void SetProjectSettings([JSON] string jsonScrTextSettings)
 		{
-			var result = JObject.Parse(jsonScrTextSettings).ToObject<ScrTextSettings>();
-			_resources.SetProjectSettings(result);
+			var settings = JObject.Parse(jsonScrTextSettings).ToObject<ScrTextSettings>();
+			_resources.SetProjectSettings(settings);
 		}
 
 		/// <summary>
@@ -2730,8 +2730,8 @@ namespace PTLite
 		[JSCallableMethod("Parse phrase and return collection of words and spelling status", argType = typeof(ProjectAndPhrase), tags = "Wordlist", returnType = typeof(IEnumerable<WordSpellingStatus>))]
 		public string WordListCheckPhraseSpelling([JSON] string jsonProjectAndPhrase)
 		{
-			var wordSpellingStatus = JObject.Parse(jsonProjectAndPhrase).ToObject<ProjectAndPhrase>();
-			return JArray.FromObject(_resources.WordListCheckPhraseSpelling(wordSpellingStatus.project, wordSpellingStatus.phrase)).ToString();
+			var request = JObject.Parse(jsonProjectAndPhrase).ToObject<ProjectAndPhrase>();
+			return JArray.FromObject(_resources.WordListCheckPhraseSpelling(request.project, request.phrase)).ToString();
 		}
 
 		/// <summary>
@@ -2747,8 +2747,8 @@ namespace PTLite
 			returnType = typeof(IEnumerable<SpellingSuggestionResult>))]
 		public string GetSpellingSuggestions([JSON] string jsonSpellingSuggestionRequest)
 		{
-			var wordSpellingStatus = JObject.Parse(jsonSpellingSuggestionRequest).ToObject<SpellingSuggestionRequest>();
-			return JArray.FromObject(_resources.GetSpellingSuggestions(wordSpellingStatus.project, wordSpellingStatus.word, wordSpellingStatus.limit)).ToString();
+			var request = JObject.Parse(jsonSpellingSuggestionRequest).ToObject<SpellingSuggestionRequest>();
+			return JArray.FromObject(_resources.GetSpellingSuggestions(request.project, request.word, request.limit)).ToString();
 		}
 
 		/// <summary>
@@ -2769,9 +2769,9 @@ namespace PTLite
 		[JSCallableMethod("Return a list of stages for each of the open projects.", returnType = typeof(List<ProjectStages>), tags = "Project Progress")]
 		public string GetOpenProjectStages([JSON] string jsonProjects)
 		{
-			var result = JObject.Parse(jsonProjects).ToObject<Projects>();
+			var request = JObject.Parse(jsonProjects).ToObject<Projects>();
 			var stages = new List<ProjectStages>();
-			foreach (var project in (from x in result.projects group x by x into g select g.Key))
+			foreach (var project in (from x in request.projects group x by x into g select g.Key))
 			{
 				// The project plan drop down view includes dummy stages that may not actually exist in the SCR_Data file.
 				// It also excludes stages we've not defined labels for.
@@ -2915,8 +2915,8 @@ namespace PTLite
 		[JSCallableMethod("Returns a status string - Unfinished, Outdated, Finished, MissingText, Uncreated, IgnoredBook", argType = typeof(SingleParallelPassage), tags = "Parallel Passages")]
 		public string GetParallelPassageStatus([JSON] string jsonSingleParallelPassage)
 		{
-			var status = JObject.Parse(jsonSingleParallelPassage).ToObject<SingleParallelPassage>();
-			return _resources.GetParallelPassageStatus(status);
+			var passage = JObject.Parse(jsonSingleParallelPassage).ToObject<SingleParallelPassage>();
+			return _resources.GetParallelPassageStatus(passage);
 		}
 
 		/// <summary>
@@ -3016,8 +3016,8 @@ namespace PTLite
 		[JSCallableMethod("Return SLT data for requested chapter", tags = "SLT", argType = typeof(SLTRequest), returnType = typeof(SLTData))]
 		public string GetSLTData([JSON] string jsonSLTRequest)
 		{
-			var result = JObject.Parse(jsonSLTRequest).ToObject<SLTRequest>();
-			var output = _resources.GetSLTData(result);
+			var request = JObject.Parse(jsonSLTRequest).ToObject<SLTRequest>();
+			var output = _resources.GetSLTData(request);
 			return (output == null) ? null : JObject.FromObject(output).ToString();
 		}
 
@@ -3054,8 +3054,8 @@ namespace PTLite
 		[JSCallableMethod("Return the URI of a specified dictionary figure/image file", argType = typeof(SLTDictionaryFigure), tags = "SLT")]
 		public string GetDictionaryFigurePath([JSON] string jsonDictionaryFigure)
 		{
-			var result = JObject.Parse(jsonDictionaryFigure).ToObject<SLTDictionaryFigure>();
-			return _resources.GetSLTDictionaryFigure(result.dictionary, result.figure);
+			var request = JObject.Parse(jsonDictionaryFigure).ToObject<SLTDictionaryFigure>();
+			return _resources.GetSLTDictionaryFigure(request.dictionary, request.figure);
 		}
 
 		#region Marble Service Commands
