@@ -12,8 +12,8 @@ namespace PTLite.Resources
 		public string ResourcesNameToString(string name)
 		{
 			var assembly = GetType().GetTypeInfo().Assembly;
-			var resourceString = assembly.GetManifestResourceStream(name);
-			using (StreamReader reader = new StreamReader(resourceString))
+			var resourceStream = assembly.GetManifestResourceStream(name);
+			using (StreamReader reader = new StreamReader(resourceStream))
 			{
 				return reader.ReadToEnd();
 			}
