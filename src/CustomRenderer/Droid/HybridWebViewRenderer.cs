@@ -11,7 +11,6 @@ using CustomRenderer.Droid;
 using Java.Interop;
 using PTLite;
 using PTLite.Droid;
-using CustomRenderer.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using File = System.IO.File;
