@@ -257,7 +257,7 @@ namespace PTLite.Droid
 			};
 			ActivityResultHandler.FolderPicked += folderPicked;
 			Trace.TraceInformation("GetLocalResource calling StartActivityForResult");
-			((Activity) Forms.Context).StartActivityForResult(Intent.CreateChooser(intent, Localizer.Str("Choose directory")), 34);
+			((Activity) Forms.Context).StartActivityForResult(Intent.CreateChooser(intent, Localizer.Str("Choose directory")), ActivityResultHandler.PickFolderCode);
 		}
 
 		/// <summary>
@@ -282,7 +282,6 @@ namespace PTLite.Droid
 				Android.Manifest.Permission.WriteExternalStorage
 			};
 		
-			const int storagePermissionRequestId = 35; 
 			if ((int) Build.VERSION.SdkInt < 23 || activity.CheckSelfPermission(permissions[0]) ==
 			                                Permission.Granted)
 			{
@@ -306,7 +305,7 @@ namespace PTLite.Droid
 				}
 			};
 			ActivityResultHandler.StorageAccessGranted += resultHandler;
-			ActivityCompat.RequestPermissions((Activity) Forms.Context, permissions, storagePermissionRequestId);
+			ActivityCompat.RequestPermissions((Activity) Forms.Context, permissions, ActivityResultHandler.AllowStorageAccess);
 		}
 
 		public override void GetLocalResources(Action<List<ResourceInfo>> resourceCallBack)
@@ -837,7 +836,7 @@ namespace PTLite.Droid
 			intent.SetType("*/*");
 			Intent chooser = Intent.CreateChooser(intent, "Select ttf file.");
 			intent.AddCategory(Intent.CategoryDefault);
-			((Activity)Forms.Context).StartActivityForResult(chooser, 33);
+			((Activity)Forms.Context).StartActivityForResult(chooser, ActivityResultHandler.InstallFontCode);
 		}
 
 		public override void BeginInvokeOnMainThread(Action a)
