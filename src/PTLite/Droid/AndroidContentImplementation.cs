@@ -282,7 +282,7 @@ namespace PTLite.Droid
 				Android.Manifest.Permission.WriteExternalStorage
 			};
 		
-			if ((int) Build.VERSION.SdkInt < 23 || activity.CheckSelfPermission(permissions[0]) ==
+			if (Build.VERSION.SdkInt < BuildVersionCodes.M || activity.CheckSelfPermission(permissions[0]) ==
 			                                Permission.Granted)
 			{
 				operation(resultsCallback);
