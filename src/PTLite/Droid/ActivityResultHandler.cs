@@ -29,7 +29,7 @@ namespace PTLite.Droid
             Trace.TraceInformation($"Activity Result returned with: {requestCode} and data:  {data}");
             if (requestCode == AllowStorageAccess)
             {
-                StorageAccessGranted((int)resultCode == (int)Result.Ok);
+                StorageAccessGranted(resultCode == Result.Ok);
             }
             else if (resultCode == Result.Ok && data != null )
             {
