@@ -42,7 +42,7 @@ namespace PTLite.Droid
 
             Device.BeginInvokeOnMainThread(() =>
             {
-                AlertDialog dialog = builder.Show();
+                builder.Show();
             });
         }
 

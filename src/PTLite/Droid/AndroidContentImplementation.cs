@@ -52,8 +52,7 @@ namespace PTLite.Droid
 
 		public AndroidContentImplementation()
 		{
-			var initializationManager = new InitializationManager();
-			InitializationManager = initializationManager;
+			InitializationManager = new InitializationManager();
 
 			PackageInfo packageInfo = Android.App.Application.Context.ApplicationContext.PackageManager.GetPackageInfo(
 				Android.App.Application.Context.ApplicationContext.PackageName,
