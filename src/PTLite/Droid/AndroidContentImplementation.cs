@@ -72,12 +72,12 @@ namespace PTLite.Droid
 		protected override string GetSDCardMountPoint()
 		{
 			Trace.TraceInformation("GetSDCardMountPoint: Searching for SDCard mount point.");
-			var primaryEmulated =AndroidStorageVolume.WritableMountedMedia()
+			var sdCard =AndroidStorageVolume.WritableMountedMedia()
 				.FirstOrDefault(x => x.Removable && !x.Emulated && x.IsSdCard);
-			if (primaryEmulated != null)
+			if (sdCard != null)
 			{
-				Trace.TraceInformation($"GetSDCardMountPoint: found {primaryEmulated}");
-				return primaryEmulated.Path;
+				Trace.TraceInformation($"GetSDCardMountPoint: found {sdCard}");
+				return sdCard.Path;
 			}
 			
 			Trace.TraceInformation("GetSDCardMountPoint: Failed to find SDCard mount point - falling back to searching /proc/mounts");
