@@ -52,8 +52,7 @@ namespace PTLite.Droid
 
 		public AndroidContentImplementation()
 		{
-			var initializationManager = new InitializationManager();
-			InitializationManager = initializationManager;
+			InitializationManager = new InitializationManager();
 
 			PackageInfo packageInfo = Android.App.Application.Context.ApplicationContext.PackageManager.GetPackageInfo(
 				Android.App.Application.Context.ApplicationContext.PackageName,
@@ -73,12 +72,12 @@ namespace PTLite.Droid
 		protected override string GetSDCardMountPoint()
 		{
 			Trace.TraceInformation("GetSDCardMountPoint: Searching for SDCard mount point.");
-			var primaryEmulated =AndroidStorageVolume.WritableMountedMedia()
+			var sdCard =AndroidStorageVolume.WritableMountedMedia()
 				.FirstOrDefault(x => x.Removable && !x.Emulated && x.IsSdCard);
-			if (primaryEmulated != null)
+			if (sdCard != null)
 			{
-				Trace.TraceInformation($"GetSDCardMountPoint: found {primaryEmulated}");
-				return primaryEmulated.Path;
+				Trace.TraceInformation($"GetSDCardMountPoint: found {sdCard}");
+				return sdCard.Path;
 			}
 			
 			Trace.TraceInformation("GetSDCardMountPoint: Failed to find SDCard mount point - falling back to searching /proc/mounts");
@@ -257,7 +256,7 @@ namespace PTLite.Droid
 			};
 			ActivityResultHandler.FolderPicked += folderPicked;
 			Trace.TraceInformation("GetLocalResource calling StartActivityForResult");
-			((Activity) Forms.Context).StartActivityForResult(Intent.CreateChooser(intent, Localizer.Str("Choose directory")), 34);
+			((Activity) Forms.Context).StartActivityForResult(Intent.CreateChooser(intent, Localizer.Str("Choose directory")), ActivityResultHandler.PickFolderCode);
 		}
 
 		/// <summary>
@@ -282,8 +281,7 @@ namespace PTLite.Droid
 				Android.Manifest.Permission.WriteExternalStorage
 			};
 		
-			const int storagePermissionRequestId = 35; 
-			if ((int) Build.VERSION.SdkInt < 23 || activity.CheckSelfPermission(permissions[0]) ==
+			if (Build.VERSION.SdkInt < BuildVersionCodes.M || activity.CheckSelfPermission(permissions[0]) ==
 			                                Permission.Granted)
 			{
 				operation(resultsCallback);
@@ -306,7 +304,7 @@ namespace PTLite.Droid
 				}
 			};
 			ActivityResultHandler.StorageAccessGranted += resultHandler;
-			ActivityCompat.RequestPermissions((Activity) Forms.Context, permissions, storagePermissionRequestId);
+			ActivityCompat.RequestPermissions((Activity) Forms.Context, permissions, ActivityResultHandler.AllowStorageAccess);
 		}
 
 		public override void GetLocalResources(Action<List<ResourceInfo>> resourceCallBack)
@@ -837,7 +835,7 @@ namespace PTLite.Droid
 			intent.SetType("*/*");
 			Intent chooser = Intent.CreateChooser(intent, "Select ttf file.");
 			intent.AddCategory(Intent.CategoryDefault);
-			((Activity)Forms.Context).StartActivityForResult(chooser, 33);
+			((Activity)Forms.Context).StartActivityForResult(chooser, ActivityResultHandler.InstallFontCode);
 		}
 
 		public override void BeginInvokeOnMainThread(Action a)
