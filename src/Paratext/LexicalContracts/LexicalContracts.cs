@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-// Callers import Paratext.LexicalContracts for the lexemes of a word's analysis (J19-J22).
+// Callers import Paratext.LexicalContracts for the lexemes of a word's analysis.
 namespace Paratext.LexicalContracts
 {
 	/// <summary>What a lexeme is: a whole word, or a part of a word's analysis.</summary>
