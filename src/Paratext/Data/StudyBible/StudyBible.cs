@@ -32,7 +32,7 @@ namespace Paratext.Data.StudyBible
 	}
 
 	/// <summary>
-	/// The additions of a study Bible additions project. PTLite neither makes nor edits study Bibles: no job keeps
+	/// The additions of a study Bible additions project. PTLite neither makes nor edits study Bibles: it keeps no
 	/// additions, so asking for them fails.
 	/// </summary>
 	public class StudyBibleOperations
