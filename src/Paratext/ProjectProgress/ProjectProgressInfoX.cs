@@ -23,9 +23,9 @@ namespace Paratext.ProjectProgress
 			var stage = info.GetStage(stageIndex);
 			foreach (Task task in stage.Tasks)
 			{
-				var me = task.GetResults(info.ScrText, bookNum);
-				if (me != null)
-					yield return me;
+				var results = task.GetResults(info.ScrText, bookNum);
+				if (results != null)
+					yield return results;
 				progressSession?.Incr(1);
 			}
 		}
@@ -39,9 +39,9 @@ namespace Paratext.ProjectProgress
 			var stage = info.GetStage(stageIndex);
 			foreach (Check check in stage.Checks)
 			{
-				var me = CheckX.GetResults(check, cds);
-				if (me != null)
-					yield return me;
+				var results = CheckX.GetResults(check, cds);
+				if (results != null)
+					yield return results;
 				progressSession?.Incr(1);
 			}
 		}
