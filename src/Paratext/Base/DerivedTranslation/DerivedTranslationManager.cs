@@ -255,23 +255,23 @@ namespace Paratext.Base.DerivedTranslation
 
 			var storedBaseUsfmEnumerator = derivedStatusFile.GetStoredBaseUsfm(vref, singleChapter, derivedScrText.Settings.Versification).GetEnumerator();
 			var baseVersesEnumerator = baseScrText.Parser.VerseUsfm(vref, singleChapter, doMapIn).GetEnumerator();
-			var doneBase = baseVersesEnumerator.MoveNext();
-			var doneStored = storedBaseUsfmEnumerator.MoveNext();
+			var hasBase = baseVersesEnumerator.MoveNext();
+			var hasStored = storedBaseUsfmEnumerator.MoveNext();
 			VerseRef lastCompletedVerse = default;
-			while (doneBase || doneStored)
+			while (hasBase || hasStored)
 			{
-				if (!doneBase)
+				if (!hasBase)
 				{
 					sb.Append(storedBaseUsfmEnumerator.Current.Usfm);
-					doneStored = storedBaseUsfmEnumerator.MoveNext();
+					hasStored = storedBaseUsfmEnumerator.MoveNext();
 				}
-				else if (!doneStored)
+				else if (!hasStored)
 				{
 					if (!baseVersesEnumerator.Current.VerseRef.OverlapsAny(lastCompletedVerse))
 					{
 						sb.Append(baseVersesEnumerator.Current.Usfm);
 					}
-					doneBase = baseVersesEnumerator.MoveNext();
+					hasBase = baseVersesEnumerator.MoveNext();
 				}
 				else
 				{
@@ -282,8 +282,8 @@ namespace Paratext.Base.DerivedTranslation
 					{
 						sb.Append(storedBaseUsfmEnumerator.Current.Usfm);
 						lastCompletedVerse = storedRef;
-						doneStored = storedBaseUsfmEnumerator.MoveNext();
-						doneBase = baseVersesEnumerator.MoveNext();
+						hasStored = storedBaseUsfmEnumerator.MoveNext();
+						hasBase = baseVersesEnumerator.MoveNext();
 					}
 					else if (cmp < 0)
 					{
@@ -291,13 +291,13 @@ namespace Paratext.Base.DerivedTranslation
 						{
 							sb.Append(baseVersesEnumerator.Current.Usfm);
 						}
-						doneBase = baseVersesEnumerator.MoveNext();
+						hasBase = baseVersesEnumerator.MoveNext();
 					}
 					else
 					{
 						sb.Append(storedBaseUsfmEnumerator.Current.Usfm);
 						lastCompletedVerse = storedRef;
-						doneStored = storedBaseUsfmEnumerator.MoveNext();
+						hasStored = storedBaseUsfmEnumerator.MoveNext();
 					}
 				}
 			}
