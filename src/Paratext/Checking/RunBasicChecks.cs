@@ -316,15 +316,15 @@ namespace Paratext.Checking
 			var sb = new StringBuilder();
 			sb.Append(GetBookString(booksToCheck, firstChapter, lastChapter));
 
-			var first = false;
+			var needsSeparator = false;
 			sb.Append("; Checks run: ");
 
 			foreach (var check in checksToRun.Where(c => c.SetupComplete))
 			{
-				if (first)
+				if (needsSeparator)
 					sb.Append(", ");
 				sb.Append(check.GetLocalizedCheckName(checksDataSource));
-				first = true;
+				needsSeparator = true;
 			}
 
 			return sb.ToString();
