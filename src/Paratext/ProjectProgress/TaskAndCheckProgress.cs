@@ -932,17 +932,17 @@ namespace Paratext.ProjectProgress
 					return null;
 			}
 
-			var decisionRecord = new List<ChapterAssignment>();
+			var combinedAssignments = new List<ChapterAssignment>();
 			// Each user gets one assignment with all of their chapters
 			foreach (string userName in userChapterUsageMap.Keys)
 			{
 				ChapterAssignment newAssignment = new ChapterAssignment();
 				newAssignment.ParatextUser = userName;
 				newAssignment.Chapters = userChapterUsageMap[userName].ToList();
-				decisionRecord.Add(newAssignment);
+				combinedAssignments.Add(newAssignment);
 			}
 
-			return decisionRecord;
+			return combinedAssignments;
 		}
 
 		/// <summary>
