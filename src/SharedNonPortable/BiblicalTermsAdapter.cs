@@ -194,8 +194,7 @@ namespace SharedNonPortable
 						data = data.Skip(page * pageSize).Take(pageSize);
 					}
 				}
-				JArray returnValue = JArray.FromObject(data);
-				return returnValue.ToString();
+				return JArray.FromObject(data).ToString();
 			}
 		}
 

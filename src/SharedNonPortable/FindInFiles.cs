@@ -18,8 +18,7 @@ namespace SharedNonPortable
 
 		protected override string GetText(VerseRef vref)
 		{
-			string verseText = _scrText.GetJoinedText(vref.BookNum).GetText(vref, vref.ChapterNum > 0 && _chosenPassages.IsChapterSelected(vref), false);
-			return verseText;
+			return _scrText.GetJoinedText(vref.BookNum).GetText(vref, vref.ChapterNum > 0 && _chosenPassages.IsChapterSelected(vref), false);
 		}
 
 		protected override void PutText(int bookNum, int chapterNum, string text, WriteLock textLock)

@@ -92,11 +92,9 @@ namespace SharedNonPortable
                     var fontFileName = Path.GetFileNameWithoutExtension(rdwFilename);
                     if (!string.IsNullOrEmpty(fontFileName))
                     {
-                        var rdwBytes = dictionaryScrText.FileManager.OpenFileForByteRead(rdwFilename);
-
                         var fileToWrite = Path.Combine(dictsDir, fontFileName);
 
-                        using (var reader = rdwBytes)
+                        using (var reader = dictionaryScrText.FileManager.OpenFileForByteRead(rdwFilename))
                         {
                             using (var writer = File.Open(fileToWrite, FileMode.Create, FileAccess.Write))
                             {

@@ -67,8 +67,7 @@ namespace Paratext.ParallelPassages
 			var namespaces = new System.Xml.Serialization.XmlSerializerNamespaces();
 			namespaces.Add(string.Empty, string.Empty);
 			serializer.Serialize(w, this, namespaces);
-			string structuredParallels = w.ToString();
-			return structuredParallels;
+			return w.ToString();
 		}
 
 		private static readonly System.Xml.Serialization.XmlSerializer

@@ -50,8 +50,7 @@ namespace Paratext.ProjectProgress
                     errors.RemoveAll(v => v.Type == Data.Find.VerseListItemType.Heading);
                     foreach (VerseRef? issueRef in (from err in errors where err.Selection != null let msg = err.Message let selmsg = err.Selection.SelectedText let vs = err.VerseReference.GetValueOrDefault() where !denials.IsDenied(err.MessageID, vs, msg, selmsg) select err.VerseReference))
                     {
-                        var vr = issueRef.Value;
-                        issueRefs.Add(vr);
+                        issueRefs.Add(issueRef.Value);
                     }
                 }
             }

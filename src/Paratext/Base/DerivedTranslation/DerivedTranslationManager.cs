@@ -135,8 +135,7 @@ namespace Paratext.Base.DerivedTranslation
 		/// </summary>
 		public void MarkAsFinished(VerseRef reference)
 		{
-			string derivedUsfm = null;
-			MarkAsFinishedInternal(reference, GetDerivedVerseTokens(reference, derivedUsfm, false), true);
+			MarkAsFinishedInternal(reference, GetDerivedVerseTokens(reference, null, false), true);
 			derivedStatusFile.Save();
 			OnStatusUpdated();
 		}
