@@ -164,7 +164,7 @@ namespace SharedNonPortable
         private static List<FontInformation> BuildFontInfoList()
         {
             Stopwatch stopwatch = Stopwatch.StartNew();
-            List<String> localfonts = (List<string>)PtxUtils.RegistryU.List("hkey_local_machine", @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Fonts", 0);
+            List<String> localfonts = PtxUtils.RegistryU.List("hkey_local_machine", @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Fonts", 0);
             StringList userfonts = PtxUtils.RegistryU.List("hkey_current_user", @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Fonts", 0);
             localfonts.AddRange(userfonts);
             localfonts.Sort();
